@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace Battle {
+	public class DebugMenu : MonoBehaviour {
+		public DebugMenu(){
+		}
+	}
+}

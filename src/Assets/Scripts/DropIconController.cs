@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class DropIconController : MonoBehaviour {
+	public void DestroySelf(){
+		Destroy(gameObject);
+	}
+}

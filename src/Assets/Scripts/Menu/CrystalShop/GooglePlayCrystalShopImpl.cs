@@ -1,0 +1,13 @@
+using UnityEngine;
+
+namespace Menu
+{
+	//-----------------
+	public class GooglePlayCrystalShopImpl : SoomlaCrystalShopImpl
+	{
+		public GooglePlayCrystalShopImpl(CrystalShopController controller) : base(controller)
+		{
+		}
+	}
+
+}

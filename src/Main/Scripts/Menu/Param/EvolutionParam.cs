@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Menu
+{
+	public class EvolutionParam : SubMenuParam
+	{
+		public Data.UnitData TargetUnit;
+	}
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class SkillButton : MonoBehaviour {
+
+	public void OnPressSkill()
+	{
+	}
+}

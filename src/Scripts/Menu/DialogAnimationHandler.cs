@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace Menu
+{
+    [RequireComponent(typeof(Animator))]
+    public class DialogAnimationHandler : AnimationHandler
+    {
+
+    }
+}

@@ -1,0 +1,18 @@
+using UnityEngine;
+
+namespace Menu
+{
+	public class ComingSoon : SubMenuController {
+
+		void Start () {
+		}
+		
+		void Update () {
+		}
+		
+		public void OnPressOK()
+		{
+			menuController.ShowMapMenu();
+		}
+	}
+}

@@ -18,7 +18,7 @@ namespace Common
 		{
 			switch (Common.Define.Environment)
 			{
-			case Common.Define.EnvironmentType.Development:
+			case Common.Define.EnvironmentType.Deveropment:
 			case Common.Define.EnvironmentType.Testing:
 				return	true;
 			}

@@ -399,7 +399,7 @@ public class NoahController : MonoBehaviour {
         switch(retState)
         {
         case Noah.ResultState.UNCONNECT:
-            ShowRewardViewDelay(0.1f);
+            StartCoroutine(ShowRewardViewDelay(0.1f));
             break;
         case Noah.ResultState.FAILURE:
             break;

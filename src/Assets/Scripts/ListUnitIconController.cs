@@ -252,7 +252,7 @@ public class ListUnitIconController : MonoBehaviour
 			
 			if(unitImage != null)
 			{
-				UnitIconCache.GetIconAsync(Util.DummyIconPath, false, (iconTex) => {
+				UnitIconCache.GetIconAsync(Chara.Util.DummyIconPath, false, (iconTex) => {
 					if (iconTex != null) {
 						unitImage.mainTexture = iconTex;
 					}
@@ -277,26 +277,26 @@ public class ListUnitIconController : MonoBehaviour
 		
 		Table.UnitData unitTable = Table.TableManager.GetUnitData(data.UnitID);
 		this.detailData = unitTable;
-		string graphicPath = Util.GetIconPath(unitTable.GetGraphicPath());
+		string graphicPath = Chara.Util.GetIconPath(unitTable.GetGraphicPath());
 		if (unitFrame != null)
 		{
 			unitFrame.spriteName = string.Format("icon-character-{0}-{1}",
-				Util.GetLegendaryTag(unitTable.Tags),
-				Util.GetFrameName(unitTable.Rarity)
+				Chara.Util.GetLegendaryTag(unitTable.Tags),
+				Chara.Util.GetFrameName(unitTable.Rarity)
 			);
 		}
 		
 		if (unitElement != null)
 		{
 			unitElement.spriteName = string.Format("icon-element-{0}-{1}",
-				Util.GetElementName( unitTable.Element ),
-				Util.GetFrameName(unitTable.Rarity)
+				Chara.Util.GetElementName( unitTable.Element ),
+				Chara.Util.GetFrameName(unitTable.Rarity)
 			);
 		}
 
 		if (unitRarity != null)
 		{
-			unitRarity.spriteName = "icon-rarity-" + Util.GetRarity( unitTable.GetRarity() );
+			unitRarity.spriteName = "icon-rarity-" + Chara.Util.GetRarity( unitTable.GetRarity() );
 			if( Display == DisplayStyle.None )
 			{
 				unitRarity.spriteName = string.Empty;
@@ -382,13 +382,13 @@ public class ListUnitIconController : MonoBehaviour
 				LabelColor = Color.yellow;
 			}
 		} else if (LabelType == LabelTypeList.HP) {
-			LabelText = Util.CalcUnitHp(unitTable, unit.UnitLv, unit.HPExt).ToString();
+			LabelText = Chara.Util.CalcUnitHp(unitTable, unit.UnitLv, unit.HPExt).ToString();
 		} else if (LabelType == LabelTypeList.Attack) {
-			LabelText = Util.CalcUnitAttack(unitTable, unit.UnitLv, unit.AtkExt).ToString();
+			LabelText = Chara.Util.CalcUnitAttack(unitTable, unit.UnitLv, unit.AtkExt).ToString();
 		} else if (LabelType == LabelTypeList.Heal) {
-			LabelText = Util.CalcUnitHeal(unitTable, unit.UnitLv, unit.HealExt).ToString();
+			LabelText = Chara.Util.CalcUnitHeal(unitTable, unit.UnitLv, unit.HealExt).ToString();
 		} else if (LabelType == LabelTypeList.Speed) {
-			LabelText = Util.CalcUnitSpeed(unitTable, unit.UnitLv, unit.SpdExt).ToString();
+			LabelText = Chara.Util.CalcUnitSpeed(unitTable, unit.UnitLv, unit.SpdExt).ToString();
 		} else if (LabelType == LabelTypeList.Cost) {
 			LabelText = unitTable.UnitCost.ToString();
 		} else if (LabelType == LabelTypeList.LibraryID) {

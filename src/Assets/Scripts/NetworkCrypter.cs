@@ -90,7 +90,7 @@ namespace Util
 
             MemoryStream ms = new MemoryStream(encodedString);
             CryptoStream decrypting = new CryptoStream(ms, decryptor, CryptoStreamMode.Read);
-            decrypting.Read(decodedString, 0, decodedString.Length);
+            decrypting.ReadAtLeast(decodedString, decodedString.Length, false);
 
             return Encoding.UTF8.GetString(decodedString).TrimEnd('\0');
         }

@@ -181,7 +181,7 @@ public class ScriptController
 		}else if(method == "@moveby"){
 			List<float> to = new List<float>();
 			GetValueListFromString(h["vec"].ToString(),ref to);
-			spriteController.MoveBy_s(
+			spriteController.MoveBy(
 				GameObject.Find(h["target"].ToString()),
 				int.Parse(h["duration"].ToString()),
 				new Vector3(to[0],to[1],to[2])

@@ -1,7 +1,5 @@
 using UnityEngine;
 using Table;
-using Downloader;
-using Manager;
 
 namespace Menu
 {

@@ -10,6 +10,7 @@ namespace Battle
     using Table;
     using UnityEngine;
     using Util;
+    using Color = UnityEngine.Color;
 
     [AddComponentMenu("Battle/UIController")]
     public class UIController : MonoBehaviour

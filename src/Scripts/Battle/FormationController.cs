@@ -422,7 +422,7 @@ namespace Battle
                 targets = playerUnits;
             }
 
-            if (action.Area == Data.ActionData.ActionArea.Hline)
+            if (action.Area == Data.ActionData.ActionArea.Single)
             {
                 int hline = 0;// 攻撃対象となるホライズンラインのインデックス。Hline1の場合1。
                 int count = 1;// 対象数

@@ -175,7 +175,7 @@ public class BattleResultUIController : MonoBehaviour
 				UnityEngine.Debug.Log(string.Format("{0}, {1}", val,
 					rankInfo.GetTotalExp() + rankInfo.GetNextExp()));
 
-				if(this.beforeUserData.UserLevel != this.resultData.UserExp &&
+				if(this.beforeUserData.UserLevel != this.resultData.UserLv &&
 					(int)val > (rankInfo.GetTotalExp() + rankInfo.GetNextExp()) &&
 					nextRank != null) {
 					UnityEngine.Debug.Log("Pause!");

@@ -12,7 +12,7 @@ namespace Menu
         {
         }
 
-        public void OnEable()
+        public void OnEnable()
         {
             OnTrigger(0);
         }

@@ -1,7 +1,5 @@
 using UnityEngine;
 
-using Factory;
-using Message;
 using Common;
 
 namespace Menu {

@@ -152,9 +152,9 @@ namespace Menu
             var master = TableManager.GetUnitData(unitData.UnitID);
             if (master == null) return;
             
-            int curExpFromLv = Chara.Util.CalcExpFromLv(master, unitDataPrev.UnitLv);
+            int curExpFromLv = Chara.Util.CalcExpFromLv(master, unitData.UnitLv);
 
-            int nextExpFromLv = Chara.Util.CalcExpFromLv(master, unitDataPrev.UnitLv + 1);
+            int nextExpFromLv = Chara.Util.CalcExpFromLv(master, unitData.UnitLv + 1);
 
             int curExpFromLvPrev = Chara.Util.CalcExpFromLv(master, unitDataPrev.UnitLv);
             

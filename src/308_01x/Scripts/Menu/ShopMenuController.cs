@@ -3,14 +3,10 @@ using System;
 using System.Collections.Generic;
 using LitJson;
 using Network;
-using Parse;
 using Data;
 using Table;
-using OrbCreationExt;
 using Common;
 using Util;
-using Master;
-using Cutt;
 
 namespace Menu {
 public class ShopMenuController : SubMenuController

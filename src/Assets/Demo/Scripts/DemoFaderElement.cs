@@ -1,5 +1,6 @@
 using UnityEngine;
 using Util;
+using Color = UnityEngine.Color;
 
 namespace Demo {
 	public class DemoFaderElement : StoryElement {

@@ -98,7 +98,7 @@ namespace Menu
 			get { return loginData.UserParty; }
 		}
 
-		public void Init(MenuController menu, ItemsController inItemCon, UserItemData inData )
+		public void Init(MenuController menu, ItemsController inItemCon, UserItemData inData = null )
 		{
 			menuController = menu;
 			itemUser = inItemCon;

@@ -3,8 +3,6 @@ using System.IO;
 using System.Collections.Generic;
 
 using Common;
-using BattleData;
-using Dialog;
 
 
 namespace Table

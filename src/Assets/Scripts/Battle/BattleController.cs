@@ -10,6 +10,8 @@ using Table;
 using Debug = Common.Debug;
 using Time = UnityEngine.Time;
 using ActionData = Data.ActionData;
+using Color = UnityEngine.Color;
+using StatusData = Data.Local.StatusData;
 
 namespace Battle
 {
@@ -1928,7 +1930,7 @@ namespace Battle
 					
 					foreach (var unit in playerUnits)
 					{
-						int speed = StatusCalculator.GetRandomValue(unit.Speed);
+						int speed = StatusCalculator.GetRandomValue(unit.Speed, 0.05f);
 
 						if (!map.ContainsKey(speed))
 							map[speed] = new List<Chara.UnitController>();
@@ -2702,7 +2704,7 @@ namespace Battle
 			return comboScale;
 		}
 
-		public void AddEffect(Chara.UnitController sender, string effectName, Battle.Chara.Scheduler.EffectRootType root, Vector3 ofs, Quaternion rot, Vector3 scale)
+		public void AddEffect(Chara.UnitController sender, string effectName, Chara.Scheduler.EffectRootType root, Vector3 ofs, Quaternion rot, Vector3 scale)
 		{
 			if (battleSpeed >= 3.0f)
 				return;

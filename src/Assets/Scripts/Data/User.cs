@@ -5,6 +5,7 @@ namespace Data
 
 	public class UserItem : AwsArray<UserItem, UserItemData>
 	{
+		public UserItem() : base(null, null) {}
 		public UserItem(AwsObjectBase parent_, PropertyInfo info_) : base(parent_, info_) {}
 	}
 

@@ -238,8 +238,9 @@ public class LoadingController : AutoloadSingleton<LoadingController>
     LoadLevel(lavelName, opt);
   }
 
-  public static void LoadLevel (string lavelName, LoadingOption option)
+  public static void LoadLevel (string lavelName, LoadingOption option = null)
   {
+    option = option ?? LoadingOption.Default;
     IsDone = false;
     prevSceneName = SceneManager.GetActiveScene().name;
 

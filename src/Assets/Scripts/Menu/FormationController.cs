@@ -3,10 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
-using Data = GameMain.Data;
-using Network = GameMain.Network;
-using Sound = GameMain.Sound;
-using Table = GameMain.Table;
 
 namespace Menu {
 

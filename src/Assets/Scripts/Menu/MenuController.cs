@@ -286,7 +286,7 @@ public class MenuController : MonoBehaviour
 		footer.Init(null);
 		willPlayBGM = true;
 
-		if (StoryPlayer.GetState() == StoryPlayer.StoryPlayerState.Stopped) {
+		if (StoryPlayer.GetState() == StoryPlayer.State.Stopped) {
 			// ここで一度、マップを表示してdemowaitにマップ画面が入ったときに対策
 			EnableMapRoot();
 
@@ -980,7 +980,7 @@ public class MenuController : MonoBehaviour
 				StoryPlayer.DemoResume();
 			}
 
-			if (Demo.StoryPlayer.GetState() == StoryPlayer.StoryPlayerState.Stopped)
+			if (Demo.StoryPlayer.GetState() == StoryPlayer.State.Stopped)
 			{
 				EnableMapRoot();
 			}
@@ -1287,20 +1287,20 @@ public class MenuController : MonoBehaviour
 		ShowOKDialogShowQueue((sender) => { callback(); });
 	}
 
-	public void ShowOKDialogShowQueue(Menu.OKDialogController.OnPressOKDelegate onEnd)
+	public void ShowOKDialogShowQueue(OKDialogController.OnPressOKDelegate onEnd)
 	{
 		StartCoroutine("ShowOKDialogShowQueueCo", onEnd);
 	}
 
-	public IEnumerator ShowOKDialogShowQueueCo(Menu.OKDialogController.OnPressOKDelegate onEnd)
+	public IEnumerator ShowOKDialogShowQueueCo(OKDialogController.OnPressOKDelegate onEnd)
 	{
 		yield return null; // 1frame待つと、マップ移動直後のisKeyDownの誤検知を回避できます
 		_ShowOKDialogShowQueue(onEnd);
 	}
 
-	protected void _ShowOKDialogShowQueue(Menu.OKDialogController.OnPressOKDelegate onEnd)
+	protected void _ShowOKDialogShowQueue(OKDialogController.OnPressOKDelegate onEnd)
 	{
-		OKDialogController.OnPressOKDelegate recursive = delegate(Menu.OKDialogController sender)
+		OKDialogController.OnPressOKDelegate recursive = delegate(OKDialogController sender)
 		{
 			ShowOKDialogShowQueue(onEnd);
 		};
@@ -1685,7 +1685,7 @@ public class MenuController : MonoBehaviour
 			{
 				if(obj.Result == YesNoDialogController.ResultType.Yes)
 				{
-					if( Common.Define.Store == Common.Define.StoreType.iTunes )
+					if( Common.Define.Store == Common.Define.StoreType.AppStore )
 						Application.OpenURL("itms-apps://itunes.apple.com/WebObjects/MZStore.woa/wa/viewContentsUserReviews?id=APP_STORE_ID&pageNumber=0&sortOrdering=1&type=Purple+Software&mt=8");
 					else if( Common.Define.Store == Common.Define.StoreType.GooglePlay )
 						Application.OpenURL("market://details?id=com.example.app");

@@ -3,8 +3,6 @@ using System.Linq;
 using UnityEngine;
 using Network;
 using Data;
-using Material = Data.Material;
-using Unit = Data.Unit;
 
 
 namespace Menu

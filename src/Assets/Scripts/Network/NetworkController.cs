@@ -172,7 +172,7 @@ namespace Network
 			return string.Format( "{0}-{1}-{2}" , dt , userId , Random.Range( 1000 , 9999 ) );
 		}
 		
-        public void BeginRequest(int userId , string url, string data, float delay)
+        public void BeginRequest(int userId , string url, string data, float delay = 0f)
 		{
 			requestId=GetRequestID( userId );
 			requestUserId = userId;
@@ -206,7 +206,7 @@ namespace Network
             }
         }
 
-		public static void Retry(float delay)
+		public static void Retry(float delay = 0f)
 		{
 			Type instance = AutoloadSingleton<Type>.Instance;
 			instance.RetryRequest(delay);

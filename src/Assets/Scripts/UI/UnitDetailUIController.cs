@@ -110,10 +110,10 @@ namespace Menu
 		/// <param name="graphicPath"></param>
 		protected GameObject GetUnitObj(string graphicPath)
 		{
-			string inCharaPrefabPath = Util.GetPrefabPath (graphicPath);
+			string inCharaPrefabPath = Chara.Util.GetPrefabPath (graphicPath);
 			GameObject charaPrefab = AssetLoader.Load<GameObject>(inCharaPrefabPath + ".prefab");
 			if (charaPrefab == null) {
-				charaPrefab = AssetLoader.Load<GameObject>(Util.DummyPrefabPath + ".prefab");
+				charaPrefab = AssetLoader.Load<GameObject>(Chara.Util.DummyPrefabPath + ".prefab");
 			}
 			return charaPrefab;
 		}
@@ -123,16 +123,16 @@ namespace Menu
 			if (unitData != null) {
 				Table.UnitData baseData = Table.TableManager.GetUnitData (UnitData.UnitID);
 				UnitNameLabel.text = baseData.UnitName;
-				StatusHpLabel.text = Util.CalcUnitHp (baseData, UnitData.UnitLv, UnitData.HPExt).ToString();
-				StatusAtkLabel.text = Util.CalcUnitAttack (baseData, UnitData.UnitLv, UnitData.AtkExt).ToString();
-				StatusSpdLabel.text = Util.CalcUnitSpeed (baseData, UnitData.UnitLv, UnitData.SpdExt).ToString();
-				StatusRcvLabel.text = Util.CalcUnitHeal (baseData, UnitData.UnitLv, UnitData.HealExt).ToString();
+				StatusHpLabel.text = Chara.Util.CalcUnitHp (baseData, UnitData.UnitLv, UnitData.HPExt).ToString();
+				StatusAtkLabel.text = Chara.Util.CalcUnitAttack (baseData, UnitData.UnitLv, UnitData.AtkExt).ToString();
+				StatusSpdLabel.text = Chara.Util.CalcUnitSpeed (baseData, UnitData.UnitLv, UnitData.SpdExt).ToString();
+				StatusRcvLabel.text = Chara.Util.CalcUnitHeal (baseData, UnitData.UnitLv, UnitData.HealExt).ToString();
 
 				int currentExp;
 				if(UnitData.InstanceID == null || UnitData.InstanceID == string.Empty)
 				{
 					// First need calculate exp for BasicUnit OR PlusAHackUnit.
-					currentExp = Util.CalcExpFromLv(baseData, baseData.LevelMax);
+					currentExp = Chara.Util.CalcExpFromLv(baseData, baseData.LevelMax);
 					ExpTotalLabel.text = currentExp.ToString();
 				}
 				else
@@ -149,7 +149,7 @@ namespace Menu
 				}
 				else
 				{
-					requiredExpInNextLevel = Util.CalcExpFromLv(baseData, unitData.UnitLv + 1);
+					requiredExpInNextLevel = Chara.Util.CalcExpFromLv(baseData, unitData.UnitLv + 1);
 					ExpNextLabel.text = requiredExpInNextLevel.ToString();
 				}
 

@@ -44,7 +44,7 @@ namespace Util
         {
             if(isRunning)
             {
-                elapsedTime += Time.deltaTime;
+                elapsedTime += UnityEngine.Time.deltaTime;
                 if(elapsedTime > TransitionTime)
                 {
                     elapsedTime = TransitionTime;

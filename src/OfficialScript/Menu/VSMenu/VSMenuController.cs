@@ -71,9 +71,9 @@ namespace Menu {
 			msgQueue_.Clear();
 
 			int current = (int)Util.Time.GetUnixTimeSeconds( DateTime.Now );
-			if ( data_ == null || PlayerPrefs.GetInt( "VsDataChackedTime", 0 ) + 30 < current ) {
+			if ( data_ == null || PlayerPrefs.GetInt( "VsDataCheckedTime", 0 ) + 30 < current ) {
 				UpdateVsData();
-				PlayerPrefs.SetInt( "VsDataChackedTime", current );
+				PlayerPrefs.SetInt( "VsDataCheckedTime", current );
 			} else {
 				UpdateUI();
 			}
@@ -525,7 +525,7 @@ namespace Menu {
 								menuController.LoginData.Merge( newLoginData );
 
 								menuController.ShowOKDialog( "Info", LocalizeManager.GetLocalizeString("SysMsg_VsMenuCon_StRecover"), "OK", null );
-								PlayerPrefs.SetInt( "VsDataChackedTime", 0 );
+								PlayerPrefs.SetInt( "VsDataCheckedTime", 0 );
 								PlayerPrefs.Save();
 							} );
 						AutoloadSingleton<Network.NetworkRequest>.Instance.AttachErrorEvent(

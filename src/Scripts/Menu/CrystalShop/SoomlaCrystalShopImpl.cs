@@ -348,7 +348,7 @@ namespace Menu
 				BuySoomlaProduct(productId);
 			});
 			Network.ShopProductPrepare.Instance.AttachErrorEvent((sender) => {
-				string msg = Network.ShopProductBuy.ErrorMsg;
+				string msg = Network.ShopProductPrepare.ErrorMsg;
 				controller_.MC.ShowUIGuard(false);
 				OKDialogController okController = controller_.MC.ShowOKDialog("Error", msg, "OK", null);
 				okController.AttachOKEvent(delegate(OKDialogController sender2) {
@@ -478,7 +478,7 @@ namespace Menu
 				DeletePaymentKey();
 			});
 			Network.ShopProductRestore.Instance.AttachErrorEvent((sender) => {
-				string msg = Network.ShopProductBuy.ErrorMsg;
+				string msg = Network.ShopProductRestore.ErrorMsg;
 				controller_.MC.ShowUIGuard(false);
 				OKDialogController okController = controller_.MC.ShowOKDialog("Error", msg, "OK", null);
 				okController.AttachOKEvent(delegate(OKDialogController sender2) {

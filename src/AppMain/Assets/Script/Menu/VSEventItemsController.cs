@@ -6,19 +6,9 @@ using Data;
 using Network;
 using Table;
 using System.Collections.Generic;
-using Gacha;
-using Message;
 using UnityEngine;
 using Item;
-using SaveData;
-using Miscellaneous;
-using Tutorial;
-using Earth;
 using Sound;
-using Charcter;
-using CharcterSort;
-using SkillEditor;
-using Dungeon;
 
 namespace Menu
 {

@@ -1,6 +1,4 @@
-using Defines;
 using Data;
-using Message;
 using Network;
 
 namespace Menu

@@ -7,19 +7,9 @@ using Network;
 using Table;
 using System.Collections;
 using System.Collections.Generic;
-using Gacha;
-using Message;
 using UnityEngine;
 using Item;
-using SaveData;
-using Miscellaneous;
-using Tutorial;
-using Earth;
 using Sound;
-using Charcter;
-using CharcterSort;
-using SkillEditor;
-using Dungeon;
 
 namespace Menu
 {

@@ -4,10 +4,7 @@
 using System;
 using UnityEngine;
 using System.Collections.Generic;
-using Defines;
 using System.Linq;
-using Message;
-using Extensions;
 using Table;
 
 public class TipsController : MonoBehaviour

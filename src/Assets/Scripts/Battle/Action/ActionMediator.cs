@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 
-using Chara = Battle.Chara;
-using Data   = Battle.Data;
 
 namespace Battle
 {
@@ -476,9 +474,9 @@ public class ActionMediator
 
 	protected void OnActionSchedulerMsg(Chara.UnitController sender, Chara.Scheduler scheduler, Chara.Scheduler.SchedulerMsgType type, string[] option)
 	{
-		if( type == Chara.Scheduler.SchedulerMsgType.Action )
+		if( type == Chara.Scheduler.SchedulerMsgType.CallFunc )
 		{
-			if( option.Length < 2 ){
+			if( option.Length < 3 ){
 				Common.Debug.LogError( "Invalid options." );
 				return;
 			}
@@ -642,7 +640,7 @@ public class ActionMediator
 
 	protected void OnPostStatusSchedulerMsg(Chara.UnitController sender, Chara.Scheduler scheduler, Chara.Scheduler.SchedulerMsgType type, string[] option)
 	{
-		if( type == Chara.Scheduler.SchedulerMsgType.Action )
+		if( type == Chara.Scheduler.SchedulerMsgType.CallFunc )
 		{
 			if( option.Length < 2 ){
 				Common.Debug.LogError( "Invalid options." );
@@ -720,7 +718,7 @@ public class ActionMediator
 	// アクションSchedulerか
 	public bool IsActionScheduler(Chara.Scheduler scheduler)
 	{
-		if( scheduler.Type == Chara.Scheduler.SchedulerType.Normal			||
+		if( scheduler.Type == Chara.Scheduler.SchedulerType.Attack			||
 			scheduler.Type == Chara.Scheduler.SchedulerType.Heal			||
 			scheduler.Type == Chara.Scheduler.SchedulerType.Support			||
 			scheduler.Type == Chara.Scheduler.SchedulerType.Skill			){

@@ -63,6 +63,8 @@ namespace Data
 
     public class BattleData : AwsObject<BattleData>
     {
+        public BattleData() : this(null, null) {}
+
         public BattleData(AwsObjectBase parent_, PropertyInfo info_) : base(parent_, info_)
         {
             PlayerParty = null;

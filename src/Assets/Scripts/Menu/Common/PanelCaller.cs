@@ -1,5 +1,4 @@
 using UnityEngine;
-using Menu.UI;
 using System;
 
 namespace Menu

@@ -308,7 +308,7 @@ namespace Menu
             }
 
             if( Mathf.CeilToInt((float)UserData.Stamina) < UserData.StaminaMax ) {
-                staminaRecoverTimeRamained = ((int)UserData.StaminaMax - Mathf.CeilToInt((float)UserData.Stamina) - 1) * unitHpRecoverTimeSpan + unitHpRecoverTimeSpan - (unixTime - UserData.StaminaUpdateTime) + 1000; // 20s/回復
+                staminaRecoverTimeRamained = ((int)UserData.StaminaMax - Mathf.CeilToInt((float)UserData.Stamina) - 1) * staminaRecoverTimeSpan + staminaRecoverTimeSpan - (unixTime - UserData.StaminaUpdateTime) + 1000; // 20s/回復
             }
             else staminaRecoverTimeRamained = 0;
 

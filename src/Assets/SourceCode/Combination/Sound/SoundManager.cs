@@ -1,4 +1,3 @@
-using App;
 using Battle;
 using Sound;
 using Common;

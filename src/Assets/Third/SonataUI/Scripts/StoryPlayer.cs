@@ -561,20 +561,20 @@ namespace Demo
 			if( fxDict.ContainsKey( fxName ) ) {
 				return fxDict[ fxName ];
 			}
-			else if( name != string.Empty )
+			else if( fxName != string.Empty )
 			{
 				GameObject atlasObject = AssetLoader.Load<GameObject>( PathFXResource + fxName + ".prefab" );
 				
 				if( atlasObject == null ) 
 				{
-					Debug.LogWarning( "Atlas cannot be loaded:" + name );
+					Debug.LogWarning( "Atlas cannot be loaded:" + fxName );
 					return null;
 				}
 				DemoFXElement atlasInfo = atlasObject.GetComponent<DemoFXElement>();
 				
 				if( atlasInfo == null ) 
 				{
-					Debug.LogWarning( "Atlas cannot be loaded:" + name );
+					Debug.LogWarning( "Atlas cannot be loaded:" + fxName );
 					return null;
 				}
 				

@@ -525,9 +525,9 @@ namespace Menu
                 {
                     var unitData = Table.TableManager.GetUnitData(unitSet.unitData.UnitID);
 
-                    unitSet.maxHp = Util.CalcUnitHp(unitData, unitSet.unitData.UnitLv, unitSet.unitData.HPExt);
-                    unitSet.heal = Util.CalcUnitHeal(unitData, unitSet.unitData.UnitLv, unitSet.unitData.HealExt);
-                    unitSet.maxSp = Util.GetSp2(unitData);
+                    unitSet.maxHp = Chara.Util.CalcUnitHp(unitData, unitSet.unitData.UnitLv, unitSet.unitData.HPExt);
+                    unitSet.heal = Chara.Util.CalcUnitHeal(unitData, unitSet.unitData.UnitLv, unitSet.unitData.HealExt);
+                    unitSet.maxSp = Chara.Util.GetSp2(unitData);
                     unitSet.recoverWait = (unitSet.maxHp - unitSet.localUnitData.CurrentHP) / (float)unitSet.heal;
 
                     list.Add(unitSet);
@@ -561,7 +561,7 @@ namespace Menu
 
             var totalHpRate = hpRateSum / (float)hpRateCount;
             this.partyHpMeter.fillAmount = totalHpRate;
-            this.partyHpMeter.color = Util.GetHpColor(totalHpRate);
+            this.partyHpMeter.color = Chara.Util.GetHpColor(totalHpRate);
 
             SetText("hp", Mathf.Floor(totalHpRate * 100));
         }

@@ -5,10 +5,10 @@ using Table;
 using System.Collections.Generic;
 using Util;
 
-using Localization = Common.LocalizeManager;
 
 namespace Menu
 {
+	using Localization = Common.LocalizeManager;
 	public class AchieveListController : SubMenuController
 	{
 		protected ScrollParam listParam;

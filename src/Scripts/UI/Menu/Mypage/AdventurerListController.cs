@@ -1,8 +1,8 @@
 using UnityEngine;
-using Localization = Common.LocalizeManager;
 
 namespace Menu
 {
+	using Localization = Common.LocalizeManager;
 	public class AdventurerListController : FriendListController
 	{
 		protected bool isLoaded = false;

@@ -1,10 +1,10 @@
 using UnityEngine;
 using Network;
 using Data;
-using Localization = Common.LocalizeManager;
 
 namespace Menu
 {
+	using Localization = Common.LocalizeManager;
 	public class CurrentFriendController : SubMenuController {
 		public UserListIconController userIcon;
 		public UILabel counterLabel;

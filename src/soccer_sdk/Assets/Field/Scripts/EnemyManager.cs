@@ -4,6 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Chara;
 using Util;
+using Color = UnityEngine.Color;
 
 namespace Field
 {

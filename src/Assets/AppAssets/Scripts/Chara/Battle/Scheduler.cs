@@ -6,7 +6,7 @@ using Common;
 
 namespace Chara {
 
-    public class Scheduler {
+    public class Scheduler : IManageTarget {
 
         public enum SchedulerType {
             Unknown = -1,

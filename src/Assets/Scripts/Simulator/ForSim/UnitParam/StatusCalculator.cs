@@ -159,7 +159,7 @@ public class StatusCalculator : MonoBehaviour
 		// アクションデータのダメージ係数を参照
 		ActionData action = unit.GetCurrentAction ();
 		if (action != null) {
-			if (action.EffectType == ActionData.EffectIDType.DamageNormal) {
+			if (action.EffectType == ActionData.EffectIDType.Damage) {
 				// 通常ダメージ
 				float coef = 1.0f;
 				coef = GetEffectParamF (action.EffectParam, 0, 1.0f);

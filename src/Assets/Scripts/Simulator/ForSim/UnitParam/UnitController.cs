@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Data;
 using Data.Local;
 using UnityEngine;
+using UnitData = Data.Local.UnitData;
 
 namespace Chara
 {

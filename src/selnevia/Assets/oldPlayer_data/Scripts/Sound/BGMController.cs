@@ -107,7 +107,7 @@ namespace Sound {
 					StartCoroutine(DelayMethod(initialDelay, () => {
 						loop.time = time;
 						loop.loop = true;
-						loop.PlayScheduled(delay);
+						loop.PlayScheduled(AudioSettings.dspTime + delay);
 					}));
 				}
 

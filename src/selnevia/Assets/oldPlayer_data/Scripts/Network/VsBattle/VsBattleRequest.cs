@@ -81,7 +81,7 @@ namespace Network
 
             this.isRunning = false;
 
-			Network.LoadingController.AllowSwitchLevel();
+			LoadingController.AllowSwitchLevel();
 		}
 	}
 }

@@ -70,7 +70,7 @@ namespace Network
 
             System.IO.File.Delete(Common.Define.BattleDataPathCrypto);
 
-            Network.LoadingController.AllowSwitchLevel();
+            LoadingController.AllowSwitchLevel();
         }
     }
 }

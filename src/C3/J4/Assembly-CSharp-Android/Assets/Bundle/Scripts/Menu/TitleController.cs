@@ -91,7 +91,7 @@ namespace Menu
       if ((double) a < 1.0)
         Screen.SetResolution((int) ((double) Screen.width * (double) a), (int) ((double) Screen.height * (double) a), true);
       Input.multiTouchEnabled = false;
-      if (Define.Environment == Define.EnvironmentType.Development)
+      if (Define.Environment == Define.EnvironmentType.Deveropment)
       {
         this.debugPanel.gameObject.SetActive(true);
         this.testUserPanel.gameObject.SetActive(true);
@@ -159,7 +159,7 @@ namespace Menu
       string str = string.Empty;
       if (Define.Environment != Define.EnvironmentType.Production)
       {
-        if (Define.Environment == Define.EnvironmentType.Development)
+        if (Define.Environment == Define.EnvironmentType.Deveropment)
           str = "Dev";
         else if (Define.Environment == Define.EnvironmentType.Testing)
           str = "Test";
@@ -204,7 +204,7 @@ namespace Menu
           LoginController.Login(data, true, (UnityEngine.Object) this.prolouge != (UnityEngine.Object) null);
           AutoloadSingleton<NewUserCreate>.DestoryInstance();
         }));
-        LoadingController.SetTransferData("NewUser");
+        LoadingController.SetTransferData("NewUserLogin");
         AnalyticsTracker.StartPerfCounter("NewUserLogin");
       }
       else

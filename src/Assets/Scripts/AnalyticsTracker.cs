@@ -43,7 +43,8 @@ public class AnalyticsTracker : AutoloadSingleton<AnalyticsTracker>
 	{
 		Dictionary<string, float> counters = AutoloadSingleton<AnalyticsTracker>.Instance.perfCounters;
 		float start;
-		if (!counters.TryGetValue(name, out start)) {
+		if (!counters.TryGetValue(name, out start))
+		{
 			return 0L;
 		}
 		counters.Remove(name);

@@ -228,12 +228,12 @@ public class UIInput : MonoBehaviour
 
 	protected void Init()
 	{
-		if (mInitDone)
+		if (mInitDone || label == null)
 		{
 			return;
 		}
 		mInitDone = true;
-		mDefaultText = label != null ? label.text : "";
+		mDefaultText = label.text;
 	}
 
 	public void UpdateLabel()

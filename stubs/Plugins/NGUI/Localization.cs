@@ -15,6 +15,16 @@ public static class Localization
 	static Dictionary<string, string[]> mRows;
 	static string mLanguage;
 
+	// The host's reset (EngineHost.Reset) forgets the table and the language.
+	static Localization()
+	{
+		EngineHost.Resetting += () =>
+		{
+			mRows = null;
+			mLanguage = null;
+		};
+	}
+
 	// The selected column; at first the one after the key.
 	public static string language
 	{

@@ -33,8 +33,10 @@ namespace Battle
 		// VSイベントのボーナス "Tag:Human:AttackUp:20" を区切ったもの。種類名がなければnull
 		public static StatusData Create(string[] tokens)
 		{
-			for (int i = 0; i < tokens.Length; i++) {
-				if (Enum.IsDefined(typeof(StatusData.StatusTypes), tokens[i])) {
+			for (int i = 0; i < tokens.Length; i++)
+			{
+				if (Enum.IsDefined(typeof(StatusData.StatusTypes), tokens[i]))
+				{
 					return Create(tokens[i], GetParam(tokens, i + 1), -1);
 				}
 			}
@@ -44,7 +46,8 @@ namespace Battle
 		static StatusData Create(string type, float value, int turn)
 		{
 			Table.StatusData master = TableManager.GetStatusData(type);
-			if (master == null) {
+			if (master == null)
+			{
 				Common.Debug.LogErrorFormat("StatusData [{0}] is not found.", type);
 				return null;
 			}
@@ -62,10 +65,12 @@ namespace Battle
 		// 回復は使い手の回復力の a% + b、毒は使い手の攻撃力の a% + b、ほかは a + b (%)
 		static float CalcValue(string type, float a, float b, Chara.UnitController unit)
 		{
-			if (type == StatusData.StatusTypes.Recover.ToString()) {
+			if (type == StatusData.StatusTypes.Recover.ToString())
+			{
 				return unit.Heal * a / 100f + b;
 			}
-			if (type == StatusData.StatusTypes.Poison.ToString()) {
+			if (type == StatusData.StatusTypes.Poison.ToString())
+			{
 				return unit.Attack * a / 100f + b;
 			}
 			return a + b;
@@ -73,7 +78,8 @@ namespace Battle
 
 		static float GetParam(string[] param, int index)
 		{
-			if (index < param.Length) {
+			if (index < param.Length)
+			{
 				return float.Parse(param[index], CultureInfo.InvariantCulture);
 			}
 			return 0f;

@@ -14,7 +14,8 @@ namespace Util
 
 		public static Vector3 GetInputPos()
 		{
-			if (UnityEngine.Input.touchCount > 0) {
+			if (UnityEngine.Input.touchCount > 0)
+			{
 				return UnityEngine.Input.GetTouch(0).position;
 			}
 			return UnityEngine.Input.mousePosition;

@@ -17,13 +17,16 @@ namespace Util
 		// 一番大きい単位で「n日前」「n時間前」「n分前」、1分未満は「たった今」
 		public string GetSuiteStirng()
 		{
-			if (span.TotalDays >= 1) {
+			if (span.TotalDays >= 1)
+			{
 				return string.Format("{0}日前", (int)span.TotalDays);
 			}
-			if (span.TotalHours >= 1) {
+			if (span.TotalHours >= 1)
+			{
 				return string.Format("{0}時間前", (int)span.TotalHours);
 			}
-			if (span.TotalMinutes >= 1) {
+			if (span.TotalMinutes >= 1)
+			{
 				return string.Format("{0}分前", (int)span.TotalMinutes);
 			}
 			return "たった今";

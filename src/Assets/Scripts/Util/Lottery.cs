@@ -26,12 +26,15 @@ namespace Util
 		public T Draw()
 		{
 			int sum = 0;
-			foreach (int w in weights) {
+			foreach (int w in weights)
+			{
 				sum += w;
 			}
 			int r = UnityEngine.Random.Range(0, System.Math.Max(total, sum));
-			for (int i = 0; i < items.Count; i++) {
-				if (r < weights[i]) {
+			for (int i = 0; i < items.Count; i++)
+			{
+				if (r < weights[i])
+				{
 					return items[i];
 				}
 				r -= weights[i];

@@ -17,14 +17,16 @@ namespace Util
 			return string.Join("\n", GetTexts(presents).ToArray());
 		}
 
-		// 最初の1件と残りの件数 (例 "クリスタル ×5 +2")
+		// 最初の1件と残りの件数 (例 "Crystal x5 +2")
 		public static string ToShortString(string presents)
 		{
 			List<string> texts = GetTexts(presents);
-			if (texts.Count == 0) {
+			if (texts.Count == 0)
+			{
 				return string.Empty;
 			}
-			if (texts.Count == 1) {
+			if (texts.Count == 1)
+			{
 				return texts[0];
 			}
 			return string.Format("{0} +{1}", texts[0], texts.Count - 1);
@@ -33,10 +35,12 @@ namespace Util
 		static List<string> GetTexts(string presents)
 		{
 			List<string> texts = new List<string>();
-			if (presents == null) {
+			if (presents == null)
+			{
 				return texts;
 			}
-			foreach (string present in presents.Split("(),".ToCharArray(), StringSplitOptions.RemoveEmptyEntries)) {
+			foreach (string present in presents.Split("(),".ToCharArray(), StringSplitOptions.RemoveEmptyEntries))
+			{
 				texts.Add(GetText(present.Trim().Split(':')));
 			}
 			return texts;
@@ -46,16 +50,18 @@ namespace Util
 		{
 			string value = p.Length > 1 ? p[1] : string.Empty;
 			string num = p.Length > 2 ? p[2] : "1";
-			switch (p[0]) {
+			switch (p[0])
+			{
 			case "Item":
 				ItemData item = TableManager.GetItemData(value);
-				return string.Format("{0} ×{1}", item != null ? item.Name : value, num);
+				return string.Format("{0} x{1}", item != null ? item.Name : value, num);
 			case "Material":
 				MaterialData material = TableManager.GetMaterialData(value);
-				return string.Format("{0} ×{1}", material != null ? material.Name : value, num);
+				return string.Format("{0} x{1}", material != null ? material.Name : value, num);
 			case "Unit":
 				string unitName = TableManager.GetUnitData(value).UnitName;
-				if (p.Length > 2) {
+				if (p.Length > 2)
+				{
 					return string.Format("{0} Lv.{1}", unitName, p[2]);
 				}
 				return unitName;

@@ -11,12 +11,15 @@ namespace Util
 		public static string Normalize(string id)
 		{
 			StringBuilder sb = new StringBuilder();
-			foreach (char c in id) {
+			foreach (char c in id)
+			{
 				char h = c;
-				if ('！' <= c && c <= '～') {
+				if ('！' <= c && c <= '～')
+				{
 					h = (char)(c - '！' + '!');
 				}
-				if (char.IsWhiteSpace(h) || h == '「' || h == '」') {
+				if (char.IsWhiteSpace(h) || h == '「' || h == '」')
+				{
 					continue;
 				}
 				sb.Append(h);

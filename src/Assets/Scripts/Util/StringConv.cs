@@ -14,7 +14,8 @@ namespace Util
 		public static Vector2 GetVector2(string str)
 		{
 			float[] v = GetValues(new string[] { str });
-			if (v.Length < 2) {
+			if (v.Length < 2)
+			{
 				return Vector2.zero;
 			}
 			return new Vector2(v[0], v[1]);
@@ -25,7 +26,8 @@ namespace Util
 		{
 			float[] v = GetValues(strs);
 			Vector2[] ret = new Vector2[v.Length / 2];
-			for (int i = 0; i < ret.Length; i++) {
+			for (int i = 0; i < ret.Length; i++)
+			{
 				ret[i] = new Vector2(v[i * 2], v[i * 2 + 1]);
 			}
 			return ret;
@@ -35,7 +37,8 @@ namespace Util
 		{
 			float[] v = GetValues(strs);
 			Vector3 ret = Vector3.zero;
-			for (int i = 0; i < v.Length && i < 3; i++) {
+			for (int i = 0; i < v.Length && i < 3; i++)
+			{
 				ret[i] = v[i];
 			}
 			return ret;
@@ -45,7 +48,8 @@ namespace Util
 		{
 			string[] tokens = string.Join(",", strs).Split(Separators, StringSplitOptions.RemoveEmptyEntries);
 			float[] ret = new float[tokens.Length];
-			for (int i = 0; i < tokens.Length; i++) {
+			for (int i = 0; i < tokens.Length; i++)
+			{
 				ret[i] = float.Parse(tokens[i], CultureInfo.InvariantCulture);
 			}
 			return ret;

@@ -36,7 +36,8 @@ namespace Chara
 
 		public static string GetLegendaryTag(string tags)
 		{
-			if (tags.IndexOf("Legendary") >= 0) {
+			if (tags.IndexOf("Legendary") >= 0)
+			{
 				return "legendary";
 			}
 			return "normal";
@@ -44,7 +45,8 @@ namespace Chara
 
 		public static string GetRarity(int rarity)
 		{
-			switch (rarity) {
+			switch (rarity)
+			{
 			case 1: return "c";
 			case 2: return "uc";
 			case 3: return "r";
@@ -58,7 +60,8 @@ namespace Chara
 
 		public static string GetFrameName(int rarity)
 		{
-			switch (rarity) {
+			switch (rarity)
+			{
 			case 1:
 			case 2: return "black";
 			case 3:
@@ -72,7 +75,8 @@ namespace Chara
 
 		public static string GetElementName(string element)
 		{
-			switch (element) {
+			switch (element)
+			{
 			case "Fire": return "red";
 			case "Water": return "blue";
 			case "Wood": return "green";
@@ -85,7 +89,8 @@ namespace Chara
 		public static string RepeatString(string str, int count)
 		{
 			StringBuilder sb = new StringBuilder();
-			for (int i = 0; i < count; i++) {
+			for (int i = 0; i < count; i++)
+			{
 				sb.Append(str);
 			}
 			return sb.ToString();
@@ -94,10 +99,12 @@ namespace Chara
 		// HPゲージの色: 5割より上は緑、2割より上は橙、それ以下は赤
 		public static UnityEngine.Color GetHpColor(float ratio)
 		{
-			if (ratio > 0.5f) {
+			if (ratio > 0.5f)
+			{
 				return global::Util.Color.HP.Health;
 			}
-			if (ratio > 0.2f) {
+			if (ratio > 0.2f)
+			{
 				return global::Util.Color.HP.Danger;
 			}
 			return global::Util.Color.HP.Deadly;
@@ -136,7 +143,8 @@ namespace Chara
 		{
 			string[] sps = unit.GetSkillPoint2().Split("(), ".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
 			int[] ret = new int[sps.Length];
-			for (int i = 0; i < sps.Length; i++) {
+			for (int i = 0; i < sps.Length; i++)
+			{
 				ret[i] = int.Parse(sps[i]);
 			}
 			return ret;
@@ -146,7 +154,8 @@ namespace Chara
 		// lv になるための累計経験値: Lv1 で 0、LevelMax で ExpTotal になる二次曲線 (LevelMax を超えても同じ曲線)
 		public static int CalcExpFromLv(Table.UnitData unit, int lv)
 		{
-			if (lv <= 1) {
+			if (lv <= 1)
+			{
 				return 0;
 			}
 			long n = lv - 1;
@@ -160,7 +169,8 @@ namespace Chara
 			int total = data.UnitExp + exp;
 			int levelCap = unit.LevelMax + data.LvExt;
 			int lv = data.UnitLv;
-			while (lv < levelCap && CalcExpFromLv(unit, lv + 1) <= total) {
+			while (lv < levelCap && CalcExpFromLv(unit, lv + 1) <= total)
+			{
 				lv++;
 			}
 			return lv;
@@ -170,7 +180,8 @@ namespace Chara
 		public static int GetSynthExp(Data.UnitData material, Table.UnitData materialUnit, Table.UnitData targetUnit)
 		{
 			int exp = materialUnit.FusionExpBase + materialUnit.FusionExpRate * (material.UnitLv - 1);
-			if (materialUnit.Element == targetUnit.Element) {
+			if (materialUnit.Element == targetUnit.Element)
+			{
 				exp = exp * SameElementExpRate / 100;
 			}
 			return exp;
@@ -201,7 +212,8 @@ namespace Chara
 		{
 			CalcCharaEvo evo = new CalcCharaEvo();
 			string next = unit.GetEvolveTo();
-			while (next != null) {
+			while (next != null)
+			{
 				evo.max++;
 				next = TableManager.GetUnitData(next).GetEvolveTo();
 			}
@@ -209,10 +221,13 @@ namespace Chara
 			Table.UnitData[] all = TableManager.GetUnitData();
 			string current = unit.UnitID;
 			bool found = true;
-			while (found) {
+			while (found)
+			{
 				found = false;
-				foreach (Table.UnitData before in all) {
-					if (before.GetEvolveTo() == current) {
+				foreach (Table.UnitData before in all)
+				{
+					if (before.GetEvolveTo() == current)
+					{
 						evo.count++;
 						current = before.UnitID;
 						found = true;

@@ -189,7 +189,8 @@ namespace Table
 		public string GetEvolveTo()
 		{
 			string evolveTo = csvObject.GetValue("EvolveTo");
-			if (evolveTo == string.Empty) {
+			if (evolveTo == string.Empty)
+			{
 				return null;
 			}
 			return evolveTo;
@@ -199,11 +200,13 @@ namespace Table
 		public Data.UnitData[] GetEvoCostSacrifice()
 		{
 			string[] ids = csvObject.GetValue("EvoSacrifice").Split("(), ".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
-			if (ids.Length == 0) {
+			if (ids.Length == 0)
+			{
 				return null;
 			}
 			Data.UnitData[] units = new Data.UnitData[ids.Length];
-			for (int i = 0; i < ids.Length; i++) {
+			for (int i = 0; i < ids.Length; i++)
+			{
 				units[i] = new Data.UnitData();
 				units[i].SetProperty("UnitID", ids[i]);
 			}
@@ -214,11 +217,13 @@ namespace Table
 		public Data.UserMaterialData[] GetEvoCostMaterials()
 		{
 			string[] pairs = csvObject.GetValue("EvoMaterials").Split("(), ".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
-			if (pairs.Length == 0) {
+			if (pairs.Length == 0)
+			{
 				return null;
 			}
 			Data.UserMaterialData[] materials = new Data.UserMaterialData[pairs.Length];
-			for (int i = 0; i < pairs.Length; i++) {
+			for (int i = 0; i < pairs.Length; i++)
+			{
 				string[] idNum = pairs[i].Split(':');
 				materials[i] = new Data.UserMaterialData();
 				materials[i].SetProperty("ItemID", idNum[0]);

@@ -1,0 +1,115 @@
+// The Player: does Unity's part and no more. It registers the scenes' roots (src/Assets/Scenes/<Scene>.prefab),
+// hands the game's requests to the server stand-in, loads "Title", then runs frames and reads commands:
+//   send <object> <method> [arg]   what a tap on an NGUI button does: call that method on that object
+//   wait <seconds>                 run frames
+//   show                           print the active objects with their labels' text
+//   quit
+using System;
+using System.IO;
+using System.Text;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+public static class Player
+{
+	public static readonly string[] Scenes = { "Title", "Menu", "Battle", "BattleResult", "VsResult", "Credit" };
+
+	// Registers the scenes and the server, then loads the first scene (tests start the game the same way).
+	public static void Boot()
+	{
+		GameServer.Server.Install();
+		AssetBundle scenes = new AssetBundle(Path.Combine(EngineHost.SrcFolder, "Assets", "Scenes"));
+		foreach (string scene in Scenes)
+		{
+			GameObject root = scenes.LoadAsset<GameObject>(scene + ".prefab");
+			EngineHost.RegisterScene(scene, () => { Object.Instantiate(root).name = root.name; });
+		}
+		SceneManager.LoadScene("Title");
+		EngineHost.Step();
+	}
+
+	public static void Main()
+	{
+		Boot();
+		string line;
+		while ((line = Console.ReadLine()) != null)
+		{
+			string[] words = line.Trim().Split(new[] { ' ' }, 4, StringSplitOptions.RemoveEmptyEntries);
+			if (words.Length == 0)
+			{
+				continue;
+			}
+			if (words[0] == "quit")
+			{
+				break;
+			}
+			if (words[0] == "wait" && words.Length > 1)
+			{
+				EngineHost.Run(float.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture));
+			}
+			else if (words[0] == "send" && words.Length > 2)
+			{
+				Send(words[1], words[2], words.Length > 3 ? words[3] : null);
+			}
+			else if (words[0] == "show")
+			{
+				Console.Write(Show());
+			}
+			else
+			{
+				Console.WriteLine("commands: send <object> <method> [arg] | wait <seconds> | show | quit");
+			}
+		}
+	}
+
+	public static void Send(string objectName, string method, string arg)
+	{
+		GameObject target = GameObject.Find(objectName);
+		if (target == null)
+		{
+			Console.WriteLine("no active object " + objectName);
+			return;
+		}
+		if (arg == null)
+		{
+			target.SendMessage(method);
+		}
+		else
+		{
+			target.SendMessage(method, arg);
+		}
+		EngineHost.Step();
+	}
+
+	public static string Show()
+	{
+		StringBuilder text = new StringBuilder();
+		foreach (Transform t in Object.FindObjectsOfType<Transform>())
+		{
+			if (t.parent == null)
+			{
+				Show(t, 0, text);
+			}
+		}
+		return text.ToString();
+	}
+
+	static void Show(Transform t, int depth, StringBuilder text)
+	{
+		if (!t.gameObject.activeInHierarchy)
+		{
+			return;
+		}
+		UILabel label = t.GetComponent<UILabel>();
+		text.Append(' ', depth * 2).Append(t.name);
+		if (label != null)
+		{
+			text.Append(": ").Append(label.text);
+		}
+		text.AppendLine();
+		for (int i = 0; i < t.childCount; i++)
+		{
+			Show(t.GetChild(i), depth + 1, text);
+		}
+	}
+}

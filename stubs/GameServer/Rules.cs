@@ -14,13 +14,37 @@ namespace GameServer
 		public const int StartCrystal = 10;
 		public const int StartUnits = 3;
 		public const int UnitBoxSize = 30;
+		public const int UnitBoxExpand = 5;		// EPU001
 		public const int StorageSize = 30;
 		public const int FriendMax = 30;
 		public const int FriendBattles = 3;			// battles a cast friend stays
 		public const int FriendPointPerBattle = 10;	// FP for a battle with a friend
-		public const int EnemyBossExp = 100;		// boss exp of a field enemy (FieldData has no column for it)
 		public const int BattleStaminaMax = 5;
 		public const int FormationPages = 5;
+
+		/// <summary>A list column "(a:1:2,b:3)" as its entries split at ':'.</summary>
+		public static List<string[]> List(string value)
+		{
+			List<string[]> list = new List<string[]>();
+			foreach (string entry in value.Split("(), ".ToCharArray(), StringSplitOptions.RemoveEmptyEntries))
+			{
+				list.Add(entry.Split(':'));
+			}
+			return list;
+		}
+
+		/// <summary>Adds one to a counting flag of the user (the AchieveTable Types: BattleWin, GachaCount, UnitEvolution).</summary>
+		public static void Count(UserLoginData user, string flagId)
+		{
+			UserFlag flags = Aws.Child<UserFlag>(user, "UserFlag");
+			UserFlagData flag = flags.GetFlag(flagId);
+			if (flag == null)
+			{
+				flag = new UserFlagData(user.UserData.UserID, flagId, 0);
+				flags.items.Add(flag);
+			}
+			flag.Value++;
+		}
 
 		public static string SearchID(int userId)
 		{
@@ -38,8 +62,6 @@ namespace GameServer
 			Aws.Set(data, "UserID", userId);
 			Aws.Set(data, "UserLevel", 1);
 			SetRank(data, 0);
-			Aws.Set(data, "Stamina", data.StaminaMax);
-			Aws.Set(data, "StaminaUpdateTime", now);
 			Aws.Set(data, "BattleStamina", BattleStaminaMax);
 			Aws.Set(data, "BSUpdateTime", now);
 			Aws.Set(data, "Gold", StartGold);
@@ -53,23 +75,17 @@ namespace GameServer
 			Aws.Set(data, "VersionName", call.Str("VersionName"));
 			Aws.Set(data, "StoreDomain", call.Str("StoreDomain"));
 
-			// The first area of AreaData; the first units of UnitData of the lowest rarity.
+			// The first area of AreaData; as units, the first of its town's hiring table (GachaTableInfo Units).
 			AreaData area = Tables.Wrap<AreaData>(Tables.All(TableManager.TableType.AreaData)[0]);
 			Aws.Set(data, "MapAreaID", area.MapAreaID);
 			Aws.Set(data, "FieldPos", StartPos(area.MapAreaID));
 			Aws.Child<UserField>(user, "UserField");
-			List<Table.UnitData> units = Tables.GetAll<Table.UnitData>(TableManager.TableType.UnitData);
-			int rarity = int.MaxValue;
-			foreach (Table.UnitData unit in units)
-			{
-				rarity = Math.Min(rarity, unit.Rarity);
-			}
 			List<string> ids = new List<string>();
-			foreach (Table.UnitData unit in units)
+			foreach (string[] unit in List(Tables.Row(TableManager.TableType.GachaTableInfo, area.TownGachaTable).GetValue("Units")))
 			{
-				if (unit.Rarity == rarity && ids.Count < StartUnits)
+				if (ids.Count < StartUnits)
 				{
-					ids.Add(AddUnit(user, account, unit.UnitID, 1).InstanceID);
+					ids.Add(AddUnit(user, account, unit[0], 1).InstanceID);
 				}
 			}
 			UserFormation formations = Aws.Child<UserFormation>(user, "UserFormation");
@@ -231,7 +247,8 @@ namespace GameServer
 			foreach (string present in presents.Split("(),".ToCharArray(), StringSplitOptions.RemoveEmptyEntries))
 			{
 				string[] p = present.Trim().Split(':');
-				int n = int.Parse(p[p.Length - 1]);
+				bool hasId = p[0] == "Item" || p[0] == "Material" || p[0] == "Unit";
+				int n = int.Parse(p.Length > (hasId ? 2 : 1) ? p[p.Length - 1] : "1");
 				switch (p[0])
 				{
 				case "Gold":
@@ -250,13 +267,13 @@ namespace GameServer
 					Aws.Set(user.VsData, "RankPoint", user.VsData.RankPoint + n);
 					break;
 				case "Item":
-					AddItem(Aws.Child<UserItem>(user, "UserItem").items, p[1], p.Length > 2 ? n : 1);
+					AddItem(Aws.Child<UserItem>(user, "UserItem").items, p[1], n);
 					break;
 				case "Material":
-					AddItem(Aws.Child<UserMaterial>(user, "UserMaterial").items, p[1], p.Length > 2 ? n : 1);
+					AddItem(Aws.Child<UserMaterial>(user, "UserMaterial").items, p[1], n);
 					break;
 				case "Unit":
-					AddUnit(user, account, p[1], p.Length > 2 ? n : 1);
+					AddUnit(user, account, p[1], n);
 					break;
 				default:
 					throw new ServerError(500, "Unknown present " + present);
@@ -269,7 +286,7 @@ namespace GameServer
 			return list;
 		}
 
-		/// <summary>Adds n (or takes -n) of an item / material; taking more than there is is an error.</summary>
+		/// <summary>Adds n (or takes -n) of an item / material (none left: no entry); taking more than there is is an error.</summary>
 		public static void AddItem<T>(IList<T> items, string itemId, int n) where T : AwsObjectBase, new()
 		{
 			foreach (T item in items)
@@ -282,6 +299,10 @@ namespace GameServer
 						throw new ServerError(400, "Not enough " + itemId);
 					}
 					Aws.Set(item, "Num", num);
+					if (num == 0)
+					{
+						items.Remove(item);
+					}
 					return;
 				}
 			}
@@ -341,7 +362,6 @@ namespace GameServer
 					continue;
 				}
 				FieldEnemyData enemy = new FieldEnemyData();
-				Aws.Set(enemy, "BossExp", field.ExpStop >= 0 ? 0 : EnemyBossExp);
 				Aws.Fill(enemy, row);
 				Aws.Set(enemy, "InstanceID", area + "-" + (++account.EnemySeq));
 				if (enemy.Pos == string.Empty)
@@ -350,7 +370,7 @@ namespace GameServer
 				}
 				if (enemy.SymbolOverride == string.Empty && enemy.LeaderUnitID == string.Empty && enemy.GraphicPath == string.Empty)
 				{
-					Aws.Set(enemy, "LeaderUnitID", PatternRows(field.PatternID)[0].GetValue("UnitID"));
+					Aws.Set(enemy, "LeaderUnitID", List(row.GetValue("Units"))[0][0]);
 				}
 				enemies.items.Add(enemy);
 			}
@@ -373,17 +393,6 @@ namespace GameServer
 		}
 
 		// ##### Battle parties #####
-
-		/// <summary>The units of a named battle (a field pattern or a demo): its DemoBattleUnits rows.</summary>
-		public static List<CsvObject> PatternRows(string name)
-		{
-			List<CsvObject> rows = Tables.Rows(TableManager.TableType.DemoBattleUnits, name);
-			if (rows.Count == 0)
-			{
-				throw new ServerError(500, "No DemoBattleUnits rows for " + name);
-			}
-			return rows;
-		}
 
 		/// <summary>A unit as the battle reads it: the UnitData row's columns, its stats at its level by Chara.Util.</summary>
 		public static UnitDetail Detail(Data.UnitData unit, int pos)
@@ -412,20 +421,48 @@ namespace GameServer
 			return detail;
 		}
 
-		/// <summary>A named battle's enemies: each DemoBattleUnits row's unit (UnitLv column, else 1) at the row's place; the row's own columns (PosID, Round, DropRate ...) win.</summary>
-		public static List<UnitDetail> Enemies(string name)
+		/// <summary>A field pattern's enemies: its FieldData row's Units "(UnitID:Lv:PosID,...)".</summary>
+		public static List<UnitDetail> Enemies(string area, string pattern)
 		{
-			List<UnitDetail> list = new List<UnitDetail>();
-			foreach (CsvObject row in PatternRows(name))
+			CsvObject row = Tables.Row(TableManager.TableType.FieldData, area, pattern);
+			if (row == null)
 			{
-				Data.UnitData unit = new Data.UnitData();
-				Aws.Set(unit, "UnitID", row.GetValue("UnitID"));
-				unit.UnitLv = row.GetValueInt("UnitLv", 1);
-				UnitDetail detail = Detail(unit, list.Count);
-				Aws.Fill(detail, row);
-				list.Add(detail);
+				throw new ServerError(404, "No enemy pattern " + pattern);
+			}
+			List<UnitDetail> list = new List<UnitDetail>();
+			foreach (string[] entry in List(row.GetValue("Units")))
+			{
+				list.Add(Detail(Unit(entry[0], int.Parse(entry[1])), int.Parse(entry[2])));
 			}
 			return list;
+		}
+
+		/// <summary>A demo battle's side ("Player" / "Enemy"): its DemoBattleUnits rows (UnitID, UnitLv, PosID); Leader 1 marks leaders.</summary>
+		public static List<UnitDetail> DemoUnits(string demo, string side, List<string> leaders)
+		{
+			List<UnitDetail> list = new List<UnitDetail>();
+			foreach (CsvObject row in Tables.Rows(TableManager.TableType.DemoBattleUnits, demo))
+			{
+				if (row.GetValue("Side") == side)
+				{
+					Data.UnitData unit = Unit(row.GetValue("UnitID"), row.GetValueInt("UnitLv", 1));
+					Aws.Set(unit, "InstanceID", "Demo" + row.GetValue("Index"));
+					list.Add(Detail(unit, row.GetValueInt("PosID")));
+					if (row.GetValueInt("Leader") == 1)
+					{
+						leaders.Add(unit.InstanceID);
+					}
+				}
+			}
+			return list;
+		}
+
+		static Data.UnitData Unit(string unitId, int lv)
+		{
+			Data.UnitData unit = new Data.UnitData();
+			Aws.Set(unit, "UnitID", unitId);
+			unit.UnitLv = lv;
+			return unit;
 		}
 
 		/// <summary>A party of the battle data: its units and the ActionData rows of every action they use.</summary>
@@ -510,7 +547,7 @@ namespace GameServer
 			Aws.Set(friend, "IsFollowing", following ? 1 : 0);
 			Aws.Set(friend, "IsMutual", following && otherAccount.Following.Contains(viewer.UserID) ? 1 : 0);
 			Aws.Set(friend, "LastLoginAt", otherAccount.LastLoginAt);
-			Data.UnitData leader = LeaderUnit(other, "N00");
+			Data.UnitData leader = LeaderUnit(other, other.UserData.CurrentFormation);
 			if (leader != null)
 			{
 				Aws.SetRaw(friend, "LeaderUnit", Aws.Copy(leader));
@@ -518,7 +555,7 @@ namespace GameServer
 			return friend;
 		}
 
-		/// <summary>Answer of a list of adventurers: {"Holder": {"FriendData": [...]}}, read by the client into a Data.FriendData root.</summary>
+		/// <summary>Answer of a list of adventurers: {"FriendData": [...]}, read by the client into a Data.FriendData root.</summary>
 		public static string FriendList(Account viewer, IEnumerable<int> ids)
 		{
 			List<Friend> friends = new List<Friend>();

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Text;
+using Data;
 using UnityEngine;
 
 namespace GameServer
@@ -31,6 +32,22 @@ namespace GameServer
 		public static int TaskAnswers;
 		/// <summary>The last reports of /SendException (ExceptionMessage json), newest last.</summary>
 		public static readonly List<string> ExceptionReports = new List<string>();
+
+		/// <summary>The operator's side: posts a news item (what /news and the login answer show).</summary>
+		public static void PostNews(string title, string content, string image = "")
+		{
+			MessageRequests.PostNews(title, content, image);
+		}
+
+		/// <summary>The operator's side: puts a message with presents "(Type:Value)..." in a user's present box.</summary>
+		public static void SendMessage(int userId, string title, string content, string attachment)
+		{
+			UserLoginData user = Users.Load(userId);
+			Account account = Users.LoadAccount(userId);
+			MessageRequests.SendMessage(user, account, title, content, attachment);
+			Users.Save(user);
+			Users.SaveAccount(account);
+		}
 
 		/// <summary>Points the WWW stand-in at the server: game server, asset server, nothing else.</summary>
 		public static void Install()
@@ -176,6 +193,10 @@ namespace GameServer
 			catch (ServerError e)
 			{
 				return Error(e.Status, e.Message);
+			}
+			catch (Exception e)
+			{
+				return Error(500, "Internal server error: " + e.Message);
 			}
 		}
 

@@ -160,6 +160,7 @@ namespace GameServer
 		public int UnitSeq;								// last unit InstanceID given
 		public int EnemySeq;							// last field enemy InstanceID given
 		public long MessageSeq;							// last MessageID given
+		public int Draws;								// units drawn so far (/cast/draw)
 		public string LoginDate = string.Empty;			// day of the last login (login bonus)
 		public int LoginDays;
 		public long LastLoginAt;
@@ -167,9 +168,17 @@ namespace GameServer
 		public Dictionary<string, int> BossExp = new Dictionary<string, int>();		// area -> boss exp, kept while away
 		public Dictionary<string, int> KillCount = new Dictionary<string, int>();	// "area/pattern" -> times defeated
 		public string BattleEnemy = string.Empty;		// the field battle begun (EnemyPartyInsID)
+		public string BattleArea = string.Empty;		// its area and enemy pattern
+		public string BattlePattern = string.Empty;
 		public List<string> BattleUnits = new List<string>();	// its enemies' UnitIDs
+		public List<string> BossesDefeated = new List<string>();	// "area/pattern" of bosses ever defeated
 		public int VsEnemy;								// the VS battle begun (enemy UserID)
-		public string VsEvent = string.Empty;
+		public string VsEvent = string.Empty;			// its event
+		public int VsStaminaUsed;						// the battle stamina it took
+		public Dictionary<string, long> LastVsAt = new Dictionary<string, long>();	// enemy UserID -> last VS battle
+		public Dictionary<string, int> EventPoints = new Dictionary<string, int>();	// VS event -> points
+		public Dictionary<string, string> EventRewards = new Dictionary<string, string>();	// VS event -> its RewardIDs
+		public List<string> EventsRewarded = new List<string>();
 		public string BackupKey = string.Empty;
 		public long BackupExpire;
 		public List<string> Coupons = new List<string>();
@@ -177,6 +186,7 @@ namespace GameServer
 		public long NewsReadID;
 		public string PaymentKey = string.Empty;
 		public string PaymentProduct = string.Empty;
+		public List<string> Orders = new List<string>();	// store orders delivered, and the packs bought
 	}
 
 	public static class Users

@@ -9,7 +9,6 @@ namespace GameServer
 {
 	public static class Tables
 	{
-		static AssetBundle folder;
 		static Dictionary<TableManager.TableType, CsvDataAsset> assets = new Dictionary<TableManager.TableType, CsvDataAsset>();
 
 		static string Folder
@@ -23,11 +22,7 @@ namespace GameServer
 			CsvDataAsset asset;
 			if (!assets.TryGetValue(type, out asset) || asset == null)
 			{
-				if (folder == null || !folder.Contains(type + ".asset"))
-				{
-					folder = new AssetBundle(Folder);
-				}
-				asset = folder.LoadAsset<CsvDataAsset>(type + ".asset");
+				asset = new AssetBundle(Folder).LoadAsset<CsvDataAsset>(type + ".asset");
 				if (asset == null)
 				{
 					throw new ServerError(500, "No master table " + type);

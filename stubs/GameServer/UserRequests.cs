@@ -29,7 +29,11 @@ namespace GameServer
 		public static string LoginAnswer(Call call)
 		{
 			call.Save();
-			UserLoginData user = call.User;
+			return LoginJson(call.User);
+		}
+
+		static string LoginJson(UserLoginData user)
+		{
 			Aws.Set(Aws.Child<EnvironmentData>(user, "EnvironmentData"), "Asset", AssetServer.Host);
 			TableVersion versions = Aws.Child<TableVersion>(user, "TableVersion");
 			foreach (string name in Enum.GetNames(typeof(TableManager.TableType)))
@@ -77,9 +81,12 @@ namespace GameServer
 			{
 				FieldRequests.SetBossExp(user, account, 0, new Dictionary<string, int>());
 			}
-			Rules.FieldEnemies(user, account);
+			else
+			{
+				Rules.FieldEnemies(user, account);
+			}
 
-			// Login bonus (LoginBonusTable "W01", a row per day of the week's run) once a day.
+			// Login bonus (LoginBonusTable "W01", a row per day of the week's run) once a day; it and the news are of this answer only.
 			string today = DateTime.Now.ToString("yyyy-MM-dd");
 			LoginBonus bonus = null;
 			if (account.LoginDate != today)
@@ -94,28 +101,15 @@ namespace GameServer
 					LoginBonusData day = new LoginBonusData();
 					Aws.Set(day, "Name", row.Name);
 					Aws.Set(day, "LoginCount", row.LoginCount);
-					bonus = Aws.Child<LoginBonus>(new UserLoginData(), "LoginBonus");
+					bonus = new LoginBonus(null, null);
 					bonus.items.Add(day);
 				}
 			}
 			account.LastLoginAt = Aws.Now();
-			Aws.SetRaw(user, "News", MessageRequests.NewsList());
-			string answer = LoginAnswerWith(call, bonus);
-			return answer;
-		}
-
-		static string LoginAnswerWith(Call call, LoginBonus bonus)
-		{
-			// News and the login bonus are of this answer only, not kept.
-			News news = call.User.News;
-			Aws.SetRaw(call.User, "News", null);
 			call.Save();
-			Aws.SetRaw(call.User, "News", news);
-			if (bonus != null)
-			{
-				Aws.SetRaw(call.User, "LoginBonus", bonus);
-			}
-			return LoginAnswer(call);
+			Aws.SetRaw(user, "LoginBonus", bonus);
+			Aws.SetRaw(user, "News", MessageRequests.NewsList());
+			return LoginJson(user);
 		}
 
 		// UserData (debug): the user level asked, with the exp of that rank.
@@ -136,7 +130,7 @@ namespace GameServer
 		// {UserID, TableID, ExPath} -> the table's CSV text.
 		static string Sync(Call call)
 		{
-			UserLoginData user = call.User;
+			UserLoginData user = call.User;		// only a known user may
 			string text = Tables.Text(call.Str("TableID"));
 			if (text == null)
 			{

@@ -187,6 +187,7 @@ namespace Network
 			requestId   = id;
 			openErrorDialog = false;
             isFirstRequest = true;
+            IsRetriable = IsVersionUpRequired = false;
 
             retryCountForCpuBusy = 0;
 

@@ -9,6 +9,7 @@ using System.IO;
 using System.Text;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using Object = UnityEngine.Object;
 
 public static class Player
 {
@@ -28,8 +29,13 @@ public static class Player
 		EngineHost.Step();
 	}
 
-	public static void Main()
+	// The optional argument names the folder of the saved data (PlayerPrefs, persistentDataPath, the server's users).
+	public static void Main(string[] args)
 	{
+		if (args.Length > 0)
+		{
+			EngineHost.DataFolder = Path.GetFullPath(args[0]);
+		}
 		Boot();
 		string line;
 		while ((line = Console.ReadLine()) != null)

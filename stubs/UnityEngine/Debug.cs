@@ -18,6 +18,10 @@ namespace UnityEngine
 		{
 			string condition = message == null ? "Null" : message.ToString();
 			Console.WriteLine(type == LogType.Log ? condition : type + ": " + condition);
+			if (type == LogType.Exception && stackTrace.Length > 0)
+			{
+				Console.WriteLine(stackTrace.Split('\n')[0].TrimEnd());	// where it was thrown, as the player's log shows it
+			}
 			Application.RaiseLogMessage(condition, stackTrace, type);
 		}
 

@@ -15,8 +15,9 @@
 // or "quoted" with \n \t \" \\); Vector2/3/4, Quaternion (x y z w), Color (r g b [a]), Color32, Rect (x y w h) as
 // numbers separated by spaces; `[a, b, c]` inline list of non-string values; `null`; `new` (a blank instance of the
 // field's type); `ref <path>` an object of the same prefab by its path from the root (`ref .` is the root): the
-// GameObject, its Transform, or the component of the field's type on it; `asset <path>` another asset file by its
-// path under src/ (e.g. `asset Assets/resources/Table/UnitData.csv`), or the component of the field's type on a prefab.
+// GameObject, its Transform, or the component of the field's type on it (`ref <path> Type`: the component of that
+// type); `asset <path>` another asset file by its path under src/ (e.g. `asset Assets/resources/Table/UnitData.csv`),
+// or the component of the field's type on a prefab.
 // Serialized fields the file does not mention are filled when it loads: strings with "", arrays/lists empty,
 // reference fields with blank placeholders (a child GameObject named after the field carrying the component, an
 // empty child GameObject, or a blank asset), 3 levels deep. A loaded prefab is an asset: not live until Instantiated.
@@ -426,6 +427,15 @@ namespace UnityEngine
 					throw new FormatException("`ref` is only for objects of the same prefab");
 				}
 				Transform t = path == "." ? ctx.root.m_transform : ctx.root.m_transform.Find(path);
+				int sp = path.LastIndexOf(' ');
+				Type named = t == null && sp > 0 ? ResolveType(path.Substring(sp + 1)) : null;
+				if (named != null && type.IsAssignableFrom(named))
+				{
+					// `ref <path> Type`: the component of that type (for a field typed MonoBehaviour, Component ...)
+					path = path.Substring(0, sp).Trim();
+					t = path == "." ? ctx.root.m_transform : ctx.root.m_transform.Find(path);
+					type = named;
+				}
 				if (t == null)
 				{
 					throw new FormatException("no object " + path + " in this prefab");
@@ -526,23 +536,54 @@ namespace UnityEngine
 			{
 				return found;
 			}
-			foreach (string candidate in new string[] { name, "UnityEngine." + name })
+			for (int pass = 0; pass < 2 && found == null; pass++)
 			{
-				foreach (Assembly asm in AppDomain.CurrentDomain.GetAssemblies())
+				if (pass == 1)
 				{
-					found = asm.GetType(candidate);
+					LoadReferences();
+				}
+				foreach (string candidate in new string[] { name, "UnityEngine." + name })
+				{
+					foreach (Assembly asm in AppDomain.CurrentDomain.GetAssemblies())
+					{
+						found = asm.GetType(candidate);
+						if (found != null)
+						{
+							break;
+						}
+					}
 					if (found != null)
 					{
 						break;
 					}
 				}
-				if (found != null)
-				{
-					break;
-				}
 			}
 			s_types[name] = found;
 			return found;
+		}
+
+		// Unity knows every script assembly; here the program's references (and theirs) are loaded when first needed.
+		static void LoadReferences()
+		{
+			Queue<Assembly> todo = new Queue<Assembly>(AppDomain.CurrentDomain.GetAssemblies());
+			HashSet<string> seen = new HashSet<string>();
+			while (todo.Count > 0)
+			{
+				foreach (AssemblyName reference in todo.Dequeue().GetReferencedAssemblies())
+				{
+					if (!seen.Add(reference.FullName))
+					{
+						continue;
+					}
+					try
+					{
+						todo.Enqueue(Assembly.Load(reference));
+					}
+					catch (Exception)
+					{
+					}
+				}
+			}
 		}
 
 		static string Word(string text)

@@ -3,11 +3,10 @@ using UnityEngine;
 
 public static class NGUITools
 {
-	// A copy of the prefab under the parent, at its origin, on the parent's layer.
+	// A copy of the prefab ("<name>(Clone)", as the game looks it up) under the parent, at its origin, on the parent's layer.
 	public static GameObject AddChild(GameObject parent, GameObject prefab)
 	{
 		GameObject go = Object.Instantiate(prefab);
-		go.name = prefab.name;
 		if (parent != null)
 		{
 			Transform t = go.transform;

@@ -1,0 +1,208 @@
+using System;
+using System.IO;
+using Data;
+using Menu;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace Game.Tests
+{
+	// The start (issue 5): the game started as the Player starts it (its scenes, assets and server stand-in),
+	// driven by the taps a player makes, checked on what the game's own classes produced.
+	public class StartTests : FreshEngine
+	{
+		static string Saved(string file)
+		{
+			return Path.Combine(Application.persistentDataPath, "Production", file);
+		}
+
+		static void Boot()
+		{
+			Player.Boot();
+			EngineHost.Run(1f);
+		}
+
+		static void Tap(string objectName, string method, string arg = null)
+		{
+			Assert.NotNull(GameObject.Find(objectName));
+			Player.Send(objectName, method, arg);
+		}
+
+		static bool RunUntil(Func<bool> done, float seconds = 30f)
+		{
+			for (float t = 0f; t < seconds && !done(); t += EngineHost.FrameTime)
+			{
+				EngineHost.Step();
+			}
+			return done();
+		}
+
+		static T Find<T>() where T : Object
+		{
+			return Object.FindObjectOfType<T>();
+		}
+
+		static string Label(string path)
+		{
+			return GameObject.Find(path).GetComponent<UILabel>().text;
+		}
+
+		// Title -> tap -> new user -> login -> Menu, up to the name entry.
+		static MenuController StartNewPlayer()
+		{
+			Boot();
+			Tap("Title", "OnTapTitle");
+			Assert.True(RunUntil(() => GameObject.Find("NameInput") != null));
+			return Find<MenuController>();
+		}
+
+		[Fact]
+		public void Title_ShowsUserVersionServer_AndPlaysTheme()
+		{
+			Boot();
+			Assert.Equal("UserID:-1 ", Label("UI Root/UserID"));
+			Assert.Equal("Ver. 1.0.0 (40)", Label("UI Root/Version"));
+			Assert.Equal("URL:https://production.soulknights.example", Label("UI Root/ServerURL"));
+			Assert.True(GameObject.Find("TitleBGM(Clone)").GetComponent<Sound.BGMController>().loop.isPlaying);
+		}
+
+		[Fact]
+		public void NewPlayer_IsCreatedSavedLoggedIn_AndNamed()
+		{
+			MenuController menu = StartNewPlayer();
+			int userId = menu.UserData.UserID;
+			Assert.True(userId > 0);
+			UserLoginData saved = new UserLoginData();
+			saved.LoadWithDecrypt(Saved("userData.dat"), Common.Define.UserDataCryptKey);
+			Assert.Equal(userId, saved.UserData.UserID);
+			string csv = File.ReadAllText(Path.Combine(EngineHost.SrcFolder, "Assets/resources/Table/UnitData.csv"));
+			Assert.Equal(csv, Util.Crypter.LoadWithDecrypt(Saved("UnitData.dat"), userId.ToString()));
+			Assert.Equal("アラン", Table.TableManager.GetUnitData("U0101").UnitName);
+			Assert.NotNull(GameObject.Find("Menu/Header(Clone)"));
+			Assert.NotNull(GameObject.Find("Menu/Footer(Clone)"));
+
+			Tap("NameInput", "Insert", "Hero");
+			Tap("TextInput(Clone)", "OnPressOK");
+			Tap("YesNoDialog(Clone)", "OnPressYes");
+			Assert.True(RunUntil(() => GameObject.Find("Menu/Map(Clone)") != null));
+			Assert.Equal("Hero", menu.UserData.UserName);
+			Assert.Equal("Hero", Label("Header(Clone)/label:user-name({0})"));
+		}
+
+		[Fact]
+		public void ReturningPlayer_LogsInAsTheSavedUser()
+		{
+			int userId = StartNewPlayer().UserData.UserID;
+			EngineHost.Reset();
+			Boot();
+			Assert.Equal("UserID:" + userId + " ", Label("UI Root/UserID"));
+			Tap("Title", "OnTapTitle");
+			Assert.True(RunUntil(() => Find<MenuController>() != null && GameObject.Find("Menu/Map(Clone)") != null));
+			Assert.Equal(userId, Find<MenuController>().UserData.UserID);
+		}
+
+		[Fact]
+		public void UserKey_TransfersTheAccount_ToAnotherDevice()
+		{
+			MenuController menu = StartNewPlayer();
+			int userId = menu.UserData.UserID;
+			Network.User.BackupKeyRequest(menu.UserData);
+			Assert.True(RunUntil(() => Network.User.Status == Network.NetworkStatus.Succeeded));
+			string key = LitJson.JsonMapper.ToObject<OptionMenuController.BackupKeyRes>(Network.User.Result).UserKey;
+
+			GameServer.Server.DataFolder = GameServer.Server.DataFolder;	// the same server for the second device
+			EngineHost.Reset();
+			EngineHost.DataFolder = Path.Combine(EngineHost.DataFolder, "other-device");
+			try
+			{
+				Boot();
+				Tap("Title", "ShowUserKeyDialog");
+				Tap("UserKeyInput", "Insert", key);
+				Tap("Title", "SetUserKey");
+				Assert.True(RunUntil(() => GameObject.Find("YesNoDialog") != null));
+				Tap("YesNoDialog", "OnPressYes");
+				Assert.Equal("UserID:" + userId + " ", Label("UI Root/UserID"));
+				Tap("Title", "OnTapTitle");
+				Assert.True(RunUntil(() => Find<MenuController>() != null && GameObject.Find("Menu/Map(Clone)") != null));
+				Assert.Equal(userId, Find<MenuController>().UserData.UserID);
+			}
+			finally
+			{
+				GameServer.Server.DataFolder = null;
+			}
+		}
+
+		[Fact]
+		public void CreditKey_PlaysTheCredits_AndReturnsToTitle()
+		{
+			Boot();
+			Tap("Title", "ShowUserKeyDialog");
+			Tap("UserKeyInput", "Insert", "kurumirashowmecredit");
+			Tap("Title", "SetUserKey");
+			Assert.True(RunUntil(() => Find<CreditController>() != null));
+			Assert.True(RunUntil(() => Find<TitleController>() != null));
+		}
+
+		[Fact]
+		public void CacheClear_KeepsTheUser_DeleteUserData_ForgetsIt()
+		{
+			int userId = StartNewPlayer().UserData.UserID;
+			EngineHost.Reset();
+			Boot();
+			Tap("Title", "CacheClear");
+			Tap("YesNoDialog", "OnPressYes");
+			Assert.False(Directory.Exists(Path.Combine(Application.persistentDataPath, "Production")));
+			Assert.Equal("UserID:" + userId + " ", Label("UI Root/UserID"));
+			Tap("Title", "DeleteUserData");
+			Assert.Equal("UserID:-1 ", Label("UI Root/UserID"));
+			Assert.Equal(-1, PlayerPrefs.GetInt("SavedUserID", 0));
+		}
+
+		[Fact]
+		public void ServerErrorDuringLogin_OpensTheErrorDialog_RetryLogsIn()
+		{
+			GameServer.Server.CpuBusyAnswers = 5;
+			try
+			{
+				Boot();
+				Tap("Title", "OnTapTitle");
+				Assert.True(RunUntil(() => GameObject.Find("LoadingDialog") != null));
+				Assert.Equal("Server Error", Label("LoadingDialog/Title"));
+				Assert.Equal("Retry", Label("LoadingDialog/OKButton/Label"));
+				Tap("LoadingDialog", "OnPressOK");
+				Assert.True(RunUntil(() => GameObject.Find("NameInput") != null));
+			}
+			finally
+			{
+				GameServer.Server.CpuBusyAnswers = 0;
+			}
+		}
+
+		[Fact]
+		public void LoggedError_IsReportedOnce_AndNoahConnects()
+		{
+			string banner = null;
+			Application.LogCallback onLog = (condition, stack, type) => { banner = condition.StartsWith("OnShowBanner:") ? condition : banner; };
+			Application.logMessageReceived += onLog;
+			try
+			{
+				Boot();
+			}
+			finally
+			{
+				Application.logMessageReceived -= onLog;
+			}
+			Assert.Equal("OnShowBanner:Success", banner);
+			Assert.NotNull(GameObject.Find("Noah").GetComponent<NoahController>());
+
+			int reports = GameServer.Server.ExceptionReports.Count;
+			UnityEngine.Debug.LogError("broken save");
+			UnityEngine.Debug.LogError("broken again");
+			EngineHost.Run(1f);
+			Assert.True(ExceptionHandler.IsSending);
+			Assert.Equal(reports + 1, GameServer.Server.ExceptionReports.Count);
+			Assert.Contains("broken save", GameServer.Server.ExceptionReports[reports]);
+		}
+	}
+}

@@ -61,11 +61,8 @@ namespace UnityEngine
 				return null;
 			}
 			string file = Resolve(name);
-			if (file == null)
-			{
-				return null;
-			}
-			return PlainAsset.Pick(PlainAsset.Load(file, m_loaded), type);
+			Object found = file == null ? null : PlainAsset.Pick(PlainAsset.Load(file, m_loaded), type);
+			return found ?? PlainAsset.BlankArt(name, type);
 		}
 
 		public void Unload(bool unloadAllLoadedObjects)

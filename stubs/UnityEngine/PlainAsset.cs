@@ -71,6 +71,32 @@ namespace UnityEngine
 			return Array.IndexOf(TextExtensions, ext) >= 0 ? 2 : 3;
 		}
 
+		// Missing art: a texture, sprite, material or audio clip asked for (by its type, or by its file's extension) that
+		// is not written as a plain asset loads as a blank placeholder of that type.
+		internal static Object BlankArt(string path, Type type)
+		{
+			string ext = Path.GetExtension(path).ToLowerInvariant();
+			if (ext == string.Empty)
+			{
+				return null;
+			}
+			if (type == typeof(Texture) || type == typeof(Object) && (ext == ".png" || ext == ".jpg"))
+			{
+				type = typeof(Texture2D);
+			}
+			else if (type == typeof(Object))
+			{
+				type = ext == ".mat" ? typeof(Material) : ext == ".wav" || ext == ".mp3" || ext == ".ogg" ? typeof(AudioClip) : null;
+			}
+			if (type != typeof(Texture2D) && type != typeof(Sprite) && type != typeof(Material) && type != typeof(AudioClip))
+			{
+				return null;
+			}
+			Object blank = (Object)Activator.CreateInstance(type);
+			blank.name = Path.GetFileNameWithoutExtension(path);
+			return blank;
+		}
+
 		// What Load<T> hands back: the asset if it is a T, or a prefab's root component of type T.
 		internal static Object Pick(Object asset, Type type)
 		{

@@ -133,9 +133,10 @@ namespace UnityEngine
 			}
 		}
 
+		// Reading the bundle waits for the download, as Unity's WWW does (AssetLoader.Load reads it without yielding).
 		public AssetBundle assetBundle
 		{
-			get { return isDone && failure == null ? response.AssetBundle : null; }
+			get { return failure == null ? response.AssetBundle : null; }
 		}
 
 		// A blank texture of the image's size (a PNG body), else Unity's 8x8 "not an image" texture.

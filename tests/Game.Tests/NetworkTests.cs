@@ -1,4 +1,8 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Common;
 using Data;
 using Network;
 using UnityEngine;
@@ -6,12 +10,25 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// Issue 4: each request family of the game, driven through its own request class against the server stand-in.
-	public class NetworkTests : FreshEngine
+	// Issue 4: the game's request classes, used as their callers use them, answered by the server stand-in.
+	public abstract class NetworkTestBase : FreshEngine
 	{
-		public NetworkTests()
+		// The paths the game asked for, in order (recorded once Record() was called).
+		protected readonly List<string> Paths = new List<string>();
+
+		protected NetworkTestBase()
 		{
 			GameServer.Server.Install();
+		}
+
+		protected void Record(Func<WWWResponse, WWWResponse> answer = null)
+		{
+			Func<WWWRequest, WWWResponse> server = WWW.Handler;
+			WWW.Handler = request =>
+			{
+				Paths.Add(request.Url.Substring(Define.ServerURL.Length));
+				return answer != null ? answer(server(request)) : server(request);
+			};
 		}
 
 		protected static bool RunUntil(Func<bool> done, float seconds = 60f)
@@ -23,29 +40,44 @@ namespace Game.Tests
 			return done();
 		}
 
-		// Starts a request of T and runs frames until it ended; its status, as its callers read it.
+		// Starts a request of T and runs frames until it has ended.
 		protected static NetworkStatus Run<T>(Action request) where T : NetworkController<T>
 		{
 			request();
+			Assert.Equal(NetworkStatus.Connecting, NetworkController<T>.Status);
 			Assert.True(RunUntil(() => NetworkController<T>.Status == NetworkStatus.Succeeded || NetworkController<T>.Status == NetworkStatus.Faild));
 			return NetworkController<T>.Status;
 		}
 
-		// A request of T that succeeds: its result text.
+		// A request of T that succeeds: its result.
 		protected static string Send<T>(Action request) where T : NetworkController<T>
 		{
 			Assert.True(Run<T>(request) == NetworkStatus.Succeeded, NetworkController<T>.ErrorMsg);
 			return NetworkController<T>.Result;
 		}
 
-		protected static UserLoginData Parse(string json)
+		protected static T Read<T>(string json) where T : AwsObjectBase, new()
 		{
-			UserLoginData data = new UserLoginData();
+			T data = new T();
 			AwsJsonSerializer.Serialize(json, data);
 			return data;
 		}
 
-		// TitleController.StartLogin for a new player: create, then log in with what came back (no asset download).
+		protected static string UserJson(UserLoginData user)
+		{
+			return "{\"UserID\":" + user.UserData.UserID + "}";
+		}
+
+		// LoginController.Login / MoveArea with no asset download, up to its end (tables included).
+		protected static UserLoginData Login(Action request)
+		{
+			request();
+			Assert.True(RunUntil(() => !LoginController.IsRunning || LoginController.Status == NetworkStatus.Faild));
+			Assert.True(LoginController.Status == NetworkStatus.Succeeded, LoginController.ErrorMsg);
+			return LoginController.NewLoginData;
+		}
+
+		// TitleController.StartLogin of a new player: create, then log in with what came back.
 		protected static UserLoginData NewUser()
 		{
 			UserLoginData title = new UserLoginData(null, null);
@@ -53,17 +85,309 @@ namespace Game.Tests
 			title.UserData.UserID = -1;
 			UserLoginData created = null;
 			Send<NewUserCreate>(() => NewUserCreate.Create(title, data => created = data));
-			LoginController.Login(created);
-			Assert.True(RunUntil(() => !LoginController.IsRunning));
-			Assert.Equal(NetworkStatus.Succeeded, LoginController.Status);
-			return LoginController.NewLoginData;
+			return Login(() => LoginController.Login(created));
+		}
+
+		// The operator puts presents in the user's box; the user receives them all (MessageListController.ReceiveAll).
+		protected static UserLoginData Gift(UserLoginData user, string presents)
+		{
+			GameServer.Server.SendMessage(user.UserData.UserID, "Gift", string.Empty, presents);
+			return Read<UserLoginData>(Send<MessageReceiveAll>(() => MessageReceiveAll.Request(user.UserData)));
+		}
+
+		protected static Data.UnitData Unit(UserLoginData data, string instanceId)
+		{
+			return data.UserParty.Items.FirstOrDefault(u => u.InstanceID == instanceId);
+		}
+	}
+
+	public class NetworkTests : NetworkTestBase
+	{
+		[Fact]
+		public void User_IsCreatedLoggedIn_AndNamed()
+		{
+			UserLoginData user = NewUser();
+			int id = user.UserData.UserID;
+			Assert.True(id > 0);
+			Assert.Equal(id, PlayerPrefs.GetInt("SavedUserID", 0));
+			Assert.Equal(new[] { "U0101", "U0201", "U0401" }, user.UserParty.Items.Select(u => u.UnitID).ToArray());
+			Assert.Single(user.LoginBonus.Items);
+			Assert.Equal(2000, user.UserData.Gold);		// 1000 to start, 1000 the first day's login bonus
+
+			// the first name (MenuController.ShowNameInput), then a new one (ChangeNameController)
+			user.UserData.UserName = "Hero";
+			UserLoginData named = null;
+			Send<NewUserCreate>(() => NewUserCreate.SetUserName(user, data => named = data));
+			Assert.Equal("Hero", named.UserData.UserName);
+			Send<UserNameSet>(() => UserNameSet.Request(user.UserData, "Knight"));
+			Assert.Equal("Knight", ((Data.UserData)UserNameSet.Instance.GetResultObject()).UserName);
+			Assert.Equal("Knight", Login(() => LoginController.Login(user)).UserData.UserName);
 		}
 
 		[Fact]
-		public void User_CreateLoginAndName()
+		public void Tables_AreDownloadedOnlyWhenNewerOrMissing()
 		{
 			UserLoginData user = NewUser();
-			Assert.True(user.UserData.UserID > 0);
+			string path = Define.GetLocalTablePath(Table.TableManager.TableType.AreaData);
+			string csv = File.ReadAllText(Path.Combine(EngineHost.SrcFolder, "Assets/resources/Table/AreaData.csv"));
+			Assert.Equal(csv, Util.Crypter.LoadWithDecrypt(path, user.UserData.UserID.ToString()));
+
+			Record();
+			Login(() => LoginController.Login(user));
+			Assert.Equal(new[] { "/user/update" }, Paths.ToArray());
+			File.Delete(path);
+			Paths.Clear();
+			Login(() => LoginController.Login(user));
+			Assert.Equal(new[] { "/user/update", "/sync/get" }, Paths.ToArray());
+			Assert.Equal(csv, Util.Crypter.LoadWithDecrypt(path, user.UserData.UserID.ToString()));
+		}
+
+		[Fact]
+		public void Field_MovesToAPlaceOfAnOpenArea()
+		{
+			UserLoginData user = NewUser();
+			UserLoginData moved = Login(() => LoginController.MoveArea(user.UserData, "1-1", new Vector2(900, 1000)));
+			Assert.Equal("(900,1000)", moved.UserData.FieldPos);
+			Assert.Equal(new[] { "P0101", "P0102", "P0103ex" }, moved.FieldEnemy.Items.Select(e => e.PatternID).ToArray());
+
+			Assert.Equal(NetworkStatus.Faild, Run<LoginController>(() => LoginController.MoveArea(user.UserData, "1-2")));
+			Assert.Contains("The area 1-2 is not open yet", LoginController.ErrorMsg);
+
+			// MenuController.SetBossExpRequest: boss exp set (the Goblin Chief at 5000 appears), then the area reset
+			BossExpRequest exp = new BossExpRequest(null, null);
+			exp.UserID = user.UserData.UserID;
+			exp.BossExp = 5000;
+			exp.KillCounts = new KillCount[0];
+			Assert.Contains("P0108", Login(() => LoginController.SetAreaBossExp(user, exp)).FieldEnemy.Items.Select(e => e.PatternID));
+			user.UserData.ResetArea = Data.UserData.AreaReset.All;
+			Assert.DoesNotContain("P0108", Login(() => LoginController.Login(user)).FieldEnemy.Items.Select(e => e.PatternID));
+		}
+
+		[Fact]
+		public void Battle_FieldBattleAndItsResult_AndADemoBattle()
+		{
+			UserLoginData user = NewUser();
+			FieldEnemyData enemy = user.FieldEnemy.Items.First(e => e.PatternID == "P0101");
+			BattleData battle = Read<BattleData>(Send<BattleRequest>(() => BattleRequest.Request(user.UserData, enemy.InstanceID)));
+			Assert.Equal(3, battle.PlayerParty.UnitDetail.Items.Count);
+			Assert.Equal(new[] { "E0101", "E0101" }, battle.EnemyParty.UnitDetail.Items.Select(u => u.UnitID).ToArray());
+
+			// BattleController.WinRequestBegin: a goblin and two herbs dropped
+			BattleResultRequest request = new BattleResultRequest();
+			request.UserID = user.UserData.UserID;
+			request.MapAreaID = user.UserData.MapAreaID;
+			request.EnemyPartyInsID = enemy.InstanceID;
+			request.EnemyPatternID = enemy.PatternID;
+			request.BossExp = enemy.BossExp;
+			request.UserExp = enemy.BossExp;
+			request.DroppedUnits = new[] { new DropItemSet("E0101", 1) };
+			request.DroppedItems = new DropItemSet[0];
+			request.DroppedMaterials = new[] { new DropItemSet("M0001", 2) };
+			request.DroppedMoney = 50;
+			BattleResultData result = Read<BattleResultData>(Send<BattleResult>(() => BattleResult.Request(request)));
+			Assert.Equal("E0101", result.Units.Items[0].UnitID);
+			Assert.Equal("M0001", result.Materials.Items[0].ItemID);
+			Assert.Equal(50, result.Gold);
+			Assert.Equal(2050, result.UserData.Gold);
+			Assert.Equal(1000, result.UserExp);
+
+			battle = Read<BattleData>(Send<BattleRequest>(() => BattleRequest.RequestDemo(user.UserData, "demo0001_1")));
+			Assert.Equal(new[] { "U0601", "U0501", "U0401" }, battle.PlayerParty.UnitDetail.Items.Select(u => u.UnitID).ToArray());
+			Assert.Equal("demo0001_1", battle.DemoScriptName);
+		}
+
+		[Fact]
+		public void Vs_DataMatchingBattlesResults_ShopAndStamina()
+		{
+			UserLoginData rival = NewUser();
+			UserLoginData user = NewUser();
+			VsData vs = Read<VsData>(Send<VsDataRequest>(() => VsDataRequest.Request(user.UserData)));
+			Assert.Equal(5, vs.BattleStamina);
+
+			MatchingData matching = Read<MatchingData>(Send<NetworkRequest>(() => NetworkRequest.Request(user.UserData.UserID, Define.VsMatchingURL, UserJson(user))));
+			Opponent opponent = matching.Opponents.Items[0];
+			Assert.Equal(rival.UserData.UserID, opponent.UserID);
+			for (int i = 0; i < 2; i++)
+			{
+				BattleData battle = Read<BattleData>(Send<VsBattleRequest>(() => VsBattleRequest.Request(user.UserData, opponent, string.Empty)));
+				Assert.Equal(3, battle.EnemyParty.UnitDetail.Items.Count);
+				VsResult result = Read<VsResult>(Send<VsBattleResult>(() => VsBattleResult.Request(user, opponent.UserID, true, string.Empty)));
+				Assert.Equal(new[] { 10, 5, 10 * (i + 1) }, new[] { result.RPGot, result.BPGot, result.RankPoint });
+			}
+
+			// the BP shop (ListBPShopItemController), then the battle stamina for crystals (VSMenuController)
+			UserLoginData bought = Read<UserLoginData>(Send<NetworkRequest>(() => NetworkRequest.Request(user.UserData.UserID, Define.VsShopBuyRequestURL,
+				"{\"UserID\":" + user.UserData.UserID + ",\"Group\":\"Item\",\"ItemID\":\"I0001\"}")));
+			Assert.Equal(0, bought.VsData.BattlePoint);
+			Assert.Equal(1, bought.UserItem.Items[0].Num);
+			UserLoginData recovered = Read<UserLoginData>(Send<NetworkRequest>(() => NetworkRequest.Request(user.UserData.UserID, Define.VsStaminaRecoverURL, UserJson(user))));
+			Assert.Equal(5, recovered.VsData.BattleStamina);
+			Assert.Equal(0, recovered.UserData.CrystalTotal);
+		}
+
+		[Fact]
+		public void Party_PowerUpEvolutionFavoriteAndSale()
+		{
+			UserLoginData user = NewUser();
+			// instances 4-7: Gord Lv40, a training dummy, Alan, Marina; and Gord's evolution materials
+			Gift(user, "(Unit:U0301:40)(Unit:U0901:1)(Unit:U0101:1)(Unit:U0201:1)(Material:M0001:2)(Material:M0002:1)");
+
+			UserLoginData data = Read<UserLoginData>(Send<UnitPowerUp>(() => UnitPowerUp.Request(user.UserData, "1", new[] { "6" })));
+			Assert.Null(Unit(data, "6"));
+			Assert.True(Unit(data, "1").UnitExp > 0);
+			Assert.Equal(2000 - 15, data.UserData.Gold);		// RarityInfo Synthe 15 x Lv 1
+
+			data = Read<UserLoginData>(Send<UnitEvolution>(() => UnitEvolution.Request(user.UserData, "4", new[] { "5" })));
+			Assert.Equal("U0302", Unit(data, "4").UnitID);
+			Assert.Equal(1, Unit(data, "4").UnitLv);
+			Assert.Null(Unit(data, "5"));
+			Assert.Empty(data.UserMaterial.Items);
+			Assert.Equal(2000 - 15 - 1000, data.UserData.Gold);
+
+			Send<UnitFavorite>(() => UnitFavorite.Request(user.UserData, "4", 1));
+			data = Read<UserLoginData>(Send<UnitSell>(() => UnitSell.Request(user.UserData, new[] { "7" })));
+			Assert.Null(Unit(data, "7"));
+			Assert.Equal(1, Unit(data, "4").Favorite);
+			Assert.Equal(2000 - 15 - 1000 + 100, data.UserData.Gold);
+		}
+
+		[Fact]
+		public void Town_GachaEarnsAnAchievement_InnRest_Storage()
+		{
+			UserLoginData user = NewUser();
+			UserLoginData data = Read<UserLoginData>(Send<GachaRequest>(() => GachaRequest.Request(user.UserData, "PremiumFree01", 27)));
+			Assert.Equal(27, data.CastUnitData.Items.Count);
+			Assert.Equal(30, data.UserParty.Items.Count);
+
+			data = Read<UserLoginData>(Send<Achieve>(() => Achieve.ReceiveRequest(user.UserData, Table.TableManager.GetAchieveTable("ACH003"))));
+			Assert.Equal("Gold", data.PresentItem.Items[0].Type);
+			Assert.Equal(3000, data.UserData.Gold);
+			data = Read<UserLoginData>(Send<InnRest>(() => InnRest.Request(user.UserData, 100)));
+			Assert.Equal(2900, data.UserData.Gold);
+
+			// the unit box is full: presents go to the town storage
+			Gift(user, "(Unit:U0101:1)(Unit:U0201:1)");
+			TownStorage storage = Read<TownStorage>(Send<Town>(() => Town.TownStorageList(user.UserData)));
+			Assert.Equal(new[] { "31", "32" }, storage.Items.Select(s => s.Unit.InstanceID).ToArray());
+			TownSellData sold = Read<TownSellData>(Send<Town>(() => Town.TownStorageSell(user.UserData, new[] { "31" }, false)));
+			Assert.Equal(100, sold.SoldPrice);
+			Assert.Single(sold.TownUnitStorage.Items);
+			Send<UnitSell>(() => UnitSell.Request(user.UserData, new[] { "4" }));
+			data = Read<UserLoginData>(Send<Town>(() => Town.TownStorageTake(user.UserData, new[] { "32" }, false)));
+			Assert.NotNull(Unit(data, "32"));
+			Assert.Empty(data.TownUnitStorage.Items);
+		}
+
+		[Fact]
+		public void Messages_ReceiveOneThenAll_ItemsUse()
+		{
+			UserLoginData user = NewUser();
+			GameServer.Server.SendMessage(user.UserData.UserID, "Sorry", "For the maintenance", "(Item:I0001:2)");
+			GameServer.Server.SendMessage(user.UserData.UserID, "Seed", string.Empty, "(Item:I0005:1)(Gold:10)");
+			user = Login(() => LoginController.Login(user));
+			Assert.Equal(new[] { "Sorry", "Seed" }, user.UserMessage.Items.Select(m => m.Title).ToArray());
+
+			UserLoginData data = Read<UserLoginData>(Send<MessageReceive>(() => MessageReceive.Request(user.UserData, user.UserMessage.Items[0].MessageID)));
+			Assert.Single(data.PresentItem.Items);
+			data = Read<UserLoginData>(Send<MessageReceiveAll>(() => MessageReceiveAll.Request(user.UserData)));
+			Assert.Equal(2, data.PresentItem.Items.Count);
+			Assert.Equal(2010, data.UserData.Gold);
+
+			// a potion (ListItemIconController), a seed for Alan (ListUnitHpIcon)
+			Menu.ListItemIconController.RequestData use = new Menu.ListItemIconController.RequestData();
+			use.UserID = user.UserData.UserID;
+			use.ItemID = "I0001";
+			UserItem items = Read<UserItem>(Send<NetworkRequest>(() => NetworkRequest.Request(use.UserID, Define.ItemUseURL, LitJson.JsonMapper.ToJson(use))));
+			Assert.Equal(new[] { "I0001:1", "I0005:1" }, items.Items.Select(i => i.ItemID + ":" + i.Num).ToArray());
+			Menu.ListItemIconController.RequestDataExt seed = new Menu.ListItemIconController.RequestDataExt();
+			seed.UserID = use.UserID;
+			seed.UnitInsID = "1";
+			seed.ItemID = "I0005";
+			data = Read<UserLoginData>(Send<NetworkRequest>(() => NetworkRequest.Request(use.UserID, Define.ItemUseExtURL, LitJson.JsonMapper.ToJson(seed))));
+			Assert.Equal(10, Unit(data, "1").HPExt);
+		}
+
+		[Fact]
+		public void Friends_SearchFollowCastByeUnfollow()
+		{
+			UserLoginData friend = NewUser();
+			UserLoginData user = NewUser();
+			int friendId = friend.UserData.UserID;
+			FriendData found = Read<FriendData>(Send<SearchAdventurer>(() => SearchAdventurer.Request(user.UserData)));
+			Assert.Equal(friendId, found.Items[0].UserID);
+
+			Assert.Equal(1, Read<UserLoginData>(Send<Follow>(() => Follow.Request(user.UserData, friendId))).UserData.FriendNum);
+			Assert.Equal(1, Read<FriendData>(Send<Following>(() => Following.Request(user.UserData))).Items[0].IsFollowing);
+			Assert.Equal(user.UserData.UserID, Read<FriendData>(Send<Follower>(() => Follower.Request(friend.UserData))).Items[0].UserID);
+
+			Assert.Equal(friendId, Read<UserLoginData>(Send<CastFriend>(() => CastFriend.Request(user.UserData, friendId))).UserData.FriendID);
+			Assert.Equal(0, Read<UserLoginData>(Send<ByeFriend>(() => ByeFriend.Request(user.UserData))).UserData.FriendID);
+			Assert.Equal(0, Read<UserLoginData>(Send<Unfollow>(() => Unfollow.Request(user.UserData, friendId))).UserData.FriendNum);
+			Assert.Empty(Read<FriendData>(Send<Following>(() => Following.Request(user.UserData))).Items);
+		}
+
+		[Fact]
+		public void NewsAndBook()
+		{
+			UserLoginData user = NewUser();
+			GameServer.Server.PostNews("Maintenance", "Tonight");
+			NewsData news = Read<UserLoginData>(Send<Network.News>(() => Network.News.Request(user.UserData))).News.Items[0];
+			Assert.Equal("Maintenance", news.Title);
+			Send<Network.News>(() => Network.News.MarkRequest(user.UserData, news.DistributeID));
+
+			UserLoginData book = Read<UserLoginData>(Send<Book>(() => Book.Request(user.UserData)));
+			Assert.Equal(new[] { "U0101", "U0201", "U0401" }, book.UserUnitBook.Items.Select(b => b.UnitID).ToArray());
+		}
+
+		[Fact]
+		public void Shop_ListPrepareBuyRestore_AndSpecial()
+		{
+			UserLoginData user = NewUser();
+			int id = user.UserData.UserID;
+			ShopData shop = Read<ShopData>(Send<ShopListRequest>(() => ShopListRequest.Request(user.UserData)));
+			Assert.Equal("cry001", shop.ProductList.Items[0].ProductID);
+
+			// SoomlaCrystalShopImpl: prepare, the store's purchase, its receipt committed
+			Assert.NotEmpty(Read<ShopPrepareData>(Send<ShopProductPrepare>(() => ShopProductPrepare.Request(user.UserData, "cry001", 10))).PaymentKey);
+			string receipt = "{\"orderId\":\"GPA.1\",\"productId\":\"cry001\",\"developerPayload\":\"" + id + "\"}";
+			UserLoginData data = Read<UserLoginData>(Send<ShopProductBuy>(() => ShopProductBuy.Request(user.UserData, "cry001", receipt)));
+			Assert.Equal("Crystal x10", data.PresentItem.Items[0].ToString());
+			Assert.Equal(20, data.UserData.CrystalTotal);
+
+			// a payment whose receipt was lost: restored with the prepared key
+			string key = Read<ShopPrepareData>(Send<ShopProductPrepare>(() => ShopProductPrepare.Request(user.UserData, "cry002", 20))).PaymentKey;
+			data = Read<UserLoginData>(Send<ShopProductRestore>(() => ShopProductRestore.Request(user.UserData, "cry002", 20, key)));
+			Assert.Equal(80, data.UserData.CrystalTotal);
+
+			data = Read<UserLoginData>(Send<ShopSpecialBuy>(() => ShopSpecialBuy.Request(user.UserData, "STA001")));
+			Assert.Equal(79, data.UserData.CrystalTotal);
+			Assert.Equal(data.UserData.StaminaMax, data.UserData.Stamina);
+		}
+
+		[Fact]
+		public void User_FindInvitationRedeemRestoreStamina()
+		{
+			UserLoginData friend = NewUser();
+			UserLoginData user = NewUser();
+			Send<UserFind>(() => UserFind.Request(user.UserData, friend.UserData.SearchID));
+			Assert.Equal(friend.UserData.UserID, ((UserFindData)UserFind.Instance.GetResultObject()).FriendUserData.UserID);
+
+			// each code gives its presents once (SerialCodeController reads the answer's PresentItem)
+			Send<User>(() => User.InviteCodeRequest(user.UserData, friend.UserData.SearchID));
+			Send<User>(() => User.SerialCodeRequest(user.UserData, "SK2016"));
+			UserLoginData got = new UserLoginData(null, null);
+			AwsJsonSerializer.Serialize(User.Result, got);
+			Assert.Equal(user.UserData.CrystalTotal + 3 + 5, got.UserData.CrystalTotal);
+			Assert.Single(got.PresentItem.Items);
+			Assert.Equal(NetworkStatus.Faild, Run<User>(() => User.SerialCodeRequest(user.UserData, "SK2016")));
+			Assert.Equal(NetworkStatus.Faild, Run<User>(() => User.SerialCodeRequest(user.UserData, "NO-SUCH-CODE")));
+			Send<User>(() => User.UserRestoreRequest(user.UserData));
+
+			// the SNS stamina bonus (ShopMenuController.RecoverStaminaSnsReq)
+			User.UserRestoreRequset stamina = new User.UserRestoreRequset();
+			stamina.UserID = user.UserData.UserID;
+			stamina.Stamina = 3;
+			Send<NetworkRequest>(() => NetworkRequest.Request(stamina.UserID, Define.UserStaminaSetURL, LitJson.JsonMapper.ToJson(stamina)));
 		}
 	}
 }

@@ -84,34 +84,6 @@ namespace UnityEngine
 			SceneLoader.Register(name, build);
 		}
 
-		// A root GameObject carrying the given components, their unset serialized reference fields filled with
-		// blank placeholders before Awake (as if it had been loaded from a scene).
-		public static GameObject CreateRoot(string name, params Type[] components)
-		{
-			Runtime.Suspend();
-			try
-			{
-				GameObject go = new GameObject(name);
-				List<Component> added = new List<Component>();
-				foreach (Type t in components)
-				{
-					added.Add(go.AddComponent(t));
-				}
-				foreach (Component c in added)
-				{
-					if (c != null)
-					{
-						Serialization.FillPlaceholders(c, go, null, Serialization.PlaceholderDepth);
-					}
-				}
-				return go;
-			}
-			finally
-			{
-				Runtime.Resume();
-			}
-		}
-
 		// Destroys every object, forgets scenes, loaded assets, coroutines and the clock.
 		public static void Reset()
 		{

@@ -1,6 +1,7 @@
 // The Player: does Unity's part and no more. It registers the scenes' roots (src/Assets/Scenes/<Scene>.prefab),
 // hands the game's requests to the server stand-in, loads "Title", then runs frames and reads commands:
 //   send <object> <method> [arg]   what a tap on an NGUI button does: call that method on that object
+//                                  (`path#n`: the n-th active object at that path, where a list's rows share it)
 //   wait <seconds>                 run frames
 //   show                           print the active objects with their labels' text
 //   quit
@@ -70,7 +71,7 @@ public static class Player
 
 	public static void Send(string objectName, string method, string arg)
 	{
-		GameObject target = GameObject.Find(objectName);
+		GameObject target = Find(objectName);
 		if (target == null)
 		{
 			Console.WriteLine("no active object " + objectName);
@@ -85,6 +86,39 @@ public static class Player
 			target.SendMessage(method, arg);
 		}
 		EngineHost.Step();
+	}
+
+	// `Grid/Row(Clone)#2`: the second active object (in the order of the hierarchy) whose path ends in Grid/Row(Clone).
+	public static GameObject Find(string path)
+	{
+		int hash = path.LastIndexOf('#');
+		if (hash < 0)
+		{
+			return GameObject.Find(path);
+		}
+		string[] parts = path.Substring(0, hash).Split('/');
+		int n = int.Parse(path.Substring(hash + 1));
+		foreach (Transform root in Object.FindObjectsOfType<Transform>())
+		{
+			if (root.parent == null && root.gameObject.activeInHierarchy)
+			{
+				foreach (Transform t in root.GetComponentsInChildren<Transform>())
+				{
+					Transform p = t;
+					int i = parts.Length - 1;
+					while (i >= 0 && p != null && p.name == parts[i])
+					{
+						p = p.parent;
+						i--;
+					}
+					if (i < 0 && --n == 0)
+					{
+						return t.gameObject;
+					}
+				}
+			}
+		}
+		return null;
 	}
 
 	public static string Show()

@@ -168,6 +168,7 @@ namespace UnityEngine
 			Physics.Simulate();
 			RunStarts();
 			RunMessage("Update");
+			Animator.Advance(Time.deltaTime);
 			RunInvokes();
 			RunCoroutines(false);
 			RunMessage("LateUpdate");

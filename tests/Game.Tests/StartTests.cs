@@ -8,28 +8,28 @@ using Object = UnityEngine.Object;
 
 namespace Game.Tests
 {
-	// The start (issue 5): the game started as the Player starts it (its scenes, assets and server stand-in),
-	// driven by the taps a player makes, checked on what the game's own classes produced.
-	public class StartTests : FreshEngine
+	// The game started as the Player starts it (its scenes, assets and server stand-in), driven by the taps a
+	// player makes: the helpers of every job's test.
+	public abstract class PlayerTests : FreshEngine
 	{
-		static string Saved(string file)
+		protected static string Saved(string file)
 		{
 			return Path.Combine(Application.persistentDataPath, "Production", file);
 		}
 
-		static void Boot()
+		protected static void Boot()
 		{
 			Player.Boot();
 			EngineHost.Run(1f);
 		}
 
-		static void Tap(string objectName, string method, string arg = null)
+		protected static void Tap(string objectName, string method, string arg = null)
 		{
-			Assert.NotNull(GameObject.Find(objectName));
+			Assert.NotNull(Player.Find(objectName));
 			Player.Send(objectName, method, arg);
 		}
 
-		static bool RunUntil(Func<bool> done, float seconds = 30f)
+		protected static bool RunUntil(Func<bool> done, float seconds = 30f)
 		{
 			for (float t = 0f; t < seconds && !done(); t += EngineHost.FrameTime)
 			{
@@ -38,18 +38,18 @@ namespace Game.Tests
 			return done();
 		}
 
-		static T Find<T>() where T : Object
+		protected static T Find<T>() where T : Object
 		{
 			return Object.FindObjectOfType<T>();
 		}
 
-		static string Label(string path)
+		protected static string Label(string path)
 		{
-			return GameObject.Find(path).GetComponent<UILabel>().text;
+			return Player.Find(path).GetComponent<UILabel>().text;
 		}
 
 		// Title -> tap -> new user -> login -> Menu, up to the name entry.
-		static MenuController StartNewPlayer()
+		protected static MenuController StartNewPlayer()
 		{
 			Boot();
 			Tap("Title", "OnTapTitle");
@@ -57,6 +57,21 @@ namespace Game.Tests
 			return Find<MenuController>();
 		}
 
+		// A new player named "Hero", on the Menu's map.
+		protected static MenuController StartInMenu()
+		{
+			MenuController menu = StartNewPlayer();
+			Tap("NameInput", "Insert", "Hero");
+			Tap("TextInput(Clone)", "OnPressOK");
+			Tap("YesNoDialog(Clone)", "OnPressYes");
+			Assert.True(RunUntil(() => GameObject.Find("Menu/Map(Clone)") != null));
+			return menu;
+		}
+	}
+
+	// The start (issue 5), checked on what the game's own classes produced.
+	public class StartTests : PlayerTests
+	{
 		[Fact]
 		public void Title_ShowsUserVersionServer_AndPlaysTheme()
 		{

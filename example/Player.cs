@@ -26,6 +26,12 @@ public static class Player
 			GameObject root = scenes.LoadAsset<GameObject>(scene + ".prefab");
 			EngineHost.RegisterScene(scene, () => { Object.Instantiate(root).name = root.name; });
 		}
+		// The battle backgrounds: scenes of their own (Data.BattleBGType names) that the Battle scene loads additively.
+		foreach (string file in Directory.GetFiles(Path.Combine(EngineHost.SrcFolder, "Assets", "Scenes", "BattleBG"), "*.prefab"))
+		{
+			GameObject root = scenes.LoadAsset<GameObject>("BattleBG/" + Path.GetFileName(file));
+			EngineHost.RegisterScene(Path.GetFileNameWithoutExtension(file), () => { Object.Instantiate(root).name = root.name; });
+		}
 		SceneManager.LoadScene("Title");
 		EngineHost.Step();
 	}

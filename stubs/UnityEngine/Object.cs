@@ -121,7 +121,13 @@ namespace UnityEngine
 			{
 				return;
 			}
-			go.transform.root.gameObject.m_dontDestroyOnLoad = true;
+			// As Unity: only a root object is kept (a child, e.g. the StoryPlayer under the UI Root, goes with its scene).
+			if (go.transform.parent != null)
+			{
+				Debug.LogWarning("DontDestroyOnLoad only works for root GameObjects or components on root GameObjects.");
+				return;
+			}
+			go.m_dontDestroyOnLoad = true;
 		}
 
 		// ---- instantiate ----

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Reflection;
 using Battle;
 using Data;
@@ -24,10 +25,26 @@ namespace Game.Tests
 		}
 
 		// A new player "Hero" on the Menu map steps onto a field enemy: the encounter loads the Battle scene.
-		protected BattleController MeetEnemy()
+		protected BattleController MeetEnemy(bool boss = false)
 		{
 			StartInMenu();
+			return EnterBattle(boss);
+		}
+
+		// On the Menu map: steps onto a field enemy. With `boss`, the server's field enemies are the Goblin King's band
+		// (FieldData P0109), too strong for a new party.
+		protected BattleController EnterBattle(bool boss)
+		{
 			Assert.True(RunUntil(() => LoadingController.IsDone && !Find<Field.FieldManager>().Paused && Find<Field.EnemyController>() != null));
+			if (boss)
+			{
+				UserLoginData user = StoredUser();
+				foreach (FieldEnemyData stored in user.FieldEnemy.Items)
+				{
+					Aws.Set(stored, "PatternID", "P0109");
+				}
+				Users.Save(user);
+			}
 			Field.EnemyController enemy = Find<Field.EnemyController>();
 			metEnemy = enemy.EnemyData.InstanceID;
 			Find<Field.PlayerController>().transform.position = enemy.transform.position;
@@ -82,6 +99,88 @@ namespace Game.Tests
 			Assert.True(RunUntil(() => GameObject.Find("Menu/Map(Clone)") != null));
 			Assert.Null(Find<BattleController>());
 			Assert.DoesNotContain(metEnemy, new List<Field.EnemyController>(Object.FindObjectsOfType<Field.EnemyController>()).ConvertAll(e => e.EnemyData.InstanceID));
+		}
+	
+		// The boss's band beats the party; the continue is offered (10 crystals): No.
+		protected BattleController LoseToTheBoss()
+		{
+			BattleController battle = MeetEnemy(true);
+			Tap("BattleUI(Clone)", "ToggleAutoMode");
+			Assert.True(RunUntil(() => battle.CurrentPhase == BattleController.Phase.Continue, 300f), battle.CurrentPhase.ToString());
+			Assert.Equal("Continue?", Label("BattleUI(Clone)/YesNoDialog/Title"));
+			return battle;
+		}
+
+		[Fact]
+		public void Lose_PostsTheGameOver_DeletesTheSave_BackToTheMenu()
+		{
+			LoseToTheBoss();
+			Assert.True(File.Exists(Common.Define.BattleDataPathCrypto));
+			Assert.Equal(metEnemy, Users.LoadAccount(Users.Ids()[0]).BattleEnemy);
+			Tap("BattleUI(Clone)/YesNoDialog", "OnPressNo");
+			Assert.True(RunUntil(() => GameObject.Find("Menu/Map(Clone)") != null));
+			Assert.False(File.Exists(Common.Define.BattleDataPathCrypto));
+			Assert.Equal(string.Empty, Users.LoadAccount(Users.Ids()[0]).BattleEnemy);
+			Assert.Equal(10, StoredUser().UserData.CrystalTotal);
+		}
+
+		[Fact]
+		public void Quit_FromTheMenu_EndsTheBattle_BackToTheMenu()
+		{
+			BattleController battle = MeetEnemy();
+			Assert.True(RunUntil(() => battle.CurrentPhase == BattleController.Phase.Action));
+			Tap("BattleUI(Clone)", "ToggleMenu");
+			Assert.True(battle.IsPaused);
+			Tap("BattleUI(Clone)", "OnPushQuit");
+			Assert.Equal(BattleController.Phase.Exiting, battle.CurrentPhase);
+			Assert.True(RunUntil(() => GameObject.Find("Menu/Map(Clone)") != null));
+			Assert.False(File.Exists(Common.Define.BattleDataPathCrypto));
+		}
+
+		[Fact]
+		public void Continue_Paid_RevivesTheParty_AndTakesTheCrystals()
+		{
+			BattleController battle = LoseToTheBoss();
+			Assert.Empty(battle.GetUnits(AreaType.Player));
+			Tap("BattleUI(Clone)/YesNoDialog", "OnPressYes");
+			Assert.True(RunUntil(() => battle.CurrentPhase != BattleController.Phase.Continue));
+			Assert.Equal(3, battle.GetUnits(AreaType.Player).Count);
+			Assert.Equal(0, StoredUser().UserData.CrystalTotal);
+		}
+
+		[Fact]
+		public void Continue_NotOffered_WithTooFewCrystals()
+		{
+			StartInMenu();
+			Assert.True(RunUntil(() => !Find<Field.FieldManager>().Paused));
+			EngineHost.Run(2f);
+			UserLoginData user = StoredUser();
+			Aws.Set(user.UserData, "CrystalTotal", 5);
+			Users.Save(user);
+			EngineHost.Reset();
+			Boot();
+			Tap("Title", "OnTapTitle");
+			Assert.True(RunUntil(() => GameObject.Find("Menu/Map(Clone)") != null));
+			BattleController battle = EnterBattle(true);
+			Tap("BattleUI(Clone)", "ToggleAutoMode");
+			bool offered = false;
+			Assert.True(RunUntil(() => (offered |= battle.CurrentPhase == BattleController.Phase.Continue) || battle.CurrentPhase == BattleController.Phase.Exiting, 300f));
+			Assert.False(offered);
+			Assert.True(RunUntil(() => GameObject.Find("Menu/Map(Clone)") != null));
+		}
+
+		[Fact]
+		public void Continue_RefusedByTheServer_EndsInTheDefeat()
+		{
+			BattleController battle = LoseToTheBoss();
+			UserLoginData user = StoredUser();
+			Aws.Set(user.UserData, "CrystalTotal", 0);		// spent on another device meanwhile
+			Users.Save(user);
+			Tap("BattleUI(Clone)/YesNoDialog", "OnPressYes");
+			Assert.True(RunUntil(() => GameObject.Find("BattleUI(Clone)/OKDialog") != null));
+			Assert.Equal("Faild.", Label("BattleUI(Clone)/OKDialog/Title"));
+			Tap("BattleUI(Clone)/OKDialog", "OnPressOK");
+			Assert.True(RunUntil(() => GameObject.Find("Menu/Map(Clone)") != null));
 		}
 	}
 }

@@ -182,5 +182,30 @@ namespace Game.Tests
 			Tap("BattleUI(Clone)/OKDialog", "OnPressOK");
 			Assert.True(RunUntil(() => GameObject.Find("Menu/Map(Clone)") != null));
 		}
+	
+		[Fact]
+		public void Resume_AfterTheAppWasKilled_RestoresTheSavedBattle_AndPlaysItToItsEnd()
+		{
+			BattleController battle = MeetEnemy();
+			Tap("BattleUI(Clone)", "ToggleAutoMode");
+			Assert.True(RunUntil(() => battle.CurrentPhase == BattleController.Phase.NextTurn, 300f));
+			EngineHost.Run(0.5f);
+			BattleInternalData saved = new BattleInternalData();
+			saved.LoadWithDecrypt(Common.Define.BattleDataPathCrypto, Users.Ids()[0].ToString());
+			Assert.Equal(BattleController.Phase.NextTurn, saved.savedPhase);
+
+			// the app is killed in the middle of the battle and started again; the login goes on with "ContinueBattle"
+			// (the flag that the title's login set when a battle was saved: that line is not in this source)
+			EngineHost.Reset();
+			Boot();
+			Tap("Title", "OnTapTitle");
+			Assert.True(RunUntil(() => "FirstLogin".Equals(LoadingController.GetTransferData())));
+			LoadingController.SetTransferData("ContinueBattle");
+			Assert.True(RunUntil(() => Find<BattleController>() != null && Find<BattleController>().GetUnits(AreaType.Player).Count > 0));
+			battle = Find<BattleController>();
+			Assert.Equal(saved.playerFormation, battle.FormationController.GetUnitFormationStr(AreaType.Player));
+			Assert.Equal(saved.enemyFormation, battle.FormationController.GetUnitFormationStr(AreaType.Enemy));
+			Assert.True(RunUntil(() => Find<BattleResultUIController>() != null, 300f));
+		}
 	}
 }

@@ -207,5 +207,30 @@ namespace Game.Tests
 			Assert.Equal(saved.enemyFormation, battle.FormationController.GetUnitFormationStr(AreaType.Enemy));
 			Assert.True(RunUntil(() => Find<BattleResultUIController>() != null, 300f));
 		}
+	
+		[Fact]
+		public void DemoBattle_IsDrivenByItsScript_AndSetsItsFlag()
+		{
+			StartInMenu();
+			Assert.True(RunUntil(() => !Find<Field.FieldManager>().Paused));
+			Tap("Menu", "BeginDemoBattle", "demo0001_1");
+			Assert.True(RunUntil(() => Find<BattleController>() != null && Find<BattleController>().CurrentPhase == BattleController.Phase.Action));
+			BattleController battle = Find<BattleController>();
+			Assert.False(battle.uiController.autoModeButton.gameObject.activeSelf);		// show|AutoButton|false
+			Assert.False(battle.uiController.menuButton.isEnabled);					// disable|MenuButton
+			Assert.True(battle.IsPlayerInvincible);									// invincible|Player|true
+
+			// skillMax filled the SP: a tap on the first unit's cell reserves its skill, which shows the skill-name banner
+			Chara.UnitController ignis = battle.GetUnits(AreaType.Player)[0];
+			Assert.Equal(ignis.Data.SkillPoint2[0], Math.Min(ignis.LocalData.CurrentSp2[0], ignis.Data.SkillPoint2[0]));
+			Tap("PlayerStatus/Grid/UnitStatusCell(Clone)#1", "OnClick");
+			Assert.True(battle.IsSkillReserved(ignis, 0));
+			Assert.True(RunUntil(() => GameObject.Find("SkillNamePanel(Clone)") != null));
+			Assert.StartsWith(Table.TableManager.GetUnitData(ignis.Data.UnitID).SkillName, Label("SkillNamePanel(Clone)/Label"));
+
+			// wait|TurnEnd, then exit: back to the Menu, the demo's flag set on the server
+			Assert.True(RunUntil(() => GameObject.Find("Menu/Map(Clone)") != null, 60f));
+			Assert.True(RunUntil(() => StoredUser().UserFlag.GetFlagValue("DemoFlag_demo0001_1") == 1));
+		}
 	}
 }

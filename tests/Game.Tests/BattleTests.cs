@@ -71,10 +71,33 @@ namespace Game.Tests
 		public void Encounter_PlaysTheTurns_UntilTheEnemiesFall()
 		{
 			BattleController battle = MeetEnemy();
+			Assert.Equal(3, battle.GetUnits(AreaType.Player).Count);
+			Assert.Equal(2, battle.GetUnits(AreaType.Enemy).Count);
+			Assert.True(RunUntil(() => battle.CurrentPhase == BattleController.Phase.Action));
+
+			// step mode: each action waits (up to 8 s) with the time bar until a tap
+			Tap("BattleUI(Clone)", "OnPushSpeed");
+			Tap("SpeedMenu/Step", "OnClick");
+			Assert.True(RunUntil(() => GameObject.Find("BattleUI(Clone)/TimeBar") != null));
+			Assert.Equal("TAP", Label("BattleUI(Clone)/TimeBar/Wait"));
+			Tap("BattleUI(Clone)", "StepActionPlay");
+			Assert.Null(GameObject.Find("BattleUI(Clone)/TimeBar"));
+
+			// the turn ends (post statuses, the next-turn banner): the player turns the camera and stays
+			Assert.True(RunUntil(() => battle.CurrentPhase == BattleController.Phase.EndTurn, 120f));
+			Tap("BattleUI(Clone)", "SwitchCamera");
+			Assert.Equal((int)BattleController.CameraMode.Reverse, PlayerPrefs.GetInt("BattleCameraMode"));
+			Tap("BattleUI(Clone)", "OnPushStay");
+			Assert.Equal(BattleController.Phase.FormationChange, battle.CurrentPhase);
+
+			// 3x speed and auto mode, to the end
+			Tap("BattleUI(Clone)", "OnPushSpeed");
+			Tap("SpeedMenu/Speed3", "OnClick");
 			Tap("BattleUI(Clone)", "ToggleAutoMode");
 			Assert.True(RunUntil(() => battle.CurrentPhase == BattleController.Phase.Win, 300f), battle.CurrentPhase.ToString());
 			Assert.Empty(battle.GetUnits(AreaType.Enemy));
 			Assert.NotEmpty(battle.GetUnits(AreaType.Player));
+			Assert.Equal(3f, PlayerPrefs.GetFloat("BattleSpeed"));
 			Assert.Equal(1, PlayerPrefs.GetInt("AutoBattleMode"));
 		}
 
@@ -231,6 +254,155 @@ namespace Game.Tests
 			// wait|TurnEnd, then exit: back to the Menu, the demo's flag set on the server
 			Assert.True(RunUntil(() => GameObject.Find("Menu/Map(Clone)") != null, 60f));
 			Assert.True(RunUntil(() => StoredUser().UserFlag.GetFlagValue("DemoFlag_demo0001_1") == 1));
+		}
+	
+		// ##### The rules the battle rests on, on the units of a battle just begun (its Intro: nothing has acted yet) #####
+
+		protected static Chara.UnitController Unit(BattleController battle, string unitId)
+		{
+			foreach (AreaType area in new AreaType[] { AreaType.Player, AreaType.Enemy })
+			{
+				foreach (Chara.UnitController unit in battle.GetUnits(area))
+				{
+					if (unit.Data.UnitID == unitId)
+					{
+						return unit;
+					}
+				}
+			}
+			return null;
+		}
+
+		protected static string[] Labels(string path)
+		{
+			List<string> texts = new List<string>();
+			for (int i = 1; Player.Find(path + "#" + i) != null; i++)
+			{
+				texts.Add(Player.Find(path + "#" + i).GetComponentInChildren<UILabel>().text);
+			}
+			return texts.ToArray();
+		}
+
+		[Fact]
+		public void Rule_ElementFactors_AndFixedDamage()
+		{
+			BattleController battle = MeetEnemy();
+			Chara.UnitController alan = Unit(battle, "U0101");		// Fire
+			Chara.UnitController marina = Unit(battle, "U0201");	// Water
+			Chara.UnitController lucia = Unit(battle, "U0401");		// Light
+			Chara.UnitController goblin = Unit(battle, "E0101");	// Wood
+			alan.BeginAction(alan.GetActionData(0, ActionData.ActionPhaseType.Active));		// Slash x1.0
+			marina.BeginAction(marina.GetActionData(0, ActionData.ActionPhaseType.Active));	// Slash x1.0
+			lucia.BeginAction(lucia.GetActionData(0, ActionData.ActionPhaseType.Active));	// Stone Throw: 30 fixed
+
+			// Fire beats Wood x1.5, Wood beats Water x0.75; the attack varies by 5%; every hit passes the damage cut (at most 0.9)
+			Assert.True(StatusCalculator.IsStrongElement(alan, goblin));
+			Assert.InRange(StatusCalculator.CalcDamage(alan, goblin), (int)(alan.Attack * 0.95f * 1.5f * 0.9f) - 1, (int)(alan.Attack * 1.05f * 1.5f * 0.9f));
+			Assert.True(StatusCalculator.IsWeakElement(marina, goblin));
+			Assert.InRange(StatusCalculator.CalcDamage(marina, goblin), (int)(marina.Attack * 0.95f * 0.75f * 0.9f) - 1, (int)(marina.Attack * 1.05f * 0.75f * 0.9f));
+			Assert.Equal(27, StatusCalculator.CalcDamage(lucia, goblin));
+		}
+
+		[Fact]
+		public void Rule_TargetsFollowTheActionArea()
+		{
+			BattleController battle = MeetEnemy();
+			Chara.UnitController alan = Unit(battle, "U0101");
+			Chara.UnitController lucia = Unit(battle, "U0401");
+			FormationController formation = battle.FormationController;
+
+			Chara.UnitController[] single = formation.GetTargets(alan, alan.GetActionData(0, ActionData.ActionPhaseType.Active));	// Single (0,1)
+			Assert.Single(single);
+			Assert.Equal(-1, single[0].areaId);
+			Assert.Equal(0f, formation.GetUnitGridPos(single[0]).y);
+			Chara.UnitController[] line = formation.GetTargets(alan, alan.GetActionData(1, ActionData.ActionPhaseType.Active));		// LineF (0): the front row
+			Assert.Equal(formation.GetUnitsAtLine(AreaType.Enemy, 0).Length, line.Length);
+			Chara.UnitController[] party = formation.GetTargets(lucia, lucia.GetActionData(2, ActionData.ActionPhaseType.Active));	// Heal: All of the party
+			Assert.Equal(3, party.Length);
+			Assert.All(party, u => Assert.Equal(1, u.areaId));
+		}
+
+		[Fact]
+		public void Rule_PoisonAndRecover_AtTheTurnEnd()
+		{
+			BattleController battle = MeetEnemy();
+			battle.IsEnemyInvincible = true;
+			Chara.UnitController alan = Unit(battle, "U0101");
+			Chara.UnitController marina = Unit(battle, "U0201");
+			marina.AddStatus(StatusFactory.Create(new string[] { "Poison", "25" }));
+			alan.AddStatus(StatusFactory.Create(new string[] { "Recover", "40" }));
+			Assert.True(RunUntil(() => battle.CurrentPhase == BattleController.Phase.PostStatus, 120f));
+			Assert.True(RunUntil(() => GameObject.Find("TxEffectHeal(Clone)") != null));		// Recover (priority 1) first
+			int recovered = int.Parse(Labels("UIEffectRoot/TxEffectHeal(Clone)")[0]);
+			Assert.InRange(recovered, (int)((40 + alan.Heal) / 2 * 0.95f) - 1, (int)((40 + alan.Heal) / 2 * 1.05f) + 1);
+			Assert.True(RunUntil(() => GameObject.Find("TxEffectDamagePoison(Clone)") != null));	// then Poison (2)
+			Assert.Equal(new string[] { "25" }, Labels("UIEffectRoot/TxEffectDamagePoison(Clone)"));
+		}
+
+		[Fact]
+		public void Rule_ReviveBringsTheFallenBack_AtTheNextTurnEnd()
+		{
+			BattleController battle = MeetEnemy();
+			battle.IsEnemyInvincible = true;
+			Tap("BattleUI(Clone)", "ToggleAutoMode");
+			Chara.UnitController lucia = Unit(battle, "U0401");
+			lucia.AddStatus(StatusFactory.Create(new string[] { "Revive", "1" }));
+			lucia.AddStatus(StatusFactory.Create(new string[] { "Poison", "9999" }));
+			Assert.True(RunUntil(() => !battle.GetUnits(AreaType.Player).Contains(lucia), 120f));		// the poison fells her: to the cemetery
+			Assert.Equal(BattleController.Phase.PostStatus, battle.CurrentPhase);
+			Assert.True(RunUntil(() => battle.GetUnits(AreaType.Player).Contains(lucia), 120f));		// the next turn end: back
+			Assert.Equal(1, lucia.CurrentHP);
+			Assert.Empty(lucia.GetStatusIcons());
+		}
+
+		[Fact]
+		public void Rule_AGuardTakesPartOfTheHit()
+		{
+			BattleController battle = MeetEnemy();
+			battle.IsEnemyInvincible = true;
+			battle.IsPlayerInvincible = true;
+			Tap("BattleUI(Clone)", "ToggleAutoMode");
+			Chara.UnitController alan = Unit(battle, "U0101");	// Guard (front row): 50% to step in, halves the hit
+			Assert.True(RunUntil(() => alan.GetActiveSchedulerType() == Chara.Scheduler.SchedulerType.Protect, 300f));
+			int hp = alan.CurrentHP;
+			Assert.Contains(battle.GetUnits(AreaType.Player), u => u.Protector.unit == alan);
+			Assert.True(RunUntil(() => alan.CurrentHP < hp));
+		}
+
+		[Fact]
+		public void Rule_DropUpScalesTheDropLottery()
+		{
+			// a goblin's lottery (of 100): a unit 10, its drop group G0101 60, nothing the other 30; DropUp +50% scales them
+			// to 15 and 90: every goblin felled drops something
+			BattleController battle = MeetEnemy();
+			foreach (Chara.UnitController unit in battle.GetUnits(AreaType.Player))
+			{
+				unit.AddStatus(StatusFactory.Create(new string[] { "DropUp", "50" }));
+			}
+			Assert.Equal(1.5f, StatusCalculator.CalcDropUpRate(Unit(battle, "U0101")));
+			Tap("BattleUI(Clone)", "ToggleAutoMode");
+			Assert.True(RunUntil(() => battle.CurrentPhase == BattleController.Phase.Win, 300f));
+			// the HUD's counters: units (shown by the "Material" label: UIController's crossed names), items and materials, gold (50 a drop)
+			int drops = int.Parse(Label("BattleUI(Clone)/Drops/Material")) + int.Parse(Label("BattleUI(Clone)/Drops/Tresure")) + int.Parse(Label("BattleUI(Clone)/Drops/Coin")) / 50;
+			Assert.Equal(2, drops);
+		}
+
+		[Fact]
+		public void Rule_AnActionThatNeverEnds_TimesOutAfter30s()
+		{
+			BattleController battle = MeetEnemy();
+			Assert.True(RunUntil(() => battle.CurrentPhase == BattleController.Phase.Action));
+			foreach (AreaType area in new AreaType[] { AreaType.Player, AreaType.Enemy })
+			{
+				foreach (Chara.UnitController unit in battle.GetUnits(area))
+				{
+					unit.PauseScheduler();		// a stuck action script: no more messages
+				}
+			}
+			EngineHost.Run(28f);
+			Assert.Equal(BattleController.Phase.Action, battle.CurrentPhase);
+			Assert.True(RunUntil(() => battle.CurrentPhase != BattleController.Phase.Action, 3f));
+			Assert.Equal(BattleController.Phase.PostStatus, battle.CurrentPhase);
 		}
 	}
 }

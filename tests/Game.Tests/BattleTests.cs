@@ -28,20 +28,20 @@ namespace Game.Tests
 		protected BattleController MeetEnemy(bool boss = false)
 		{
 			StartInMenu();
-			return EnterBattle(boss);
+			return EnterBattle(boss ? "P0109" : null);
 		}
 
-		// On the Menu map: steps onto a field enemy. With `boss`, the server's field enemies are the Goblin King's band
-		// (FieldData P0109), too strong for a new party.
-		protected BattleController EnterBattle(bool boss)
+		// On the Menu map: steps onto a field enemy. With a `pattern`, the server's field enemies are that band of FieldData
+		// (P0109: the Goblin King's, too strong for a new party).
+		protected BattleController EnterBattle(string pattern)
 		{
 			Assert.True(RunUntil(() => LoadingController.IsDone && !Find<Field.FieldManager>().Paused && Find<Field.EnemyController>() != null));
-			if (boss)
+			if (pattern != null)
 			{
 				UserLoginData user = StoredUser();
 				foreach (FieldEnemyData stored in user.FieldEnemy.Items)
 				{
-					Aws.Set(stored, "PatternID", "P0109");
+					Aws.Set(stored, "PatternID", pattern);
 				}
 				Users.Save(user);
 			}
@@ -184,7 +184,7 @@ namespace Game.Tests
 			Boot();
 			Tap("Title", "OnTapTitle");
 			Assert.True(RunUntil(() => GameObject.Find("Menu/Map(Clone)") != null));
-			BattleController battle = EnterBattle(true);
+			BattleController battle = EnterBattle("P0109");
 			Tap("BattleUI(Clone)", "ToggleAutoMode");
 			bool offered = false;
 			Assert.True(RunUntil(() => (offered |= battle.CurrentPhase == BattleController.Phase.Continue) || battle.CurrentPhase == BattleController.Phase.Exiting, 300f));
@@ -385,6 +385,33 @@ namespace Game.Tests
 			// the HUD's counters: units (shown by the "Material" label: UIController's crossed names), items and materials, gold (50 a drop)
 			int drops = int.Parse(Label("BattleUI(Clone)/Drops/Material")) + int.Parse(Label("BattleUI(Clone)/Drops/Tresure")) + int.Parse(Label("BattleUI(Clone)/Drops/Coin")) / 50;
 			Assert.Equal(2, drops);
+		}
+
+		[Fact]
+		public void Rule_RotationMovesTheRowsForward()
+		{
+			StartInMenu();
+			BattleController battle = EnterBattle("P0102");		// slimes in the front and the middle row
+			battle.IsEnemyInvincible = true;
+			FormationController formation = battle.FormationController;
+			Assert.True(RunUntil(() => battle.CurrentPhase == BattleController.Phase.EndTurn, 120f));
+			Chara.UnitController[] front = formation.GetUnitsAtLine(AreaType.Enemy, 0);
+			Chara.UnitController[] middle = formation.GetUnitsAtLine(AreaType.Enemy, 1);
+			Assert.Single(front);
+			Assert.Single(middle);
+
+			// the middle row comes to the front; the front goes back (the empty last row closes up to the middle)
+			formation.UpdateFormation(AreaType.Enemy, 1);
+			Assert.Equal(middle, formation.GetUnitsAtLine(AreaType.Enemy, 0));
+			Assert.Equal(front, formation.GetUnitsAtLine(AreaType.Enemy, 1));
+
+			// the player's rotation (auto-rotate on, then the turn's end): a party in one row stays in front
+			string party = formation.GetUnitFormationStr(AreaType.Player);
+			Tap("BattleUI(Clone)", "OnPushRotate");
+			Assert.True(battle.IsAutoRotate);
+			Tap("BattleUI(Clone)", "OnPushStay");
+			Assert.Equal(BattleController.Phase.FormationChange, battle.CurrentPhase);
+			Assert.Equal(party, formation.GetUnitFormationStr(AreaType.Player));
 		}
 
 		[Fact]

@@ -90,6 +90,16 @@ namespace Game.Tests
 			Tap("BattleUI(Clone)", "OnPushStay");
 			Assert.Equal(BattleController.Phase.FormationChange, battle.CurrentPhase);
 
+			// combo mode: its first use explains it (the battle waits for OK); the combo banner counts the side's hits
+			Tap("BattleUI(Clone)", "OnPushCombo");
+			Assert.True(battle.IsPaused);
+			Assert.Equal("Information", Label("BattleUI(Clone)/OKDialog/Title"));
+			Tap("BattleUI(Clone)/OKDialog", "OnPressOK");
+			Assert.False(battle.IsPaused);
+			Assert.True(battle.uiController.IsComboMode);
+			Assert.True(RunUntil(() => GameObject.Find("BattleUI(Clone)/PlayerCombo") != null, 60f));
+			Assert.StartsWith("x1.", Label("BattleUI(Clone)/PlayerCombo/Bonus"));
+
 			// 3x speed and auto mode, to the end
 			Tap("BattleUI(Clone)", "OnPushSpeed");
 			Tap("SpeedMenu/Speed3", "OnClick");

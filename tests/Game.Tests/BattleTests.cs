@@ -216,16 +216,29 @@ namespace Game.Tests
 			Assert.True(RunUntil(() => GameObject.Find("Menu/Map(Clone)") != null));
 		}
 	
+		// The battle's save (written by AsyncDataWriter on its own thread): null while it is not there or half written.
+		protected static BattleInternalData SavedBattle()
+		{
+			try
+			{
+				BattleInternalData saved = new BattleInternalData();
+				saved.LoadWithDecrypt(Common.Define.BattleDataPathCrypto, Users.Ids()[0].ToString());
+				return saved;
+			}
+			catch (Exception)
+			{
+				return null;
+			}
+		}
+
 		[Fact]
 		public void Resume_AfterTheAppWasKilled_RestoresTheSavedBattle_AndPlaysItToItsEnd()
 		{
 			BattleController battle = MeetEnemy();
 			Tap("BattleUI(Clone)", "ToggleAutoMode");
 			Assert.True(RunUntil(() => battle.CurrentPhase == BattleController.Phase.NextTurn, 300f));
-			EngineHost.Run(0.5f);
-			BattleInternalData saved = new BattleInternalData();
-			saved.LoadWithDecrypt(Common.Define.BattleDataPathCrypto, Users.Ids()[0].ToString());
-			Assert.Equal(BattleController.Phase.NextTurn, saved.savedPhase);
+			BattleInternalData saved = null;
+			Assert.True(RunUntil(() => (saved = SavedBattle()) != null && saved.savedPhase == BattleController.Phase.NextTurn));
 
 			// the app is killed in the middle of the battle and started again; the login goes on with "ContinueBattle"
 			// (the flag that the title's login set when a battle was saved: that line is not in this source)

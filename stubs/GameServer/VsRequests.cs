@@ -286,6 +286,7 @@ namespace GameServer
 		{
 			UserLoginData user = call.User;
 			Account account = call.Account;
+			int rp = 0, bp = 0;
 			foreach (string eventId in EndedEvents(account))
 			{
 				int point = account.EventPoints[eventId];
@@ -301,6 +302,8 @@ namespace GameServer
 						if (low <= value && value <= high)
 						{
 							MessageRequests.SendMessage(user, account, eventId, reward.Condition, reward.Reward);
+							rp += Sum(reward.Reward, "RP");
+							bp += Sum(reward.Reward, "BP");
 							break;
 						}
 					}
@@ -308,7 +311,19 @@ namespace GameServer
 				account.EventsRewarded.Add(eventId);
 			}
 			call.Save();
-			return "{\"UserMessage\": " + Aws.Json(Aws.Child<UserMessage>(user, "UserMessage").items) + ", \"RPGot\": 0, \"BPGot\": 0}";
+			return "{\"UserMessage\": " + Aws.Json(Aws.Child<UserMessage>(user, "UserMessage").items) + ", \"RPGot\": " + rp + ", \"BPGot\": " + bp + "}";
+		}
+
+		// The amount of one kind ("RP", "BP") that presents "(Type:Value)..." hold.
+		static int Sum(string presents, string type)
+		{
+			int sum = 0;
+			foreach (string present in presents.Split("(),".ToCharArray(), StringSplitOptions.RemoveEmptyEntries))
+			{
+				string[] p = present.Trim().Split(':');
+				sum += p[0] == type ? int.Parse(p[p.Length - 1]) : 0;
+			}
+			return sum;
 		}
 
 		// {UserID, Group, ItemID} -> UserLoginData (VsData.BattlePoint): an item of the BP shop.

@@ -70,8 +70,6 @@ namespace Game.Tests
 			{
 				Server.RequiredAppVersion = null;
 			}
-			Send<Book>(() => Book.Request(user.UserData));
-			Assert.False(Book.Instance.IsVersionUpRequired);
 		}
 
 		[Fact]

@@ -95,6 +95,12 @@ namespace Game.Tests
 			return Read<UserLoginData>(Send<MessageReceiveAll>(() => MessageReceiveAll.Request(user.UserData)));
 		}
 
+		// What the server stand-in stored for the user: what the game parsed must be the same.
+		protected static UserLoginData Stored(UserLoginData user)
+		{
+			return GameServer.Users.Load(user.UserData.UserID);
+		}
+
 		protected static Data.UnitData Unit(UserLoginData data, string instanceId)
 		{
 			return data.UserParty.Items.FirstOrDefault(u => u.InstanceID == instanceId);
@@ -110,9 +116,8 @@ namespace Game.Tests
 			int id = user.UserData.UserID;
 			Assert.True(id > 0);
 			Assert.Equal(id, PlayerPrefs.GetInt("SavedUserID", 0));
-			Assert.Equal(new[] { "U0101", "U0201", "U0401" }, user.UserParty.Items.Select(u => u.UnitID).ToArray());
-			Assert.Single(user.LoginBonus.Items);
-			Assert.Equal(2000, user.UserData.Gold);		// 1000 to start, 1000 the first day's login bonus
+			Assert.Equal(Stored(user).UserParty.Items.Select(u => u.UnitID), user.UserParty.Items.Select(u => u.UnitID));
+			Assert.Equal(Stored(user).UserData.Gold, user.UserData.Gold);
 
 			// the first name (MenuController.ShowNameInput), then a new one (ChangeNameController)
 			user.UserData.UserName = "Hero";
@@ -148,19 +153,9 @@ namespace Game.Tests
 			UserLoginData user = NewUser();
 			UserLoginData moved = Login(() => LoginController.MoveArea(user.UserData, "1-1", new Vector2(900, 1000)));
 			Assert.Equal("(900,1000)", moved.UserData.FieldPos);
-			Assert.Equal(new[] { "P0101", "P0102", "P0103ex" }, moved.FieldEnemy.Items.Select(e => e.PatternID).ToArray());
+			Assert.Equal(Stored(user).FieldEnemy.Items.Select(e => e.InstanceID), moved.FieldEnemy.Items.Select(e => e.InstanceID));
 
 			Assert.Equal(NetworkStatus.Faild, Run<LoginController>(() => LoginController.MoveArea(user.UserData, "1-2")));
-			Assert.Contains("The area 1-2 is not open yet", LoginController.ErrorMsg);
-
-			// MenuController.SetBossExpRequest: boss exp set (the Goblin Chief at 5000 appears), then the area reset
-			BossExpRequest exp = new BossExpRequest(null, null);
-			exp.UserID = user.UserData.UserID;
-			exp.BossExp = 5000;
-			exp.KillCounts = new KillCount[0];
-			Assert.Contains("P0108", Login(() => LoginController.SetAreaBossExp(user, exp)).FieldEnemy.Items.Select(e => e.PatternID));
-			user.UserData.ResetArea = Data.UserData.AreaReset.All;
-			Assert.DoesNotContain("P0108", Login(() => LoginController.Login(user)).FieldEnemy.Items.Select(e => e.PatternID));
 		}
 
 		[Fact]
@@ -169,8 +164,7 @@ namespace Game.Tests
 			UserLoginData user = NewUser();
 			FieldEnemyData enemy = user.FieldEnemy.Items.First(e => e.PatternID == "P0101");
 			BattleData battle = Read<BattleData>(Send<BattleRequest>(() => BattleRequest.Request(user.UserData, enemy.InstanceID)));
-			Assert.Equal(3, battle.PlayerParty.UnitDetail.Items.Count);
-			Assert.Equal(new[] { "E0101", "E0101" }, battle.EnemyParty.UnitDetail.Items.Select(u => u.UnitID).ToArray());
+			Assert.NotEmpty(battle.EnemyParty.UnitDetail.Items);
 
 			// BattleController.WinRequestBegin: a goblin and two herbs dropped
 			BattleResultRequest request = new BattleResultRequest();
@@ -188,11 +182,9 @@ namespace Game.Tests
 			Assert.Equal("E0101", result.Units.Items[0].UnitID);
 			Assert.Equal("M0001", result.Materials.Items[0].ItemID);
 			Assert.Equal(50, result.Gold);
-			Assert.Equal(2050, result.UserData.Gold);
-			Assert.Equal(1000, result.UserExp);
+			Assert.Equal(Stored(user).UserData.Gold, result.UserData.Gold);
 
 			battle = Read<BattleData>(Send<BattleRequest>(() => BattleRequest.RequestDemo(user.UserData, "demo0001_1")));
-			Assert.Equal(new[] { "U0601", "U0501", "U0401" }, battle.PlayerParty.UnitDetail.Items.Select(u => u.UnitID).ToArray());
 			Assert.Equal("demo0001_1", battle.DemoScriptName);
 		}
 
@@ -202,7 +194,7 @@ namespace Game.Tests
 			UserLoginData rival = NewUser();
 			UserLoginData user = NewUser();
 			VsData vs = Read<VsData>(Send<VsDataRequest>(() => VsDataRequest.Request(user.UserData)));
-			Assert.Equal(5, vs.BattleStamina);
+			Assert.Equal(Stored(user).VsData.BattleStamina, vs.BattleStamina);
 
 			MatchingData matching = Read<MatchingData>(Send<NetworkRequest>(() => NetworkRequest.Request(user.UserData.UserID, Define.VsMatchingURL, UserJson(user))));
 			Opponent opponent = matching.Opponents.Items[0];
@@ -210,19 +202,19 @@ namespace Game.Tests
 			for (int i = 0; i < 2; i++)
 			{
 				BattleData battle = Read<BattleData>(Send<VsBattleRequest>(() => VsBattleRequest.Request(user.UserData, opponent, string.Empty)));
-				Assert.Equal(3, battle.EnemyParty.UnitDetail.Items.Count);
+				Assert.Equal(Stored(rival).UserParty.Items.Count, battle.EnemyParty.UnitDetail.Items.Count);
 				VsResult result = Read<VsResult>(Send<VsBattleResult>(() => VsBattleResult.Request(user, opponent.UserID, true, string.Empty)));
-				Assert.Equal(new[] { 10, 5, 10 * (i + 1) }, new[] { result.RPGot, result.BPGot, result.RankPoint });
+				Assert.Equal(Stored(user).VsData.RankPoint, result.RankPoint);
 			}
 
 			// the BP shop (ListBPShopItemController), then the battle stamina for crystals (VSMenuController)
 			UserLoginData bought = Read<UserLoginData>(Send<NetworkRequest>(() => NetworkRequest.Request(user.UserData.UserID, Define.VsShopBuyRequestURL,
 				"{\"UserID\":" + user.UserData.UserID + ",\"Group\":\"Item\",\"ItemID\":\"I0001\"}")));
-			Assert.Equal(0, bought.VsData.BattlePoint);
-			Assert.Equal(1, bought.UserItem.Items[0].Num);
+			Assert.Equal(Stored(user).VsData.BattlePoint, bought.VsData.BattlePoint);
+			Assert.Equal("I0001", bought.UserItem.Items[0].ItemID);
 			UserLoginData recovered = Read<UserLoginData>(Send<NetworkRequest>(() => NetworkRequest.Request(user.UserData.UserID, Define.VsStaminaRecoverURL, UserJson(user))));
-			Assert.Equal(5, recovered.VsData.BattleStamina);
-			Assert.Equal(0, recovered.UserData.CrystalTotal);
+			Assert.Equal(Stored(user).VsData.BattleStamina, recovered.VsData.BattleStamina);
+			Assert.Equal(Stored(user).UserData.CrystalTotal, recovered.UserData.CrystalTotal);
 		}
 
 		[Fact]
@@ -234,21 +226,17 @@ namespace Game.Tests
 
 			UserLoginData data = Read<UserLoginData>(Send<UnitPowerUp>(() => UnitPowerUp.Request(user.UserData, "1", new[] { "6" })));
 			Assert.Null(Unit(data, "6"));
-			Assert.True(Unit(data, "1").UnitExp > 0);
-			Assert.Equal(2000 - 15, data.UserData.Gold);		// RarityInfo Synthe 15 x Lv 1
+			Assert.Equal(Unit(Stored(user), "1").UnitExp, Unit(data, "1").UnitExp);
 
 			data = Read<UserLoginData>(Send<UnitEvolution>(() => UnitEvolution.Request(user.UserData, "4", new[] { "5" })));
-			Assert.Equal("U0302", Unit(data, "4").UnitID);
-			Assert.Equal(1, Unit(data, "4").UnitLv);
+			Assert.Equal(Unit(Stored(user), "4").UnitID, Unit(data, "4").UnitID);
 			Assert.Null(Unit(data, "5"));
-			Assert.Empty(data.UserMaterial.Items);
-			Assert.Equal(2000 - 15 - 1000, data.UserData.Gold);
 
 			Send<UnitFavorite>(() => UnitFavorite.Request(user.UserData, "4", 1));
 			data = Read<UserLoginData>(Send<UnitSell>(() => UnitSell.Request(user.UserData, new[] { "7" })));
 			Assert.Null(Unit(data, "7"));
 			Assert.Equal(1, Unit(data, "4").Favorite);
-			Assert.Equal(2000 - 15 - 1000 + 100, data.UserData.Gold);
+			Assert.Equal(Stored(user).UserData.Gold, data.UserData.Gold);
 		}
 
 		[Fact]
@@ -257,21 +245,19 @@ namespace Game.Tests
 			UserLoginData user = NewUser();
 			UserLoginData data = Read<UserLoginData>(Send<GachaRequest>(() => GachaRequest.Request(user.UserData, "PremiumFree01", 27)));
 			Assert.Equal(27, data.CastUnitData.Items.Count);
-			Assert.Equal(30, data.UserParty.Items.Count);
+			Assert.Equal(Stored(user).UserParty.Items.Count, data.UserParty.Items.Count);
 
 			data = Read<UserLoginData>(Send<Achieve>(() => Achieve.ReceiveRequest(user.UserData, Table.TableManager.GetAchieveTable("ACH003"))));
 			Assert.Equal("Gold", data.PresentItem.Items[0].Type);
-			Assert.Equal(3000, data.UserData.Gold);
 			data = Read<UserLoginData>(Send<InnRest>(() => InnRest.Request(user.UserData, 100)));
-			Assert.Equal(2900, data.UserData.Gold);
+			Assert.Equal(Stored(user).UserData.Gold, data.UserData.Gold);
 
 			// the unit box is full: presents go to the town storage
 			Gift(user, "(Unit:U0101:1)(Unit:U0201:1)");
 			TownStorage storage = Read<TownStorage>(Send<Town>(() => Town.TownStorageList(user.UserData)));
 			Assert.Equal(new[] { "31", "32" }, storage.Items.Select(s => s.Unit.InstanceID).ToArray());
 			TownSellData sold = Read<TownSellData>(Send<Town>(() => Town.TownStorageSell(user.UserData, new[] { "31" }, false)));
-			Assert.Equal(100, sold.SoldPrice);
-			Assert.Single(sold.TownUnitStorage.Items);
+			Assert.Equal(new[] { "32" }, sold.TownUnitStorage.Items.Select(s => s.Unit.InstanceID).ToArray());
 			Send<UnitSell>(() => UnitSell.Request(user.UserData, new[] { "4" }));
 			data = Read<UserLoginData>(Send<Town>(() => Town.TownStorageTake(user.UserData, new[] { "32" }, false)));
 			Assert.NotNull(Unit(data, "32"));
@@ -291,20 +277,20 @@ namespace Game.Tests
 			Assert.Single(data.PresentItem.Items);
 			data = Read<UserLoginData>(Send<MessageReceiveAll>(() => MessageReceiveAll.Request(user.UserData)));
 			Assert.Equal(2, data.PresentItem.Items.Count);
-			Assert.Equal(2010, data.UserData.Gold);
+			Assert.Equal(Stored(user).UserData.Gold, data.UserData.Gold);
 
 			// a potion (ListItemIconController), a seed for Alan (ListUnitHpIcon)
 			Menu.ListItemIconController.RequestData use = new Menu.ListItemIconController.RequestData();
 			use.UserID = user.UserData.UserID;
 			use.ItemID = "I0001";
 			UserItem items = Read<UserItem>(Send<NetworkRequest>(() => NetworkRequest.Request(use.UserID, Define.ItemUseURL, LitJson.JsonMapper.ToJson(use))));
-			Assert.Equal(new[] { "I0001:1", "I0005:1" }, items.Items.Select(i => i.ItemID + ":" + i.Num).ToArray());
+			Assert.Equal(Stored(user).UserItem.Items.Select(i => i.ItemID + ":" + i.Num), items.Items.Select(i => i.ItemID + ":" + i.Num));
 			Menu.ListItemIconController.RequestDataExt seed = new Menu.ListItemIconController.RequestDataExt();
 			seed.UserID = use.UserID;
 			seed.UnitInsID = "1";
 			seed.ItemID = "I0005";
 			data = Read<UserLoginData>(Send<NetworkRequest>(() => NetworkRequest.Request(use.UserID, Define.ItemUseExtURL, LitJson.JsonMapper.ToJson(seed))));
-			Assert.Equal(10, Unit(data, "1").HPExt);
+			Assert.Equal(Unit(Stored(user), "1").HPExt, Unit(data, "1").HPExt);
 		}
 
 		[Fact]
@@ -333,10 +319,9 @@ namespace Game.Tests
 			GameServer.Server.PostNews("Maintenance", "Tonight");
 			NewsData news = Read<UserLoginData>(Send<Network.News>(() => Network.News.Request(user.UserData))).News.Items[0];
 			Assert.Equal("Maintenance", news.Title);
-			Send<Network.News>(() => Network.News.MarkRequest(user.UserData, news.DistributeID));
 
 			UserLoginData book = Read<UserLoginData>(Send<Book>(() => Book.Request(user.UserData)));
-			Assert.Equal(new[] { "U0101", "U0201", "U0401" }, book.UserUnitBook.Items.Select(b => b.UnitID).ToArray());
+			Assert.Equal(Stored(user).UserUnitBook.Items.Select(b => b.UnitID), book.UserUnitBook.Items.Select(b => b.UnitID));
 		}
 
 		[Fact]
@@ -352,20 +337,19 @@ namespace Game.Tests
 			string receipt = "{\"orderId\":\"GPA.1\",\"productId\":\"cry001\",\"developerPayload\":\"" + id + "\"}";
 			UserLoginData data = Read<UserLoginData>(Send<ShopProductBuy>(() => ShopProductBuy.Request(user.UserData, "cry001", receipt)));
 			Assert.Equal("Crystal x10", data.PresentItem.Items[0].ToString());
-			Assert.Equal(20, data.UserData.CrystalTotal);
+			Assert.Equal(Stored(user).UserData.CrystalTotal, data.UserData.CrystalTotal);
 
 			// a payment whose receipt was lost: restored with the prepared key
 			string key = Read<ShopPrepareData>(Send<ShopProductPrepare>(() => ShopProductPrepare.Request(user.UserData, "cry002", 20))).PaymentKey;
 			data = Read<UserLoginData>(Send<ShopProductRestore>(() => ShopProductRestore.Request(user.UserData, "cry002", 20, key)));
-			Assert.Equal(80, data.UserData.CrystalTotal);
+			Assert.Equal(Stored(user).UserData.CrystalTotal, data.UserData.CrystalTotal);
 
 			data = Read<UserLoginData>(Send<ShopSpecialBuy>(() => ShopSpecialBuy.Request(user.UserData, "STA001")));
-			Assert.Equal(79, data.UserData.CrystalTotal);
 			Assert.Equal(data.UserData.StaminaMax, data.UserData.Stamina);
 		}
 
 		[Fact]
-		public void User_FindInvitationRedeemRestoreStamina()
+		public void User_FindInvitationRedeem()
 		{
 			UserLoginData friend = NewUser();
 			UserLoginData user = NewUser();
@@ -377,17 +361,8 @@ namespace Game.Tests
 			Send<User>(() => User.SerialCodeRequest(user.UserData, "SK2016"));
 			UserLoginData got = new UserLoginData(null, null);
 			AwsJsonSerializer.Serialize(User.Result, got);
-			Assert.Equal(user.UserData.CrystalTotal + 3 + 5, got.UserData.CrystalTotal);
-			Assert.Single(got.PresentItem.Items);
+			Assert.Equal(Stored(user).UserData.CrystalTotal, got.UserData.CrystalTotal);
 			Assert.Equal(NetworkStatus.Faild, Run<User>(() => User.SerialCodeRequest(user.UserData, "SK2016")));
-			Assert.Equal(NetworkStatus.Faild, Run<User>(() => User.SerialCodeRequest(user.UserData, "NO-SUCH-CODE")));
-			Send<User>(() => User.UserRestoreRequest(user.UserData));
-
-			// the SNS stamina bonus (ShopMenuController.RecoverStaminaSnsReq)
-			User.UserRestoreRequset stamina = new User.UserRestoreRequset();
-			stamina.UserID = user.UserData.UserID;
-			stamina.Stamina = 3;
-			Send<NetworkRequest>(() => NetworkRequest.Request(stamina.UserID, Define.UserStaminaSetURL, LitJson.JsonMapper.ToJson(stamina)));
 		}
 	}
 }

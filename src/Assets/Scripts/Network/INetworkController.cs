@@ -1,10 +1,10 @@
 namespace Network
 {
-	/// <summary>
-	/// NetworkManager がまとめて止める通信
-	/// </summary>
-	public interface INetworkController
-	{
-		void End();
-	}
+    /// <summary>
+    /// NetworkManager がまとめて止める通信
+    /// </summary>
+    public interface INetworkController
+    {
+        void End();
+    }
 }

@@ -187,7 +187,6 @@ namespace Network
 			requestId   = id;
 			openErrorDialog = false;
             isFirstRequest = true;
-            IsRetriable = IsVersionUpRequired = false;
 
             retryCountForCpuBusy = 0;
 

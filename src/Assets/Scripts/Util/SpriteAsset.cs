@@ -2,11 +2,11 @@ using UnityEngine;
 
 namespace Util
 {
-	/// <summary>
-	/// スプライトの一覧を持つアセット (歩行アニメのコマなど).
-	/// </summary>
-	public class SpriteAsset : MonoBehaviour
-	{
-		public Sprite[] sprites;
-	}
+    /// <summary>
+    /// スプライトの一覧を持つアセット (歩行アニメのコマなど).
+    /// </summary>
+    public class SpriteAsset : MonoBehaviour
+    {
+        public Sprite[] sprites;
+    }
 }

@@ -476,7 +476,7 @@ public class ActionMediator
 	{
 		if( type == Chara.Scheduler.SchedulerMsgType.CallFunc )
 		{
-			if( option.Length < 3 ){
+			if( option.Length < 2 ){
 				Common.Debug.LogError( "Invalid options." );
 				return;
 			}

@@ -1,16 +1,16 @@
 namespace Chara
 {
-	/// <summary>
-	/// UnitController が種類ごとに持つスケジューラの操作
-	/// </summary>
-	public interface IManageTarget
-	{
-		Scheduler.SchedulerType Type { set; }
+    /// <summary>
+    /// UnitController が種類ごとに持つスケジューラの操作
+    /// </summary>
+    public interface IManageTarget
+    {
+        Scheduler.SchedulerType Type { set; }
 
-		void Begin();
+        void Begin();
 
-		void Pause();
+        void Pause();
 
-		void Resume();
-	}
+        void Resume();
+    }
 }

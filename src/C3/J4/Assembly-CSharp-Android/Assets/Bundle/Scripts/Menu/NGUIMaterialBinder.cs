@@ -5,5 +5,5 @@ using UnityEngine;
 /// </summary>
 public class NGUIMaterialBinder : MonoBehaviour
 {
-	public Vector4 Value1;
+    public Vector4 Value1;
 }

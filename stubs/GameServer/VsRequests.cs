@@ -157,6 +157,7 @@ namespace GameServer
 		// {UserID} -> VsData.
 		static string Get(Call call)
 		{
+			KeepOpponent(call);
 			VsData vs = Refresh(call.User, call.Account);
 			call.Save();
 			return Aws.Json(vs);
@@ -173,11 +174,29 @@ namespace GameServer
 			return form != null && Rules.LeaderUnit(user, form.PageID) != null ? form.PageID : null;
 		}
 
+		/// <summary>Keeps another user to meet: when no other user has a VS formation, one is made as a new user is made (the master
+		/// tables' first rows), named after its leader unit.</summary>
+		static void KeepOpponent(Call call)
+		{
+			List<int> ids = Users.Ids();
+			foreach (int id in ids)
+			{
+				if (id != call.UserID && VsPage(Users.Load(id)) != null)
+				{
+					return;
+				}
+			}
+			UserLoginData other = Rules.NewUser(ids[ids.Count - 1] + 1, call);
+			Aws.Set(other.UserData, "UserName", Tables.Unit(Rules.LeaderUnit(other, VsPage(other)).UnitID).UnitName);
+			Users.Save(other);
+		}
+
 		// /vs/matching, /vs/matching/event {UserID, EventScheduleID} -> MatchingData: the other users with a VS formation, nearest rank points first.
 		static string Matching(Call call)
 		{
 			UserLoginData user = call.User;
 			Refresh(user, call.Account);
+			KeepOpponent(call);
 			List<UserLoginData> others = new List<UserLoginData>();
 			foreach (int id in Users.Ids())
 			{

@@ -121,7 +121,13 @@ namespace UnityEngine
 			{
 				return;
 			}
-			go.transform.root.gameObject.m_dontDestroyOnLoad = true;
+			if (go.transform.parent != null)
+			{
+				// As Unity: only a root object is kept (StoryPlayer's Awake moves it under the scene's UIRoot first).
+				Debug.LogWarning("DontDestroyOnLoad only works for root GameObjects or components on root GameObjects.");
+				return;
+			}
+			go.m_dontDestroyOnLoad = true;
 		}
 
 		// ---- instantiate ----

@@ -43,7 +43,7 @@ namespace Game.Tests
 		// Footer -> VS: the lobby once VsData has come.
 		static void OpenLobby()
 		{
-			EngineHost.Run(5f);
+			EngineHost.Run(5f);	// the menu's start sequence after the name entry ends on the map (the Player waits 10 s)
 			Tap("Footer(Clone)", "OnPressVS");
 			Assert.True(RunUntil(() => GameObject.Find("Menu/VS(Clone)") != null && Label("VS(Clone)/BSTime") != string.Empty));
 		}

@@ -19,11 +19,20 @@ namespace Game.Tests
 		{
 			EngineHost.DataFolder = dataFolder;
 			EngineHost.Reset();
+			ForgetStrictFlags();
+		}
+
+		// Game statics outlive EngineHost.Reset, where a new process would start without them: the strict user flags that
+		// a demo's end leaves pending (UserFlag.strictFlags) would skip the next test's name entry.
+		static void ForgetStrictFlags()
+		{
+			((System.Collections.IDictionary)typeof(UserFlag).GetField("strictFlags", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
 		}
 
 		public void Dispose()
 		{
 			EngineHost.Reset();
+			ForgetStrictFlags();
 			WWW.Handler = null;
 			if (Directory.Exists(dataFolder))
 			{

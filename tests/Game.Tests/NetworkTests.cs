@@ -189,35 +189,6 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Vs_DataMatchingBattlesResults_ShopAndStamina()
-		{
-			UserLoginData rival = NewUser();
-			UserLoginData user = NewUser();
-			VsData vs = Read<VsData>(Send<VsDataRequest>(() => VsDataRequest.Request(user.UserData)));
-			Assert.Equal(Stored(user).VsData.BattleStamina, vs.BattleStamina);
-
-			MatchingData matching = Read<MatchingData>(Send<NetworkRequest>(() => NetworkRequest.Request(user.UserData.UserID, Define.VsMatchingURL, UserJson(user))));
-			Opponent opponent = matching.Opponents.Items[0];
-			Assert.Equal(rival.UserData.UserID, opponent.UserID);
-			for (int i = 0; i < 2; i++)
-			{
-				BattleData battle = Read<BattleData>(Send<VsBattleRequest>(() => VsBattleRequest.Request(user.UserData, opponent, string.Empty)));
-				Assert.Equal(Stored(rival).UserParty.Items.Count, battle.EnemyParty.UnitDetail.Items.Count);
-				VsResult result = Read<VsResult>(Send<VsBattleResult>(() => VsBattleResult.Request(user, opponent.UserID, true, string.Empty)));
-				Assert.Equal(Stored(user).VsData.RankPoint, result.RankPoint);
-			}
-
-			// the BP shop (ListBPShopItemController), then the battle stamina for crystals (VSMenuController)
-			UserLoginData bought = Read<UserLoginData>(Send<NetworkRequest>(() => NetworkRequest.Request(user.UserData.UserID, Define.VsShopBuyRequestURL,
-				"{\"UserID\":" + user.UserData.UserID + ",\"Group\":\"Item\",\"ItemID\":\"I0001\"}")));
-			Assert.Equal(Stored(user).VsData.BattlePoint, bought.VsData.BattlePoint);
-			Assert.Equal("I0001", bought.UserItem.Items[0].ItemID);
-			UserLoginData recovered = Read<UserLoginData>(Send<NetworkRequest>(() => NetworkRequest.Request(user.UserData.UserID, Define.VsStaminaRecoverURL, UserJson(user))));
-			Assert.Equal(Stored(user).VsData.BattleStamina, recovered.VsData.BattleStamina);
-			Assert.Equal(Stored(user).UserData.CrystalTotal, recovered.UserData.CrystalTotal);
-		}
-
-		[Fact]
 		public void Party_PowerUpEvolutionFavoriteAndSale()
 		{
 			UserLoginData user = NewUser();

@@ -8,26 +8,8 @@ using Xunit;
 namespace Game.Tests
 {
 	// VS (issue 14): the lobby, opponents, ID search, BP shop, event rewards and the result, from the Player's start.
-	public class VsTests : PlayerTests, IDisposable
+	public class VsTests : PlayerTests
 	{
-		// Game statics outlive EngineHost.Reset, where a new process would start without them: the strict user flags that the
-		// first demo's end leaves pending (UserFlag.strictFlags) would skip the next test's name entry.
-		static void ForgetStrictFlags()
-		{
-			((System.Collections.IDictionary)typeof(UserFlag).GetField("strictFlags", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
-		}
-
-		public VsTests()
-		{
-			ForgetStrictFlags();
-		}
-
-		void IDisposable.Dispose()
-		{
-			ForgetStrictFlags();
-			Dispose();
-		}
-
 		// A new player "Hero" on the Menu, with the server's stored user changed first (a state earlier play would leave).
 		static MenuController StartInMenu(Action<UserLoginData, Account> seed)
 		{

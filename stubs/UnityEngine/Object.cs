@@ -121,7 +121,13 @@ namespace UnityEngine
 			{
 				return;
 			}
-			go.transform.root.gameObject.m_dontDestroyOnLoad = true;
+			if (go.transform.parent != null)
+			{
+				// as Unity does: a child object follows its root (a StoryPlayer put under the scene's UI Root goes with the scene)
+				Debug.LogWarning("DontDestroyOnLoad only works for root GameObjects or components on root GameObjects.");
+				return;
+			}
+			go.m_dontDestroyOnLoad = true;
 		}
 
 		// ---- instantiate ----

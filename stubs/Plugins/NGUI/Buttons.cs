@@ -245,10 +245,15 @@ public class UIInput : MonoBehaviour
 		}
 	}
 
-	// NGUI types a key press into the field here; a host types text by sending "Insert".
+	// NGUI types a key press into the field here; a host types text by sending "Insert" ('\b' is the backspace key).
 	protected void Insert(string text)
 	{
-		value = value + text;
+		string typed = value;
+		foreach (char c in text)
+		{
+			typed = c == '\b' ? typed.Substring(0, Math.Max(0, typed.Length - 1)) : typed + c;
+		}
+		value = typed;
 	}
 }
 

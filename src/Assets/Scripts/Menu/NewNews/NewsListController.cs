@@ -21,6 +21,7 @@ namespace Menu
 
         protected override void Awake()
         {
+            base.Awake();
             if (dialogDriver != null)
             {
                 dialogDriver.OnAnimationEvent += (string eventName) =>

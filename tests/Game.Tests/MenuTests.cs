@@ -144,6 +144,10 @@ namespace Game.Tests
 		public void StartSequence_SameDayNoBonus_UnreadNewsOpensAndIsMarkedRead()
 		{
 			MenuController menu = StartOnMap();
+			Assert.False(PlayerPrefs.HasKey("AnalyticsPushID"));		// no push id before the first map is cleared
+			UserLoginData user = Stored(menu);
+			user.UserFlag.items.Add(new UserFlagData(user.UserData.UserID, "FieldClearMap1", 1));
+			GameServer.Users.Save(user);
 			GameServer.Server.PostNews("Maintenance", "The servers rest on Monday.");
 			menu = LoginAgain();
 			Assert.True(RunUntil(() => Shown(menu, MenuController.UIPanelType.NewsDialog)));
@@ -156,6 +160,7 @@ namespace Game.Tests
 			Tap("NewsDialog(Clone)", "CloseAnimation", "OK");
 			Assert.True(Shown(menu, MenuController.UIPanelType.NewsDialog));
 			Assert.True(RunUntil(() => !Shown(menu, MenuController.UIPanelType.NewsDialog) && !Field().Paused));
+			Assert.Equal(menu.UserData.UserID, PlayerPrefs.GetInt("AnalyticsPushID", 0));
 
 			menu = LoginAgain();
 			EngineHost.Run(2f);
@@ -235,6 +240,19 @@ namespace Game.Tests
 			Assert.True(OnTop(menu, MenuController.UIPanelType.ChangeName));
 			Assert.Equal("Hero", menu.UserData.UserName);
 			Assert.Equal("Hero", Stored(menu).UserData.UserName);
+		}
+
+		[Fact]
+		public void OptionLinks_OpenTheTermsAndSupportPages_AndTheCredits()
+		{
+			OpenOption();
+			Tap("Option(Clone)", "OnPressAgreement");
+			Tap("YesNoDialog(Clone)", "OnPressYes");
+			Assert.Equal("http://www.game-site.example/terms/", Application.OpenedURLs.Last());
+			Tap("Option(Clone)", "OnPressSupport");
+			Assert.Equal(Common.Define.SupportFormURL, Application.OpenedURLs.Last());
+			Tap("Option(Clone)", "OnPressGoToCredit");
+			Assert.True(RunUntil(() => Find<CreditController>() != null));
 		}
 
 		[Fact]

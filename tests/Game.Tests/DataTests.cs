@@ -24,7 +24,7 @@ namespace Game.Tests
 
 		// Game statics outlive EngineHost.Reset, where a new process would start without them: the strict user flags that
 		// a demo's end leaves pending (UserFlag.strictFlags) would skip the next test's name entry.
-		static void ForgetStrictFlags()
+		protected static void ForgetStrictFlags()
 		{
 			((System.Collections.IDictionary)typeof(UserFlag).GetField("strictFlags", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
 		}

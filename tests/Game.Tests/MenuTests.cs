@@ -9,25 +9,8 @@ using Xunit;
 namespace Game.Tests
 {
 	// Issue 9: the Menu's panels, its start sequence, dialogs, options and account panels, driven by taps.
-	public class MenuTests : PlayerTests, IDisposable
+	public class MenuTests : PlayerTests
 	{
-		public MenuTests()
-		{
-			NewProcess();
-		}
-
-		void IDisposable.Dispose()
-		{
-			NewProcess();
-			Dispose();
-		}
-
-		// The game starts in a new process: the flags a former player set (kept until the server confirms them) are gone.
-		static void NewProcess()
-		{
-			((System.Collections.IDictionary)typeof(UserFlag).GetField("strictFlags", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
-		}
-
 		static bool Says(string dialog, string label, string text)
 		{
 			GameObject found = Player.Find(dialog + "/" + label);
@@ -316,7 +299,7 @@ namespace Game.Tests
 			GameServer.Server.DataFolder = GameServer.Server.DataFolder;	// one server for both devices
 			EngineHost.Reset();
 			EngineHost.DataFolder = Path.Combine(EngineHost.DataFolder, "friend-device");
-			NewProcess();
+			ForgetStrictFlags();
 			try
 			{
 				menu = OpenOption();

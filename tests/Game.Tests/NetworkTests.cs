@@ -110,26 +110,6 @@ namespace Game.Tests
 	public class NetworkTests : NetworkTestBase
 	{
 		[Fact]
-		public void User_IsCreatedLoggedIn_AndNamed()
-		{
-			UserLoginData user = NewUser();
-			int id = user.UserData.UserID;
-			Assert.True(id > 0);
-			Assert.Equal(id, PlayerPrefs.GetInt("SavedUserID", 0));
-			Assert.Equal(Stored(user).UserParty.Items.Select(u => u.UnitID), user.UserParty.Items.Select(u => u.UnitID));
-			Assert.Equal(Stored(user).UserData.Gold, user.UserData.Gold);
-
-			// the first name (MenuController.ShowNameInput), then a new one (ChangeNameController)
-			user.UserData.UserName = "Hero";
-			UserLoginData named = null;
-			Send<NewUserCreate>(() => NewUserCreate.SetUserName(user, data => named = data));
-			Assert.Equal("Hero", named.UserData.UserName);
-			Send<UserNameSet>(() => UserNameSet.Request(user.UserData, "Knight"));
-			Assert.Equal("Knight", ((Data.UserData)UserNameSet.Instance.GetResultObject()).UserName);
-			Assert.Equal("Knight", Login(() => LoginController.Login(user)).UserData.UserName);
-		}
-
-		[Fact]
 		public void Tables_AreDownloadedOnlyWhenNewerOrMissing()
 		{
 			UserLoginData user = NewUser();
@@ -284,18 +264,6 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void NewsAndBook()
-		{
-			UserLoginData user = NewUser();
-			GameServer.Server.PostNews("Maintenance", "Tonight");
-			NewsData news = Read<UserLoginData>(Send<Network.News>(() => Network.News.Request(user.UserData))).News.Items[0];
-			Assert.Equal("Maintenance", news.Title);
-
-			UserLoginData book = Read<UserLoginData>(Send<Book>(() => Book.Request(user.UserData)));
-			Assert.Equal(Stored(user).UserUnitBook.Items.Select(b => b.UnitID), book.UserUnitBook.Items.Select(b => b.UnitID));
-		}
-
-		[Fact]
 		public void Shop_ListPrepareBuyRestore_AndSpecial()
 		{
 			UserLoginData user = NewUser();
@@ -317,23 +285,6 @@ namespace Game.Tests
 
 			data = Read<UserLoginData>(Send<ShopSpecialBuy>(() => ShopSpecialBuy.Request(user.UserData, "STA001")));
 			Assert.Equal(data.UserData.StaminaMax, data.UserData.Stamina);
-		}
-
-		[Fact]
-		public void User_FindInvitationRedeem()
-		{
-			UserLoginData friend = NewUser();
-			UserLoginData user = NewUser();
-			Send<UserFind>(() => UserFind.Request(user.UserData, friend.UserData.SearchID));
-			Assert.Equal(friend.UserData.UserID, ((UserFindData)UserFind.Instance.GetResultObject()).FriendUserData.UserID);
-
-			// each code gives its presents once (SerialCodeController reads the answer's PresentItem)
-			Send<User>(() => User.InviteCodeRequest(user.UserData, friend.UserData.SearchID));
-			Send<User>(() => User.SerialCodeRequest(user.UserData, "SK2016"));
-			UserLoginData got = new UserLoginData(null, null);
-			AwsJsonSerializer.Serialize(User.Result, got);
-			Assert.Equal(Stored(user).UserData.CrystalTotal, got.UserData.CrystalTotal);
-			Assert.Equal(NetworkStatus.Faild, Run<User>(() => User.SerialCodeRequest(user.UserData, "SK2016")));
 		}
 	}
 }

@@ -187,6 +187,7 @@ namespace GameServer
 		public string PaymentKey = string.Empty;
 		public string PaymentProduct = string.Empty;
 		public List<string> Orders = new List<string>();	// store orders delivered, and the packs bought
+		public List<string> FreeDraws = new List<string>();	// the free gachas drawn (GachaTableInfo Price 0: once per user)
 	}
 
 	public static class Users

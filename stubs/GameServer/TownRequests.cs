@@ -19,7 +19,7 @@ namespace GameServer
 			routes["/item/useExt"] = UseItem;
 		}
 
-		// {UserID, TableID, DrawNum} -> UserLoginData with CastUnitData: the GachaTableInfo row's Price in its Currency (Crystal / FP),
+		// {UserID, TableID, DrawNum} -> UserLoginData with CastUnitData: the GachaTableInfo row's Price in its Currency (Crystal / FP; a free one once per user),
 		// each unit the first of its Units "(UnitID:weight,...)" whose running weight passes a number from the user and the draw count.
 		static string Draw(Call call)
 		{
@@ -35,7 +35,15 @@ namespace GameServer
 			{
 				throw new ServerError(409, "The unit box is full");
 			}
+			if (Tables.Wrap<GachaTableInfo>(row).Price == 0 && account.FreeDraws.Contains(call.Str("TableID")))
+			{
+				throw new ServerError(409, "The free gacha was drawn already");
+			}
 			Rules.Pay(user.UserData, row.GetValue("Currency"), Tables.Wrap<GachaTableInfo>(row).Price);
+			if (Tables.Wrap<GachaTableInfo>(row).Price == 0)
+			{
+				account.FreeDraws.Add(call.Str("TableID"));
+			}
 			List<string[]> units = Rules.List(row.GetValue("Units"));
 			int total = 0;
 			foreach (string[] unit in units)

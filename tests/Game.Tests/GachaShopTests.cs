@@ -1,0 +1,130 @@
+using System;
+using Data;
+using Menu;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	// The menu's jobs run past the start sequence (demo flags, title effects): what the game keeps in statics for the
+	// process's life, which a fresh engine does not reset, is forgotten before and after each test. UserFlag keeps
+	// the Strict flags (demo flags) until a login confirms them (the next test's new player would skip its demos);
+	// TitleEffectManager keeps its effect instances (destroyed with the last engine).
+	public abstract class MenuJobTests : PlayerTests, IDisposable
+	{
+		protected MenuJobTests()
+		{
+			ForgetStatics();
+		}
+
+		public new void Dispose()
+		{
+			ForgetStatics();
+			base.Dispose();
+		}
+
+		static void ForgetStatics()
+		{
+			System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
+			((System.Collections.IDictionary)typeof(UserFlag).GetField("strictFlags", flags).GetValue(null)).Clear();
+			((System.Collections.IDictionary)typeof(TitleEffectManager).GetField("instanceCache", flags).GetValue(null)).Clear();
+		}
+
+		// A new player on the map after the start sequence (login bonus ...), as the README's `wait 10`.
+		protected static MenuController OnTheMap()
+		{
+			MenuController menu = StartInMenu();
+			EngineHost.Run(10f);
+			Assert.NotNull(GameObject.Find("Menu/Map(Clone)"));
+			return menu;
+		}
+
+		protected static UserLoginData ServerUser(MenuController menu)
+		{
+			return GameServer.Users.Load(menu.UserData.UserID);
+		}
+	}
+
+	// Gacha, shop and crystal shop (issue 12), from the Player's start, driven by taps.
+	public class GachaShopTests : MenuJobTests
+	{
+		static void SetServerCrystals(MenuController menu, int crystals)
+		{
+			UserLoginData user = ServerUser(menu);
+			GameServer.Aws.Set(user.UserData, "CrystalTotal", crystals);
+			GameServer.Users.Save(user);
+		}
+
+		static MenuController OpenGacha()
+		{
+			MenuController menu = OnTheMap();
+			Tap("Footer(Clone)", "OnPressGacha");
+			Assert.True(RunUntil(() => GameObject.Find("Menu/Gacha(Clone)") != null));
+			return menu;
+		}
+
+		[Fact]
+		public void FreePremiumGacha_DrawsOneUnit_OnlyOnce()
+		{
+			MenuController menu = OpenGacha();
+			Tap("Gacha(Clone)", "PremiumFree01");
+			Assert.True(RunUntil(() => GameObject.Find("Menu/GachaCast(Clone)") != null && Label("GachaCast(Clone)/Name") != string.Empty));
+			Assert.Equal(4, ServerUser(menu).UserParty.Items.Count);
+			Assert.Equal(4, menu.UserParty.Items.Count);
+			string drawn = menu.UserParty.Items[3].UnitID;
+			Assert.Equal(Table.TableManager.GetUnitData(drawn).UnitName, Label("GachaCast(Clone)/Name"));
+			Tap("GachaCast(Clone)", "Next");
+			Assert.True(RunUntil(() => GameObject.Find("Menu/Gacha(Clone)") != null));
+
+			Tap("Gacha(Clone)", "PremiumFree01");
+			Assert.True(RunUntil(() => GameObject.Find("OKDialog(Clone)") != null));
+			Assert.EndsWith("The free gacha was drawn already", Label("OKDialog(Clone)/Message"));
+			Assert.Equal(4, ServerUser(menu).UserParty.Items.Count);
+		}
+
+		[Fact]
+		public void Premium11_DrawsElevenUnits_ShowsTheIconGrid_CrystalsFall()
+		{
+			MenuController menu = OpenGacha();
+			SetServerCrystals(menu, 60);
+			Tap("Gacha(Clone)", "Premium11");
+			Tap("YesNoDialog(Clone)", "OnPressYes");
+			Assert.True(RunUntil(() => GameObject.Find("Menu/GachaCast(Clone)") != null && Label("GachaCast(Clone)/Name") != string.Empty));
+			Assert.Equal(10, menu.UserData.CrystalTotal);
+			Assert.Equal(10, ServerUser(menu).UserData.CrystalTotal);
+			Assert.Equal(14, ServerUser(menu).UserParty.Items.Count);
+			for (int i = 0; i < 11; i++)
+			{
+				Tap("GachaCast(Clone)", "Next");
+				EngineHost.Run(0.5f);
+			}
+			Assert.Equal(11, GameObject.Find("GachaCast(Clone)/IconPlacement").transform.childCount);
+			Tap("GachaCast(Clone)", "Next");
+			Assert.True(RunUntil(() => GameObject.Find("Menu/Gacha(Clone)") != null));
+		}
+
+		[Fact]
+		public void Premium11_WithTooFewCrystals_IsRefused()
+		{
+			MenuController menu = OpenGacha();
+			Tap("Gacha(Clone)", "Premium11");
+			Tap("YesNoDialog(Clone)", "OnPressYes");
+			Assert.True(RunUntil(() => GameObject.Find("OKDialog(Clone)") != null));
+			Assert.EndsWith("Not enough Crystal", Label("OKDialog(Clone)/Message"));
+			Assert.Equal(10, ServerUser(menu).UserData.CrystalTotal);
+			Assert.Equal(3, ServerUser(menu).UserParty.Items.Count);
+		}
+
+		[Fact]
+		public void Gacha_WithAFullUnitBox_IsRefused()
+		{
+			MenuController menu = OpenGacha();
+			menu.UserData.SetProperty("UnitBox", "3");
+			Tap("Gacha(Clone)", "PremiumFree01");
+			Assert.True(RunUntil(() => GameObject.Find("OKDialog(Clone)") != null));
+			Assert.Equal(Common.LocalizeManager.GetLocalizeString("SysMsg_GachaCont_Full"), Label("OKDialog(Clone)/Message"));
+			Assert.Null(GameObject.Find("Menu/GachaCast(Clone)"));
+			Assert.Equal(3, ServerUser(menu).UserParty.Items.Count);
+		}
+	}
+}

@@ -23,7 +23,7 @@ namespace Game.Tests
 			base.Dispose();
 		}
 
-		static void ForgetStatics()
+		protected static void ForgetStatics()
 		{
 			System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
 			((System.Collections.IDictionary)typeof(UserFlag).GetField("strictFlags", flags).GetValue(null)).Clear();

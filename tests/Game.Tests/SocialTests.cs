@@ -1,4 +1,5 @@
 using Data;
+using GameServer;
 using Menu;
 using UnityEngine;
 using Xunit;
@@ -76,6 +77,125 @@ namespace Game.Tests
 			Assert.Equal(3000, ServerUser(menu).UserData.Gold);
 			Assert.Equal(1, ServerUser(menu).UserFlag.GetFlagValue("GET-GachaCount-1"));
 			Assert.Equal("3000", Label("Header(Clone)/label:current-gold({0})"));
+		}
+
+		// Two players on one server: "Hero" (returned), then on the same device after DeleteUserData "Ace", on the map.
+		static MenuController SecondPlayerOnTheMap(out int heroId)
+		{
+			heroId = StartInMenu().UserData.UserID;
+			EngineHost.Reset();
+			ForgetStatics();
+			Boot();
+			Tap("Title", "DeleteUserData");
+			Tap("Title", "OnTapTitle");
+			Assert.True(RunUntil(() => GameObject.Find("NameInput") != null));
+			Tap("NameInput", "Insert", "Ace");
+			Tap("TextInput(Clone)", "OnPressOK");
+			Tap("YesNoDialog(Clone)", "OnPressYes");
+			Assert.True(RunUntil(() => GameObject.Find("Menu/Map(Clone)") != null));
+			EngineHost.Run(10f);
+			return Find<MenuController>();
+		}
+
+		static MenuController WithHeroCast(out int heroId)
+		{
+			MenuController menu = SecondPlayerOnTheMap(out heroId);
+			Tap("Map(Clone)", "SearchAdventurer");
+			Assert.True(RunUntil(() => Player.Find("User(Clone)/Name#1") != null));
+			Assert.Equal("Hero", Label("User(Clone)/Name#1"));
+			EngineHost.Run(0.5f);
+			Tap("User(Clone)/Button#1", "OnClick");
+			Tap("YesNoDialog(Clone)", "OnPressYes");
+			Assert.True(RunUntil(() => GameObject.Find("OKDialog(Clone)") != null));
+			Tap("OKDialog(Clone)", "OnPressOK");
+			Assert.True(RunUntil(() => GameObject.Find("Menu/Map(Clone)") != null));
+			return menu;
+		}
+
+		[Fact]
+		public void Adventurer_Cast_StandsOnTheMap_FollowThenUnfollowInFollowings()
+		{
+			int heroId;
+			MenuController menu = WithHeroCast(out heroId);
+			Assert.Equal(heroId, ServerUser(menu).UserData.FriendID);
+			Assert.Equal(Rules.FriendBattles, ServerUser(menu).UserData.FriendCount);
+			Assert.Equal(menu.UserData.FriendData.LeaderUnit.UnitID, Find<FieldMapUIController>().unitIcon.UnitData.UnitID);
+
+			Tap("Map(Clone)", "SearchAdventurer");
+			Assert.True(RunUntil(() => GameObject.Find("Menu/CurrentFriend(Clone)") != null));
+			Assert.Equal("Hero", Label("CurrentFriend(Clone)/User/Name"));
+			Tap("CurrentFriend(Clone)", "FollowFriend");
+			Assert.True(RunUntil(() => GameObject.Find("OKDialog(Clone)") != null));
+			Tap("OKDialog(Clone)", "OnPressOK");
+			Assert.Contains(heroId, GameServer.Users.LoadAccount(menu.UserData.UserID).Following);
+			Assert.Null(GameObject.Find("CurrentFriend(Clone)/FollowButton"));
+			Assert.NotNull(GameObject.Find("CurrentFriend(Clone)/UnfollowButton"));
+
+			menu.PushPanel(MenuController.UIPanelType.FriendMenu);		// the Option panel's OnPressGoFriendMenu (issue 9)
+			Assert.True(RunUntil(() => GameObject.Find("Menu/FriendMenu(Clone)") != null));
+			Tap("FriendMenu(Clone)", "ShowFollowingList");
+			Assert.True(RunUntil(() => Player.Find("Followings(Clone)/ScrollView/List/User(Clone)/Name#1") != null));
+			Assert.Equal("Hero", Label("Followings(Clone)/ScrollView/List/User(Clone)/Name#1"));
+			Assert.Equal("1", Label("Followings(Clone)/FriendNum"));
+			EngineHost.Run(0.5f);
+			Tap("User(Clone)/Button#1", "OnClick");
+			Tap("YesNoDialog(Clone)", "OnPressYes");
+			Assert.True(RunUntil(() => GameObject.Find("OKDialog(Clone)") != null));
+			Assert.Empty(GameServer.Users.LoadAccount(menu.UserData.UserID).Following);
+			Assert.Equal(0, menu.UserData.FriendNum);
+		}
+
+		[Fact]
+		public void Follower_IsFollowedBack_InFollowers()
+		{
+			int heroId;
+			MenuController menu = SecondPlayerOnTheMap(out heroId);
+			GameServer.Account hero = GameServer.Users.LoadAccount(heroId);
+			hero.Following.Add(menu.UserData.UserID);		// Hero followed Ace meanwhile
+			GameServer.Users.SaveAccount(hero);
+
+			menu.PushPanel(MenuController.UIPanelType.FriendMenu);		// the Option panel's OnPressGoFriendMenu (issue 9)
+			Assert.True(RunUntil(() => GameObject.Find("Menu/FriendMenu(Clone)") != null));
+			Tap("FriendMenu(Clone)", "ShowFollowerList");
+			Assert.True(RunUntil(() => Player.Find("User(Clone)/Name#1") != null));
+			Assert.Equal("Hero", Label("User(Clone)/Name#1"));
+			EngineHost.Run(0.5f);
+			Tap("User(Clone)/Button#1", "OnClick");
+			Tap("YesNoDialog(Clone)", "OnPressYes");
+			Assert.True(RunUntil(() => GameObject.Find("OKDialog(Clone)") != null));
+			Assert.Contains(heroId, GameServer.Users.LoadAccount(menu.UserData.UserID).Following);
+			Assert.Equal(1, menu.UserData.FriendNum);
+		}
+
+		[Fact]
+		public void Follow_PastFriendMax_IsRefused()
+		{
+			int heroId;
+			MenuController menu = WithHeroCast(out heroId);
+			UserLoginData user = ServerUser(menu);
+			GameServer.Aws.Set(user.UserData, "FriendMax", 0);
+			GameServer.Users.Save(user);
+
+			Tap("Map(Clone)", "SearchAdventurer");
+			Assert.True(RunUntil(() => GameObject.Find("Menu/CurrentFriend(Clone)") != null));
+			Tap("CurrentFriend(Clone)", "FollowFriend");
+			Assert.True(RunUntil(() => GameObject.Find("OKDialog(Clone)") != null));
+			Assert.EndsWith("Following too many", Label("OKDialog(Clone)/Message"));
+			Assert.Empty(GameServer.Users.LoadAccount(menu.UserData.UserID).Following);
+		}
+
+		[Fact]
+		public void ByeFriend_LeavesTheFriendSlot_AndOpensAdventurer()
+		{
+			int heroId;
+			MenuController menu = WithHeroCast(out heroId);
+			Tap("Map(Clone)", "SearchAdventurer");
+			Assert.True(RunUntil(() => GameObject.Find("Menu/CurrentFriend(Clone)") != null));
+			Tap("CurrentFriend(Clone)", "FindAnother");
+			Tap("YesNoDialog(Clone)", "OnPressYes");
+			Assert.True(RunUntil(() => GameObject.Find("Menu/Adventurer(Clone)") != null));
+			Assert.Equal(0, ServerUser(menu).UserData.FriendID);
+			Assert.False(menu.UserData.HasFriend());
 		}
 	}
 }

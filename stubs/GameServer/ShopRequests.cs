@@ -10,6 +10,8 @@ namespace GameServer
 {
 	public static class ShopRequests
 	{
+		public const int OfferHours = 48;		// cry102, "初回48時間限定": on sale this long from the account's creation
+
 		public static void Register(Dictionary<string, Func<Call, string>> routes)
 		{
 			routes["/shop/list"] = List;
@@ -49,9 +51,30 @@ namespace GameServer
 				Aws.Set(product, "Name", packs[i].Name);
 				Aws.Set(product, "Name_ja", packs[i].Description);
 				Aws.Set(product, "SortID", i);
+				if (packs[i].ItemId == "cry102")
+				{
+					Aws.Set(product, "AvailabilityHours", OfferHours);
+				}
 				list.items.Add(product);
 			}
 			return Aws.Json(shop);
+		}
+
+		/// <summary>UserData.Products: the first-purchase offers the user may still buy (cry101; cry102 for OfferHours).</summary>
+		public static void SetOffers(UserLoginData user, Account account)
+		{
+			Products offers = new Products(null, null);
+			foreach (string productId in new string[] { "cry101", "cry102" })
+			{
+				if (!account.Orders.Contains(productId))
+				{
+					Product product = new Product();
+					Aws.Set(product, "ProductID", productId);
+					Aws.Set(product, "AvailabilityHours", productId == "cry102" ? OfferHours : 0);
+					offers.items.Add(product);
+				}
+			}
+			Aws.SetRaw(user.UserData, "Products", offers);
 		}
 
 		// {UserID, ProductID, CurrentBalance} -> ShopPrepareData {PaymentKey}: the key a restore proves the payment with.
@@ -77,6 +100,7 @@ namespace GameServer
 			call.Account.Orders.Add(orderId);
 			call.Account.Orders.Add(pack.ItemId);
 			call.Account.PaymentKey = string.Empty;
+			SetOffers(call.User, call.Account);
 			return UserRequests.Presented(call, "(Crystal:" + pack.CurrencyAmount + ")");
 		}
 

@@ -106,6 +106,7 @@ namespace GameServer
 				}
 			}
 			account.LastLoginAt = Aws.Now();
+			ShopRequests.SetOffers(user, account);
 			call.Save();
 			Aws.SetRaw(user, "LoginBonus", bonus);
 			Aws.SetRaw(user, "News", MessageRequests.NewsList());

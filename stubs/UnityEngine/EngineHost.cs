@@ -78,6 +78,13 @@ namespace UnityEngine
 			}
 		}
 
+		// What the OS does when another app (a share sheet, a store page) comes to the front (true) and goes (false):
+		// OnApplicationPause(paused) to every running behaviour.
+		public static void ApplicationPause(bool paused)
+		{
+			Runtime.ApplicationPause(paused);
+		}
+
 		// A scene's roots: `build` creates them (as a scene file would); Awake/OnEnable run once it returns.
 		public static void RegisterScene(string name, Action build)
 		{
@@ -194,6 +201,21 @@ namespace UnityEngine
 				if (!any)
 				{
 					break;
+				}
+			}
+		}
+
+		internal static void ApplicationPause(bool paused)
+		{
+			foreach (MonoBehaviour mb in s_behaviours.ToArray())
+			{
+				if (!mb.m_destroyed && mb.m_started && mb.m_onEnableCalled)
+				{
+					MethodInfo m = Messages.Find(mb.GetType(), "OnApplicationPause", paused);
+					if (m != null && m.GetParameters().Length == 1)
+					{
+						Messages.Invoke(mb, m, new object[] { paused });
+					}
 				}
 			}
 		}

@@ -126,5 +126,102 @@ namespace Game.Tests
 			Assert.Null(GameObject.Find("Menu/GachaCast(Clone)"));
 			Assert.Equal(3, ServerUser(menu).UserParty.Items.Count);
 		}
+
+		// Stamina spent on the device and on the server (as after a walk on the field).
+		static void SpendStamina(MenuController menu, int stamina)
+		{
+			menu.UserData.Stamina = stamina;
+			UserLoginData user = ServerUser(menu);
+			GameServer.Aws.Set(user.UserData, "Stamina", stamina);
+			GameServer.Users.Save(user);
+		}
+
+		static MenuController OpenShop(MenuController menu)
+		{
+			Tap("Footer(Clone)", "OnPressShop");
+			Assert.True(RunUntil(() => GameObject.Find("Menu/Shop(Clone)") != null));
+			return menu;
+		}
+
+		[Fact]
+		public void Shop_StaminaRefill_ForCrystals_FillsStamina()
+		{
+			MenuController menu = OpenShop(OnTheMap());
+			SpendStamina(menu, 5);
+			Tap("Shop(Clone)", "OnPressRecoverStamina");
+			Tap("YesNoDialog(Clone)", "OnPressYes");
+			Assert.True(RunUntil(() => GameObject.Find("OKDialog(Clone)") != null));
+			Assert.Equal(Common.LocalizeManager.GetLocalizeString("SysMsg_ShopMenu_BuySt"), Label("OKDialog(Clone)/Message"));
+			Assert.Equal(20, ServerUser(menu).UserData.Stamina);
+			Assert.Equal(9, ServerUser(menu).UserData.CrystalTotal);
+			Assert.Equal(20, (int)menu.UserData.Stamina);
+		}
+
+		[Fact]
+		public void Shop_StaminaRefill_IsRefused_WhenFull_OrWithoutCrystals()
+		{
+			MenuController menu = OpenShop(OnTheMap());
+			Tap("Shop(Clone)", "OnPressRecoverStamina");
+			Assert.Equal(Common.LocalizeManager.GetLocalizeString("SysMsg_ShopMenu_StMax"), Label("OKDialog(Clone)/Message"));
+			Tap("OKDialog(Clone)", "OnPressOK");
+
+			SpendStamina(menu, 5);
+			SetServerCrystals(menu, 0);
+			Tap("Shop(Clone)", "OnPressRecoverStamina");
+			Tap("YesNoDialog(Clone)", "OnPressYes");
+			Assert.True(RunUntil(() => GameObject.Find("OKDialog(Clone)") != null));
+			Assert.EndsWith("Not enough Crystal", Label("OKDialog(Clone)/Message"));
+			Assert.Equal(5, ServerUser(menu).UserData.Stamina);
+		}
+
+		[Fact]
+		public void Shop_UnitBox_GrowsByFive_AndTheTermsOpen()
+		{
+			MenuController menu = OpenShop(OnTheMap());
+			Tap("Shop(Clone)", "OnPressExpandUnitBox");
+			Tap("YesNoDialog(Clone)", "OnPressYes");
+			Assert.True(RunUntil(() => GameObject.Find("OKDialog(Clone)") != null));
+			Assert.Equal(Common.LocalizeManager.GetLocalizeString("SysMsg_ShopMenu_BuyUB"), Label("OKDialog(Clone)/Message"));
+			Assert.Equal(35, ServerUser(menu).UserData.UnitBox);
+			Assert.Equal(35, menu.UserData.UnitBox);
+			Assert.Equal(9, ServerUser(menu).UserData.CrystalTotal);
+			Tap("OKDialog(Clone)", "OnPressOK");
+
+			Tap("Shop(Clone)", "OnPressCrystalAgreement");
+			Tap("YesNoDialog(Clone)", "OnPressYes");
+			Assert.Contains("http://www.game-terms.example/terms/crystalterms/", Application.OpenedURLs);
+		}
+
+		[Fact]
+		public void Shop_SnsShare_FillsStaminaOnResume_OnceIn24Hours()
+		{
+			MenuController menu = OpenShop(OnTheMap());
+			SpendStamina(menu, 5);
+			Tap("Shop(Clone)", "OnPressSnsRecoverStamina");
+			Tap("YesNoDialog(Clone)", "OnPressYes");
+			Assert.Equal("https://goo.gl/hD2jKr", SocialConnector.LastUrl);
+			Assert.True(RunUntil(() => PlayerPrefs.GetInt("SnsStaminaRecovereTime", 0) != 0));
+			Assert.Equal(20, ServerUser(menu).UserData.Stamina);
+			Assert.Equal(20, (int)menu.UserData.Stamina);
+			Assert.Equal(string.Empty, PlayerPrefs.GetString("SnsStaminaRecoverState", "none"));
+			EngineHost.Step();
+			Assert.NotNull(GameObject.Find("Shop(Clone)/ScrollView/Table/SnsButton/Cover"));
+		}
+
+		[Fact]
+		public void Shop_FirstPurchaseOffers_ShowForAReturningPlayer_With48Hours()
+		{
+			StartInMenu();
+			EngineHost.Reset();
+			Boot();
+			Tap("Title", "OnTapTitle");
+			Assert.True(RunUntil(() => GameObject.Find("Menu/Map(Clone)") != null));
+			EngineHost.Run(10f);
+			OpenShop(Find<MenuController>());
+			EngineHost.Step();
+			Assert.NotNull(GameObject.Find("Shop(Clone)/ScrollView/Table/Offer1st"));
+			Assert.NotNull(GameObject.Find("Shop(Clone)/ScrollView/Table/Offer48"));
+			Assert.StartsWith("47:", Label("Shop(Clone)/ScrollView/Table/Offer48/Time"));
+		}
 	}
 }

@@ -1,4 +1,5 @@
-// Stand-in for the SocialConnector plug-in (the platform share sheet): shares nothing, remembers the last share.
+// Stand-in for the SocialConnector plug-in (the platform share sheet): shares nothing, remembers the last share; the
+// sheet takes the app to the background and the player comes back (OnApplicationPause true, then false).
 public static class SocialConnector
 {
 	public static string LastText;
@@ -10,5 +11,7 @@ public static class SocialConnector
 		LastText = text;
 		LastUrl = url;
 		LastImagePath = imagePath;
+		UnityEngine.EngineHost.ApplicationPause(true);
+		UnityEngine.EngineHost.ApplicationPause(false);
 	}
 }

@@ -9,7 +9,9 @@ namespace Game.Tests
 	// The menu's jobs run past the start sequence (demo flags, title effects): what the game keeps in statics for the
 	// process's life, which a fresh engine does not reset, is forgotten before and after each test. UserFlag keeps
 	// the Strict flags (demo flags) until a login confirms them (the next test's new player would skip its demos);
-	// TitleEffectManager keeps its effect instances (destroyed with the last engine).
+	// TitleEffectManager keeps its effect instances and the Soomla stand-in its event runner (both destroyed with the
+	// last engine) and its "initialized" (a new app start initializes the store again); the Soomla shop its receipt
+	// file's path, taken once from the first test's data folder.
 	public abstract class MenuJobTests : PlayerTests, IDisposable
 	{
 		protected MenuJobTests()
@@ -28,6 +30,9 @@ namespace Game.Tests
 			System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
 			((System.Collections.IDictionary)typeof(UserFlag).GetField("strictFlags", flags).GetValue(null)).Clear();
 			((System.Collections.IDictionary)typeof(TitleEffectManager).GetField("instanceCache", flags).GetValue(null)).Clear();
+			typeof(Soomla.Store.StoreEvents).GetField("runner", flags).SetValue(null, null);
+			typeof(Soomla.Store.SoomlaStore).GetProperty("Initialized").SetValue(null, false);
+			typeof(SoomlaCrystalShopImpl).GetField("ReceiptFilePath", flags).SetValue(null, Common.Define.LocalDetaFolder + "/receipt.dat");
 		}
 
 		// A new player on the map after the start sequence (login bonus ...), as the README's `wait 10`.
@@ -222,6 +227,88 @@ namespace Game.Tests
 			Assert.NotNull(GameObject.Find("Shop(Clone)/ScrollView/Table/Offer1st"));
 			Assert.NotNull(GameObject.Find("Shop(Clone)/ScrollView/Table/Offer48"));
 			Assert.StartsWith("47:", Label("Shop(Clone)/ScrollView/Table/Offer48/Time"));
+		}
+
+		static MenuController OpenCrystalShop()
+		{
+			MenuController menu = OnTheMap();
+			Tap("Header(Clone)", "OpenShop");
+			Assert.True(RunUntil(() => Player.Find("IAPItem(Clone)#8") != null));
+			Assert.Equal("10 Crystals", Label("IAPItem(Clone)/Name#1"));
+			Assert.Equal("47:59", Label("IAPItem(Clone)/Limit/Time#1"));		// cry102, the only limited one
+			return menu;
+		}
+
+		static void Buy(string row)
+		{
+			Tap(row, "OnPressBuy");
+			Tap("YesNoDialog(Clone)", "OnPressYes");
+		}
+
+		[Fact]
+		public void CrystalShop_Purchase_AnswersUnpaid_NoCrystals()
+		{
+			MenuController menu = OpenCrystalShop();
+			Buy("IAPItem(Clone)#1");
+			Assert.True(RunUntil(() => GameObject.Find("OKDialog(Clone)") != null));
+			Assert.Equal(Common.LocalizeManager.GetLocalizeString("SysMsg_CrystalShop_Canceled"), Label("OKDialog(Clone)/Message"));
+			Assert.Equal(10, ServerUser(menu).UserData.CrystalTotal);
+			Assert.Equal(10, menu.UserData.CrystalTotal);
+			Assert.False(CrystalShopController.HasBuyingProduct());
+		}
+
+		[Fact]
+		public void CrystalShop_PaidPurchase_ShowsTheReceipt_AndGivesCrystals()
+		{
+			MenuController menu = OpenCrystalShop();
+			Soomla.Store.SoomlaStore.TestPurchasePaid = true;
+			try
+			{
+				Buy("IAPItem(Clone)#1");
+				Assert.True(RunUntil(() => GameObject.Find("OKDialog(Clone)") != null));
+			}
+			finally
+			{
+				Soomla.Store.SoomlaStore.TestPurchasePaid = false;
+			}
+			Assert.Equal("Receipt", Label("OKDialog(Clone)/Title"));
+			Assert.Equal(20, ServerUser(menu).UserData.CrystalTotal);
+			Assert.Equal(20, menu.UserData.CrystalTotal);
+			Assert.False(CrystalShopController.HasBuyingProduct());
+		}
+
+		[Fact]
+		public void CrystalShop_PendingPurchase_IsCommittedAtTheNextMenuStart()
+		{
+			MenuController menu = OpenCrystalShop();
+			int userId = menu.UserData.UserID;
+			Soomla.Store.SoomlaStore.TestPurchasePaid = true;
+			try
+			{
+				Buy("IAPItem(Clone)#2");
+				Assert.True(RunUntil(() => CrystalShopController.HasBuyingProduct()));
+				WWW.Handler = null;		// the network is lost while the store takes the payment: the commit fails
+				Assert.True(RunUntil(() => GameObject.Find("OKDialog(Clone)") != null));
+			}
+			finally
+			{
+				Soomla.Store.SoomlaStore.TestPurchasePaid = false;
+			}
+			Assert.Equal("Error", Label("OKDialog(Clone)/Title"));
+			Assert.True(CrystalShopController.HasBuyingProduct());
+			Assert.Equal(10, GameServer.Users.Load(userId).UserData.CrystalTotal);
+
+			EngineHost.Reset();		// the app is closed, then started again
+			Boot();
+			Tap("Title", "OnTapTitle");
+			Assert.True(RunUntil(() => GameObject.Find("OKDialog(Clone)") != null && GameObject.Find("Menu/Map(Clone)") != null));
+			Assert.Equal(Common.LocalizeManager.GetLocalizeString("SysMsg_MenuController_StoreRamain"), Label("OKDialog(Clone)/Message"));
+			Tap("OKDialog(Clone)", "OnPressOK");
+			Assert.True(RunUntil(() => GameObject.Find("OKDialog(Clone)") != null));
+			Assert.Equal("Receipt", Label("OKDialog(Clone)/Title"));
+			Assert.NotNull(GameObject.Find("Menu/CrystalShop(Clone)"));
+			Assert.Equal(70, GameServer.Users.Load(userId).UserData.CrystalTotal);
+			Assert.False(CrystalShopController.HasBuyingProduct());
 		}
 	}
 }

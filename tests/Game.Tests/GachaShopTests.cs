@@ -109,6 +109,20 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void Normal01_ForFriendPoints_DrawsOneUnit_FriendPointsFall()
+		{
+			MenuController menu = OpenGacha();
+			UserLoginData user = ServerUser(menu);
+			GameServer.Aws.Set(user.UserData, "FriendPoint", 250);
+			GameServer.Users.Save(user);
+			Tap("Gacha(Clone)", "Normal01");
+			Assert.True(RunUntil(() => GameObject.Find("Menu/GachaCast(Clone)") != null && Label("GachaCast(Clone)/Name") != string.Empty));
+			Assert.Equal(50, ServerUser(menu).UserData.FriendPoint);
+			Assert.Equal(50, menu.UserData.FriendPoint);
+			Assert.Equal(4, ServerUser(menu).UserParty.Items.Count);
+		}
+
+		[Fact]
 		public void Premium11_WithTooFewCrystals_IsRefused()
 		{
 			MenuController menu = OpenGacha();

@@ -28,7 +28,6 @@ namespace Game.Tests
 		protected static void ForgetStatics()
 		{
 			System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
-			((System.Collections.IDictionary)typeof(UserFlag).GetField("strictFlags", flags).GetValue(null)).Clear();
 			((System.Collections.IDictionary)typeof(TitleEffectManager).GetField("instanceCache", flags).GetValue(null)).Clear();
 			typeof(Soomla.Store.StoreEvents).GetField("runner", flags).SetValue(null, null);
 			typeof(Soomla.Store.SoomlaStore).GetProperty("Initialized").SetValue(null, false);

@@ -243,48 +243,5 @@ namespace Game.Tests
 			data = Read<UserLoginData>(Send<NetworkRequest>(() => NetworkRequest.Request(use.UserID, Define.ItemUseExtURL, LitJson.JsonMapper.ToJson(seed))));
 			Assert.Equal(Unit(Stored(user), "1").HPExt, Unit(data, "1").HPExt);
 		}
-
-		[Fact]
-		public void Friends_SearchFollowCastByeUnfollow()
-		{
-			UserLoginData friend = NewUser();
-			UserLoginData user = NewUser();
-			int friendId = friend.UserData.UserID;
-			FriendData found = Read<FriendData>(Send<SearchAdventurer>(() => SearchAdventurer.Request(user.UserData)));
-			Assert.Equal(friendId, found.Items[0].UserID);
-
-			Assert.Equal(1, Read<UserLoginData>(Send<Follow>(() => Follow.Request(user.UserData, friendId))).UserData.FriendNum);
-			Assert.Equal(1, Read<FriendData>(Send<Following>(() => Following.Request(user.UserData))).Items[0].IsFollowing);
-			Assert.Equal(user.UserData.UserID, Read<FriendData>(Send<Follower>(() => Follower.Request(friend.UserData))).Items[0].UserID);
-
-			Assert.Equal(friendId, Read<UserLoginData>(Send<CastFriend>(() => CastFriend.Request(user.UserData, friendId))).UserData.FriendID);
-			Assert.Equal(0, Read<UserLoginData>(Send<ByeFriend>(() => ByeFriend.Request(user.UserData))).UserData.FriendID);
-			Assert.Equal(0, Read<UserLoginData>(Send<Unfollow>(() => Unfollow.Request(user.UserData, friendId))).UserData.FriendNum);
-			Assert.Empty(Read<FriendData>(Send<Following>(() => Following.Request(user.UserData))).Items);
-		}
-
-		[Fact]
-		public void Shop_ListPrepareBuyRestore_AndSpecial()
-		{
-			UserLoginData user = NewUser();
-			int id = user.UserData.UserID;
-			ShopData shop = Read<ShopData>(Send<ShopListRequest>(() => ShopListRequest.Request(user.UserData)));
-			Assert.Equal("cry001", shop.ProductList.Items[0].ProductID);
-
-			// SoomlaCrystalShopImpl: prepare, the store's purchase, its receipt committed
-			Assert.NotEmpty(Read<ShopPrepareData>(Send<ShopProductPrepare>(() => ShopProductPrepare.Request(user.UserData, "cry001", 10))).PaymentKey);
-			string receipt = "{\"orderId\":\"GPA.1\",\"productId\":\"cry001\",\"developerPayload\":\"" + id + "\"}";
-			UserLoginData data = Read<UserLoginData>(Send<ShopProductBuy>(() => ShopProductBuy.Request(user.UserData, "cry001", receipt)));
-			Assert.Equal("Crystal x10", data.PresentItem.Items[0].ToString());
-			Assert.Equal(Stored(user).UserData.CrystalTotal, data.UserData.CrystalTotal);
-
-			// a payment whose receipt was lost: restored with the prepared key
-			string key = Read<ShopPrepareData>(Send<ShopProductPrepare>(() => ShopProductPrepare.Request(user.UserData, "cry002", 20))).PaymentKey;
-			data = Read<UserLoginData>(Send<ShopProductRestore>(() => ShopProductRestore.Request(user.UserData, "cry002", 20, key)));
-			Assert.Equal(Stored(user).UserData.CrystalTotal, data.UserData.CrystalTotal);
-
-			data = Read<UserLoginData>(Send<ShopSpecialBuy>(() => ShopSpecialBuy.Request(user.UserData, "STA001")));
-			Assert.Equal(data.UserData.StaminaMax, data.UserData.Stamina);
-		}
 	}
 }

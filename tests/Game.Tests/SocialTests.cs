@@ -131,7 +131,9 @@ namespace Game.Tests
 			Assert.Null(GameObject.Find("CurrentFriend(Clone)/FollowButton"));
 			Assert.NotNull(GameObject.Find("CurrentFriend(Clone)/UnfollowButton"));
 
-			menu.PushPanel(MenuController.UIPanelType.FriendMenu);		// the Option panel's OnPressGoFriendMenu (issue 9)
+			Tap("Footer(Clone)", "OnPressOther");
+			Assert.True(RunUntil(() => GameObject.Find("Menu/Option(Clone)") != null));
+			Tap("Option(Clone)", "OnPressGoFriendMenu");
 			Assert.True(RunUntil(() => GameObject.Find("Menu/FriendMenu(Clone)") != null));
 			Tap("FriendMenu(Clone)", "ShowFollowingList");
 			Assert.True(RunUntil(() => Player.Find("Followings(Clone)/ScrollView/List/User(Clone)/Name#1") != null));
@@ -154,7 +156,9 @@ namespace Game.Tests
 			hero.Following.Add(menu.UserData.UserID);		// Hero followed Ace meanwhile
 			GameServer.Users.SaveAccount(hero);
 
-			menu.PushPanel(MenuController.UIPanelType.FriendMenu);		// the Option panel's OnPressGoFriendMenu (issue 9)
+			Tap("Footer(Clone)", "OnPressOther");
+			Assert.True(RunUntil(() => GameObject.Find("Menu/Option(Clone)") != null));
+			Tap("Option(Clone)", "OnPressGoFriendMenu");
 			Assert.True(RunUntil(() => GameObject.Find("Menu/FriendMenu(Clone)") != null));
 			Tap("FriendMenu(Clone)", "ShowFollowerList");
 			Assert.True(RunUntil(() => Player.Find("User(Clone)/Name#1") != null));

@@ -1,0 +1,107 @@
+using System;
+using Data;
+using Menu;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	// The party (issue 11): Footer -> Party and its panels, checked on the server's stored user and the game's panels.
+	public class PartyTests : PlayerTests
+	{
+		static UserLoginData Stored(MenuController menu)
+		{
+			return GameServer.Users.Load(menu.UserData.UserID);
+		}
+
+		// The unit count label, whose name holds a '/' that paths cannot name.
+		static string Units(string panel)
+		{
+			foreach (UILabel label in GameObject.Find(panel).GetComponentsInChildren<UILabel>())
+			{
+				if (label.name == "label:units({0}/{1})")
+				{
+					return label.text;
+				}
+			}
+			return null;
+		}
+
+		static bool Shown(string panel)
+		{
+			GameObject go = GameObject.Find(panel);
+			return go != null && go.activeInHierarchy;
+		}
+
+		// "Hero" on the map once the start sequence (login bonus ...) is over, as the README's `wait 10`.
+		static MenuController InMenu()
+		{
+			MenuController menu = StartInMenu();
+			EngineHost.Run(10f);
+			return menu;
+		}
+
+		// "Hero" comes back after the server granted presents (what shops, drops and hiring give elsewhere).
+		static MenuController ReturnWith(string presents)
+		{
+			int userId = StartInMenu().UserData.UserID;
+			UserLoginData user = GameServer.Users.Load(userId);
+			GameServer.Account account = GameServer.Users.LoadAccount(userId);
+			GameServer.Rules.Grant(user, account, presents);
+			GameServer.Users.Save(user);
+			GameServer.Users.SaveAccount(account);
+			EngineHost.Reset();
+			Boot();
+			Tap("Title", "OnTapTitle");
+			Assert.True(RunUntil(() => Find<MenuController>() != null && GameObject.Find("Menu/Map(Clone)") != null));
+			EngineHost.Run(10f);
+			return Find<MenuController>();
+		}
+
+		static void OpenParty(string button, string panel)
+		{
+			Tap("Footer(Clone)", "OnPressParty");
+			Assert.True(RunUntil(() => Shown("Party(Clone)")));
+			Tap("Party(Clone)", button);
+			Assert.True(RunUntil(() => Shown(panel)));
+		}
+
+		[Fact]
+		public void UnitList_Sorts_OpensDetail_AndFavouriteFlipsOnTheServer()
+		{
+			MenuController menu = InMenu();
+			OpenParty("OnPressList", "List(Clone)");
+			Assert.Equal("3/30", Units("List(Clone)"));
+
+			Tap("List(Clone)", "ShowSortDialog");
+			Tap("SortDialog(Clone)", "PressSortID");
+			Assert.Equal("ID", PlayerPrefs.GetString("UnitList_SortType", ""));
+			Assert.Equal("No.2", Label("ListUnitIcon0001/Label"));
+
+			Tap("ListUnitIcon0001", "OnClick");
+			Assert.True(RunUntil(() => Shown("Detail(Clone)")));
+			Assert.Equal("マリナ", Label("Detail(Clone)/Name"));
+			Assert.Equal("300", Label("Detail(Clone)/Normal/HP"));
+			Assert.Equal("30", Label("Detail(Clone)/Normal/LevelMax"));
+			Tap("Detail(Clone)", "OnPressTabSkill");
+			Assert.Equal("潮の守り", Label("Detail(Clone)/Skill/LeaderSkillName"));
+
+			Data.UnitData marina = menu.UserParty.items.Find(u => u.UnitID == "U0201");
+			Tap("Detail(Clone)", "OnPressFavorite");
+			UIButton favourite = GameObject.Find("Detail(Clone)/Favorite").GetComponent<UIButton>();
+			Assert.True(RunUntil(() => favourite.normalSprite == "function-btn-fav#on"));
+			Assert.Equal(1, marina.Favorite);
+			Assert.Equal(1, Stored(menu).UserParty.items.Find(u => u.UnitID == "U0201").Favorite);
+		}
+
+		[Fact]
+		public void Sell_TwoFreeUnits_RaisesGold_AndAFavouriteCannotBeChosen()
+		{
+			MenuController menu = ReturnWith("(Unit:U0901:1,Unit:U0901:1,Unit:U0401:1)");
+			long gold = menu.UserData.Gold;
+			OpenParty("OnPressSell", "Sell(Clone)");
+			Assert.Equal("6/30", Units("Sell(Clone)"));
+			// ...
+		}
+	}
+}

@@ -42,12 +42,16 @@ namespace Game.Tests
 		}
 
 		// "Hero" comes back after the server granted presents (what shops, drops and hiring give elsewhere).
-		static MenuController ReturnWith(string presents)
+		static MenuController ReturnWith(string presents, Action<UserLoginData> also = null)
 		{
 			int userId = StartInMenu().UserData.UserID;
 			UserLoginData user = GameServer.Users.Load(userId);
 			GameServer.Account account = GameServer.Users.LoadAccount(userId);
 			GameServer.Rules.Grant(user, account, presents);
+			if (also != null)
+			{
+				also(user);
+			}
 			GameServer.Users.Save(user);
 			GameServer.Users.SaveAccount(account);
 			EngineHost.Reset();
@@ -64,6 +68,7 @@ namespace Game.Tests
 			Assert.True(RunUntil(() => Shown("Party(Clone)")));
 			Tap("Party(Clone)", button);
 			Assert.True(RunUntil(() => Shown(panel)));
+			EngineHost.Run(1f);
 		}
 
 		[Fact]
@@ -97,11 +102,24 @@ namespace Game.Tests
 		[Fact]
 		public void Sell_TwoFreeUnits_RaisesGold_AndAFavouriteCannotBeChosen()
 		{
-			MenuController menu = ReturnWith("(Unit:U0901:1,Unit:U0901:1,Unit:U0401:1)");
+			MenuController menu = ReturnWith("(Unit:U0901:1,Unit:U0901:1,Unit:U0401:1)", user => user.UserParty.items[5].Favorite = 1);
 			long gold = menu.UserData.Gold;
 			OpenParty("OnPressSell", "Sell(Clone)");
 			Assert.Equal("6/30", Units("Sell(Clone)"));
-			// ...
+			Tap("ListUnitIcon0003", "OnClick");
+			Tap("ListUnitIcon0004", "OnClick");
+			Assert.Equal("200", Label("Sell(Clone)/Price"));
+			Tap("ListUnitIcon0005", "OnClick");
+			Assert.True(Shown("OKDialog(Clone)"));
+			Assert.Equal("200", Label("Sell(Clone)/Price"));
+
+			Tap("Sell(Clone)", "OnTapMultiSelection");
+			Assert.True(RunUntil(() => menu.UserParty.items.Count == 4));
+			Assert.Equal(gold + 200, menu.UserData.Gold);
+			UserLoginData stored = Stored(menu);
+			Assert.Equal(gold + 200, stored.UserData.Gold);
+			Assert.DoesNotContain(stored.UserParty.items, u => u.UnitID == "U0901");
+			Assert.Equal("4/30", Units("Sell(Clone)"));
 		}
 	}
 }

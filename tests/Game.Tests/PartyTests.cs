@@ -121,5 +121,52 @@ namespace Game.Tests
 			Assert.DoesNotContain(stored.UserParty.items, u => u.UnitID == "U0901");
 			Assert.Equal("4/30", Units("Sell(Clone)"));
 		}
+
+		[Fact]
+		public void Materials_ListEveryRow_WithTheAmountOwned()
+		{
+			ReturnWith("(Material:M0002:3)");
+			OpenParty("OnPressMaterial", "Material(Clone)");
+			Assert.NotNull(GameObject.Find("ListMaterialIcon0002"));
+			Assert.Equal("???", Label("ListMaterialIcon0000/Label"));
+			Assert.Equal("x3", Label("ListMaterialIcon0001/Label"));
+			Tap("ListMaterialIcon0001", "OnClick");
+			Assert.Equal("鉄鉱石", Label("Material(Clone)/Name"));
+		}
+
+		[Fact]
+		public void Items_UseForAll_ForOneUnit_AndAFullHpPotionIsRefused()
+		{
+			MenuController menu = ReturnWith("(Item:I0001:1,Item:I0004:2,Item:I0005:1)");
+			OpenParty("OnPressItem", "Item(Clone)");
+			Assert.Equal("ポーション", Label("ListItemIcon(Clone)/Name#1"));
+			Assert.Equal("命の種", Label("ListItemIcon(Clone)/Name#5"));
+
+			// a potion at full HP: refused, none used
+			Tap("ListItemIcon(Clone)#1", "OnPressItem");
+			Tap("YesNoDialog(Clone)", "OnPressYes");
+			Assert.True(RunUntil(() => Shown("OKDialog(Clone)")));
+			Tap("OKDialog(Clone)", "OnPressOK");
+			Assert.Equal(1, Stored(menu).UserItem.items.Find(i => i.ItemID == "I0001").Num);
+
+			// ether for the whole party: SP rises, the stock falls
+			Tap("ListItemIcon(Clone)#4", "OnPressItem");
+			Tap("YesNoDialog(Clone)", "OnPressYes");
+			Assert.True(RunUntil(() => Stored(menu).UserItem.items.Find(i => i.ItemID == "I0004").Num == 1));
+			Assert.True(RunUntil(() => Shown("OKDialog(Clone)")));
+			Tap("OKDialog(Clone)", "OnPressOK");
+			menu.userDataController.SetupPartyUnits();
+			Assert.All(menu.userDataController.FormedUnits, u => Assert.Equal(10, u.localUnit.CurrentSp2[0]));
+			Assert.Equal("×1", Label("ListItemIcon(Clone)/Num#4"));
+
+			// a seed of life for one unit: its HPExt rises on the server
+			Tap("ListItemIcon(Clone)#5", "OnPressItem");
+			Tap("YesNoDialog(Clone)", "OnPressYes");
+			Assert.True(RunUntil(() => GameObject.Find("ListUnitHpIcon(Clone)") != null));
+			Tap("ListUnitHpIcon(Clone)#1", "OnPressUnit");
+			Tap("YesNoDialog(Clone)", "OnPressYes");
+			Assert.True(RunUntil(() => Stored(menu).UserParty.items[0].HPExt == 10));
+			Assert.DoesNotContain(Stored(menu).UserItem.items, i => i.ItemID == "I0005");
+		}
 	}
 }

@@ -168,5 +168,57 @@ namespace Game.Tests
 			Assert.True(RunUntil(() => Stored(menu).UserParty.items[0].HPExt == 10));
 			Assert.DoesNotContain(Stored(menu).UserItem.items, i => i.ItemID == "I0005");
 		}
+
+		// Party -> PowerUp -> the target from Panel List -> its materials from Panel List (multi-select) -> the preview.
+		static void ChoosePowerUp(int target, params int[] materials)
+		{
+			OpenParty("OnPressPowerUp", "List(Clone)");
+			Tap("ListUnitIcon000" + target, "OnClick");
+			Assert.True(RunUntil(() => Shown("PowerUp(Clone)")));
+			Tap("PowerUp(Clone)", "OnTapMaterials");
+			Assert.True(RunUntil(() => Shown("List(Clone)")));
+			EngineHost.Run(1f);
+			foreach (int material in materials)
+			{
+				Tap("ListUnitIcon000" + material, "OnClick");
+			}
+			Tap("List(Clone)", "OnTapMultiSelection");
+			Assert.True(RunUntil(() => Shown("PowerUp(Clone)")));
+			EngineHost.Run(1f);
+		}
+
+		[Fact]
+		public void PowerUp_TwoMaterials_RaiseTheLevel_TakeTheMaterials_AndPayGold()
+		{
+			MenuController menu = ReturnWith("(Unit:U0901:1,Unit:U0901:1)");
+			long gold = menu.UserData.Gold;
+			ChoosePowerUp(0, 3, 4);
+			Assert.Equal("2,000", Label("PowerUp(Clone)/Exp"));
+			Assert.Equal("30", Label("PowerUp(Clone)/Gold"));
+			Assert.Equal("10", Label("PowerUp(Clone)/Info/labelUnitLevelPrev"));
+
+			Tap("PowerUp(Clone)", "Execute");
+			Assert.True(RunUntil(() => Stored(menu).UserParty.items.Count == 3));
+			UserLoginData stored = Stored(menu);
+			Assert.Equal(10, stored.UserParty.items[0].UnitLv);
+			Assert.Equal(2000, stored.UserParty.items[0].UnitExp);
+			Assert.Equal(gold - 30, stored.UserData.Gold);
+			Assert.True(RunUntil(() => Label("PowerUp(Clone)/Info/labelUnitLevel") == "10"));
+			Assert.Equal(3, menu.UserParty.items.Count);
+			Assert.Equal(gold - 30, menu.UserData.Gold);
+		}
+
+		[Fact]
+		public void PowerUp_WithoutEnoughGold_IsRefused()
+		{
+			MenuController menu = ReturnWith("(Unit:U0901:1)", user => GameServer.Aws.Set(user.UserData, "Gold", 0L));
+			ChoosePowerUp(0, 3);
+			Assert.Equal("15", Label("PowerUp(Clone)/Gold"));
+			Tap("PowerUp(Clone)", "Execute");
+			Assert.True(RunUntil(() => Shown("OKDialog(Clone)")));
+			UserLoginData stored = Stored(menu);
+			Assert.Equal(4, stored.UserParty.items.Count);
+			Assert.Equal(1, stored.UserParty.items[0].UnitLv);
+		}
 	}
 }

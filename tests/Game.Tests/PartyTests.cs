@@ -220,5 +220,48 @@ namespace Game.Tests
 			Assert.Equal(4, stored.UserParty.items.Count);
 			Assert.Equal(1, stored.UserParty.items[0].UnitLv);
 		}
+
+		[Fact]
+		public void Evolution_ListsWhatIsMissing_ThenEvolvesWithItsSacrifice_AndShowsTheResult()
+		{
+			MenuController menu = ReturnWith("(Unit:U0301:40,Unit:U0901:20,Material:M0001:2,Material:M0002:1)");
+			long gold = menu.UserData.Gold;
+			OpenParty("OnPressEvolution", "List(Clone)");
+			Tap("ListUnitIcon0003", "OnClick");
+			Assert.True(RunUntil(() => Shown("EvolutionConfirm(Clone)")));
+			EngineHost.Run(1f);
+			Assert.Equal("ゴルド", Label("EvolutionConfirm(Clone)/Current/Name"));
+			Assert.Equal("長老ゴルド", Label("EvolutionConfirm(Clone)/Next/Name"));
+			Assert.Equal("1,000 G", Label("EvolutionConfirm(Clone)/Gold"));
+			Assert.Equal("2/2", Label("EvoMaterialIcon(Clone)/Count#1"));
+			Assert.Equal("1/1", Label("EvoMaterialIcon(Clone)/Count#2"));
+
+			// the sacrifice is not chosen yet: an OK dialog says what is missing
+			Tap("EvolutionConfirm(Clone)", "Execute");
+			Assert.True(Shown("OKDialog(Clone)"));
+			Assert.Contains(Common.LocalizeManager.GetLocalizeString("SysMsg_EvolutionMenu_CharaShort"), Label("OKDialog(Clone)/Message"));
+			Tap("OKDialog(Clone)", "OnPressOK");
+
+			Tap("SacrificeIcon(Clone)", "OnPressIcon");
+			Assert.True(RunUntil(() => Shown("List(Clone)")));
+			EngineHost.Run(1f);
+			Tap("ListUnitIcon0000", "OnClick");
+			Assert.True(RunUntil(() => Shown("EvolutionConfirm(Clone)")));
+			EngineHost.Run(1f);
+			Tap("EvolutionConfirm(Clone)", "Execute");
+			Tap("YesNoDialog(Clone)", "OnPressYes");
+			Assert.True(RunUntil(() => Shown("EvoResult(Clone)")));
+
+			UserLoginData stored = Stored(menu);
+			Data.UnitData evolved = stored.UserParty.items.Find(u => u.InstanceID == "4");
+			Assert.Equal("U0302", evolved.UnitID);
+			Assert.Equal(1, evolved.UnitLv);
+			Assert.DoesNotContain(stored.UserParty.items, u => u.UnitID == "U0901");
+			Assert.Empty(stored.UserMaterial.items);
+			Assert.Equal(gold - 1000, stored.UserData.Gold);
+
+			Tap("EvoResult(Clone)", "Close");
+			Assert.True(RunUntil(() => Shown("Party(Clone)")));
+		}
 	}
 }

@@ -263,5 +263,21 @@ namespace Game.Tests
 			Tap("EvoResult(Clone)", "Close");
 			Assert.True(RunUntil(() => Shown("Party(Clone)")));
 		}
+
+		[Fact]
+		public void UnitBook_ShowsTheOwnedEntries_WhichOpenTheDetail()
+		{
+			MenuController menu = InMenu();
+			// what the Option panel's OnPressGoUnitBook does
+			menu.PushPanel(MenuController.UIPanelType.UnitBook, new UnitBookParam(), false);
+			Assert.True(RunUntil(() => Shown("UnitBook(Clone)")));
+			EngineHost.Run(1f);
+			Assert.Equal("No.1", Label("ListUnitIcon0000/Label"));
+			Assert.Equal("No.4", Label("ListUnitIcon0003/Label"));
+			Assert.Equal(string.Empty, Label("ListUnitIcon0002/Label"));
+			Tap("ListUnitIcon0003", "OnClick");
+			Assert.True(RunUntil(() => Shown("Detail(Clone)")));
+			Assert.Equal("ルチア", Label("Detail(Clone)/Name"));
+		}
 	}
 }

@@ -279,5 +279,53 @@ namespace Game.Tests
 			Assert.True(RunUntil(() => Shown("Detail(Clone)")));
 			Assert.Equal("ルチア", Label("Detail(Clone)/Name"));
 		}
+
+		// A finger on the formation grid's cell (col + row * 4), seen by the formation root's top-down camera; off the grid for -1.
+		static void Touch(int cell)
+		{
+			Vector3 world = cell < 0 ? new Vector3(0f, 0f, -3.5f) : new Vector3(1.5f - cell % 4, 0f, cell / 4 - 1);
+			Input.mousePosition = Camera.main.WorldToScreenPoint(world);
+			Input.SetMouseButton(0, true);
+			EngineHost.Step();
+		}
+
+		static void Lift()
+		{
+			Input.SetMouseButton(0, false);
+			EngineHost.Step();
+			EngineHost.Step();
+		}
+
+		[Fact]
+		public void Formation_DragsUnitsOffAndOn_SetsTheLeader_AndBackSaves()
+		{
+			MenuController menu = ReturnWith("(Unit:U0901:1)");
+			OpenParty("OnPressFormation", "Formation(Clone)");
+			Assert.Equal("10/30", Label("Formation(Clone)/Cost"));
+
+			// Lucia (cell 2) dragged off the grid; the dummy dragged from the list onto cell 5
+			Touch(2);
+			Touch(-1);
+			Lift();
+			Assert.Equal("8/30", Label("Formation(Clone)/Cost"));
+			Touch(-1);		// the finger on the list's fourth icon starts NGUI's drag
+			Tap("FormationIcon(Clone)#4", "OnDragStart");
+			Touch(5);
+			Lift();
+			Assert.Equal("9/30", Label("Formation(Clone)/Cost"));
+
+			// leader mode: Marina (cell 1) leads
+			Tap("Formation(Clone)", "ToggleLeaderMode");
+			Touch(1);
+			Lift();
+			Assert.Equal("Leader", Label("Formation(Clone)/Leader/Label"));
+			Assert.Equal("U0201", GameObject.Find("Formation(Clone)/Leader").GetComponent<ListUnitIconController>().UnitData.UnitID);
+
+			Tap("Formation(Clone)", "PushBackButton");
+			Assert.True(RunUntil(() => Shown("Party(Clone)")));
+			FormationData page = Stored(menu).UserFormation.GetFormation("N00");
+			Assert.Equal("(1,2,0,0,0,4,0,0,0,0,0,0,)", page.UnitInsIDs);
+			Assert.Equal("2", page.LeaderID);
+		}
 	}
 }

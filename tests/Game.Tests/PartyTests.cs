@@ -327,5 +327,33 @@ namespace Game.Tests
 			Assert.Equal("(1,2,0,0,0,4,0,0,0,0,0,0,)", page.UnitInsIDs);
 			Assert.Equal("2", page.LeaderID);
 		}
+
+		[Fact]
+		public void Formation_PvpSavesItsTeamPower_AndOverTheCostIsRefused()
+		{
+			MenuController menu = ReturnWith("(Unit:U0601:1,Unit:U0601:1)");
+			// what the VS menu's formation button does
+			menu.PushUnitFormation(FormationController.FormationType.Pvp, menu.LoginData.VsData);
+			Assert.True(RunUntil(() => Shown("Formation(Clone)") && Label("Formation(Clone)/Cost") == "10"));
+			string power = Label("Formation(Clone)/TeamPower/Value");
+			Tap("Formation(Clone)", "PushBackButton");
+			Assert.True(RunUntil(() => Stored(menu).VsData.TeamPower.ToString() == power));
+			Assert.Equal("P00", Stored(menu).VsData.CurrentFormation);
+			Assert.True(RunUntil(() => Shown("Menu/Map(Clone)")));
+
+			OpenParty("OnPressFormation", "Formation(Clone)");
+			Touch(-1);
+			Tap("FormationIcon(Clone)#4", "OnDragStart");
+			Touch(3);
+			Lift();
+			Touch(-1);
+			Tap("FormationIcon(Clone)#5", "OnDragStart");
+			Touch(4);
+			Lift();
+			Assert.Equal("[FF0000]40[-]/30", Label("Formation(Clone)/Cost"));
+			Tap("Formation(Clone)", "PushBackButton");
+			Assert.True(Shown("OKDialog(Clone)"));
+			Assert.Equal("(1,2,3,0,0,0,0,0,0,0,0,0)", Stored(menu).UserFormation.GetFormation("N00").UnitInsIDs);
+		}
 	}
 }

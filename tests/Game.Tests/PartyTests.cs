@@ -33,12 +33,10 @@ namespace Game.Tests
 			return go != null && go.activeInHierarchy;
 		}
 
-		// "Hero" on the map once the start sequence (login bonus ...) is over, as the README's `wait 10`.
+		// "Hero" back on the map (as a returning player) once the start sequence (login bonus ...) is over.
 		static MenuController InMenu()
 		{
-			MenuController menu = StartInMenu();
-			EngineHost.Run(10f);
-			return menu;
+			return ReturnWith(string.Empty);
 		}
 
 		// "Hero" comes back after the server granted presents (what shops, drops and hiring give elsewhere).
@@ -268,6 +266,8 @@ namespace Game.Tests
 		public void UnitBook_ShowsTheOwnedEntries_WhichOpenTheDetail()
 		{
 			MenuController menu = InMenu();
+			Tap("Footer(Clone)", "OnPressParty");
+			Assert.True(RunUntil(() => Shown("Party(Clone)")));
 			// what the Option panel's OnPressGoUnitBook does
 			menu.PushPanel(MenuController.UIPanelType.UnitBook, new UnitBookParam(), false);
 			Assert.True(RunUntil(() => Shown("UnitBook(Clone)")));

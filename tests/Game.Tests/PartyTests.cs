@@ -326,6 +326,15 @@ namespace Game.Tests
 			FormationData page = Stored(menu).UserFormation.GetFormation("N00");
 			Assert.Equal("(1,2,0,0,0,4,0,0,0,0,0,0,)", page.UnitInsIDs);
 			Assert.Equal("2", page.LeaderID);
+
+			// the map's party icons follow the formation
+			Tap("Footer(Clone)", "OnPressMap");
+			Assert.True(RunUntil(() => Shown("Menu/Map(Clone)")));
+			EngineHost.Run(1f);
+			Transform icons = GameObject.Find("Map(Clone)/UnitHpList").transform;
+			Assert.Equal(6, icons.childCount);
+			Assert.Equal("EmptyUnitHpIcon(Clone)", icons.GetChild(2).name);
+			Assert.Equal("U0901", icons.GetChild(5).GetComponentInChildren<ListUnitIconController>().UnitData.UnitID);
 		}
 
 		[Fact]

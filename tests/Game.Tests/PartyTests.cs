@@ -338,13 +338,22 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Formation_PvpSavesItsTeamPower_AndOverTheCostIsRefused()
+		public void Formation_PvpPages_SaveTheTeamPower_AndOverTheCostIsRefused()
 		{
 			MenuController menu = ReturnWith("(Unit:U0601:1,Unit:U0601:1)");
 			// what the VS menu's formation button does
 			menu.PushUnitFormation(FormationController.FormationType.Pvp, menu.LoginData.VsData);
 			Assert.True(RunUntil(() => Shown("Formation(Clone)") && Label("Formation(Clone)/Cost") == "10"));
 			string power = Label("Formation(Clone)/TeamPower/Value");
+			// page P01 is empty: it cannot be kept; back on P00
+			Tap("Formation(Clone)", "PressNextFormation");
+			Assert.True(RunUntil(() => Label("Formation(Clone)/Cost") == "0"));
+			Assert.Equal(Color.white, GameObject.Find("Formation(Clone)/Pages/N1").GetComponent<UISprite>().color);
+			Tap("Formation(Clone)", "PushBackButton");
+			Assert.True(Shown("OKDialog(Clone)"));
+			Tap("OKDialog(Clone)", "OnPressOK");
+			Tap("Formation(Clone)", "PressPrevFormation");
+			Assert.True(RunUntil(() => Label("Formation(Clone)/Cost") == "10"));
 			Tap("Formation(Clone)", "PushBackButton");
 			Assert.True(RunUntil(() => Stored(menu).VsData.TeamPower.ToString() == power));
 			Assert.Equal("P00", Stored(menu).VsData.CurrentFormation);

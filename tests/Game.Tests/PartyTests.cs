@@ -77,24 +77,28 @@ namespace Game.Tests
 			Assert.Equal("3/30", Units("List(Clone)"));
 
 			Tap("List(Clone)", "ShowSortDialog");
-			Tap("SortDialog(Clone)", "PressSortID");
-			Assert.Equal("ID", PlayerPrefs.GetString("UnitList_SortType", ""));
-			Assert.Equal("No.2", Label("ListUnitIcon0001/Label"));
+			Tap("SortDialog(Clone)", "PressSortHeal");
+			Assert.Equal("Heal", PlayerPrefs.GetString("UnitList_SortType", ""));
+			Assert.Equal("100", Label("ListUnitIcon0000/Label"));
+			Assert.Equal("40", Label("ListUnitIcon0002/Label"));
 
-			Tap("ListUnitIcon0001", "OnClick");
+			Tap("ListUnitIcon0002", "OnClick");
 			Assert.True(RunUntil(() => Shown("Detail(Clone)")));
-			Assert.Equal("マリナ", Label("Detail(Clone)/Name"));
-			Assert.Equal("300", Label("Detail(Clone)/Normal/HP"));
+			Assert.Equal("アラン", Label("Detail(Clone)/Name"));
+			Assert.Equal("400", Label("Detail(Clone)/Normal/HP"));
 			Assert.Equal("30", Label("Detail(Clone)/Normal/LevelMax"));
 			Tap("Detail(Clone)", "OnPressTabSkill");
-			Assert.Equal("潮の守り", Label("Detail(Clone)/Skill/LeaderSkillName"));
+			Assert.Equal("炎の導き", Label("Detail(Clone)/Skill/LeaderSkillName"));
+			Assert.Equal("斬撃", Label("Detail(Clone)/Skill/FrontName"));
+			Tap("Detail(Clone)", "OnPressNextPage");
+			Assert.Equal("かばう", Label("Detail(Clone)/Skill/FrontName"));
 
-			Data.UnitData marina = menu.UserParty.items.Find(u => u.UnitID == "U0201");
+			Data.UnitData alan = menu.UserParty.items.Find(u => u.UnitID == "U0101");
 			Tap("Detail(Clone)", "OnPressFavorite");
 			UIButton favourite = GameObject.Find("Detail(Clone)/Favorite").GetComponent<UIButton>();
 			Assert.True(RunUntil(() => favourite.normalSprite == "function-btn-fav#on"));
-			Assert.Equal(1, marina.Favorite);
-			Assert.Equal(1, Stored(menu).UserParty.items.Find(u => u.UnitID == "U0201").Favorite);
+			Assert.Equal(1, alan.Favorite);
+			Assert.Equal(1, Stored(menu).UserParty.items.Find(u => u.UnitID == "U0101").Favorite);
 		}
 
 		[Fact]
@@ -266,8 +270,6 @@ namespace Game.Tests
 		public void UnitBook_ShowsTheOwnedEntries_WhichOpenTheDetail()
 		{
 			MenuController menu = InMenu();
-			Tap("Footer(Clone)", "OnPressParty");
-			Assert.True(RunUntil(() => Shown("Party(Clone)")));
 			// what the Option panel's OnPressGoUnitBook does
 			menu.PushPanel(MenuController.UIPanelType.UnitBook, new UnitBookParam(), false);
 			Assert.True(RunUntil(() => Shown("UnitBook(Clone)")));

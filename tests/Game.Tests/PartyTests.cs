@@ -33,7 +33,9 @@ namespace Game.Tests
 			return go != null && go.activeInHierarchy;
 		}
 
-		// "Hero" back on the map (as a returning player) once the start sequence (login bonus ...) is over.
+		// "Hero" back on the map (as a returning player) once the start sequence (login bonus ...) is over. The return
+		// login confirms the demo flags that the first session set (Data.UserFlag keeps unconfirmed Strict flags in a
+		// static, which would otherwise reach the next test's new player and skip its name entry).
 		static MenuController InMenu()
 		{
 			return ReturnWith(string.Empty);

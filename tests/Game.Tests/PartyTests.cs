@@ -142,7 +142,9 @@ namespace Game.Tests
 		public void Items_UseForAll_ForOneUnit_AndAFullHpPotionIsRefused()
 		{
 			MenuController menu = ReturnWith("(Item:I0001:1,Item:I0004:2,Item:I0005:1)");
-			OpenParty("OnPressItem", "Item(Clone)");
+			Tap("Map(Clone)", "OnPressItemShortcut");
+			Assert.True(RunUntil(() => Shown("Item(Clone)")));
+			EngineHost.Run(1f);
 			Assert.Equal("ポーション", Label("ListItemIcon(Clone)/Name#1"));
 			Assert.Equal("命の種", Label("ListItemIcon(Clone)/Name#5"));
 
@@ -363,7 +365,9 @@ namespace Game.Tests
 			Assert.Equal("P00", Stored(menu).VsData.CurrentFormation);
 			Assert.True(RunUntil(() => Shown("Menu/Map(Clone)")));
 
-			OpenParty("OnPressFormation", "Formation(Clone)");
+			Tap("Map(Clone)", "OnPressFormationShortcut");
+			Assert.True(RunUntil(() => Shown("Formation(Clone)")));
+			EngineHost.Run(1f);
 			Touch(-1);
 			Tap("FormationIcon(Clone)#4", "OnDragStart");
 			Touch(3);

@@ -266,6 +266,9 @@ namespace Game.Tests
 			Assert.Empty(stored.UserMaterial.items);
 			Assert.Equal(gold - 1000, stored.UserData.Gold);
 
+			// the evolved unit appears on the character root
+			Assert.True(RunUntil(() => GameObject.Find("Menu/CharaRoot/Dummy(Clone)") != null));
+			Assert.False(Shown("Protector(Clone)"));
 			Tap("EvoResult(Clone)", "Close");
 			Assert.True(RunUntil(() => Shown("Party(Clone)")));
 		}

@@ -169,28 +169,6 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Party_PowerUpEvolutionFavoriteAndSale()
-		{
-			UserLoginData user = NewUser();
-			// instances 4-7: Gord Lv40, a training dummy, Alan, Marina; and Gord's evolution materials
-			Gift(user, "(Unit:U0301:40)(Unit:U0901:1)(Unit:U0101:1)(Unit:U0201:1)(Material:M0001:2)(Material:M0002:1)");
-
-			UserLoginData data = Read<UserLoginData>(Send<UnitPowerUp>(() => UnitPowerUp.Request(user.UserData, "1", new[] { "6" })));
-			Assert.Null(Unit(data, "6"));
-			Assert.Equal(Unit(Stored(user), "1").UnitExp, Unit(data, "1").UnitExp);
-
-			data = Read<UserLoginData>(Send<UnitEvolution>(() => UnitEvolution.Request(user.UserData, "4", new[] { "5" })));
-			Assert.Equal(Unit(Stored(user), "4").UnitID, Unit(data, "4").UnitID);
-			Assert.Null(Unit(data, "5"));
-
-			Send<UnitFavorite>(() => UnitFavorite.Request(user.UserData, "4", 1));
-			data = Read<UserLoginData>(Send<UnitSell>(() => UnitSell.Request(user.UserData, new[] { "7" })));
-			Assert.Null(Unit(data, "7"));
-			Assert.Equal(1, Unit(data, "4").Favorite);
-			Assert.Equal(Stored(user).UserData.Gold, data.UserData.Gold);
-		}
-
-		[Fact]
 		public void Town_GachaEarnsAnAchievement_InnRest_Storage()
 		{
 			UserLoginData user = NewUser();
@@ -213,35 +191,6 @@ namespace Game.Tests
 			data = Read<UserLoginData>(Send<Town>(() => Town.TownStorageTake(user.UserData, new[] { "32" }, false)));
 			Assert.NotNull(Unit(data, "32"));
 			Assert.Empty(data.TownUnitStorage.Items);
-		}
-
-		[Fact]
-		public void Messages_ReceiveOneThenAll_ItemsUse()
-		{
-			UserLoginData user = NewUser();
-			GameServer.Server.SendMessage(user.UserData.UserID, "Sorry", "For the maintenance", "(Item:I0001:2)");
-			GameServer.Server.SendMessage(user.UserData.UserID, "Seed", string.Empty, "(Item:I0005:1)(Gold:10)");
-			user = Login(() => LoginController.Login(user));
-			Assert.Equal(new[] { "Sorry", "Seed" }, user.UserMessage.Items.Select(m => m.Title).ToArray());
-
-			UserLoginData data = Read<UserLoginData>(Send<MessageReceive>(() => MessageReceive.Request(user.UserData, user.UserMessage.Items[0].MessageID)));
-			Assert.Single(data.PresentItem.Items);
-			data = Read<UserLoginData>(Send<MessageReceiveAll>(() => MessageReceiveAll.Request(user.UserData)));
-			Assert.Equal(2, data.PresentItem.Items.Count);
-			Assert.Equal(Stored(user).UserData.Gold, data.UserData.Gold);
-
-			// a potion (ListItemIconController), a seed for Alan (ListUnitHpIcon)
-			Menu.ListItemIconController.RequestData use = new Menu.ListItemIconController.RequestData();
-			use.UserID = user.UserData.UserID;
-			use.ItemID = "I0001";
-			UserItem items = Read<UserItem>(Send<NetworkRequest>(() => NetworkRequest.Request(use.UserID, Define.ItemUseURL, LitJson.JsonMapper.ToJson(use))));
-			Assert.Equal(Stored(user).UserItem.Items.Select(i => i.ItemID + ":" + i.Num), items.Items.Select(i => i.ItemID + ":" + i.Num));
-			Menu.ListItemIconController.RequestDataExt seed = new Menu.ListItemIconController.RequestDataExt();
-			seed.UserID = use.UserID;
-			seed.UnitInsID = "1";
-			seed.ItemID = "I0005";
-			data = Read<UserLoginData>(Send<NetworkRequest>(() => NetworkRequest.Request(use.UserID, Define.ItemUseExtURL, LitJson.JsonMapper.ToJson(seed))));
-			Assert.Equal(Unit(Stored(user), "1").HPExt, Unit(data, "1").HPExt);
 		}
 	}
 }

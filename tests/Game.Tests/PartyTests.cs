@@ -277,8 +277,9 @@ namespace Game.Tests
 		public void UnitBook_ShowsTheOwnedEntries_WhichOpenTheDetail()
 		{
 			MenuController menu = InMenu();
-			// what the Option panel's OnPressGoUnitBook does
-			menu.PushPanel(MenuController.UIPanelType.UnitBook, new UnitBookParam(), false);
+			Tap("Footer(Clone)", "OnPressOther");
+			Assert.True(RunUntil(() => Shown("Option(Clone)")));
+			Tap("Option(Clone)", "OnPressGoUnitBook");
 			Assert.True(RunUntil(() => Shown("UnitBook(Clone)")));
 			EngineHost.Run(1f);
 			Assert.Equal("No.1", Label("ListUnitIcon0000/Label"));
@@ -350,8 +351,10 @@ namespace Game.Tests
 		public void Formation_PvpPages_SaveTheTeamPower_AndOverTheCostIsRefused()
 		{
 			MenuController menu = ReturnWith("(Unit:U0601:1,Unit:U0601:1)");
-			// what the VS menu's formation button does
-			menu.PushUnitFormation(FormationController.FormationType.Pvp, menu.LoginData.VsData);
+			Tap("Footer(Clone)", "OnPressVS");
+			Assert.True(RunUntil(() => Shown("VS(Clone)")));
+			EngineHost.Run(1f);
+			Tap("VS(Clone)", "OnPressFormation");
 			Assert.True(RunUntil(() => Shown("Formation(Clone)") && Label("Formation(Clone)/Cost") == "10"));
 			string power = Label("Formation(Clone)/TeamPower/Value");
 			// page P01 is empty: it cannot be kept; back on P00
@@ -366,6 +369,8 @@ namespace Game.Tests
 			Tap("Formation(Clone)", "PushBackButton");
 			Assert.True(RunUntil(() => Stored(menu).VsData.TeamPower.ToString() == power));
 			Assert.Equal("P00", Stored(menu).VsData.CurrentFormation);
+			Assert.True(RunUntil(() => Shown("VS(Clone)")));
+			Tap("Footer(Clone)", "OnPressMap");
 			Assert.True(RunUntil(() => Shown("Menu/Map(Clone)")));
 
 			Tap("Map(Clone)", "OnPressFormationShortcut");

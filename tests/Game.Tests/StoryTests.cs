@@ -1,0 +1,209 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using Data;
+using Demo;
+using Menu;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	// The story player, the menu demos and tutorials, the debug overlay and the sound test (issue 15).
+	public class StoryTests : PlayerTests, IDisposable
+	{
+		// The flags set Strict (a demo's end) wait in a static of UserFlag until the server's data hold them: a new
+		// process starts without them, so each test does too, and leaves none to the next test's new player.
+		static void ForgetStrictFlags()
+		{
+			FieldInfo field = typeof(UserFlag).GetField("strictFlags", BindingFlags.NonPublic | BindingFlags.Static);
+			((Dictionary<string, int>)field.GetValue(null)).Clear();
+		}
+
+		public StoryTests()
+		{
+			ForgetStrictFlags();
+		}
+
+		public new void Dispose()
+		{
+			ForgetStrictFlags();
+			base.Dispose();
+		}
+
+		// MenuController's own condition check, asked without starting a menu.
+		class ConditionProbe : MenuController
+		{
+			public bool Holds(UserLoginData data, string conditions)
+			{
+				return CheckDemoConditionsStr(data, null, conditions);
+			}
+		}
+
+		static int Flag(MenuController menu, string name)
+		{
+			return menu.LoginData.UserFlag.GetFlagValue(name);
+		}
+
+		static string StoryText()
+		{
+			return Label("StoryPlayer(Clone)/Default(Clone)/Window/Frame/Text/Label");
+		}
+
+		[Fact]
+		public void NewPlayer_AfterTheName_TheNextDemoOpensTheGacha_ThenTheMap()
+		{
+			MenuController menu = StartInMenu();
+			Assert.True(RunUntil(() => Flag(menu, "DemoFlag_demo0001_2") == 1));
+			Assert.True(RunUntil(() => menu.CurrentType == MenuController.UIPanelType.Gacha));
+			Assert.True(RunUntil(() => Flag(menu, "DemoFlag_demo0001_3") == 1 && Flag(menu, "DemoFlag_tutorial0101") == 1));
+			Assert.Equal(MenuController.UIPanelType.Map, menu.CurrentType);
+			Assert.Equal(StoryPlayer.State.Stopped, StoryPlayer.GetState());
+		}
+
+		[Fact]
+		public void Tutorial_PlaysOnTheStage_TapsGoOn_TheFocusResumes_TheEndSetsItsFlag()
+		{
+			MenuController menu = StartInMenu();
+			Assert.True(RunUntil(() => Flag(menu, "DemoFlag_tutorial0101") == 1));
+			Tap("DebugUI", "OnPressDebugSwitch");
+			Tap("DebugUI", "PlayTutorial0102");
+			Assert.True(RunUntil(() => StoryPlayer.GetState() == StoryPlayer.State.Waiting));
+			Assert.Contains(Table.TableManager.GetLocalizeString("Demo_tutorial0102_01").Trim(), StoryText());
+			Tap("StoryPlayer(Clone)", "OnTap");
+			// the inline [wait] holds the text until the next tap
+			Assert.True(RunUntil(() => StoryText().Contains("[FC4D36FF]") && StoryText().EndsWith("[FFFFFF00][-]")));
+			EngineHost.Run(0.2f);
+			Tap("StoryPlayer(Clone)", "OnTap");
+			Assert.True(RunUntil(() => StoryPlayer.GetState() == StoryPlayer.State.Waiting));
+			Tap("StoryPlayer(Clone)", "OnTap");
+			Assert.True(RunUntil(() => GameObject.Find("Focus_move(Clone)") != null));
+			Assert.Equal(StoryPlayer.State.Paused, StoryPlayer.GetState());
+			Tap("Focus_move(Clone)", "OnPressFocus");
+			Assert.True(RunUntil(() => Flag(menu, "DemoFlag_tutorial0102") == 1));
+			Assert.Null(GameObject.Find("Focus_move(Clone)"));
+			Assert.Equal(StoryPlayer.State.Stopped, StoryPlayer.GetState());
+		}
+
+		[Fact]
+		public void Script_SetGotoPoint_JumpOverLines_CallsReachTheCaller_AndItsEnd()
+		{
+			StartInMenu();
+			Assert.True(RunUntil(() => Flag(Find<MenuController>(), "DemoFlag_tutorial0101") == 1));
+			List<string> calls = new List<string>();
+			bool ended = false;
+			StoryPlayer.PlayWithTextAsset(new TextAsset(
+				"// a comment\n" +
+				"@set name:seen\n" +
+				"@goto name:Skip if:seen\n" +
+				"@call send:skipped\n" +
+				"@point name:Skip\n" +
+				"@call send:reached|1\n" +
+				"@set name:seen value:false\n" +
+				"@goto name:Skip if:seen\n" +
+				"@wait\n" +
+				"@call send:after-tap\n" +
+				"@end\n" +
+				"@call send:never\n"));
+			StoryPlayer.DemoCallAction(send => { calls.Add(send); StoryPlayer.DemoResume(); });
+			StoryPlayer.DemoEndAction(() => ended = true);
+			Assert.True(RunUntil(() => StoryPlayer.GetState() == StoryPlayer.State.Waiting));
+			Assert.Equal(new[] { "reached|1" }, calls);
+			Tap("StoryPlayer(Clone)", "OnTap");
+			Assert.True(RunUntil(() => ended));
+			Assert.Equal(new[] { "reached|1", "after-tap" }, calls);
+		}
+
+		[Fact]
+		public void DemoConditions_EachOperator_AndAllPartsMustHold()
+		{
+			MenuController menu = StartInMenu();
+			Assert.True(RunUntil(() => Flag(menu, "DemoFlag_tutorial0101") == 1));
+			GameObject go = new GameObject("probe");
+			go.SetActive(false);
+			ConditionProbe probe = go.AddComponent<ConditionProbe>();
+			UserLoginData data = menu.LoginData;
+			Assert.Equal(0, data.UserField.BossExp);
+
+			Assert.True(probe.Holds(data, "BossExp,EQ,0"));
+			Assert.False(probe.Holds(data, "BossExp,NE,0"));
+			Assert.True(probe.Holds(data, "BossExp,LT,1"));
+			Assert.False(probe.Holds(data, "BossExp,LT,0"));
+			Assert.True(probe.Holds(data, "BossExp,LE,0"));
+			Assert.False(probe.Holds(data, "BossExp,GT,0"));
+			Assert.True(probe.Holds(data, "BossExp,GE,0"));
+			Assert.False(probe.Holds(data, "BossExp,GE,1"));
+			Assert.True(probe.Holds(data, "MapAreaID,EQ,1-1"));
+			Assert.True(probe.Holds(data, "MapAreaID,NE,1-2"));
+			Assert.True(probe.Holds(data, "UserFlag,DemoFlag_demo0001_2,GE,1"));
+			Assert.True(probe.Holds(data, "UserFlag,NoSuchFlag,EQ,0"));
+			Assert.True(probe.Holds(data, "TownStorage,EQ,0"));
+			Assert.True(probe.Holds(data, "MapAreaID,EQ,1-1|UserFlag,DemoFlag_demo0001_2,EQ,1|BossExp,LE,0"));
+			Assert.False(probe.Holds(data, "MapAreaID,EQ,1-1|BossExp,GT,0"));
+			Assert.False(probe.Holds(data, "EnemyPatternID,EQ,P0101"));	// no enemy met
+			Assert.False(probe.Holds(data, "Level,GE,1"));
+			Assert.False(probe.Holds(data, string.Empty));
+
+			// the table's rows: each demo once, in the table's order
+			Assert.Null(menu.CheckDemoCondition(data, null, "Field"));
+			data.UserFlag.SetFlag("DemoFlag_demo0001_3", 0, UserFlag.FlagType.Strict);
+			Assert.Equal("demo0001_3", menu.CheckDemoCondition(data, null, "Field").DemoName);
+		}
+
+		[Fact]
+		public void DebugOverlay_PausesTheField_ShowsTheUser_SetsBossExp_AndLevel()
+		{
+			MenuController menu = StartInMenu();
+			int userId = menu.UserData.UserID;
+			Assert.True(RunUntil(() => Flag(menu, "DemoFlag_tutorial0101") == 1));
+			Tap("DebugUI", "OnPressDebugSwitch");
+			Assert.True(Find<Field.FieldManager>().Paused);
+			Assert.Equal("UserID:" + userId, Label("DebugUI/Menu/User/UserID"));
+			Assert.Equal("0", Label("DebugUI/Menu/User/BossExp/Label"));
+			Tap("DebugUI/Menu/User/BossExp", "Insert", "150");
+			Tap("DebugUI", "OnPressBossExp");
+			Assert.True(RunUntil(() => GameServer.Users.Load(userId).UserField.BossExp == 150));
+			Assert.Null(GameObject.Find("DebugUI/Menu"));
+
+			Tap("DebugUI", "OnPressDebugSwitch");
+			Tap("DebugUI", "OnPressDebugSwitch");
+			Assert.Equal("1", Label("DebugUI/Menu/User/UserLevel/Label"));
+			Tap("DebugUI/Menu/User/UserLevel", "Insert", "5");
+			Tap("DebugUI", "OnPressUserLevel");
+			Assert.True(RunUntil(() => GameServer.Users.Load(userId).UserData.UserLevel == 5));
+		}
+
+		[Fact]
+		public void DebugOverlay_DemoByName_PlaysIt()
+		{
+			MenuController menu = StartInMenu();
+			Assert.True(RunUntil(() => Flag(menu, "DemoFlag_tutorial0101") == 1));
+			Tap("DebugUI", "OnPressDebugSwitch");
+			Tap("DebugUI/Menu", "Prev");
+			Tap("DebugUI/Menu", "Prev");
+			Tap("DebugUI/Menu/Demo/DemoName", "Insert", "tutorial0004");
+			Tap("DebugUI", "PlayDemoWithInput");
+			Assert.Null(GameObject.Find("DebugUI/Menu"));
+			Assert.True(RunUntil(() => StoryPlayer.GetState() == StoryPlayer.State.Waiting));
+			Tap("StoryPlayer(Clone)", "OnTap");
+			Assert.True(RunUntil(() => Flag(menu, "DemoFlag_tutorial0004") == 1));
+		}
+
+		[Fact]
+		public void SoundTest_PlayTakesTheFieldsDelay_StopStops()
+		{
+			MenuController menu = StartInMenu();
+			Assert.True(RunUntil(() => Flag(menu, "DemoFlag_tutorial0101") == 1));
+			Tap("DebugUI", "OnPressDebugSwitch");
+			Tap("DebugUI/Menu", "Prev");
+			Sound.BGMController bgm = GameObject.Find("DebugUI/Menu/SoundTest/Field").GetComponent<Sound.BGMController>();
+			bgm.delayTime = 0f;
+			Tap("DebugUI/Menu/SoundTest", "OnPressPlay");
+			Assert.Equal(7.679f, bgm.delayTime);
+			Assert.True(RunUntil(() => bgm.loop.isPlaying, 1f));
+			Tap("DebugUI/Menu/SoundTest", "OnPressStop");
+			Assert.False(bgm.loop.isPlaying);
+			Assert.False(bgm.intro.isPlaying);
+		}
+	}
+}

@@ -121,7 +121,13 @@ namespace UnityEngine
 			{
 				return;
 			}
-			go.transform.root.gameObject.m_dontDestroyOnLoad = true;
+			// As Unity (5.3 on): only a root object is kept; a child (a singleton parented under a scene's UI Root) is not.
+			if (go.transform.parent != null)
+			{
+				Debug.LogWarning("DontDestroyOnLoad only works for root GameObjects or components on root GameObjects.");
+				return;
+			}
+			go.m_dontDestroyOnLoad = true;
 		}
 
 		// ---- instantiate ----

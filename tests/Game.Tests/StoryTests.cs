@@ -45,6 +45,13 @@ namespace Game.Tests
 			return menu.LoginData.UserFlag.GetFlagValue(name);
 		}
 
+		// The Menu scene was loaded again (a new menu on its map).
+		static bool Reloaded(MenuController before)
+		{
+			MenuController now = Find<MenuController>();
+			return before == null && now != null && GameObject.Find("Menu/Map(Clone)") != null;
+		}
+
 		static string StoryText()
 		{
 			return Label("StoryPlayer(Clone)/Default(Clone)/Window/Frame/Text/Label");
@@ -151,7 +158,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void DebugOverlay_PausesTheField_ShowsTheUser_SetsBossExp_AndLevel()
+		public void DebugOverlay_PausesTheField_ShowsTheUser_SetsBossExpAndLevel_ResetsTheArea()
 		{
 			MenuController menu = StartInMenu();
 			int userId = menu.UserData.UserID;
@@ -162,15 +169,23 @@ namespace Game.Tests
 			Assert.Equal("0", Label("DebugUI/Menu/User/BossExp/Label"));
 			Tap("DebugUI/Menu/User/BossExp", "Insert", "150");
 			Tap("DebugUI", "OnPressBossExp");
-			Assert.True(RunUntil(() => GameServer.Users.Load(userId).UserField.BossExp == 150));
-			Assert.Null(GameObject.Find("DebugUI/Menu"));
+			Assert.True(RunUntil(() => Reloaded(menu) && Find<MenuController>().LoginData.UserField.BossExp == 150));
+			Assert.Equal(150, GameServer.Users.Load(userId).UserField.BossExp);
 
-			Tap("DebugUI", "OnPressDebugSwitch");
+			menu = Find<MenuController>();
 			Tap("DebugUI", "OnPressDebugSwitch");
 			Assert.Equal("1", Label("DebugUI/Menu/User/UserLevel/Label"));
 			Tap("DebugUI/Menu/User/UserLevel", "Insert", "5");
 			Tap("DebugUI", "OnPressUserLevel");
-			Assert.True(RunUntil(() => GameServer.Users.Load(userId).UserData.UserLevel == 5));
+			Assert.True(RunUntil(() => Reloaded(menu) && Find<MenuController>().UserData.UserLevel == 5));
+			Assert.Equal(5, GameServer.Users.Load(userId).UserData.UserLevel);
+
+			menu = Find<MenuController>();
+			Tap("DebugUI", "OnPressDebugSwitch");
+			Tap("DebugUI/Menu", "Next");
+			Tap("DebugUI", "ResetArea");
+			Assert.True(RunUntil(() => Reloaded(menu) && Find<MenuController>().LoginData.UserField.BossExp == 0));
+			Assert.Equal(0, GameServer.Users.Load(userId).UserField.BossExp);
 		}
 
 		[Fact]

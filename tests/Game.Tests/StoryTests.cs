@@ -205,6 +205,17 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void DebugOverlay_FirstBattle_StartsTheDemoBattle()
+		{
+			MenuController menu = StartInMenu();
+			Assert.True(RunUntil(() => Flag(menu, "DemoFlag_tutorial0101") == 1));
+			Tap("DebugUI", "OnPressDebugSwitch");
+			Tap("DebugUI", "BeginFirstBattle");
+			Assert.True(RunUntil(() => Find<Battle.BattleController>() != null));
+			Assert.Null(Find<MenuController>());
+		}
+
+		[Fact]
 		public void SoundTest_PlayTakesTheFieldsDelay_StopStops()
 		{
 			MenuController menu = StartInMenu();

@@ -205,6 +205,61 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void DebugOverlay_WarpsToAnOpenArea_AndIsRefusedAnAreaNotOpen()
+		{
+			MenuController menu = StartInMenu();
+			int userId = menu.UserData.UserID;
+			Assert.True(RunUntil(() => Flag(menu, "DemoFlag_tutorial0101") == 1));
+			Tap("DebugUI", "OnPressDebugSwitch");
+			Tap("DebugUI/Menu", "Next");
+			Tap("DebugUI", "OnPressMap11");
+			Assert.True(RunUntil(() => Reloaded(menu)));
+			Assert.Equal("1-1", Find<MenuController>().UserData.MapAreaID);
+
+			Tap("DebugUI", "OnPressDebugSwitch");
+			Tap("DebugUI/Menu", "Next");
+			Tap("DebugUI", "OnPressMap12");
+			Assert.True(RunUntil(() => GameObject.Find("LoadingDialog") != null));
+			Assert.Contains("The area 1-2 is not open yet", Label("LoadingDialog/Message"));
+			Assert.Equal("1-1", GameServer.Users.Load(userId).UserData.MapAreaID);
+		}
+
+		[Fact]
+		public void DebugOverlay_FieldParameters_AndAutoMode_GoToDebugConfig()
+		{
+			DebugConfig config = DebugConfig.Instance;
+			float speed = config.StaminaConsumeSpeed;
+			long recover = config.StaminaRecoverTimeSpan;
+			try
+			{
+				MenuController menu = StartInMenu();
+				Assert.True(RunUntil(() => Flag(menu, "DemoFlag_tutorial0101") == 1));
+				Tap("DebugUI", "OnPressDebugSwitch");
+				Tap("DebugUI/Menu", "Prev");
+				Tap("DebugUI/Menu", "Prev");
+				Tap("DebugUI/Menu", "Prev");
+				Assert.Equal("2.00", Label("DebugUI/Menu/Field/StaminaConsumeSpeed/Label"));
+				Tap("DebugUI", "OnPressAutoMode");
+				Assert.Equal("Auto:ON", Label("DebugUI/Menu/Field/AutoMode/Label"));
+				Tap("DebugUI", "OnPressAutoMode");
+				Assert.Equal("Auto:OFF", Label("DebugUI/Menu/Field/AutoMode/Label"));
+				Tap("DebugUI/Menu/Field/StaminaConsumeSpeed", "Insert", "3");
+				Tap("DebugUI/Menu/Field/StaminaRecoverTime", "Insert", "30");
+				Tap("DebugUI", "OnPressStaminaConsumeSpeed");
+				Assert.Equal(3f, config.StaminaConsumeSpeed);
+				Assert.Equal(30L, config.StaminaRecoverTimeSpan);
+				Assert.Null(GameObject.Find("DebugUI/Menu"));
+				Assert.False(Find<Field.FieldManager>().Paused);
+			}
+			finally
+			{
+				config.StaminaConsumeSpeed = speed;
+				config.StaminaRecoverTimeSpan = recover;
+				config.AutoBattleMode = false;
+			}
+		}
+
+		[Fact]
 		public void DebugOverlay_FirstBattle_StartsTheDemoBattle()
 		{
 			MenuController menu = StartInMenu();

@@ -108,6 +108,9 @@ namespace Game.Tests
 				"@call send:reached|1\n" +
 				"@set name:seen value:false\n" +
 				"@goto name:Skip if:seen\n" +
+				"@fade show black fast\n" +
+				"@fx name:Blink\n" +
+				"@call send:after-fx\n" +
 				"@wait\n" +
 				"@call send:after-tap\n" +
 				"@end\n" +
@@ -115,10 +118,11 @@ namespace Game.Tests
 			StoryPlayer.DemoCallAction(send => { calls.Add(send); StoryPlayer.DemoResume(); });
 			StoryPlayer.DemoEndAction(() => ended = true);
 			Assert.True(RunUntil(() => StoryPlayer.GetState() == StoryPlayer.State.Waiting));
-			Assert.Equal(new[] { "reached|1" }, calls);
+			Assert.Equal(new[] { "reached|1", "after-fx" }, calls);
+			Assert.Equal(1f, Player.Find("StoryPlayer(Clone)/Default(Clone)/Fader/Color").GetComponent<UIWidget>().alpha);
 			Tap("StoryPlayer(Clone)", "OnTap");
 			Assert.True(RunUntil(() => ended));
-			Assert.Equal(new[] { "reached|1", "after-tap" }, calls);
+			Assert.Equal(new[] { "reached|1", "after-fx", "after-tap" }, calls);
 		}
 
 		[Fact]

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using Data;
 using Demo;
 using Menu;
@@ -10,27 +9,8 @@ using Xunit;
 namespace Game.Tests
 {
 	// The story player, the menu demos and tutorials, the debug overlay and the sound test (issue 15).
-	public class StoryTests : PlayerTests, IDisposable
+	public class StoryTests : PlayerTests
 	{
-		// The flags set Strict (a demo's end) wait in a static of UserFlag until the server's data hold them: a new
-		// process starts without them, so each test does too, and leaves none to the next test's new player.
-		static void ForgetStrictFlags()
-		{
-			FieldInfo field = typeof(UserFlag).GetField("strictFlags", BindingFlags.NonPublic | BindingFlags.Static);
-			((Dictionary<string, int>)field.GetValue(null)).Clear();
-		}
-
-		public StoryTests()
-		{
-			ForgetStrictFlags();
-		}
-
-		public new void Dispose()
-		{
-			ForgetStrictFlags();
-			base.Dispose();
-		}
-
 		// MenuController's own condition check, asked without starting a menu.
 		class ConditionProbe : MenuController
 		{

@@ -24,6 +24,16 @@ namespace Game.Tests
 			return menu.LoginData.UserFlag.GetFlagValue(name);
 		}
 
+		// A new player on the map, its first demos played and the start sequence (login bonus ...) over, as `wait 10`.
+		static MenuController OnTheMap()
+		{
+			MenuController menu = StartInMenu();
+			Assert.True(RunUntil(() => Flag(menu, "DemoFlag_tutorial0101") == 1));
+			EngineHost.Run(10f);
+			Assert.NotNull(GameObject.Find("Menu/Map(Clone)"));
+			return menu;
+		}
+
 		// The Menu scene was loaded again (a new menu on its map).
 		static bool Reloaded(MenuController before)
 		{
@@ -37,21 +47,19 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void NewPlayer_AfterTheName_TheNextDemoOpensTheGacha_ThenTheMap()
+		public void NewPlayer_TheNameEntryDemo_ThenTheMapGuide_EachEndsWithItsFlag()
 		{
 			MenuController menu = StartInMenu();
-			Assert.True(RunUntil(() => Flag(menu, "DemoFlag_demo0001_2") == 1));
-			Assert.True(RunUntil(() => menu.CurrentType == MenuController.UIPanelType.Gacha));
-			Assert.True(RunUntil(() => Flag(menu, "DemoFlag_demo0001_3") == 1 && Flag(menu, "DemoFlag_tutorial0101") == 1));
-			Assert.Equal(MenuController.UIPanelType.Map, menu.CurrentType);
+			Assert.True(RunUntil(() => Flag(menu, "DemoFlag_demo0001_2") == 1 && Flag(menu, "DemoFlag_tutorial0101") == 1));
 			Assert.Equal(StoryPlayer.State.Stopped, StoryPlayer.GetState());
+			Assert.Equal(MenuController.UIPanelType.Map, menu.CurrentType);
+			Assert.Equal("Hero", GameServer.Users.Load(menu.UserData.UserID).UserData.UserName);
 		}
 
 		[Fact]
 		public void Tutorial_PlaysOnTheStage_TapsGoOn_TheFocusResumes_TheEndSetsItsFlag()
 		{
-			MenuController menu = StartInMenu();
-			Assert.True(RunUntil(() => Flag(menu, "DemoFlag_tutorial0101") == 1));
+			MenuController menu = OnTheMap();
 			Tap("DebugUI", "OnPressDebugSwitch");
 			Tap("DebugUI", "PlayTutorial0102");
 			Assert.True(RunUntil(() => StoryPlayer.GetState() == StoryPlayer.State.Waiting));
@@ -74,8 +82,7 @@ namespace Game.Tests
 		[Fact]
 		public void Script_SetGotoPoint_JumpOverLines_CallsReachTheCaller_AndItsEnd()
 		{
-			StartInMenu();
-			Assert.True(RunUntil(() => Flag(Find<MenuController>(), "DemoFlag_tutorial0101") == 1));
+			OnTheMap();
 			List<string> calls = new List<string>();
 			bool ended = false;
 			StoryPlayer.PlayWithTextAsset(new TextAsset(
@@ -107,8 +114,7 @@ namespace Game.Tests
 		[Fact]
 		public void DemoConditions_EachOperator_AndAllPartsMustHold()
 		{
-			MenuController menu = StartInMenu();
-			Assert.True(RunUntil(() => Flag(menu, "DemoFlag_tutorial0101") == 1));
+			MenuController menu = OnTheMap();
 			GameObject go = new GameObject("probe");
 			go.SetActive(false);
 			ConditionProbe probe = go.AddComponent<ConditionProbe>();
@@ -136,16 +142,15 @@ namespace Game.Tests
 
 			// the table's rows: each demo once, in the table's order
 			Assert.Null(menu.CheckDemoCondition(data, null, "Field"));
-			data.UserFlag.SetFlag("DemoFlag_demo0001_3", 0, UserFlag.FlagType.Strict);
-			Assert.Equal("demo0001_3", menu.CheckDemoCondition(data, null, "Field").DemoName);
+			data.UserFlag.SetFlag("DemoFlag_tutorial0101", 0, UserFlag.FlagType.Strict);
+			Assert.Equal("tutorial0101", menu.CheckDemoCondition(data, null, "Field").DemoName);
 		}
 
 		[Fact]
 		public void DebugOverlay_PausesTheField_ShowsTheUser_SetsBossExpAndLevel_ResetsTheArea()
 		{
-			MenuController menu = StartInMenu();
+			MenuController menu = OnTheMap();
 			int userId = menu.UserData.UserID;
-			Assert.True(RunUntil(() => Flag(menu, "DemoFlag_tutorial0101") == 1));
 			Tap("DebugUI", "OnPressDebugSwitch");
 			Assert.True(Find<Field.FieldManager>().Paused);
 			Assert.Equal("UserID:" + userId, Label("DebugUI/Menu/User/UserID"));
@@ -172,27 +177,25 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void DebugOverlay_DemoByName_PlaysIt()
+		public void DebugOverlay_DemoByName_TheFreeGachaDemo_OpensTheGacha_ThenTheMap()
 		{
-			MenuController menu = StartInMenu();
-			Assert.True(RunUntil(() => Flag(menu, "DemoFlag_tutorial0101") == 1));
+			MenuController menu = OnTheMap();
 			Tap("DebugUI", "OnPressDebugSwitch");
 			Tap("DebugUI/Menu", "Prev");
 			Tap("DebugUI/Menu", "Prev");
-			Tap("DebugUI/Menu/Demo/DemoName", "Insert", "tutorial0004");
+			Tap("DebugUI/Menu/Demo/DemoName", "Insert", "demo0001_3");
 			Tap("DebugUI", "PlayDemoWithInput");
 			Assert.Null(GameObject.Find("DebugUI/Menu"));
-			Assert.True(RunUntil(() => StoryPlayer.GetState() == StoryPlayer.State.Waiting));
-			Tap("StoryPlayer(Clone)", "OnTap");
-			Assert.True(RunUntil(() => Flag(menu, "DemoFlag_tutorial0004") == 1));
+			Assert.True(RunUntil(() => menu.CurrentType == MenuController.UIPanelType.Gacha));
+			Assert.True(RunUntil(() => Flag(menu, "DemoFlag_demo0001_3") == 1));
+			Assert.Equal(MenuController.UIPanelType.Map, menu.CurrentType);
 		}
 
 		[Fact]
 		public void DebugOverlay_WarpsToAnOpenArea_AndIsRefusedAnAreaNotOpen()
 		{
-			MenuController menu = StartInMenu();
+			MenuController menu = OnTheMap();
 			int userId = menu.UserData.UserID;
-			Assert.True(RunUntil(() => Flag(menu, "DemoFlag_tutorial0101") == 1));
 			Tap("DebugUI", "OnPressDebugSwitch");
 			Tap("DebugUI/Menu", "Next");
 			Tap("DebugUI", "OnPressMap11");
@@ -215,8 +218,7 @@ namespace Game.Tests
 			long recover = config.StaminaRecoverTimeSpan;
 			try
 			{
-				MenuController menu = StartInMenu();
-				Assert.True(RunUntil(() => Flag(menu, "DemoFlag_tutorial0101") == 1));
+				OnTheMap();
 				Tap("DebugUI", "OnPressDebugSwitch");
 				Tap("DebugUI/Menu", "Prev");
 				Tap("DebugUI/Menu", "Prev");
@@ -245,8 +247,7 @@ namespace Game.Tests
 		[Fact]
 		public void DebugOverlay_FirstBattle_StartsTheDemoBattle()
 		{
-			MenuController menu = StartInMenu();
-			Assert.True(RunUntil(() => Flag(menu, "DemoFlag_tutorial0101") == 1));
+			MenuController menu = OnTheMap();
 			Tap("DebugUI", "OnPressDebugSwitch");
 			Tap("DebugUI", "BeginFirstBattle");
 			Assert.True(RunUntil(() => Find<Battle.BattleController>() != null));
@@ -256,8 +257,7 @@ namespace Game.Tests
 		[Fact]
 		public void SoundTest_PlayTakesTheFieldsDelay_StopStops()
 		{
-			MenuController menu = StartInMenu();
-			Assert.True(RunUntil(() => Flag(menu, "DemoFlag_tutorial0101") == 1));
+			MenuController menu = OnTheMap();
 			Tap("DebugUI", "OnPressDebugSwitch");
 			Tap("DebugUI/Menu", "Prev");
 			Sound.BGMController bgm = GameObject.Find("DebugUI/Menu/SoundTest/Field").GetComponent<Sound.BGMController>();

@@ -211,6 +211,21 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void DebugOverlay_DebugDate_IsKeptThroughTheLoginAndReload()
+		{
+			MenuController menu = OnTheMap();
+			Tap("DebugUI", "OnPressDebugSwitch");
+			Tap("DebugUI/Menu", "Next");
+			Tap("DebugUI/Menu", "Next");
+			string date = Label("DebugUI/Menu/Date/FixDate/Label");
+			Assert.EndsWith("-1", date);
+			Assert.Equal(date, Label("DebugUI/Menu/Date/VsFixDate/Label"));
+			Tap("DebugUI", "SetFixDate");
+			Assert.True(RunUntil(() => Reloaded(menu)));
+			Assert.Equal(date, Find<MenuController>().UserData.DebugFixDate);
+		}
+
+		[Fact]
 		public void DebugOverlay_FieldParameters_AndAutoMode_GoToDebugConfig()
 		{
 			DebugConfig config = DebugConfig.Instance;

@@ -177,7 +177,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void DebugOverlay_DemoByName_TheFreeGachaDemo_OpensTheGacha_ThenTheMap()
+		public void DebugOverlay_DemoByName_TheFreeGachaDemo_DrawsTheFreeGacha_ThenTheMap()
 		{
 			MenuController menu = OnTheMap();
 			Tap("DebugUI", "OnPressDebugSwitch");
@@ -188,7 +188,11 @@ namespace Game.Tests
 			Assert.Null(GameObject.Find("DebugUI/Menu"));
 			Assert.True(RunUntil(() => menu.CurrentType == MenuController.UIPanelType.Gacha));
 			Assert.True(RunUntil(() => Flag(menu, "DemoFlag_demo0001_3") == 1));
-			Assert.Equal(MenuController.UIPanelType.Map, menu.CurrentType);
+			// the free premium gacha drew one unit: its cast, then the map
+			Assert.True(RunUntil(() => GameObject.Find("Menu/GachaCast(Clone)") != null && Label("GachaCast(Clone)/Name") != string.Empty));
+			Assert.Equal(4, GameServer.Users.Load(menu.UserData.UserID).UserParty.Items.Count);
+			Tap("GachaCast(Clone)", "Next");
+			Assert.True(RunUntil(() => menu.CurrentType == MenuController.UIPanelType.Map && GameObject.Find("Menu/Map(Clone)") != null));
 		}
 
 		[Fact]

@@ -79,6 +79,66 @@ namespace Game.Tests
 			Assert.Equal(StoryPlayer.State.Stopped, StoryPlayer.GetState());
 		}
 
+		// Taps the story on until it stops (each @wait waits for one).
+		static int TapThrough()
+		{
+			int taps = 0;
+			while (RunUntil(() => StoryPlayer.GetState() == StoryPlayer.State.Waiting || StoryPlayer.GetState() == StoryPlayer.State.Stopped)
+				&& StoryPlayer.GetState() == StoryPlayer.State.Waiting && taps < 20)
+			{
+				Tap("StoryPlayer(Clone)", "OnTap");
+				taps++;
+			}
+			return taps;
+		}
+
+		[Fact]
+		public void PowerUp_FirstVisit_PlaysItsTutorial_Once()
+		{
+			OnTheMap();
+			Tap("Footer(Clone)", "OnPressParty");
+			Assert.True(RunUntil(() => GameObject.Find("Party(Clone)") != null));
+			Tap("Party(Clone)", "OnPressPowerUp");
+			Assert.True(RunUntil(() => GameObject.Find("List(Clone)") != null));
+			EngineHost.Run(1f);
+			Tap("ListUnitIcon0000", "OnClick");
+			Assert.True(RunUntil(() => GameObject.Find("PowerUp(Clone)/Tutorial") != null && StoryPlayer.GetState() == StoryPlayer.State.Waiting));
+			Assert.True(GameObject.Find("PowerUp(Clone)/Tutorial/FocusStatus") != null);
+			Assert.Equal(1, PlayerPrefs.GetInt("tutorialPow", 0));
+			Assert.Equal(4, TapThrough());
+			Assert.Null(GameObject.Find("PowerUp(Clone)/Tutorial"));
+			Assert.NotNull(GameObject.Find("PowerUp(Clone)"));
+		}
+
+		[Fact]
+		public void Evolution_FirstVisit_PlaysItsTutorial_Once()
+		{
+			// "Hero" returns owning a unit that can evolve and its materials (what the party's hiring and drops give)
+			int userId = OnTheMap().UserData.UserID;
+			UserLoginData user = GameServer.Users.Load(userId);
+			GameServer.Account account = GameServer.Users.LoadAccount(userId);
+			GameServer.Rules.Grant(user, account, "(Unit:U0301:40,Unit:U0901:20,Material:M0001:2,Material:M0002:1)");
+			GameServer.Users.Save(user);
+			GameServer.Users.SaveAccount(account);
+			EngineHost.Reset();
+			Boot();
+			Tap("Title", "OnTapTitle");
+			Assert.True(RunUntil(() => Find<MenuController>() != null && GameObject.Find("Menu/Map(Clone)") != null));
+			EngineHost.Run(10f);
+			Tap("Footer(Clone)", "OnPressParty");
+			Assert.True(RunUntil(() => GameObject.Find("Party(Clone)") != null));
+			Tap("Party(Clone)", "OnPressEvolution");
+			Assert.True(RunUntil(() => GameObject.Find("List(Clone)") != null));
+			EngineHost.Run(1f);
+			Tap("ListUnitIcon0003", "OnClick");
+			Assert.True(RunUntil(() => GameObject.Find("EvolutionConfirm(Clone)/Tutorial") != null && StoryPlayer.GetState() == StoryPlayer.State.Waiting));
+			Assert.NotNull(GameObject.Find("EvolutionConfirm(Clone)/Tutorial/FocusBefore"));
+			Assert.Equal(1, PlayerPrefs.GetInt("tutorialEvo", 0));
+			Assert.Equal(4, TapThrough());
+			Assert.Null(GameObject.Find("EvolutionConfirm(Clone)/Tutorial"));
+			Assert.NotNull(GameObject.Find("EvolutionConfirm(Clone)"));
+		}
+
 		[Fact]
 		public void Script_SetGotoPoint_JumpOverLines_CallsReachTheCaller_AndItsEnd()
 		{

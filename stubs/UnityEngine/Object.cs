@@ -121,9 +121,9 @@ namespace UnityEngine
 			{
 				return;
 			}
-			// As Unity: only a root object is kept (a child, e.g. the StoryPlayer under the UI Root, goes with its scene).
 			if (go.transform.parent != null)
 			{
+				// As Unity: only a root object is kept (StoryPlayer's Awake moves it under the scene's UIRoot first).
 				Debug.LogWarning("DontDestroyOnLoad only works for root GameObjects or components on root GameObjects.");
 				return;
 			}

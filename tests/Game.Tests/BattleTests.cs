@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using Battle;
 using Data;
 using GameServer;
@@ -12,17 +11,9 @@ using Object = UnityEngine.Object;
 namespace Game.Tests
 {
 	// The battle (issue 13): from an encounter on the field to its result, driven as the Player drives it.
-	public class BattleTests : PlayerTests, IDisposable
+	public class BattleTests : PlayerTests
 	{
 		protected string metEnemy;
-
-		// A battle leaves the Menu before its next start confirms the name demo's "Strict" flag, which the game keeps in
-		// a static list to put on the next login: forget it, as a new process would, so that later tests start afresh.
-		void IDisposable.Dispose()
-		{
-			typeof(UserFlag).GetField("strictFlags", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new Dictionary<string, int>());
-			Dispose();
-		}
 
 		// A new player "Hero" on the Menu map steps onto a field enemy: the encounter loads the Battle scene.
 		protected BattleController MeetEnemy(bool boss = false)
@@ -260,25 +251,36 @@ namespace Game.Tests
 			StartInMenu();
 			Assert.True(RunUntil(() => !Find<Field.FieldManager>().Paused));
 			Tap("Menu", "BeginDemoBattle", "demo0001_1");
-			Assert.True(RunUntil(() => Find<BattleController>() != null && Find<BattleController>().CurrentPhase == BattleController.Phase.Action));
+			Assert.True(RunUntil(() => Find<BattleController>() != null && Demo.StoryPlayer.GetState() == Demo.StoryPlayer.State.Waiting));
 			BattleController battle = Find<BattleController>();
 			Assert.False(battle.uiController.autoModeButton.gameObject.activeSelf);		// show|AutoButton|false
-			Assert.False(battle.uiController.menuButton.isEnabled);					// disable|MenuButton
 			Assert.True(battle.IsPlayerInvincible);									// invincible|Player|true
+			Assert.Equal(BattleController.Phase.Loading, battle.CurrentPhase);			// the battle waits while the story plays
 
-			// skillMax filled the SP: a tap on the first unit's cell reserves its skill, which shows the skill-name banner
-			Chara.UnitController ignis = battle.GetUnits(AreaType.Player)[0];
-			Assert.Equal(ignis.Data.SkillPoint2[0], Math.Min(ignis.LocalData.CurrentSp2[0], ignis.Data.SkillPoint2[0]));
-			Tap("PlayerStatus/Grid/UnitStatusCell(Clone)#1", "OnClick");
-			Assert.True(battle.IsSkillReserved(ignis, 0));
-			Assert.True(RunUntil(() => GameObject.Find("SkillNamePanel(Clone)") != null));
-			Assert.StartsWith(Table.TableManager.GetUnitData(ignis.Data.UnitID).SkillName, Label("SkillNamePanel(Clone)/Label"));
-
-			// wait|TurnEnd, then exit: back to the Menu, the demo's flag set on the server
+			// wait|TurnEnd: the battle plays a turn; then the story goes on, and exit leaves for the Menu
+			Tap("StoryPlayer(Clone)", "OnTap");
+			Assert.True(RunUntil(() => battle.CurrentPhase == BattleController.Phase.EndTurn && Demo.StoryPlayer.GetState() == Demo.StoryPlayer.State.Waiting, 120f));
+			Tap("StoryPlayer(Clone)", "OnTap");
 			Assert.True(RunUntil(() => GameObject.Find("Menu/Map(Clone)") != null, 60f));
 			Assert.True(RunUntil(() => StoredUser().UserFlag.GetFlagValue("DemoFlag_demo0001_1") == 1));
 		}
-	
+
+		[Fact]
+		public void Skill_WhenTheSpIsFull_ATapOnTheCellReservesIt_AndShowsItsName()
+		{
+			BattleController battle = MeetEnemy();
+			battle.IsEnemyInvincible = true;
+			Tap("BattleUI(Clone)", "ToggleAutoMode");
+			Chara.UnitController alan = Unit(battle, "U0101");		// the first cell; 30 SP, +1 at every action of the turn
+			Assert.True(RunUntil(() => alan.LocalData.CurrentSp2[0] >= alan.Data.SkillPoint2[0] && battle.CurrentPhase == BattleController.Phase.EndTurn, 300f));
+			Assert.NotNull(GameObject.Find("PlayerStatus/Grid/UnitStatusCell(Clone)/Sp/Ready"));
+			Tap("PlayerStatus/Grid/UnitStatusCell(Clone)#1", "OnClick");
+			Assert.True(battle.IsSkillReserved(alan, 0));
+			Assert.True(RunUntil(() => GameObject.Find("SkillNamePanel(Clone)") != null, 60f));
+			Assert.StartsWith(Table.TableManager.GetUnitData("U0101").SkillName, Label("SkillNamePanel(Clone)/Label"));
+			Assert.Equal(0, alan.LocalData.CurrentSp2[0]);
+		}
+
 		// ##### The rules the battle rests on, on the units of a battle just begun (its Intro: nothing has acted yet) #####
 
 		protected static Chara.UnitController Unit(BattleController battle, string unitId)

@@ -2,6 +2,8 @@
 // hands the game's requests to the server stand-in, loads "Title", then runs frames and reads commands:
 //   send <object> <method> [arg]   what a tap on an NGUI button does: call that method on that object
 //                                  (`path#n`: the n-th active object at that path, where a list's rows share it)
+//   press <x> <y>                  touch the screen at pixel (x, y) (from the bottom left), or move the held touch there
+//   release                        lift the touch
 //   wait <seconds>                 run frames
 //   show                           print the active objects with their labels' text
 //   quit
@@ -58,13 +60,21 @@ public static class Player
 			{
 				Send(words[1], words[2], words.Length > 3 ? words[3] : null);
 			}
+			else if (words[0] == "press" && words.Length > 2)
+			{
+				Press(float.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture), float.Parse(words[2], System.Globalization.CultureInfo.InvariantCulture));
+			}
+			else if (words[0] == "release")
+			{
+				Release();
+			}
 			else if (words[0] == "show")
 			{
 				Console.Write(Show());
 			}
 			else
 			{
-				Console.WriteLine("commands: send <object> <method> [arg] | wait <seconds> | show | quit");
+				Console.WriteLine("commands: send <object> <method> [arg] | press <x> <y> | release | wait <seconds> | show | quit");
 			}
 		}
 	}
@@ -85,6 +95,20 @@ public static class Player
 		{
 			target.SendMessage(method, arg);
 		}
+		EngineHost.Step();
+	}
+
+	// A finger on the screen (the engine's mouse button 0 and position): held, over the frames that follow, until Release.
+	public static void Press(float x, float y)
+	{
+		Input.mousePosition = new Vector3(x, y, 0f);
+		Input.SetMouseButton(0, true);
+		EngineHost.Step();
+	}
+
+	public static void Release()
+	{
+		Input.SetMouseButton(0, false);
 		EngineHost.Step();
 	}
 

@@ -277,6 +277,66 @@ public class UICamera : MonoBehaviour
 	public static GameObject fallThrough;
 	// What a dragged item is dropped on; the host sets it before sending OnDragEnd.
 	public static GameObject hoveredObject;
+
+	// The engine's touch (or mouse button 0) as NGUI sends it to an object that no widget covers (the host's
+	// messages stand in for touches on widgets): OnPress(true), OnDrag(delta) while it moves, OnPress(false),
+	// then OnClick unless it was dragged, and OnDoubleClick when the click comes within 0.25 s of the last one.
+	static int s_frame = -1;
+	static bool s_held;
+	static bool s_moved;
+	static Vector2 s_lastPos;
+	static float s_clickTime = -1f;
+
+	static UICamera()
+	{
+		EngineHost.Resetting += () => { s_frame = -1; s_held = false; s_clickTime = -1f; fallThrough = null; };
+	}
+
+	void Update()
+	{
+		if (s_frame == Time.frameCount)
+		{
+			return;
+		}
+		s_frame = Time.frameCount;
+		bool held = Input.touchCount > 0 || Input.GetMouseButton(0);
+		Vector2 pos = Input.touchCount > 0 ? Input.GetTouch(0).position : (Vector2)Input.mousePosition;
+		if (held && !s_held)
+		{
+			s_held = true;
+			s_moved = false;
+			s_lastPos = pos;
+			Notify("OnPress", true);
+		}
+		else if (held && pos != s_lastPos)
+		{
+			s_moved = true;
+			Notify("OnDrag", pos - s_lastPos);
+			s_lastPos = pos;
+		}
+		else if (!held && s_held)
+		{
+			s_held = false;
+			Notify("OnPress", false);
+			if (!s_moved)
+			{
+				Notify("OnClick", null);
+				if (s_clickTime >= 0f && Time.realtimeSinceStartup - s_clickTime < 0.25f)
+				{
+					Notify("OnDoubleClick", null);
+				}
+				s_clickTime = Time.realtimeSinceStartup;
+			}
+		}
+	}
+
+	static void Notify(string message, object arg)
+	{
+		if (fallThrough != null && fallThrough.activeInHierarchy)
+		{
+			fallThrough.SendMessage(message, arg, SendMessageOptions.DontRequireReceiver);
+		}
+	}
 }
 
 // Drag and drop by NGUI's messages: OnDragStart, OnDrag(Vector2), OnDragEnd (dropped on UICamera.hoveredObject).

@@ -22,6 +22,12 @@ namespace Field
 		/// <summary>フィールドの敵</summary>
 		public EnemyManager enemyManager;
 
+		/// <summary>町の入口 (TriggerData 付き). FieldLink の LinkType が Town の位置に置く</summary>
+		public GameObject townTrigger;
+
+		/// <summary>ワープの入口 (TriggerData 付き). FieldLink の LinkType が Warp の位置に置く</summary>
+		public GameObject warpTrigger;
+
 		/// <summary>通行・地形のマスク</summary>
 		public MaskDataAsset mapMask;
 
@@ -83,6 +89,39 @@ namespace Field
 
 			player.Init(menu, loginData.UserData);
 			enemyManager.Init(loginData.FieldEnemy);
+			AddLinks(loginData);
+		}
+
+		/// <summary>
+		/// エリアの町とワープの入口を置く (FieldLink の行のうち Flag が FlagValue 以上のもの).
+		/// ワープの args は移動先の MapAreaID と位置 (x, y).
+		/// </summary>
+		protected void AddLinks(Data.UserLoginData loginData)
+		{
+			Table.FieldLink[] links = Table.TableManager.GetFieldLink(loginData.UserData.MapAreaID);
+			if (links == null)
+			{
+				return;
+			}
+			foreach (Table.FieldLink link in links)
+			{
+				if (link.Flag != string.Empty && !loginData.UserFlag.GetFlag(link.Flag, 0).Check(link.FlagValue))
+				{
+					continue;
+				}
+				TriggerData.TriggerType type = (TriggerData.TriggerType)Enum.Parse(typeof(TriggerData.TriggerType), link.LinkType);
+				GameObject obj = Instantiate(type == TriggerData.TriggerType.Town ? townTrigger : warpTrigger);
+				obj.transform.parent = transform;
+				obj.transform.position = GetMapPos(link.Position);
+				obj.transform.rotation = Quaternion.Euler(0f, link.Rotation, 0f);
+				TriggerData trigger = obj.GetComponent<TriggerData>();
+				trigger.type = type;
+				if (type == TriggerData.TriggerType.Warp)
+				{
+					Vector2 to = link.MoveToPosition;
+					trigger.args = new string[] { link.MoveTo, to.x.ToString(), to.y.ToString() };
+				}
+			}
 		}
 
 		/// <summary>

@@ -74,5 +74,37 @@ namespace Game.Tests
 			Assert.Equal(0, menu.UserData.Stamina);
 			Assert.Equal(1, PlayerPrefs.GetInt("StaminaZero"));
 		}
+		// Where a point of the field shows on the screen (the field camera).
+		static Vector3 OnScreen(Vector3 world)
+		{
+			return Camera.main.WorldToScreenPoint(world);
+		}
+
+		[Fact]
+		public void Encounter_WalkingIntoAnEnemy_StoresTheBattle_AndLoadsTheBattleScene()
+		{
+			MenuController menu = StartOnField();
+			Field.EnemyController enemy = null;
+			foreach (Field.EnemyController e in UnityEngine.Object.FindObjectsOfType<Field.EnemyController>())
+			{
+				if (e.EnemyData.PatternID == "P0102")
+				{
+					enemy = e;
+				}
+			}
+			Vector3 point = OnScreen(enemy.transform.position);
+			Touch(point.x, point.y);
+			Assert.True(RunUntil(() => LoadingController.GetTransferData() is BattleFieldData, 5f));
+
+			BattleFieldData battle = (BattleFieldData)LoadingController.GetTransferData();
+			Assert.Equal(enemy.EnemyData.InstanceID, battle.enemyData.InstanceID);
+			Assert.Same(menu.LoginData, battle.loginData);
+			Assert.Equal(enemy.EnemyData.InstanceID, GameServer.Users.LoadAccount(menu.UserData.UserID).BattleEnemy);
+			string fieldPos = menu.UserData.FieldPos;
+			Assert.True(RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Battle"));
+			UserLoginData saved = new UserLoginData();
+			saved.LoadWithDecrypt(Saved("userData.dat"), Common.Define.UserDataCryptKey);
+			Assert.Equal(fieldPos, saved.UserData.FieldPos);
+		}
 	}
 }

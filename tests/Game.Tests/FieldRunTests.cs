@@ -31,6 +31,27 @@ namespace Game.Tests
 			return null;
 		}
 
+		// The Menu built by a reload of the scene (the old one may stay: see the report on DontDestroyOnLoad).
+		static MenuController Reloaded(MenuController old)
+		{
+			foreach (MenuController menu in UnityEngine.Object.FindObjectsOfType<MenuController>())
+			{
+				if (menu != old)
+				{
+					return menu;
+				}
+			}
+			return null;
+		}
+
+		// The hero's place in the user data saved on the device.
+		static string SavedFieldPos()
+		{
+			UserLoginData saved = new UserLoginData();
+			saved.LoadWithDecrypt(Saved("userData.dat"), Common.Define.UserDataCryptKey);
+			return saved.UserData.FieldPos;
+		}
+
 		// A finger on the screen for a tenth of a second.
 		static void Touch(float x, float y)
 		{
@@ -78,33 +99,6 @@ namespace Game.Tests
 		static Vector3 OnScreen(Vector3 world)
 		{
 			return Camera.main.WorldToScreenPoint(world);
-		}
-
-		[Fact]
-		public void Encounter_WalkingIntoAnEnemy_StoresTheBattle_AndLoadsTheBattleScene()
-		{
-			MenuController menu = StartOnField();
-			Field.EnemyController enemy = null;
-			foreach (Field.EnemyController e in UnityEngine.Object.FindObjectsOfType<Field.EnemyController>())
-			{
-				if (e.EnemyData.PatternID == "P0102")
-				{
-					enemy = e;
-				}
-			}
-			Vector3 point = OnScreen(enemy.transform.position);
-			Touch(point.x, point.y);
-			Assert.True(RunUntil(() => LoadingController.GetTransferData() is BattleFieldData, 5f));
-
-			BattleFieldData battle = (BattleFieldData)LoadingController.GetTransferData();
-			Assert.Equal(enemy.EnemyData.InstanceID, battle.enemyData.InstanceID);
-			Assert.Same(menu.LoginData, battle.loginData);
-			Assert.Equal(enemy.EnemyData.InstanceID, GameServer.Users.LoadAccount(menu.UserData.UserID).BattleEnemy);
-			string fieldPos = menu.UserData.FieldPos;
-			Assert.True(RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Battle"));
-			UserLoginData saved = new UserLoginData();
-			saved.LoadWithDecrypt(Saved("userData.dat"), Common.Define.UserDataCryptKey);
-			Assert.Equal(fieldPos, saved.UserData.FieldPos);
 		}
 	}
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using Data;
 using Menu;
 using UnityEngine;
@@ -7,8 +8,27 @@ using Xunit;
 namespace Game.Tests
 {
 	// The field (issue 10): walking, stamina, encounters, area change and the town, driven by touches and taps.
-	public class FieldRunTests : PlayerTests
+	public class FieldRunTests : PlayerTests, IDisposable
 	{
+		// The game keeps the strict user flags that the server has not confirmed yet in a static (Data.UserFlag):
+		// a fresh process starts without them, so each test here starts and ends without them too.
+		public FieldRunTests()
+		{
+			ForgetStrictFlags();
+		}
+
+		void IDisposable.Dispose()
+		{
+			ForgetStrictFlags();
+			Dispose();
+		}
+
+		static void ForgetStrictFlags()
+		{
+			FieldInfo flags = typeof(UserFlag).GetField("strictFlags", BindingFlags.NonPublic | BindingFlags.Static);
+			((System.Collections.IDictionary)flags.GetValue(null)).Clear();
+		}
+
 		// A new player on the field, once the start sequence (the login bonus) has given it back.
 		static MenuController StartOnField()
 		{
@@ -99,6 +119,52 @@ namespace Game.Tests
 		static Vector3 OnScreen(Vector3 world)
 		{
 			return Camera.main.WorldToScreenPoint(world);
+		}
+
+		[Fact]
+		public void Encounter_WalkingIntoAnEnemy_StoresTheBattle_AndLoadsTheBattleScene()
+		{
+			MenuController menu = StartOnField();
+			Field.EnemyController enemy = null;
+			foreach (Field.EnemyController e in UnityEngine.Object.FindObjectsOfType<Field.EnemyController>())
+			{
+				if (e.EnemyData.PatternID == "P0102")
+				{
+					enemy = e;
+				}
+			}
+			Vector3 point = OnScreen(enemy.transform.position);
+			Touch(point.x, point.y);
+			Assert.True(RunUntil(() => LoadingController.GetTransferData() is BattleFieldData, 5f));
+
+			BattleFieldData battle = (BattleFieldData)LoadingController.GetTransferData();
+			Assert.Equal(enemy.EnemyData.InstanceID, battle.enemyData.InstanceID);
+			Assert.Same(menu.LoginData, battle.loginData);
+			Assert.Equal(enemy.EnemyData.InstanceID, GameServer.Users.LoadAccount(menu.UserData.UserID).BattleEnemy);
+			string fieldPos = menu.UserData.FieldPos;
+			Assert.True(RunUntil(() => SavedFieldPos() == fieldPos, 1f));
+			Assert.True(RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Battle"));
+		}
+
+		[Fact]
+		public void Warp_YesMovesTheArea_TheMenuReloadsThere()
+		{
+			MenuController menu = StartOnField();
+			int userId = menu.UserData.UserID;
+			Player.Press(320f, 568f);		// the pad, down to the south gate
+			EngineHost.Run(0.1f);
+			Player.Press(320f, 468f);
+			Assert.True(RunUntil(() => GameObject.Find("YesNoDialog(Clone)") != null, 5f));
+			Player.Release();
+			Tap("YesNoDialog(Clone)", "OnPressYes");
+			MenuController moved = null;
+			Assert.True(RunUntil(() => (moved = Reloaded(menu)) != null && moved.GetComponentInChildren<FieldMapUIController>() != null));
+			Assert.True(moved.FieldMoved);
+			Assert.True(RunUntil(() => LoadingController.IsDone));
+			Assert.Equal("(1024,1800)", GameServer.Users.Load(userId).UserData.FieldPos);
+			Assert.Equal("1-1", GameServer.Users.Load(userId).UserData.MapAreaID);
+			Field.FieldManager field = moved.GetComponentInChildren<Field.FieldManager>();
+			Assert.Equal(field.GetMapPos(new Vector2(1024f, 1800f)), field.player.transform.position);
 		}
 	}
 }

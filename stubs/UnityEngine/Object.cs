@@ -121,7 +121,13 @@ namespace UnityEngine
 			{
 				return;
 			}
-			go.transform.root.gameObject.m_dontDestroyOnLoad = true;
+			if (go.transform.parent != null)
+			{
+				// as Unity: only a root object is kept (StoryPlayer moves itself under the scene's UI Root in Awake)
+				Debug.LogWarning("DontDestroyOnLoad only works for root GameObjects or components on root GameObjects.");
+				return;
+			}
+			go.m_dontDestroyOnLoad = true;
 		}
 
 		// ---- instantiate ----

@@ -51,19 +51,6 @@ namespace Game.Tests
 			return null;
 		}
 
-		// The Menu built by a reload of the scene (the old one may stay: see the report on DontDestroyOnLoad).
-		static MenuController Reloaded(MenuController old)
-		{
-			foreach (MenuController menu in UnityEngine.Object.FindObjectsOfType<MenuController>())
-			{
-				if (menu != old)
-				{
-					return menu;
-				}
-			}
-			return null;
-		}
-
 		// The hero's place in the user data saved on the device.
 		static string SavedFieldPos()
 		{
@@ -157,8 +144,9 @@ namespace Game.Tests
 			Assert.True(RunUntil(() => GameObject.Find("YesNoDialog(Clone)") != null, 5f));
 			Player.Release();
 			Tap("YesNoDialog(Clone)", "OnPressYes");
-			MenuController moved = null;
-			Assert.True(RunUntil(() => (moved = Reloaded(menu)) != null && moved.GetComponentInChildren<FieldMapUIController>() != null));
+			Assert.True(RunUntil(() => menu == null && GameObject.Find("Menu/Map(Clone)") != null));
+			MenuController moved = Find<MenuController>();
+			Assert.Single(UnityEngine.Object.FindObjectsOfType<MenuController>());
 			Assert.True(moved.FieldMoved);
 			Assert.True(RunUntil(() => LoadingController.IsDone));
 			Assert.Equal("(1024,1800)", GameServer.Users.Load(userId).UserData.FieldPos);

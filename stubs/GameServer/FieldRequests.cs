@@ -14,7 +14,8 @@ namespace GameServer
 			routes["/field/bossexp/set"] = SetBossExp;
 		}
 
-		// {UserID, MoveTo, PositionX, PositionY, Stamina, StaminaUpdateTime, DeviceKey} -> the login answer in the new area.
+		// {UserID, MoveTo, PositionX, PositionY, Stamina, StaminaUpdateTime, DeviceKey} -> the login answer in the new area
+		// (at the given place, else at the area's MovePos; a move to the same area with no place goes to its TownPos).
 		static string Move(Call call)
 		{
 			UserLoginData user = call.User;
@@ -40,6 +41,11 @@ namespace GameServer
 				Aws.Set(field, "BossExp", account.BossExp.TryGetValue(areaId, out bossExp) ? bossExp : 0);
 				Aws.Set(data, "MapAreaID", areaId);
 				Aws.Set(data, "FieldPos", area.MovePos != string.Empty ? area.MovePos : Rules.StartPos(areaId));
+			}
+			else if (call.Double("PositionX") == 0 && call.Double("PositionY") == 0)
+			{
+				// a move to the area one is in, to no place: "go to town" (MoveMenuController.OnPressMoveTown)
+				Aws.Set(data, "FieldPos", Tables.Row(TableManager.TableType.AreaData, areaId).GetValue("TownPos"));
 			}
 			if (call.Double("PositionX") != 0 || call.Double("PositionY") != 0)
 			{

@@ -154,5 +154,50 @@ namespace Game.Tests
 			Field.FieldManager field = moved.GetComponentInChildren<Field.FieldManager>();
 			Assert.Equal(field.GetMapPos(new Vector2(1024f, 1800f)), field.player.transform.position);
 		}
+
+		// A drag of the virtual pad by (dx, dy) pixels from the screen's centre, held for some seconds.
+		static void Drag(float dx, float dy, float seconds)
+		{
+			Player.Press(320f, 568f);
+			EngineHost.Run(0.1f);
+			Player.Press(320f + dx, 568f + dy);
+			EngineHost.Run(seconds);
+			Player.Release();
+		}
+
+		// Footer -> Move -> "go to town": the Menu reloads with the hero at the area's town.
+		static MenuController GoToTown(MenuController menu)
+		{
+			Tap("Footer(Clone)", "OnPressMove");
+			Assert.True(RunUntil(() => GameObject.Find("Menu/Move(Clone)") != null));
+			Tap("Move(Clone)", "OnPressMoveTown");
+			Assert.True(RunUntil(() => menu == null && GameObject.Find("Menu/Map(Clone)") != null && LoadingController.IsDone));
+			return Find<MenuController>();
+		}
+
+		[Fact]
+		public void Town_GoToTown_EnterIt_TheInnHealsForGold()
+		{
+			MenuController menu = StartOnField();
+			Drag(-100f, 100f, 6f);		// north-west until the stamina is gone and the walk hurts the party
+			Assert.Equal(0, menu.UserData.Stamina);
+			menu = GoToTown(menu);
+			Field.FieldManager field = Find<Field.FieldManager>();
+			Assert.Equal(field.GetMapPos(new Vector2(1024f, 1100f)), field.player.transform.position);
+
+			Drag(0f, -100f, 0.3f);		// off the town's entrance (entered while loading) and back on
+			Drag(0f, 100f, 0.3f);
+			Assert.True(RunUntil(() => GameObject.Find("Menu/Town(Clone)") != null, 3f));
+			Assert.NotEqual(Demo.StoryPlayer.State.Stopped, Demo.StoryPlayer.GetState());		// the guide script
+
+			int damage = menu.userDataController.GetPartyDamage();
+			long gold = menu.UserData.Gold;
+			Assert.True(damage > 0);
+			Tap("Town(Clone)", "OnPressRest");
+			Tap("YesNoDialog(Clone)", "OnPressYes");
+			Assert.True(RunUntil(() => menu.UserData.Gold == gold - damage));
+			Assert.Equal(0, menu.userDataController.GetPartyDamage());
+			Assert.Equal(gold - damage, GameServer.Users.Load(menu.UserData.UserID).UserData.Gold);
+		}
 	}
 }

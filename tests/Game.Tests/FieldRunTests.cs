@@ -199,5 +199,39 @@ namespace Game.Tests
 			Assert.Equal(0, menu.userDataController.GetPartyDamage());
 			Assert.Equal(gold - damage, GameServer.Users.Load(menu.UserData.UserID).UserData.Gold);
 		}
+
+		// Footer -> Move -> MoveMap.
+		static void OpenMoveMap()
+		{
+			Tap("Footer(Clone)", "OnPressMove");
+			Assert.True(RunUntil(() => GameObject.Find("Menu/Move(Clone)") != null));
+			Tap("Move(Clone)", "OnPressMoveMap");
+			Assert.True(RunUntil(() => Player.Find("MoveMap(Clone)/Grid/ListButtonItem(Clone)") != null));
+		}
+
+		[Fact]
+		public void MoveMap_ListsTheOpenAreas_ATapMovesThere()
+		{
+			MenuController menu = StartOnField();
+			int userId = menu.UserData.UserID;
+			OpenMoveMap();
+			Assert.Equal("緑の平原", Label("MoveMap(Clone)/Grid/ListButtonItem(Clone)/Label"));
+			Assert.Null(Player.Find("MoveMap(Clone)/Grid/ListButtonItem(Clone)#2"));		// 1-2 opens once area 1 is cleared
+
+			UserLoginData stored = GameServer.Users.Load(userId);		// the boss of area 1 beaten
+			stored.UserFlag.items.Add(new UserFlagData(userId, "FieldClearMap1", 1));
+			GameServer.Users.Save(stored);
+			Tap("MoveMap(Clone)/Grid/ListButtonItem(Clone)", "OnClick");
+			Assert.True(RunUntil(() => menu == null && GameObject.Find("Menu/Map(Clone)") != null && LoadingController.IsDone));
+			menu = Find<MenuController>();
+			OpenMoveMap();
+			Assert.Equal("ゴブリンの森", Player.Find("MoveMap(Clone)/Grid/ListButtonItem(Clone)#2").GetComponent<ListButtonItemController>().label.text);
+			Tap("MoveMap(Clone)/Grid/ListButtonItem(Clone)#2", "OnClick");
+			Assert.True(RunUntil(() => menu == null && GameObject.Find("Menu/Map(Clone)") != null && LoadingController.IsDone));
+
+			Assert.Equal("1-2", Find<MenuController>().UserData.MapAreaID);
+			Assert.True(Find<MenuController>().FieldMoved);
+			Assert.Equal("1-2", GameServer.Users.Load(userId).UserData.MapAreaID);
+		}
 	}
 }

@@ -32,7 +32,7 @@ namespace Menu
                 foreach (var a in areaTable)
                 {
                     // エリアを活性にするフラグをチェック
-                    UserFlagData flag = menuController.LoginData.UserFlag.GetFlag(a.AppearFlagID);
+                    UserFlagData flag = menuController.LoginData.UserFlag.GetFlag(a.AppearFlagID, 0);
                     if (!flag.Check(a.AppearFlagValue))
                     {
                         continue;

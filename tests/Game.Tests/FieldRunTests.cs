@@ -233,5 +233,40 @@ namespace Game.Tests
 			Assert.True(Find<MenuController>().FieldMoved);
 			Assert.Equal("1-2", GameServer.Users.Load(userId).UserData.MapAreaID);
 		}
+
+		// From the start, a tap on the town's entrance (just north of it) opens Panel Town.
+		static void EnterTown()
+		{
+			Transform town = Find<Field.FieldManager>().transform.Find("TownEntrance(Clone)");
+			Vector3 point = OnScreen(town.position);
+			Touch(point.x, point.y);
+			Assert.True(RunUntil(() => GameObject.Find("Menu/Town(Clone)") != null, 5f));
+		}
+
+		[Fact]
+		public void Town_Hire_IsRefusedWithoutFriendPoints_ThenHiresForThem()
+		{
+			MenuController menu = StartOnField();
+			int userId = menu.UserData.UserID;
+			EnterTown();
+			Tap("Town(Clone)", "OnPressGacha");
+			Tap("YesNoDialog(Clone)", "OnPressYes");
+			Assert.True(RunUntil(() => GameObject.Find("OKDialog(Clone)") != null));
+			Assert.Equal("Server error", Label("OKDialog(Clone)/Title"));
+			int units = GameServer.Users.Load(userId).UserParty.items.Count;
+			Tap("OKDialog(Clone)", "OnPressOK");
+
+			UserLoginData stored = GameServer.Users.Load(userId);		// friends lent the leader: 100 friend points
+			GameServer.Aws.Set(stored.UserData, "FriendPoint", 100);
+			GameServer.Users.Save(stored);
+			Tap("Town(Clone)", "OnPressGacha");
+			Tap("YesNoDialog(Clone)", "OnPressYes");
+			Assert.True(RunUntil(() => GameObject.Find("OKDialog(Clone)") != null));
+			Assert.Equal("Success!", Label("OKDialog(Clone)/Title"));
+			stored = GameServer.Users.Load(userId);
+			Assert.Equal(0, stored.UserData.FriendPoint);
+			Assert.Equal(units + 1, stored.UserParty.items.Count);
+			Assert.Equal(units + 1, menu.LoginData.UserParty.Items.Count);
+		}
 	}
 }

@@ -268,5 +268,34 @@ namespace Game.Tests
 			Assert.Equal(units + 1, stored.UserParty.items.Count);
 			Assert.Equal(units + 1, menu.LoginData.UserParty.Items.Count);
 		}
+
+		[Fact]
+		public void Town_Church_OpensOnceTheAreaIsCleared_AndResetsIt()
+		{
+			MenuController menu = StartOnField();
+			int userId = menu.UserData.UserID;
+			EnterTown();
+			Assert.False(Player.Find("Town(Clone)/ChurchButton").GetComponent<UIButton>().isEnabled);
+			Tap("Town(Clone)", "PopMenu");
+			Assert.True(RunUntil(() => GameObject.Find("Menu/Town(Clone)") == null));
+
+			UserLoginData stored = GameServer.Users.Load(userId);		// area 1 cleared, its boss exp grown
+			stored.UserFlag.items.Add(new UserFlagData(userId, "FieldClearMap1", 1));
+			GameServer.Aws.Set(stored.UserField, "BossExp", 6000);
+			GameServer.Users.Save(stored);
+			menu = GoToTown(menu);
+			Assert.Equal(6000, menu.LoginData.UserField.BossExp);
+			Drag(0f, -100f, 0.3f);
+			Drag(0f, 100f, 0.3f);
+			Assert.True(RunUntil(() => GameObject.Find("Menu/Town(Clone)") != null, 3f));
+			Assert.True(Player.Find("Town(Clone)/ChurchButton").GetComponent<UIButton>().isEnabled);
+
+			Tap("Town(Clone)", "OnPressChurch");
+			Assert.True(RunUntil(() => Player.Find("Church(Clone)/Grid/SetExpButton(Clone)") != null));
+			Tap("Church(Clone)/Grid/SetExpButton(Clone)", "OnPressExpButton");
+			Assert.True(RunUntil(() => menu == null && GameObject.Find("Menu/Map(Clone)") != null && LoadingController.IsDone));
+			Assert.Equal(0, Find<MenuController>().LoginData.UserField.BossExp);
+			Assert.Equal(0, GameServer.Users.Load(userId).UserField.BossExp);
+		}
 	}
 }

@@ -68,7 +68,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Walking_TapGoesAroundTheWall_DragWalksStaminaFallsAndComesBack()
+		public void Walking_TapGoesAroundTheWall_DragWalksStaminaFallsAndComesBack_DoubleTapZooms()
 		{
 			MenuController menu = StartOnField();
 			Field.FieldManager field = Find<Field.FieldManager>();
@@ -101,6 +101,12 @@ namespace Game.Tests
 			Assert.True(hero.position.z > end.z + 5f, end + " " + hero.position);
 			Assert.Equal(0, menu.UserData.Stamina);
 			Assert.Equal(1, PlayerPrefs.GetInt("StaminaZero"));
+
+			Touch(320f, 568f);		// a double tap: the camera zooms out
+			Touch(320f, 568f);
+			EngineHost.Run(0.3f);
+			Assert.Equal(1, PlayerPrefs.GetInt("Field_CameraMode_Zoom"));
+			Assert.Equal(1f, field.cameraZoomRate);
 		}
 		// Where a point of the field shows on the screen (the field camera).
 		static Vector3 OnScreen(Vector3 world)

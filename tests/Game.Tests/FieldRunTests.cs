@@ -140,6 +140,42 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void Dungeon_AsksForItsStamina_YesEntersTheBattle()
+		{
+			MenuController menu = StartOnField();
+			int userId = menu.UserData.UserID;
+			UserLoginData stored = GameServer.Users.Load(userId);		// area 1 cleared: on to 1-2 and its old well
+			stored.UserFlag.items.Add(new UserFlagData(userId, "FieldClearMap1", 1));
+			GameServer.Users.Save(stored);
+			menu = GoToTown(menu);
+			OpenMoveMap();
+			Tap("MoveMap(Clone)/Grid/ListButtonItem(Clone)#2", "OnClick");
+			Assert.True(RunUntil(() => menu == null && GameObject.Find("Menu/Map(Clone)") != null && LoadingController.IsDone));
+			menu = Find<MenuController>();
+			Field.EnemyController well = null;
+			foreach (Field.EnemyController e in UnityEngine.Object.FindObjectsOfType<Field.EnemyController>())
+			{
+				if (e.EnemyData.PatternID == "P0204")
+				{
+					well = e;
+				}
+			}
+
+			Player.Press(320f, 568f);		// the pad, east to the well
+			EngineHost.Run(0.1f);
+			Player.Press(420f, 568f);
+			Assert.True(RunUntil(() => GameObject.Find("YesNoDialog(Clone)") != null, 5f));
+			Player.Release();
+			Assert.Equal("Old Well：A dungeon under the old well. スタミナ5で入りますか？", Label("YesNoDialog(Clone)/Message"));
+			Assert.True(Find<Field.FieldManager>().Paused);
+
+			Tap("YesNoDialog(Clone)", "OnPressYes");
+			Assert.True(RunUntil(() => LoadingController.GetTransferData() is BattleFieldData, 5f));
+			Assert.Equal(well.EnemyData.InstanceID, ((BattleFieldData)LoadingController.GetTransferData()).enemyData.InstanceID);
+			Assert.Equal(well.EnemyData.InstanceID, GameServer.Users.LoadAccount(userId).BattleEnemy);
+		}
+
+		[Fact]
 		public void Warp_YesMovesTheArea_TheMenuReloadsThere()
 		{
 			MenuController menu = StartOnField();

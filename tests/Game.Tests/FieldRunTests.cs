@@ -276,6 +276,27 @@ namespace Game.Tests
 			Assert.Equal("1-2", GameServer.Users.Load(userId).UserData.MapAreaID);
 		}
 
+		[Fact]
+		public void Town_Inn_IsRefusedWithoutTheGold()
+		{
+			MenuController menu = StartOnField();
+			Drag(-100f, 100f, 6f);
+			UserLoginData stored = GameServer.Users.Load(menu.UserData.UserID);		// a poor player
+			GameServer.Aws.Set(stored.UserData, "Gold", 10L);
+			GameServer.Users.Save(stored);
+			menu = GoToTown(menu);
+			Drag(0f, -100f, 0.3f);
+			Drag(0f, 100f, 0.3f);
+			Assert.True(RunUntil(() => GameObject.Find("Menu/Town(Clone)") != null, 3f));
+			int damage = menu.userDataController.GetPartyDamage();
+
+			Tap("Town(Clone)", "OnPressRest");
+			Assert.Equal("宿泊には" + damage + "G必要です。", Label("OKDialog(Clone)/Message"));
+			Assert.Null(GameObject.Find("YesNoDialog(Clone)"));
+			Assert.Equal(10, menu.UserData.Gold);
+			Assert.Equal(damage, menu.userDataController.GetPartyDamage());
+		}
+
 		// From the start, a tap on the town's entrance (just north of it) opens Panel Town.
 		static void EnterTown()
 		{

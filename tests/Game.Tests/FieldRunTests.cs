@@ -360,5 +360,39 @@ namespace Game.Tests
 			Assert.Equal(0, Find<MenuController>().LoginData.UserField.BossExp);
 			Assert.Equal(0, GameServer.Users.Load(userId).UserField.BossExp);
 		}
+
+		[Fact]
+		public void TownStorage_Lists_TakeNeedsRoom_SellAllForGold()
+		{
+			MenuController menu = StartOnField();
+			int userId = menu.UserData.UserID;
+			UserLoginData stored = GameServer.Users.Load(userId);		// a full unit box: two new units went to the storage
+			GameServer.Account account = GameServer.Users.LoadAccount(userId);
+			GameServer.Aws.Set(stored.UserData, "UnitBox", stored.UserParty.items.Count);
+			GameServer.Rules.AddUnit(stored, account, "U0101", 1);
+			GameServer.Rules.AddUnit(stored, account, "U0201", 1);
+			GameServer.Users.Save(stored);
+			GameServer.Users.SaveAccount(account);
+			menu = GoToTown(menu);
+			Drag(0f, -100f, 0.3f);
+			Drag(0f, 100f, 0.3f);
+			Assert.True(RunUntil(() => GameObject.Find("Menu/Town(Clone)") != null, 3f));
+			Tap("Town(Clone)", "OnPressTownStorage");
+			Assert.True(RunUntil(() => Player.Find("TownStorage(Clone)/Scroll/Grid/ListUnitIcon0001") != null));
+
+			Tap("TownStorage(Clone)", "OnTapSelect");
+			Tap("TownStorage(Clone)", "OnTapTake");
+			Assert.Equal("ユニットボックスがいっぱいです。", Label("OKDialog(Clone)/Message"));
+			Tap("OKDialog(Clone)", "OnPressOK");
+
+			long gold = menu.UserData.Gold;
+			Tap("TownStorage(Clone)", "OnTapSell");
+			Tap("YesNoDialog(Clone)", "OnPressYes");
+			Assert.True(RunUntil(() => menu.UserData.Gold > gold));
+			stored = GameServer.Users.Load(userId);
+			Assert.Empty(stored.TownUnitStorage.items);
+			Assert.Equal(stored.UserData.Gold, menu.UserData.Gold);
+			Assert.Equal(string.Format("{0}Gで売却しました。", menu.UserData.Gold - gold), Label("OKDialog(Clone)/Message"));
+		}
 	}
 }

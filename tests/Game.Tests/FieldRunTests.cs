@@ -394,5 +394,36 @@ namespace Game.Tests
 			Assert.Equal(stored.UserData.Gold, menu.UserData.Gold);
 			Assert.Equal(string.Format("{0}Gで売却しました。", menu.UserData.Gold - gold), Label("OKDialog(Clone)/Message"));
 		}
+
+		[Fact]
+		public void EventList_ADungeonEventMovesToItsArea()
+		{
+			MenuController menu = StartOnField();
+			int userId = menu.UserData.UserID;
+			UserLoginData stored = GameServer.Users.Load(userId);		// area 1 cleared; a dungeon event runs in 1-2
+			stored.UserFlag.items.Add(new UserFlagData(userId, "FieldClearMap1", 1));
+			Events events = GameServer.Aws.Child<Events>(stored.UserData, "Events");
+			EventData dungeon = new EventData();
+			GameServer.Aws.Set(dungeon, "Name", "Goblin Woods Festival");
+			GameServer.Aws.Set(dungeon, "Category", "Dungeon");
+			GameServer.Aws.Set(dungeon, "EventDesc", "Goblins gather in the woods.");
+			GameServer.Aws.Set(dungeon, "MapAreaID", "1-2");
+			GameServer.Aws.Set(dungeon, "Notification", 1);
+			events.items.Add(dungeon);
+			GameServer.Users.Save(stored);
+			menu = GoToTown(menu);
+
+			Tap("Footer(Clone)", "OnPressMove");
+			Assert.True(RunUntil(() => GameObject.Find("Menu/Move(Clone)") != null));
+			Assert.True(Player.Find("Move(Clone)/EventNotification").activeSelf);
+			Tap("Move(Clone)", "OnPressEvents");
+			Assert.True(RunUntil(() => Player.Find("EventList(Clone)/Table/ListEventItem(Clone)") != null));
+			Assert.Equal("Goblin Woods Festival", Label("EventList(Clone)/Table/ListEventItem(Clone)/Name"));
+			Tap("EventList(Clone)/Table/ListEventItem(Clone)", "OnPressItem");
+			Tap("YesNoDialog(Clone)", "OnPressYes");
+			Assert.True(RunUntil(() => menu == null && GameObject.Find("Menu/Map(Clone)") != null && LoadingController.IsDone));
+			Assert.Equal("1-2", Find<MenuController>().UserData.MapAreaID);
+			Assert.Equal("1-2", GameServer.Users.Load(userId).UserData.MapAreaID);
+		}
 	}
 }

@@ -34,7 +34,7 @@ namespace Game.Tests
 		{
 			MenuController menu = StartInMenu();
 			EngineHost.Run(1f);
-			Assert.True(RunUntil(() => !Find<Field.FieldManager>().Paused));
+			Assert.True(RunUntil(() => !Find<Field.FieldManager>().Paused && GameObject.Find("Menu/Map(Clone)") != null));
 			return menu;
 		}
 
@@ -424,6 +424,34 @@ namespace Game.Tests
 			Assert.True(RunUntil(() => menu == null && GameObject.Find("Menu/Map(Clone)") != null && LoadingController.IsDone));
 			Assert.Equal("1-2", Find<MenuController>().UserData.MapAreaID);
 			Assert.Equal("1-2", GameServer.Users.Load(userId).UserData.MapAreaID);
+		}
+
+		[Fact]
+		public void MapHud_PartyHp_AreaProgress_SpeedAndAuto()
+		{
+			MenuController menu = StartOnField();
+			int formed = menu.userDataController.PartyUnits.FindAll(unit => unit.formationPos >= 0).Count;
+			Assert.Equal(formed, menu.GetComponentInChildren<FieldMapUIController>(true).GetComponentsInChildren<UnitIconController>().Length);
+			Assert.Equal("100%", Label("Map(Clone)/label:hp({0}%)"));
+			Assert.Equal("0%", Label("Map(Clone)/label:area-progress({0}%)"));
+
+			Tap("Map(Clone)", "SetBattleSpeed2");
+			Assert.Equal(2, PlayerPrefs.GetInt("BattleSpeedMode"));
+			Tap("Map(Clone)", "ToggleAutoMode");
+			Assert.Equal(1, PlayerPrefs.GetInt("AutoBattleMode"));
+			Tap("Map(Clone)", "ToggleAutoMode");
+			Assert.Equal(0, PlayerPrefs.GetInt("AutoBattleMode"));
+
+			Drag(-100f, 100f, 6f);		// walking without stamina hurts the party
+			Assert.NotEqual("100%", Label("Map(Clone)/label:hp({0}%)"));
+
+			UserLoginData stored = GameServer.Users.Load(menu.UserData.UserID);		// half way to the area's first boss
+			GameServer.Aws.Set(stored.UserField, "BossExp", 2500);
+			GameServer.Users.Save(stored);
+			menu = GoToTown(menu);
+			Assert.Equal("50%", Label("Map(Clone)/label:area-progress({0}%)"));
+			Assert.NotNull(Player.Find("Map(Clone)/BossGauge/MidBoss1"));		// one boss on the way (segments 5000, 10000)
+			Assert.Null(Player.Find("Map(Clone)/BossGauge/MidBoss2"));
 		}
 	}
 }

@@ -89,15 +89,17 @@ namespace Game.Tests
 			Assert.True(stamina < 20);
 			Assert.Equal(Mathf.CeilToInt((float)stamina) + "/20", StaminaLabel());
 
+			Vector3 wall = OnScreen(field.GetMapPos(new Vector2(1024f, 1200f)));		// a tap on the wall: no way there
+			Touch(wall.x, wall.y);
+			EngineHost.Run(1f);
+			Assert.Equal(end, hero.position);
+			Assert.Equal(stamina, menu.UserData.Stamina);
+
 			menu.UserData.StaminaUpdateTime -= 20000;		// 20 s of the device's clock
 			EngineHost.Step();
 			Assert.Equal(stamina + 1, menu.UserData.Stamina, 3);
 
-			Player.Press(320f, 568f);		// the virtual pad: drag up, hold
-			EngineHost.Run(0.1f);
-			Player.Press(320f, 668f);
-			EngineHost.Run(4f);
-			Player.Release();
+			Drag(0f, 100f, 4f);		// the virtual pad: up, held
 			Assert.True(hero.position.z > end.z + 5f, end + " " + hero.position);
 			Assert.Equal(0, menu.UserData.Stamina);
 			Assert.Equal(1, PlayerPrefs.GetInt("StaminaZero"));

@@ -34,9 +34,17 @@ namespace Game.Tests
 			EngineHost.Reset();
 			ForgetStrictFlags();
 			WWW.Handler = null;
-			if (Directory.Exists(dataFolder))
+			// a save that AsyncDataWriter's thread (a battle's, the field's) was still writing may land meanwhile: try again
+			for (int tries = 0; Directory.Exists(dataFolder); tries++)
 			{
-				Directory.Delete(dataFolder, true);
+				try
+				{
+					Directory.Delete(dataFolder, true);
+				}
+				catch (IOException) when (tries < 20)
+				{
+					System.Threading.Thread.Sleep(50);
+				}
 			}
 		}
 	}

@@ -27,6 +27,9 @@ namespace Game.Tests
 		protected static void ForgetStrictFlags()
 		{
 			((System.Collections.IDictionary)typeof(UserFlag).GetField("strictFlags", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
+			// likewise TitleEffectManager's cache of its banner instances (a battle's, a gacha's), which Reset destroyed:
+			// a cached dead instance would never play again nor call its end event
+			((System.Collections.IDictionary)typeof(TitleEffectManager).GetField("instanceCache", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
 		}
 
 		public void Dispose()

@@ -15,14 +15,14 @@ namespace Game.Tests
 	{
 		protected string metEnemy;
 
-		// A new player "Hero" on the Menu map steps onto a field enemy: the encounter loads the Battle scene.
+		// A new player "Hero" on the Menu map walks into a field enemy: the encounter loads the Battle scene.
 		protected BattleController MeetEnemy(bool boss = false)
 		{
 			StartInMenu();
 			return EnterBattle(boss ? "P0109" : null);
 		}
 
-		// On the Menu map: steps onto a field enemy. With a `pattern`, the server's field enemies are that band of FieldData
+		// On the Menu map: taps a field enemy, the hero walks into it. With a `pattern`, the server's field enemies are that band of FieldData
 		// (P0109: the Goblin King's, too strong for a new party).
 		protected BattleController EnterBattle(string pattern)
 		{
@@ -38,7 +38,10 @@ namespace Game.Tests
 			}
 			Field.EnemyController enemy = Find<Field.EnemyController>();
 			metEnemy = enemy.EnemyData.InstanceID;
-			Find<Field.PlayerController>().transform.position = enemy.transform.position;
+			Vector3 point = Camera.main.WorldToScreenPoint(enemy.transform.position);		// a tap on it: the hero walks into it
+			Player.Press(point.x, point.y);
+			EngineHost.Run(0.1f);
+			Player.Release();
 			Assert.True(RunUntil(() => Find<BattleController>() != null && Find<BattleController>().CurrentPhase != BattleController.Phase.Loading));
 			return Find<BattleController>();
 		}

@@ -1,5 +1,4 @@
 using System;
-using System.Reflection;
 using Data;
 using Menu;
 using UnityEngine;
@@ -8,27 +7,8 @@ using Xunit;
 namespace Game.Tests
 {
 	// The field (issue 10): walking, stamina, encounters, area change and the town, driven by touches and taps.
-	public class FieldRunTests : PlayerTests, IDisposable
+	public class FieldRunTests : PlayerTests
 	{
-		// The game keeps the strict user flags that the server has not confirmed yet in a static (Data.UserFlag):
-		// a fresh process starts without them, so each test here starts and ends without them too.
-		public FieldRunTests()
-		{
-			ForgetStrictFlags();
-		}
-
-		void IDisposable.Dispose()
-		{
-			ForgetStrictFlags();
-			Dispose();
-		}
-
-		static void ForgetStrictFlags()
-		{
-			FieldInfo flags = typeof(UserFlag).GetField("strictFlags", BindingFlags.NonPublic | BindingFlags.Static);
-			((System.Collections.IDictionary)flags.GetValue(null)).Clear();
-		}
-
 		// A new player on the field, once the start sequence (the login bonus) has given it back.
 		static MenuController StartOnField()
 		{

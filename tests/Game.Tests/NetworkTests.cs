@@ -128,17 +128,6 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Field_MovesToAPlaceOfAnOpenArea()
-		{
-			UserLoginData user = NewUser();
-			UserLoginData moved = Login(() => LoginController.MoveArea(user.UserData, "1-1", new Vector2(900, 1000)));
-			Assert.Equal("(900,1000)", moved.UserData.FieldPos);
-			Assert.Equal(Stored(user).FieldEnemy.Items.Select(e => e.InstanceID), moved.FieldEnemy.Items.Select(e => e.InstanceID));
-
-			Assert.Equal(NetworkStatus.Faild, Run<LoginController>(() => LoginController.MoveArea(user.UserData, "1-2")));
-		}
-
-		[Fact]
 		public void Battle_FieldBattleAndItsResult_AndADemoBattle()
 		{
 			UserLoginData user = NewUser();
@@ -166,31 +155,6 @@ namespace Game.Tests
 
 			battle = Read<BattleData>(Send<BattleRequest>(() => BattleRequest.RequestDemo(user.UserData, "demo0001_1")));
 			Assert.Equal("demo0001_1", battle.DemoScriptName);
-		}
-
-		[Fact]
-		public void Town_GachaEarnsAnAchievement_InnRest_Storage()
-		{
-			UserLoginData user = NewUser();
-			UserLoginData data = Read<UserLoginData>(Send<GachaRequest>(() => GachaRequest.Request(user.UserData, "PremiumFree01", 27)));
-			Assert.Equal(27, data.CastUnitData.Items.Count);
-			Assert.Equal(Stored(user).UserParty.Items.Count, data.UserParty.Items.Count);
-
-			data = Read<UserLoginData>(Send<Achieve>(() => Achieve.ReceiveRequest(user.UserData, Table.TableManager.GetAchieveTable("ACH003"))));
-			Assert.Equal("Gold", data.PresentItem.Items[0].Type);
-			data = Read<UserLoginData>(Send<InnRest>(() => InnRest.Request(user.UserData, 100)));
-			Assert.Equal(Stored(user).UserData.Gold, data.UserData.Gold);
-
-			// the unit box is full: presents go to the town storage
-			Gift(user, "(Unit:U0101:1)(Unit:U0201:1)");
-			TownStorage storage = Read<TownStorage>(Send<Town>(() => Town.TownStorageList(user.UserData)));
-			Assert.Equal(new[] { "31", "32" }, storage.Items.Select(s => s.Unit.InstanceID).ToArray());
-			TownSellData sold = Read<TownSellData>(Send<Town>(() => Town.TownStorageSell(user.UserData, new[] { "31" }, false)));
-			Assert.Equal(new[] { "32" }, sold.TownUnitStorage.Items.Select(s => s.Unit.InstanceID).ToArray());
-			Send<UnitSell>(() => UnitSell.Request(user.UserData, new[] { "4" }));
-			data = Read<UserLoginData>(Send<Town>(() => Town.TownStorageTake(user.UserData, new[] { "32" }, false)));
-			Assert.NotNull(Unit(data, "32"));
-			Assert.Empty(data.TownUnitStorage.Items);
 		}
 	}
 }

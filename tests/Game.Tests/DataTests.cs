@@ -19,20 +19,26 @@ namespace Game.Tests
 		{
 			EngineHost.DataFolder = dataFolder;
 			EngineHost.Reset();
-			ForgetStrictFlags();
+			ForgetStatics();
 		}
 
 		// Game statics outlive EngineHost.Reset, where a new process would start without them: the strict user flags that
-		// a demo's end leaves pending (UserFlag.strictFlags) would skip the next test's name entry.
-		protected static void ForgetStrictFlags()
+		// a demo's end leaves pending (UserFlag.strictFlags) would skip the next test's name entry; the title effects' cache
+		// holds destroyed objects; the store and the receipt file path belong to the former player.
+		protected static void ForgetStatics()
 		{
-			((System.Collections.IDictionary)typeof(UserFlag).GetField("strictFlags", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
+			System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
+			((System.Collections.IDictionary)typeof(UserFlag).GetField("strictFlags", flags).GetValue(null)).Clear();
+			((System.Collections.IDictionary)typeof(TitleEffectManager).GetField("instanceCache", flags).GetValue(null)).Clear();
+			typeof(Soomla.Store.StoreEvents).GetField("runner", flags).SetValue(null, null);
+			typeof(Soomla.Store.SoomlaStore).GetProperty("Initialized").SetValue(null, false);
+			typeof(Menu.SoomlaCrystalShopImpl).GetField("ReceiptFilePath", flags).SetValue(null, Common.Define.LocalDetaFolder + "/receipt.dat");
 		}
 
 		public void Dispose()
 		{
 			EngineHost.Reset();
-			ForgetStrictFlags();
+			ForgetStatics();
 			WWW.Handler = null;
 			if (Directory.Exists(dataFolder))
 			{

@@ -12,28 +12,8 @@ namespace Game.Tests
 	// TitleEffectManager keeps its effect instances and the Soomla stand-in its event runner (both destroyed with the
 	// last engine) and its "initialized" (a new app start initializes the store again); the Soomla shop its receipt
 	// file's path, taken once from the first test's data folder.
-	public abstract class MenuJobTests : PlayerTests, IDisposable
+	public abstract class MenuJobTests : PlayerTests
 	{
-		protected MenuJobTests()
-		{
-			ForgetStatics();
-		}
-
-		public new void Dispose()
-		{
-			ForgetStatics();
-			base.Dispose();
-		}
-
-		protected static void ForgetStatics()
-		{
-			System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
-			((System.Collections.IDictionary)typeof(TitleEffectManager).GetField("instanceCache", flags).GetValue(null)).Clear();
-			typeof(Soomla.Store.StoreEvents).GetField("runner", flags).SetValue(null, null);
-			typeof(Soomla.Store.SoomlaStore).GetProperty("Initialized").SetValue(null, false);
-			typeof(SoomlaCrystalShopImpl).GetField("ReceiptFilePath", flags).SetValue(null, Common.Define.LocalDetaFolder + "/receipt.dat");
-		}
-
 		// A new player on the map after the start sequence (login bonus ...), as the README's `wait 10`.
 		protected static MenuController OnTheMap()
 		{

@@ -64,6 +64,9 @@ namespace Game.Tests
 			Tap("NameInput", "Insert", "Hero");
 			Tap("TextInput(Clone)", "OnPressOK");
 			Tap("YesNoDialog(Clone)", "OnPressYes");
+			// the first demo goes on to the free premium gacha (demo0001_3): its cast, then the map
+			Assert.True(RunUntil(() => GameObject.Find("Menu/GachaCast(Clone)") != null && Label("GachaCast(Clone)/Name") != string.Empty));
+			Tap("GachaCast(Clone)", "Next");
 			Assert.True(RunUntil(() => GameObject.Find("Menu/Map(Clone)") != null));
 			return menu;
 		}

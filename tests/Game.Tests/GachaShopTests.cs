@@ -50,19 +50,17 @@ namespace Game.Tests
 		[Fact]
 		public void FreePremiumGacha_DrawsOneUnit_OnlyOnce()
 		{
+			// the first demos drew the free gacha (demo0001_3): one unit more, the draw kept by the server
 			MenuController menu = OpenGacha();
-			Tap("Gacha(Clone)", "PremiumFree01");
-			Assert.True(RunUntil(() => GameObject.Find("Menu/GachaCast(Clone)") != null && Label("GachaCast(Clone)/Name") != string.Empty));
 			Assert.Equal(4, ServerUser(menu).UserParty.Items.Count);
 			Assert.Equal(4, menu.UserParty.Items.Count);
-			string drawn = menu.UserParty.Items[3].UnitID;
-			Assert.Equal(Table.TableManager.GetUnitData(drawn).UnitName, Label("GachaCast(Clone)/Name"));
-			Tap("GachaCast(Clone)", "Next");
-			Assert.True(RunUntil(() => GameObject.Find("Menu/Gacha(Clone)") != null));
+			Assert.Equal(new[] { "PremiumFree01" }, GameServer.Users.LoadAccount(menu.UserData.UserID).FreeDraws);
+			Assert.Equal(1, ServerUser(menu).UserFlag.GetFlagValue("GachaCount"));
 
 			Tap("Gacha(Clone)", "PremiumFree01");
 			Assert.True(RunUntil(() => GameObject.Find("OKDialog(Clone)") != null));
 			Assert.EndsWith("The free gacha was drawn already", Label("OKDialog(Clone)/Message"));
+			Assert.Null(GameObject.Find("Menu/GachaCast(Clone)"));
 			Assert.Equal(4, ServerUser(menu).UserParty.Items.Count);
 		}
 
@@ -76,7 +74,7 @@ namespace Game.Tests
 			Assert.True(RunUntil(() => GameObject.Find("Menu/GachaCast(Clone)") != null && Label("GachaCast(Clone)/Name") != string.Empty));
 			Assert.Equal(10, menu.UserData.CrystalTotal);
 			Assert.Equal(10, ServerUser(menu).UserData.CrystalTotal);
-			Assert.Equal(14, ServerUser(menu).UserParty.Items.Count);
+			Assert.Equal(15, ServerUser(menu).UserParty.Items.Count);
 			for (int i = 0; i < 11; i++)
 			{
 				Tap("GachaCast(Clone)", "Next");
@@ -98,7 +96,7 @@ namespace Game.Tests
 			Assert.True(RunUntil(() => GameObject.Find("Menu/GachaCast(Clone)") != null && Label("GachaCast(Clone)/Name") != string.Empty));
 			Assert.Equal(50, ServerUser(menu).UserData.FriendPoint);
 			Assert.Equal(50, menu.UserData.FriendPoint);
-			Assert.Equal(4, ServerUser(menu).UserParty.Items.Count);
+			Assert.Equal(5, ServerUser(menu).UserParty.Items.Count);
 		}
 
 		[Fact]
@@ -110,19 +108,19 @@ namespace Game.Tests
 			Assert.True(RunUntil(() => GameObject.Find("OKDialog(Clone)") != null));
 			Assert.EndsWith("Not enough Crystal", Label("OKDialog(Clone)/Message"));
 			Assert.Equal(10, ServerUser(menu).UserData.CrystalTotal);
-			Assert.Equal(3, ServerUser(menu).UserParty.Items.Count);
+			Assert.Equal(4, ServerUser(menu).UserParty.Items.Count);
 		}
 
 		[Fact]
 		public void Gacha_WithAFullUnitBox_IsRefused()
 		{
 			MenuController menu = OpenGacha();
-			menu.UserData.SetProperty("UnitBox", "3");
+			menu.UserData.SetProperty("UnitBox", "4");
 			Tap("Gacha(Clone)", "PremiumFree01");
 			Assert.True(RunUntil(() => GameObject.Find("OKDialog(Clone)") != null));
 			Assert.Equal(Common.LocalizeManager.GetLocalizeString("SysMsg_GachaCont_Full"), Label("OKDialog(Clone)/Message"));
 			Assert.Null(GameObject.Find("Menu/GachaCast(Clone)"));
-			Assert.Equal(3, ServerUser(menu).UserParty.Items.Count);
+			Assert.Equal(4, ServerUser(menu).UserParty.Items.Count);
 		}
 
 		// Stamina spent on the device and on the server (as after a walk on the field).

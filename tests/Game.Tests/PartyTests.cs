@@ -55,6 +55,7 @@ namespace Game.Tests
 			GameServer.Users.Save(user);
 			GameServer.Users.SaveAccount(account);
 			EngineHost.Reset();
+			ForgetStatics();		// the start's gacha cast left its title effects in TitleEffectManager's cache
 			Boot();
 			Tap("Title", "OnTapTitle");
 			Assert.True(RunUntil(() => Find<MenuController>() != null && GameObject.Find("Menu/Map(Clone)") != null));
@@ -76,15 +77,15 @@ namespace Game.Tests
 		{
 			MenuController menu = InMenu();
 			OpenParty("OnPressList", "List(Clone)");
-			Assert.Equal("3/30", Units("List(Clone)"));
+			Assert.Equal("4/30", Units("List(Clone)"));
 
 			Tap("List(Clone)", "ShowSortDialog");
 			Tap("SortDialog(Clone)", "PressSortHeal");
 			Assert.Equal("Heal", PlayerPrefs.GetString("UnitList_SortType", ""));
 			Assert.Equal("100", Label("ListUnitIcon0000/Label"));
-			Assert.Equal("40", Label("ListUnitIcon0002/Label"));
+			Assert.Equal("40", Label("ListUnitIcon0003/Label"));
 
-			Tap("ListUnitIcon0002", "OnClick");
+			Tap("ListUnitIcon0003", "OnClick");
 			Assert.True(RunUntil(() => Shown("Detail(Clone)")));
 			Assert.Equal("アラン", Label("Detail(Clone)/Name"));
 			Assert.Equal("400", Label("Detail(Clone)/Normal/HP"));
@@ -106,24 +107,24 @@ namespace Game.Tests
 		[Fact]
 		public void Sell_TwoFreeUnits_RaisesGold_AndAFavouriteCannotBeChosen()
 		{
-			MenuController menu = ReturnWith("(Unit:U0901:1,Unit:U0901:1,Unit:U0401:1)", user => user.UserParty.items[5].Favorite = 1);
+			MenuController menu = ReturnWith("(Unit:U0901:1,Unit:U0901:1,Unit:U0401:1)", user => user.UserParty.items[6].Favorite = 1);
 			long gold = menu.UserData.Gold;
 			OpenParty("OnPressSell", "Sell(Clone)");
-			Assert.Equal("6/30", Units("Sell(Clone)"));
-			Tap("ListUnitIcon0003", "OnClick");
+			Assert.Equal("7/30", Units("Sell(Clone)"));
 			Tap("ListUnitIcon0004", "OnClick");
-			Assert.Equal("200", Label("Sell(Clone)/Price"));
 			Tap("ListUnitIcon0005", "OnClick");
+			Assert.Equal("200", Label("Sell(Clone)/Price"));
+			Tap("ListUnitIcon0006", "OnClick");
 			Assert.True(Shown("OKDialog(Clone)"));
 			Assert.Equal("200", Label("Sell(Clone)/Price"));
 
 			Tap("Sell(Clone)", "OnTapMultiSelection");
-			Assert.True(RunUntil(() => menu.UserParty.items.Count == 4));
+			Assert.True(RunUntil(() => menu.UserParty.items.Count == 5));
 			Assert.Equal(gold + 200, menu.UserData.Gold);
 			UserLoginData stored = Stored(menu);
 			Assert.Equal(gold + 200, stored.UserData.Gold);
 			Assert.DoesNotContain(stored.UserParty.items, u => u.UnitID == "U0901");
-			Assert.Equal("4/30", Units("Sell(Clone)"));
+			Assert.Equal("5/30", Units("Sell(Clone)"));
 		}
 
 		[Fact]
@@ -198,19 +199,19 @@ namespace Game.Tests
 		{
 			MenuController menu = ReturnWith("(Unit:U0901:1,Unit:U0901:1)");
 			long gold = menu.UserData.Gold;
-			ChoosePowerUp(0, 3, 4);
+			ChoosePowerUp(0, 4, 5);
 			Assert.Equal("2,000", Label("PowerUp(Clone)/Exp"));
 			Assert.Equal("30", Label("PowerUp(Clone)/Gold"));
 			Assert.Equal("10", Label("PowerUp(Clone)/Info/labelUnitLevelPrev"));
 
 			Tap("PowerUp(Clone)", "Execute");
-			Assert.True(RunUntil(() => Stored(menu).UserParty.items.Count == 3));
+			Assert.True(RunUntil(() => Stored(menu).UserParty.items.Count == 4));
 			UserLoginData stored = Stored(menu);
 			Assert.Equal(10, stored.UserParty.items[0].UnitLv);
 			Assert.Equal(2000, stored.UserParty.items[0].UnitExp);
 			Assert.Equal(gold - 30, stored.UserData.Gold);
 			Assert.True(RunUntil(() => Label("PowerUp(Clone)/Info/labelUnitLevel") == "10"));
-			Assert.Equal(3, menu.UserParty.items.Count);
+			Assert.Equal(4, menu.UserParty.items.Count);
 			Assert.Equal(gold - 30, menu.UserData.Gold);
 		}
 
@@ -218,12 +219,12 @@ namespace Game.Tests
 		public void PowerUp_WithoutEnoughGold_IsRefused()
 		{
 			MenuController menu = ReturnWith("(Unit:U0901:1)", user => GameServer.Aws.Set(user.UserData, "Gold", 0L));
-			ChoosePowerUp(0, 3);
+			ChoosePowerUp(0, 4);
 			Assert.Equal("15", Label("PowerUp(Clone)/Gold"));
 			Tap("PowerUp(Clone)", "Execute");
 			Assert.True(RunUntil(() => Shown("OKDialog(Clone)")));
 			UserLoginData stored = Stored(menu);
-			Assert.Equal(4, stored.UserParty.items.Count);
+			Assert.Equal(5, stored.UserParty.items.Count);
 			Assert.Equal(1, stored.UserParty.items[0].UnitLv);
 		}
 
@@ -233,7 +234,7 @@ namespace Game.Tests
 			MenuController menu = ReturnWith("(Unit:U0301:40,Unit:U0901:20,Material:M0001:2,Material:M0002:1)");
 			long gold = menu.UserData.Gold;
 			OpenParty("OnPressEvolution", "List(Clone)");
-			Tap("ListUnitIcon0003", "OnClick");
+			Tap("ListUnitIcon0004", "OnClick");
 			Assert.True(RunUntil(() => Shown("EvolutionConfirm(Clone)")));
 			EngineHost.Run(1f);
 			Assert.Equal("ゴルド", Label("EvolutionConfirm(Clone)/Current/Name"));
@@ -259,7 +260,7 @@ namespace Game.Tests
 			Assert.True(RunUntil(() => Shown("EvoResult(Clone)")));
 
 			UserLoginData stored = Stored(menu);
-			Data.UnitData evolved = stored.UserParty.items.Find(u => u.InstanceID == "4");
+			Data.UnitData evolved = stored.UserParty.items.Find(u => u.InstanceID == "5");
 			Assert.Equal("U0302", evolved.UnitID);
 			Assert.Equal(1, evolved.UnitLv);
 			Assert.DoesNotContain(stored.UserParty.items, u => u.UnitID == "U0901");
@@ -318,8 +319,8 @@ namespace Game.Tests
 			Touch(-1);
 			Lift();
 			Assert.Equal("8/30", Label("Formation(Clone)/Cost"));
-			Touch(-1);		// the finger on the list's fourth icon starts NGUI's drag
-			Tap("FormationIcon(Clone)#4", "OnDragStart");
+			Touch(-1);		// the finger on the list's fifth icon starts NGUI's drag
+			Tap("FormationIcon(Clone)#5", "OnDragStart");
 			Touch(5);
 			Lift();
 			Assert.Equal("9/30", Label("Formation(Clone)/Cost"));
@@ -334,7 +335,7 @@ namespace Game.Tests
 			Tap("Formation(Clone)", "PushBackButton");
 			Assert.True(RunUntil(() => Shown("Party(Clone)")));
 			FormationData page = Stored(menu).UserFormation.GetFormation("N00");
-			Assert.Equal("(1,2,0,0,0,4,0,0,0,0,0,0,)", page.UnitInsIDs);
+			Assert.Equal("(1,2,0,0,0,5,0,0,0,0,0,0,)", page.UnitInsIDs);
 			Assert.Equal("2", page.LeaderID);
 
 			// the map's party icons follow the formation
@@ -377,11 +378,11 @@ namespace Game.Tests
 			Assert.True(RunUntil(() => Shown("Formation(Clone)")));
 			EngineHost.Run(1f);
 			Touch(-1);
-			Tap("FormationIcon(Clone)#4", "OnDragStart");
+			Tap("FormationIcon(Clone)#5", "OnDragStart");
 			Touch(3);
 			Lift();
 			Touch(-1);
-			Tap("FormationIcon(Clone)#5", "OnDragStart");
+			Tap("FormationIcon(Clone)#6", "OnDragStart");
 			Touch(4);
 			Lift();
 			Assert.Equal("[FF0000]40[-]/30", Label("Formation(Clone)/Cost"));

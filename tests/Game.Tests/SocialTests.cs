@@ -55,16 +55,8 @@ namespace Game.Tests
 		[Fact]
 		public void Achievement_Received_RewardReachesTheUser_RowShowsReceived()
 		{
+			// the free gacha of the first demos (demo0001_3) reached the first gacha achievement
 			MenuController menu = OnTheMap();
-			Tap("Footer(Clone)", "OnPressGacha");
-			Assert.True(RunUntil(() => GameObject.Find("Menu/Gacha(Clone)") != null));
-			Tap("Gacha(Clone)", "PremiumFree01");
-			Assert.True(RunUntil(() => GameObject.Find("Menu/GachaCast(Clone)") != null && Label("GachaCast(Clone)/Name") != string.Empty));
-			Tap("GachaCast(Clone)", "Next");
-			Assert.True(RunUntil(() => GameObject.Find("Menu/Gacha(Clone)") != null));
-			Tap("Footer(Clone)", "OnPressMap");
-			Assert.True(RunUntil(() => GameObject.Find("Menu/Map(Clone)") != null));
-
 			Tap("Map(Clone)", "OnPressGoAchievement");
 			Assert.True(RunUntil(() => Player.Find("List/Achieve(Clone)#1") != null));
 			Assert.Null(Player.Find("List/Achieve(Clone)#2"));
@@ -92,6 +84,8 @@ namespace Game.Tests
 			Tap("NameInput", "Insert", "Ace");
 			Tap("TextInput(Clone)", "OnPressOK");
 			Tap("YesNoDialog(Clone)", "OnPressYes");
+			Assert.True(RunUntil(() => GameObject.Find("Menu/GachaCast(Clone)") != null && Label("GachaCast(Clone)/Name") != string.Empty));
+			Tap("GachaCast(Clone)", "Next");		// Ace's first demos draw the free gacha too
 			Assert.True(RunUntil(() => GameObject.Find("Menu/Map(Clone)") != null));
 			EngineHost.Run(10f);
 			return Find<MenuController>();

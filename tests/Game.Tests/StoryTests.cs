@@ -130,7 +130,7 @@ namespace Game.Tests
 			Tap("Party(Clone)", "OnPressEvolution");
 			Assert.True(RunUntil(() => GameObject.Find("List(Clone)") != null));
 			EngineHost.Run(1f);
-			Tap("ListUnitIcon0003", "OnClick");
+			Tap("ListUnitIcon0004", "OnClick");
 			Assert.True(RunUntil(() => GameObject.Find("EvolutionConfirm(Clone)/Tutorial") != null && StoryPlayer.GetState() == StoryPlayer.State.Waiting));
 			Assert.NotNull(GameObject.Find("EvolutionConfirm(Clone)/Tutorial/FocusBefore"));
 			Assert.Equal(1, PlayerPrefs.GetInt("tutorialEvo", 0));
@@ -237,7 +237,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void DebugOverlay_DemoByName_TheFreeGachaDemo_DrawsTheFreeGacha_ThenTheMap()
+		public void DebugOverlay_DemoByName_TheFreeGachaDemo_OpensTheGacha_ASecondFreeDrawIsRefused()
 		{
 			MenuController menu = OnTheMap();
 			Tap("DebugUI", "OnPressDebugSwitch");
@@ -247,12 +247,11 @@ namespace Game.Tests
 			Tap("DebugUI", "PlayDemoWithInput");
 			Assert.Null(GameObject.Find("DebugUI/Menu"));
 			Assert.True(RunUntil(() => menu.CurrentType == MenuController.UIPanelType.Gacha));
-			Assert.True(RunUntil(() => Flag(menu, "DemoFlag_demo0001_3") == 1));
-			// the free premium gacha drew one unit: its cast, then the map
-			Assert.True(RunUntil(() => GameObject.Find("Menu/GachaCast(Clone)") != null && Label("GachaCast(Clone)/Name") != string.Empty));
+			// the first demos drew the free premium gacha already: the demo's draw is refused, no cast, no unit more
+			Assert.True(RunUntil(() => GameObject.Find("OKDialog(Clone)") != null));
+			Assert.EndsWith("The free gacha was drawn already", Label("OKDialog(Clone)/Message"));
+			Assert.Null(GameObject.Find("Menu/GachaCast(Clone)"));
 			Assert.Equal(4, GameServer.Users.Load(menu.UserData.UserID).UserParty.Items.Count);
-			Tap("GachaCast(Clone)", "Next");
-			Assert.True(RunUntil(() => menu.CurrentType == MenuController.UIPanelType.Map && GameObject.Find("Menu/Map(Clone)") != null));
 		}
 
 		[Fact]

@@ -303,6 +303,9 @@ namespace Game.Tests
 			Assert.Equal(5, saved.VsData.BattlePoint);
 
 			Tap("VsResult", "OnPressOK");
+			// back in the menu, the achievement that the first demos' free gacha reached is noticed first
+			Assert.True(RunUntil(() => GameObject.Find("Menu/AchieveNotifyDialog(Clone)") != null, 60f));
+			Tap("AchieveNotifyDialog(Clone)", "OnCloseDialog");
 			Assert.True(RunUntil(() => GameObject.Find("Menu/VS(Clone)") != null && Label("VS(Clone)/BP") == "5 BP", 60f));
 			Assert.Equal("(5/200)", Label("VS(Clone)/Exp"));
 		}

@@ -299,7 +299,6 @@ namespace Game.Tests
 			GameServer.Server.DataFolder = GameServer.Server.DataFolder;	// one server for both devices
 			EngineHost.Reset();
 			EngineHost.DataFolder = Path.Combine(EngineHost.DataFolder, "friend-device");
-			ForgetStatics();
 			try
 			{
 				menu = OpenOption();

@@ -55,7 +55,6 @@ namespace Game.Tests
 			GameServer.Users.Save(user);
 			GameServer.Users.SaveAccount(account);
 			EngineHost.Reset();
-			ForgetStatics();		// the start's gacha cast left its title effects in TitleEffectManager's cache
 			Boot();
 			Tap("Title", "OnTapTitle");
 			Assert.True(RunUntil(() => Find<MenuController>() != null && GameObject.Find("Menu/Map(Clone)") != null));

@@ -76,7 +76,6 @@ namespace Game.Tests
 		{
 			heroId = StartInMenu().UserData.UserID;
 			EngineHost.Reset();
-			ForgetStatics();
 			Boot();
 			Tap("Title", "DeleteUserData");
 			Tap("Title", "OnTapTitle");

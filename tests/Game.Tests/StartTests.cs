@@ -17,8 +17,10 @@ namespace Game.Tests
 			return Path.Combine(Application.persistentDataPath, "Production", file);
 		}
 
+		// The game starts as a new process does: without the statics of a former run.
 		protected static void Boot()
 		{
+			ForgetStatics();
 			Player.Boot();
 			EngineHost.Run(1f);
 		}

@@ -19,7 +19,7 @@ namespace GameServer
 			routes["/item/useExt"] = UseItem;
 		}
 
-		// {UserID, TableID, DrawNum} -> UserLoginData with CastUnitData: the GachaTableInfo row's Price in its Currency (Crystal / FP; a free one once per user),
+		// {UserID, TableID, DrawNum} -> UserLoginData with CastUnitData: the GachaTableInfo row's Price in its Currency (Crystal / FP; a free one gives its units once per user),
 		// each unit the first of its Units "(UnitID:weight,...)" whose running weight passes a number from the user and the draw count.
 		static string Draw(Call call)
 		{
@@ -31,13 +31,15 @@ namespace GameServer
 			{
 				throw new ServerError(404, "No gacha " + call.Str("TableID"));
 			}
+			if (Tables.Wrap<GachaTableInfo>(row).Price == 0 && account.FreeDraws.Contains(call.Str("TableID")))
+			{
+				// drawn already (the first demo played again after a restart): nothing more is given, the cast is empty
+				Aws.SetRaw(user, "CastUnitData", new UserParty(null, null));
+				return Aws.Json(user);
+			}
 			if (user.UserParty.items.Count + count > user.UserData.UnitBox)
 			{
 				throw new ServerError(409, "The unit box is full");
-			}
-			if (Tables.Wrap<GachaTableInfo>(row).Price == 0 && account.FreeDraws.Contains(call.Str("TableID")))
-			{
-				throw new ServerError(409, "The free gacha was drawn already");
 			}
 			Rules.Pay(user.UserData, row.GetValue("Currency"), Tables.Wrap<GachaTableInfo>(row).Price);
 			if (Tables.Wrap<GachaTableInfo>(row).Price == 0)

@@ -57,11 +57,12 @@ namespace Game.Tests
 			Assert.Equal(new[] { "PremiumFree01" }, GameServer.Users.LoadAccount(menu.UserData.UserID).FreeDraws);
 			Assert.Equal(1, ServerUser(menu).UserFlag.GetFlagValue("GachaCount"));
 
+			// drawn again (the demo played again): nothing more, the empty cast closes at once
 			Tap("Gacha(Clone)", "PremiumFree01");
-			Assert.True(RunUntil(() => GameObject.Find("OKDialog(Clone)") != null));
-			Assert.EndsWith("The free gacha was drawn already", Label("OKDialog(Clone)/Message"));
-			Assert.Null(GameObject.Find("Menu/GachaCast(Clone)"));
+			EngineHost.Run(3f);
+			Assert.Equal(MenuController.UIPanelType.Gacha, menu.CurrentType);
 			Assert.Equal(4, ServerUser(menu).UserParty.Items.Count);
+			Assert.Equal(1, ServerUser(menu).UserFlag.GetFlagValue("GachaCount"));
 		}
 
 		[Fact]

@@ -237,7 +237,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void DebugOverlay_DemoByName_TheFreeGachaDemo_OpensTheGacha_ASecondFreeDrawIsRefused()
+		public void DebugOverlay_DemoByName_TheFreeGachaDemo_GivesNoSecondUnit_EndsOnTheMap()
 		{
 			MenuController menu = OnTheMap();
 			Tap("DebugUI", "OnPressDebugSwitch");
@@ -247,10 +247,8 @@ namespace Game.Tests
 			Tap("DebugUI", "PlayDemoWithInput");
 			Assert.Null(GameObject.Find("DebugUI/Menu"));
 			Assert.True(RunUntil(() => menu.CurrentType == MenuController.UIPanelType.Gacha));
-			// the first demos drew the free premium gacha already: the demo's draw is refused, no cast, no unit more
-			Assert.True(RunUntil(() => GameObject.Find("OKDialog(Clone)") != null));
-			Assert.EndsWith("The free gacha was drawn already", Label("OKDialog(Clone)/Message"));
-			Assert.Null(GameObject.Find("Menu/GachaCast(Clone)"));
+			// the first demos drew the free premium gacha already: no unit more, the empty cast closes, the demo ends on the map
+			Assert.True(RunUntil(() => menu.CurrentType == MenuController.UIPanelType.Map && StoryPlayer.GetState() == StoryPlayer.State.Stopped));
 			Assert.Equal(4, GameServer.Users.Load(menu.UserData.UserID).UserParty.Items.Count);
 		}
 

@@ -77,6 +77,7 @@ public static class Player
 				Console.WriteLine("commands: send <object> <method> [arg] | press <x> <y> | release | wait <seconds> | show | quit");
 			}
 		}
+		PlayerPrefs.Save();		// as Unity does when the application quits
 	}
 
 	public static void Send(string objectName, string method, string arg)

@@ -9,13 +9,10 @@ namespace Game.Tests
 	// The field (issue 10): walking, stamina, encounters, area change and the town, driven by touches and taps.
 	public class FieldRunTests : PlayerTests
 	{
-		// A new player on the field, once the start sequence (the login bonus) has given it back.
+		// A new player on the field, once the start sequence (login bonus, achievement notice ...) has given it back.
 		static MenuController StartOnField()
 		{
-			MenuController menu = StartInMenu();
-			EngineHost.Run(1f);
-			Assert.True(RunUntil(() => !Find<Field.FieldManager>().Paused && GameObject.Find("Menu/Map(Clone)") != null));
-			return menu;
+			return StartOnMap();
 		}
 
 		// The header's stamina (its label's name holds a '/', so it is no path).

@@ -14,13 +14,10 @@ namespace Game.Tests
 	// file's path, taken once from the first test's data folder.
 	public abstract class MenuJobTests : PlayerTests
 	{
-		// A new player on the map after the start sequence (login bonus ...), as the README's `wait 10`.
+		// A new player on the map after the start sequence (login bonus, achievement notice ...).
 		protected static MenuController OnTheMap()
 		{
-			MenuController menu = StartInMenu();
-			EngineHost.Run(10f);
-			Assert.NotNull(GameObject.Find("Menu/Map(Clone)"));
-			return menu;
+			return StartOnMap();
 		}
 
 		protected static UserLoginData ServerUser(MenuController menu)
@@ -207,7 +204,7 @@ namespace Game.Tests
 		[Fact]
 		public void Shop_FirstPurchaseOffers_ShowForAReturningPlayer_With48Hours()
 		{
-			StartInMenu();
+			StartOnMap();
 			EngineHost.Reset();
 			Boot();
 			Tap("Title", "OnTapTitle");

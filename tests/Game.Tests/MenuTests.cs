@@ -22,15 +22,6 @@ namespace Game.Tests
 			return Common.LocalizeManager.GetLocalizeString(key);
 		}
 
-		// A new player "Hero" once the start sequence has ended (the first day's login bonus played): the map on top.
-		static MenuController StartOnMap()
-		{
-			MenuController menu = StartInMenu();
-			Assert.True(RunUntil(() => menu.CurrentType == MenuController.UIPanelType.LoginBonus));
-			Assert.True(RunUntil(() => OnTop(menu, MenuController.UIPanelType.Map) && !Field().Paused));
-			return menu;
-		}
-
 		// The player starts the game again (same device, same day) and taps the title: the new Menu.
 		static MenuController LoginAgain()
 		{
@@ -121,6 +112,28 @@ namespace Game.Tests
 			Assert.True(RunUntil(() => OnTop(menu, MenuController.UIPanelType.Map)));
 			Assert.True(days[1].Stamp.activeSelf);
 			Assert.Equal("100", Label("Header(Clone)/label:fp({0})"));
+		}
+
+		[Fact]
+		public void StartSequence_FirstDay_TheLoginBonus_ThenTheAchievementNotice_ThenTheNews()
+		{
+			GameServer.Server.PostNews("Welcome", "Thank you for playing Soul Knights!");
+			MenuController menu = StartInMenu();
+			Assert.True(RunUntil(() => OnTop(menu, MenuController.UIPanelType.LoginBonus)));
+			Assert.True(RunUntil(() => Shown(menu, MenuController.UIPanelType.AchieveNotifyDialog)));
+			Assert.True(OnTop(menu, MenuController.UIPanelType.Map));		// the bonus panel has closed
+			Table.AchieveTable gacha = ((Table.AchieveTable[])Table.TableManager.GetAchieveTable()).First(a => a.GetFlagName() == "GET-GachaCount-1");
+			Assert.Equal(string.Format(Text("SysMsg_AchieveNotify_Get"), gacha.Title), Label("AchieveNotifyDialog(Clone)/Title"));
+			EngineHost.Run(5f);
+			Assert.True(Shown(menu, MenuController.UIPanelType.AchieveNotifyDialog));		// it waits for the tap
+			Assert.False(Shown(menu, MenuController.UIPanelType.NewsDialog));
+			Assert.True(Field().Paused);
+
+			Tap("AchieveNotifyDialog(Clone)", "OnCloseDialog");
+			Assert.True(RunUntil(() => Shown(menu, MenuController.UIPanelType.NewsDialog)));
+			Assert.False(Shown(menu, MenuController.UIPanelType.AchieveNotifyDialog));
+			Tap("NewsDialog(Clone)", "CloseAnimation", "OK");
+			Assert.True(RunUntil(() => !Shown(menu, MenuController.UIPanelType.NewsDialog) && !Field().Paused));
 		}
 
 		[Fact]

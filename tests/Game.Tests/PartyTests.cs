@@ -44,7 +44,7 @@ namespace Game.Tests
 		// "Hero" comes back after the server granted presents (what shops, drops and hiring give elsewhere).
 		static MenuController ReturnWith(string presents, Action<UserLoginData> also = null)
 		{
-			int userId = StartInMenu().UserData.UserID;
+			int userId = StartOnMap().UserData.UserID;
 			UserLoginData user = GameServer.Users.Load(userId);
 			GameServer.Account account = GameServer.Users.LoadAccount(userId);
 			GameServer.Rules.Grant(user, account, presents);

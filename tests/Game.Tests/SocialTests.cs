@@ -86,8 +86,7 @@ namespace Game.Tests
 			Assert.True(RunUntil(() => GameObject.Find("Menu/GachaCast(Clone)") != null && Label("GachaCast(Clone)/Name") != string.Empty));
 			Tap("GachaCast(Clone)", "Next");		// Ace's first demos draw the free gacha too
 			Assert.True(RunUntil(() => GameObject.Find("Menu/Map(Clone)") != null));
-			EngineHost.Run(10f);
-			return Find<MenuController>();
+			return ToTheStartsEnd(Find<MenuController>());
 		}
 
 		static MenuController WithHeroCast(out int heroId)

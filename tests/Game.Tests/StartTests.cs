@@ -72,6 +72,24 @@ namespace Game.Tests
 			Assert.True(RunUntil(() => GameObject.Find("Menu/Map(Clone)") != null));
 			return menu;
 		}
+
+		// A new player "Hero" on the map once the Menu's start sequence has ended.
+		protected static MenuController StartOnMap()
+		{
+			return ToTheStartsEnd(StartInMenu());
+		}
+
+		// A new player's start sequence, from the map after the first demos, run to its end as the player sees it:
+		// the first day's login bonus, then the notice of the achievement that the free gacha reached (closed by a
+		// tap), then the next steps (news, push id ...), which give the field back.
+		protected static MenuController ToTheStartsEnd(MenuController menu)
+		{
+			Assert.True(RunUntil(() => menu.CurrentType == MenuController.UIPanelType.LoginBonus));
+			Assert.True(RunUntil(() => GameObject.Find("Menu/AchieveNotifyDialog(Clone)") != null));
+			Tap("AchieveNotifyDialog(Clone)", "OnCloseDialog");
+			Assert.True(RunUntil(() => GameObject.Find("Menu/AchieveNotifyDialog(Clone)") == null && !Find<Field.FieldManager>().Paused));
+			return menu;
+		}
 	}
 
 	// The start (issue 5), checked on what the game's own classes produced.

@@ -24,13 +24,11 @@ namespace Game.Tests
 			return menu.LoginData.UserFlag.GetFlagValue(name);
 		}
 
-		// A new player on the map, its first demos played and the start sequence (login bonus ...) over, as `wait 10`.
+		// A new player on the map, its first demos played and the start sequence (login bonus, notice ...) over.
 		static MenuController OnTheMap()
 		{
-			MenuController menu = StartInMenu();
-			Assert.True(RunUntil(() => Flag(menu, "DemoFlag_tutorial0101") == 1));
-			EngineHost.Run(10f);
-			Assert.NotNull(GameObject.Find("Menu/Map(Clone)"));
+			MenuController menu = StartOnMap();
+			Assert.Equal(1, Flag(menu, "DemoFlag_tutorial0101"));
 			return menu;
 		}
 

@@ -10,10 +10,10 @@ namespace Game.Tests
 	// VS (issue 14): the lobby, opponents, ID search, BP shop, event rewards and the result, from the Player's start.
 	public class VsTests : PlayerTests
 	{
-		// A new player "Hero" on the Menu, with the server's stored user changed first (a state earlier play would leave).
-		static MenuController StartInMenu(Action<UserLoginData, Account> seed)
+		// A new player "Hero" on the map, with the server's stored user changed first (a state earlier play would leave).
+		static MenuController StartOnMap(Action<UserLoginData, Account> seed)
 		{
-			MenuController menu = StartInMenu();
+			MenuController menu = StartOnMap();
 			UserLoginData user = Users.Load(menu.UserData.UserID);
 			Account account = Users.LoadAccount(menu.UserData.UserID);
 			seed(user, account);
@@ -25,7 +25,6 @@ namespace Game.Tests
 		// Footer -> VS: the lobby once VsData has come.
 		static void OpenLobby()
 		{
-			EngineHost.Run(5f);	// the menu's start sequence after the name entry ends on the map (the Player waits 10 s)
 			Tap("Footer(Clone)", "OnPressVS");
 			Assert.True(RunUntil(() => GameObject.Find("Menu/VS(Clone)") != null && Label("VS(Clone)/BSTime") != string.Empty));
 		}
@@ -66,7 +65,7 @@ namespace Game.Tests
 		[Fact]
 		public void Lobby_ShowsRankBPStamina_RefillsForCrystals_RefusesWithoutCrystals()
 		{
-			MenuController menu = StartInMenu((user, account) => SetBattleStamina(user, 2));
+			MenuController menu = StartOnMap((user, account) => SetBattleStamina(user, 2));
 			OpenLobby();
 			Assert.Equal(MenuController.UIPanelType.VS, menu.CurrentType);
 			Assert.Equal("順位：1位", Label("VS(Clone)/Ranking"));
@@ -97,7 +96,7 @@ namespace Game.Tests
 		[Fact]
 		public void Lobby_NoBattleStamina_RefusesBattles_ShareRefillsItFree()
 		{
-			MenuController menu = StartInMenu((user, account) => SetBattleStamina(user, 0));
+			MenuController menu = StartOnMap((user, account) => SetBattleStamina(user, 0));
 			OpenLobby();
 			Assert.Equal(0, StarsShown());
 			Tap("VS(Clone)", "OnPressMatching");
@@ -120,7 +119,7 @@ namespace Game.Tests
 		[Fact]
 		public void Lobby_EndedEventRewards_GoToThePresentBox_AndTheRewardDialog()
 		{
-			MenuController menu = StartInMenu((user, account) =>
+			MenuController menu = StartOnMap((user, account) =>
 			{
 				account.EventPoints["EV000"] = 150;
 				account.EventRewards["EV000"] = "EVR002";
@@ -137,7 +136,7 @@ namespace Game.Tests
 		[Fact]
 		public void Lobby_FormationButton_OpensTheFormationInPvpMode()
 		{
-			MenuController menu = StartInMenu();
+			MenuController menu = StartOnMap();
 			OpenLobby();
 			Tap("VS(Clone)", "OnPressFormation");
 			EngineHost.Step();
@@ -147,7 +146,7 @@ namespace Game.Tests
 		[Fact]
 		public void Opponents_OtherUser_VsBattleRequest_LoadsThePvpBattle()
 		{
-			MenuController menu = StartInMenu();
+			MenuController menu = StartOnMap();
 			OpenLobby();
 			Tap("VS(Clone)", "OnPressMatching");
 			Assert.True(RunUntil(() => GameObject.Find("Opponents(Clone)/Table/OpponentIcon(Clone)") != null));
@@ -171,7 +170,7 @@ namespace Game.Tests
 		[Fact]
 		public void EventMatching_PartyMeetsTheRegulation_LoadsThePvpEveBattle()
 		{
-			MenuController menu = StartInMenu();
+			MenuController menu = StartOnMap();
 			OpenLobby();
 			Tap("VS(Clone)/EventButton", "OnClick");
 			Assert.Equal(MenuController.UIPanelType.Opponents, menu.CurrentType);
@@ -185,7 +184,7 @@ namespace Game.Tests
 		[Fact]
 		public void IDSearch_FindsTheUser_AndBattlesThem()
 		{
-			MenuController menu = StartInMenu();
+			MenuController menu = StartOnMap();
 			OpenLobby();
 			Tap("VS(Clone)", "OnPressIDSearch");
 			Assert.True(RunUntil(() => GameObject.Find("Menu/VsIDSearch(Clone)") != null));
@@ -206,7 +205,7 @@ namespace Game.Tests
 		[Fact]
 		public void IDSearch_UnknownID_ShowsTheError()
 		{
-			StartInMenu();
+			StartOnMap();
 			OpenLobby();
 			Tap("VS(Clone)", "OnPressIDSearch");
 			Assert.True(RunUntil(() => GameObject.Find("Menu/VsIDSearch(Clone)") != null));
@@ -219,7 +218,7 @@ namespace Game.Tests
 		[Fact]
 		public void BPShop_Buy_TheItemReachesTheUser_AndBPFalls()
 		{
-			MenuController menu = StartInMenu((user, account) => Aws.Set(user.VsData, "BattlePoint", 35));
+			MenuController menu = StartOnMap((user, account) => Aws.Set(user.VsData, "BattlePoint", 35));
 			OpenLobby();
 			Tap("VS(Clone)", "OnPressBPShop");
 			Assert.True(RunUntil(() => GameObject.Find("VsShopList(Clone)/Table/BPShopItem(Clone)") != null));
@@ -239,7 +238,7 @@ namespace Game.Tests
 		[Fact]
 		public void BPShop_TooFewBP_IsRefused()
 		{
-			MenuController menu = StartInMenu((user, account) => Aws.Set(user.VsData, "BattlePoint", 20));
+			MenuController menu = StartOnMap((user, account) => Aws.Set(user.VsData, "BattlePoint", 20));
 			OpenLobby();
 			Tap("VS(Clone)", "OnPressBPShop");
 			Assert.True(RunUntil(() => Player.Find("VsShopList(Clone)/Table/BPShopItem(Clone)#3") != null));
@@ -252,7 +251,7 @@ namespace Game.Tests
 		[Fact]
 		public void EventRewards_ListTheRewards_ConditionsAndReachedMarks()
 		{
-			StartInMenu((user, account) =>
+			StartOnMap((user, account) =>
 			{
 				account.EventPoints["EV001"] = 150;
 				account.EventRewards["EV001"] = "EVR001,EVR002";
@@ -279,7 +278,7 @@ namespace Game.Tests
 		[Fact]
 		public void Result_AfterAWin_ShowsRPBPAndRankUp_OKGoesBackToTheVsLobby()
 		{
-			MenuController menu = StartInMenu((user, account) => Aws.Set(user.VsData, "RankPoint", 95));
+			MenuController menu = StartOnMap((user, account) => Aws.Set(user.VsData, "RankPoint", 95));
 			OpenLobby();
 			Tap("VS(Clone)", "OnPressMatching");
 			BattleFieldData battle = BattleFirstOpponent();
@@ -303,9 +302,6 @@ namespace Game.Tests
 			Assert.Equal(5, saved.VsData.BattlePoint);
 
 			Tap("VsResult", "OnPressOK");
-			// back in the menu, the achievement that the first demos' free gacha reached is noticed first
-			Assert.True(RunUntil(() => GameObject.Find("Menu/AchieveNotifyDialog(Clone)") != null, 60f));
-			Tap("AchieveNotifyDialog(Clone)", "OnCloseDialog");
 			Assert.True(RunUntil(() => GameObject.Find("Menu/VS(Clone)") != null && Label("VS(Clone)/BP") == "5 BP", 60f));
 			Assert.Equal("(5/200)", Label("VS(Clone)/Exp"));
 		}

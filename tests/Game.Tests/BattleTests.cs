@@ -18,7 +18,7 @@ namespace Game.Tests
 		// A new player "Hero" on the Menu map walks into a field enemy: the encounter loads the Battle scene.
 		protected BattleController MeetEnemy(bool boss = false)
 		{
-			StartInMenu();
+			StartOnMap();
 			return EnterBattle(boss ? "P0109" : null);
 		}
 
@@ -178,7 +178,7 @@ namespace Game.Tests
 		[Fact]
 		public void Continue_NotOffered_WithTooFewCrystals()
 		{
-			StartInMenu();
+			StartOnMap();
 			Assert.True(RunUntil(() => !Find<Field.FieldManager>().Paused));
 			EngineHost.Run(2f);
 			UserLoginData user = StoredUser();
@@ -251,7 +251,7 @@ namespace Game.Tests
 		[Fact]
 		public void DemoBattle_IsDrivenByItsScript_AndSetsItsFlag()
 		{
-			StartInMenu();
+			StartOnMap();
 			Assert.True(RunUntil(() => !Find<Field.FieldManager>().Paused));
 			Tap("Menu", "BeginDemoBattle", "demo0001_1");
 			Assert.True(RunUntil(() => Find<BattleController>() != null && Demo.StoryPlayer.GetState() == Demo.StoryPlayer.State.Waiting));
@@ -418,7 +418,7 @@ namespace Game.Tests
 		[Fact]
 		public void Rule_RotationMovesTheRowsForward()
 		{
-			StartInMenu();
+			StartOnMap();
 			BattleController battle = EnterBattle("P0102");		// slimes in the front and the middle row
 			battle.IsEnemyInvincible = true;
 			FormationController formation = battle.FormationController;

@@ -19,23 +19,26 @@ namespace Game.Tests
 		{
 			EngineHost.DataFolder = dataFolder;
 			EngineHost.Reset();
-			ForgetStrictFlags();
+			ForgetStatics();
 		}
 
 		// Game statics outlive EngineHost.Reset, where a new process would start without them: the strict user flags that
-		// a demo's end leaves pending (UserFlag.strictFlags) would skip the next test's name entry.
-		protected static void ForgetStrictFlags()
+		// a demo's end leaves pending (UserFlag.strictFlags) would skip the next test's name entry; the title effects' cache
+		// holds destroyed objects; the store and the receipt file path belong to the former player.
+		protected static void ForgetStatics()
 		{
-			((System.Collections.IDictionary)typeof(UserFlag).GetField("strictFlags", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
-			// likewise TitleEffectManager's cache of its banner instances (a battle's, a gacha's), which Reset destroyed:
-			// a cached dead instance would never play again nor call its end event
-			((System.Collections.IDictionary)typeof(TitleEffectManager).GetField("instanceCache", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
+			System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
+			((System.Collections.IDictionary)typeof(UserFlag).GetField("strictFlags", flags).GetValue(null)).Clear();
+			((System.Collections.IDictionary)typeof(TitleEffectManager).GetField("instanceCache", flags).GetValue(null)).Clear();
+			typeof(Soomla.Store.StoreEvents).GetField("runner", flags).SetValue(null, null);
+			typeof(Soomla.Store.SoomlaStore).GetProperty("Initialized").SetValue(null, false);
+			typeof(Menu.SoomlaCrystalShopImpl).GetField("ReceiptFilePath", flags).SetValue(null, Common.Define.LocalDetaFolder + "/receipt.dat");
 		}
 
 		public void Dispose()
 		{
 			EngineHost.Reset();
-			ForgetStrictFlags();
+			ForgetStatics();
 			WWW.Handler = null;
 			// a save that AsyncDataWriter's thread (a battle's, the field's) was still writing may land meanwhile: try again
 			for (int tries = 0; Directory.Exists(dataFolder); tries++)

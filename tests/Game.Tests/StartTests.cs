@@ -17,8 +17,10 @@ namespace Game.Tests
 			return Path.Combine(Application.persistentDataPath, "Production", file);
 		}
 
+		// The game starts as a new process does: without the statics of a former run.
 		protected static void Boot()
 		{
+			ForgetStatics();
 			Player.Boot();
 			EngineHost.Run(1f);
 		}
@@ -64,7 +66,28 @@ namespace Game.Tests
 			Tap("NameInput", "Insert", "Hero");
 			Tap("TextInput(Clone)", "OnPressOK");
 			Tap("YesNoDialog(Clone)", "OnPressYes");
+			// the first demo goes on to the free premium gacha (demo0001_3): its cast, then the map
+			Assert.True(RunUntil(() => GameObject.Find("Menu/GachaCast(Clone)") != null && Label("GachaCast(Clone)/Name") != string.Empty));
+			Tap("GachaCast(Clone)", "Next");
 			Assert.True(RunUntil(() => GameObject.Find("Menu/Map(Clone)") != null));
+			return menu;
+		}
+
+		// A new player "Hero" on the map once the Menu's start sequence has ended.
+		protected static MenuController StartOnMap()
+		{
+			return ToTheStartsEnd(StartInMenu());
+		}
+
+		// A new player's start sequence, from the map after the first demos, run to its end as the player sees it:
+		// the first day's login bonus, then the notice of the achievement that the free gacha reached (closed by a
+		// tap), then the next steps (news, push id ...), which give the field back.
+		protected static MenuController ToTheStartsEnd(MenuController menu)
+		{
+			Assert.True(RunUntil(() => menu.CurrentType == MenuController.UIPanelType.LoginBonus));
+			Assert.True(RunUntil(() => GameObject.Find("Menu/AchieveNotifyDialog(Clone)") != null));
+			Tap("AchieveNotifyDialog(Clone)", "OnCloseDialog");
+			Assert.True(RunUntil(() => GameObject.Find("Menu/AchieveNotifyDialog(Clone)") == null && !Find<Field.FieldManager>().Paused));
 			return menu;
 		}
 	}

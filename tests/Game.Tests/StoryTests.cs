@@ -24,13 +24,11 @@ namespace Game.Tests
 			return menu.LoginData.UserFlag.GetFlagValue(name);
 		}
 
-		// A new player on the map, its first demos played and the start sequence (login bonus ...) over, as `wait 10`.
+		// A new player on the map, its first demos played and the start sequence (login bonus, notice ...) over.
 		static MenuController OnTheMap()
 		{
-			MenuController menu = StartInMenu();
-			Assert.True(RunUntil(() => Flag(menu, "DemoFlag_tutorial0101") == 1));
-			EngineHost.Run(10f);
-			Assert.NotNull(GameObject.Find("Menu/Map(Clone)"));
+			MenuController menu = StartOnMap();
+			Assert.Equal(1, Flag(menu, "DemoFlag_tutorial0101"));
 			return menu;
 		}
 
@@ -130,7 +128,7 @@ namespace Game.Tests
 			Tap("Party(Clone)", "OnPressEvolution");
 			Assert.True(RunUntil(() => GameObject.Find("List(Clone)") != null));
 			EngineHost.Run(1f);
-			Tap("ListUnitIcon0003", "OnClick");
+			Tap("ListUnitIcon0004", "OnClick");
 			Assert.True(RunUntil(() => GameObject.Find("EvolutionConfirm(Clone)/Tutorial") != null && StoryPlayer.GetState() == StoryPlayer.State.Waiting));
 			Assert.NotNull(GameObject.Find("EvolutionConfirm(Clone)/Tutorial/FocusBefore"));
 			Assert.Equal(1, PlayerPrefs.GetInt("tutorialEvo", 0));
@@ -237,7 +235,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void DebugOverlay_DemoByName_TheFreeGachaDemo_DrawsTheFreeGacha_ThenTheMap()
+		public void DebugOverlay_DemoByName_TheFreeGachaDemo_GivesNoSecondUnit_EndsOnTheMap()
 		{
 			MenuController menu = OnTheMap();
 			Tap("DebugUI", "OnPressDebugSwitch");
@@ -247,12 +245,9 @@ namespace Game.Tests
 			Tap("DebugUI", "PlayDemoWithInput");
 			Assert.Null(GameObject.Find("DebugUI/Menu"));
 			Assert.True(RunUntil(() => menu.CurrentType == MenuController.UIPanelType.Gacha));
-			Assert.True(RunUntil(() => Flag(menu, "DemoFlag_demo0001_3") == 1));
-			// the free premium gacha drew one unit: its cast, then the map
-			Assert.True(RunUntil(() => GameObject.Find("Menu/GachaCast(Clone)") != null && Label("GachaCast(Clone)/Name") != string.Empty));
+			// the first demos drew the free premium gacha already: no unit more, the empty cast closes, the demo ends on the map
+			Assert.True(RunUntil(() => menu.CurrentType == MenuController.UIPanelType.Map && StoryPlayer.GetState() == StoryPlayer.State.Stopped));
 			Assert.Equal(4, GameServer.Users.Load(menu.UserData.UserID).UserParty.Items.Count);
-			Tap("GachaCast(Clone)", "Next");
-			Assert.True(RunUntil(() => menu.CurrentType == MenuController.UIPanelType.Map && GameObject.Find("Menu/Map(Clone)") != null));
 		}
 
 		[Fact]

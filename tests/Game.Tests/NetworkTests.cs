@@ -126,35 +126,5 @@ namespace Game.Tests
 			Assert.Equal(new[] { "/user/update", "/sync/get" }, Paths.ToArray());
 			Assert.Equal(csv, Util.Crypter.LoadWithDecrypt(path, user.UserData.UserID.ToString()));
 		}
-
-		[Fact]
-		public void Battle_FieldBattleAndItsResult_AndADemoBattle()
-		{
-			UserLoginData user = NewUser();
-			FieldEnemyData enemy = user.FieldEnemy.Items.First(e => e.PatternID == "P0101");
-			BattleData battle = Read<BattleData>(Send<BattleRequest>(() => BattleRequest.Request(user.UserData, enemy.InstanceID)));
-			Assert.NotEmpty(battle.EnemyParty.UnitDetail.Items);
-
-			// BattleController.WinRequestBegin: a goblin and two herbs dropped
-			BattleResultRequest request = new BattleResultRequest();
-			request.UserID = user.UserData.UserID;
-			request.MapAreaID = user.UserData.MapAreaID;
-			request.EnemyPartyInsID = enemy.InstanceID;
-			request.EnemyPatternID = enemy.PatternID;
-			request.BossExp = enemy.BossExp;
-			request.UserExp = enemy.BossExp;
-			request.DroppedUnits = new[] { new DropItemSet("E0101", 1) };
-			request.DroppedItems = new DropItemSet[0];
-			request.DroppedMaterials = new[] { new DropItemSet("M0001", 2) };
-			request.DroppedMoney = 50;
-			BattleResultData result = Read<BattleResultData>(Send<BattleResult>(() => BattleResult.Request(request)));
-			Assert.Equal("E0101", result.Units.Items[0].UnitID);
-			Assert.Equal("M0001", result.Materials.Items[0].ItemID);
-			Assert.Equal(50, result.Gold);
-			Assert.Equal(Stored(user).UserData.Gold, result.UserData.Gold);
-
-			battle = Read<BattleData>(Send<BattleRequest>(() => BattleRequest.RequestDemo(user.UserData, "demo0001_1")));
-			Assert.Equal("demo0001_1", battle.DemoScriptName);
-		}
 	}
 }

@@ -278,17 +278,22 @@ namespace Game.Tests
 		[Fact]
 		public void Result_AfterAWin_ShowsRPBPAndRankUp_OKGoesBackToTheVsLobby()
 		{
-			MenuController menu = StartOnMap((user, account) => Aws.Set(user.VsData, "RankPoint", 95));
+			// a party grown stronger than the rival's (a new player's) wins
+			MenuController menu = StartOnMap((user, account) =>
+			{
+				Aws.Set(user.VsData, "RankPoint", 95);
+				foreach (UnitData unit in user.UserParty.Items)
+				{
+					Aws.Set(unit, "UnitLv", 30);
+				}
+			});
 			OpenLobby();
 			Tap("VS(Clone)", "OnPressMatching");
-			BattleFieldData battle = BattleFirstOpponent();
+			BattleFirstOpponent();
+			Assert.True(RunUntil(() => GameObject.Find("BattleUI(Clone)") != null));
+			Tap("BattleUI(Clone)", "ToggleAutoMode");
 
-			// What the battle's end does on a win (BattleController.RequestResultVs).
-			Network.VsBattleResult.Request(battle.loginData, battle.VsEnemyID, true, string.Empty, battle.DebugFixDate);
-			LoadingController.SetTransferData(battle.loginData);
-			LoadingController.LoadLevel("VsResult", LoadingController.LoadingOption.Default);
-
-			Assert.True(RunUntil(() => Find<VsResultUIController>() != null && Label("VsResult/UI Root/RP") != string.Empty));
+			Assert.True(RunUntil(() => Find<VsResultUIController>() != null && Label("VsResult/UI Root/RP") != string.Empty, 300f));
 			Assert.Equal("+ 10 RP", Label("VsResult/UI Root/RP"));
 			Assert.Equal("+ 5 BP", Label("VsResult/UI Root/BP"));
 			Assert.Equal("順位：1位", Label("VsResult/UI Root/Ranking"));

@@ -63,6 +63,31 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void FooterBadges_FollowTheDungeonEvents_AndTheProducts()
+		{
+			int userId = StartOnMap().UserData.UserID;
+			Assert.Null(GameObject.Find("Footer(Clone)/EventNotification"));
+			UserLoginData stored = GameServer.Users.Load(userId);		// the operator opens a dungeon event
+			EventData dungeon = new EventData();
+			GameServer.Aws.Set(dungeon, "Category", "Dungeon");
+			GameServer.Aws.Set(dungeon, "MapAreaID", "1-2");
+			GameServer.Aws.Set(dungeon, "Notification", 1);
+			GameServer.Aws.Child<Events>(stored.UserData, "Events").items.Add(dungeon);
+			GameServer.Users.Save(stored);
+
+			// the player comes back: the login's events and the shop's products reach the footer
+			EngineHost.Reset();
+			Boot();
+			Tap("Title", "OnTapTitle");
+			Assert.True(RunUntil(() => GameObject.Find("Menu/Map(Clone)") != null));
+			MenuController menu = Find<MenuController>();
+			Assert.True(menu.UserData.Events.HasNotify("Dungeon"));
+			Assert.NotNull(GameObject.Find("Footer(Clone)/EventNotification"));
+			Assert.NotEmpty(menu.UserData.Products.Items);
+			Assert.NotNull(GameObject.Find("Footer(Clone)/ShopNotification"));
+		}
+
+		[Fact]
 		public void Footer_ShowsRootPanels_PushAndPopKeepTheStack()
 		{
 			MenuController menu = OpenOption();

@@ -116,6 +116,13 @@ namespace Game.Tests
 			Tap("Map(Clone)", "SearchAdventurer");
 			Assert.True(RunUntil(() => GameObject.Find("Menu/CurrentFriend(Clone)") != null));
 			Assert.Equal("Hero", Label("CurrentFriend(Clone)/User/Name"));
+			// the friend's leader has no favourite
+			Tap("CurrentFriend(Clone)", "ShowFriendDetail");
+			Assert.True(RunUntil(() => GameObject.Find("Menu/Detail(Clone)") != null));
+			Assert.Null(GameObject.Find("Detail(Clone)/Favorite"));
+			Tap("Detail(Clone)", "OnPressPopPanel");		// its back button: the UI shown again, the panel popped
+			Tap("Detail(Clone)", "PopMenu");
+			Assert.True(RunUntil(() => GameObject.Find("Menu/CurrentFriend(Clone)") != null));
 			Tap("CurrentFriend(Clone)", "FollowFriend");
 			Assert.True(RunUntil(() => GameObject.Find("OKDialog(Clone)") != null));
 			Tap("OKDialog(Clone)", "OnPressOK");

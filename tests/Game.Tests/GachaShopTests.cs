@@ -206,12 +206,9 @@ namespace Game.Tests
 		public void Shop_FirstPurchaseOffers_ShowForAReturningPlayer_With48Hours()
 		{
 			StartOnMap();
-			EngineHost.Reset();
-			Boot();
-			Tap("Title", "OnTapTitle");
-			Assert.True(RunUntil(() => GameObject.Find("Menu/Map(Clone)") != null));
+			MenuController menu = LoginAgain();
 			EngineHost.Run(10f);
-			OpenShop(Find<MenuController>());
+			OpenShop(menu);
 			EngineHost.Step();
 			Assert.NotNull(GameObject.Find("Shop(Clone)/ScrollView/Table/Offer1st"));
 			Assert.NotNull(GameObject.Find("Shop(Clone)/ScrollView/Table/Offer48"));

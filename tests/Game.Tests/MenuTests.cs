@@ -23,16 +23,6 @@ namespace Game.Tests
 		}
 
 		// The player starts the game again (same device, same day) and taps the title: the new Menu.
-		static MenuController LoginAgain()
-		{
-			PlayerPrefs.Save();		// the game quits: Unity writes the PlayerPrefs
-			EngineHost.Reset();
-			Boot();
-			Tap("Title", "OnTapTitle");
-			Assert.True(RunUntil(() => Find<MenuController>() != null && GameObject.Find("Menu/Header(Clone)") != null));
-			return Find<MenuController>();
-		}
-
 		static Field.FieldManager Field()
 		{
 			return Find<Field.FieldManager>();
@@ -76,11 +66,7 @@ namespace Game.Tests
 			GameServer.Users.Save(stored);
 
 			// the player comes back: the login's events and the shop's products reach the footer
-			EngineHost.Reset();
-			Boot();
-			Tap("Title", "OnTapTitle");
-			Assert.True(RunUntil(() => GameObject.Find("Menu/Map(Clone)") != null));
-			MenuController menu = Find<MenuController>();
+			MenuController menu = LoginAgain();
 			Assert.True(menu.UserData.Events.HasNotify("Dungeon"));
 			Assert.NotNull(GameObject.Find("Footer(Clone)/EventNotification"));
 			Assert.NotEmpty(menu.UserData.Products.Items);

@@ -44,22 +44,14 @@ namespace Game.Tests
 		// "Hero" comes back after the server granted presents (what shops, drops and hiring give elsewhere).
 		static MenuController ReturnWith(string presents, Action<UserLoginData> also = null)
 		{
-			int userId = StartOnMap().UserData.UserID;
-			UserLoginData user = GameServer.Users.Load(userId);
-			GameServer.Account account = GameServer.Users.LoadAccount(userId);
-			GameServer.Rules.Grant(user, account, presents);
-			if (also != null)
+			return ReturnWith((user, account) =>
 			{
-				also(user);
-			}
-			GameServer.Users.Save(user);
-			GameServer.Users.SaveAccount(account);
-			EngineHost.Reset();
-			Boot();
-			Tap("Title", "OnTapTitle");
-			Assert.True(RunUntil(() => Find<MenuController>() != null && GameObject.Find("Menu/Map(Clone)") != null));
-			EngineHost.Run(10f);
-			return Find<MenuController>();
+				GameServer.Rules.Grant(user, account, presents);
+				if (also != null)
+				{
+					also(user);
+				}
+			});
 		}
 
 		static void OpenParty(string button, string panel)

@@ -23,12 +23,8 @@ namespace Game.Tests
 			GameServer.Server.SendMessage(userId, "Welcome", "A welcome present", "(Crystal:5)");
 			GameServer.Server.SendMessage(userId, "Sorry", "For the maintenance", "(Gold:100)");
 			GameServer.Server.SendMessage(userId, "Thanks", "For playing", "(Crystal:3)");
-			EngineHost.Reset();
-			Boot();
-			Tap("Title", "OnTapTitle");
-			Assert.True(RunUntil(() => GameObject.Find("Menu/Map(Clone)") != null));
+			MenuController menu = LoginAgain();
 			EngineHost.Run(10f);
-			MenuController menu = Find<MenuController>();
 
 			Tap("Map(Clone)", "OnPressGoMessageList");
 			Assert.True(RunUntil(() => Player.Find("List/Message(Clone)#3") != null));

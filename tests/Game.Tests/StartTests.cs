@@ -90,6 +90,32 @@ namespace Game.Tests
 			Assert.True(RunUntil(() => GameObject.Find("Menu/AchieveNotifyDialog(Clone)") == null && !Find<Field.FieldManager>().Paused));
 			return menu;
 		}
+
+		// The game quits (Unity writes the PlayerPrefs) and starts again: a returning player's login, up to the Menu.
+		protected static MenuController LoginAgain()
+		{
+			PlayerPrefs.Save();
+			EngineHost.Reset();
+			Boot();
+			Tap("Title", "OnTapTitle");
+			Assert.True(RunUntil(() => Find<MenuController>() != null && GameObject.Find("Menu/Header(Clone)") != null));
+			return Find<MenuController>();
+		}
+
+		// "Hero" comes back, once the start sequence is over, after the server's stored user was changed (what earlier
+		// play would leave: presents of shops, drops and hiring, progress ...).
+		protected static MenuController ReturnWith(Action<UserLoginData, GameServer.Account> seed)
+		{
+			int userId = StartOnMap().UserData.UserID;
+			UserLoginData user = GameServer.Users.Load(userId);
+			GameServer.Account account = GameServer.Users.LoadAccount(userId);
+			seed(user, account);
+			GameServer.Users.Save(user);
+			GameServer.Users.SaveAccount(account);
+			MenuController menu = LoginAgain();
+			EngineHost.Run(10f);
+			return menu;
+		}
 	}
 
 	// The start (issue 5), checked on what the game's own classes produced.

@@ -112,17 +112,7 @@ namespace Game.Tests
 		public void Evolution_FirstVisit_PlaysItsTutorial_Once()
 		{
 			// "Hero" returns owning a unit that can evolve and its materials (what the party's hiring and drops give)
-			int userId = OnTheMap().UserData.UserID;
-			UserLoginData user = GameServer.Users.Load(userId);
-			GameServer.Account account = GameServer.Users.LoadAccount(userId);
-			GameServer.Rules.Grant(user, account, "(Unit:U0301:40,Unit:U0901:20,Material:M0001:2,Material:M0002:1)");
-			GameServer.Users.Save(user);
-			GameServer.Users.SaveAccount(account);
-			EngineHost.Reset();
-			Boot();
-			Tap("Title", "OnTapTitle");
-			Assert.True(RunUntil(() => Find<MenuController>() != null && GameObject.Find("Menu/Map(Clone)") != null));
-			EngineHost.Run(10f);
+			ReturnWith((user, account) => GameServer.Rules.Grant(user, account, "(Unit:U0301:40,Unit:U0901:20,Material:M0001:2,Material:M0002:1)"));
 			Tap("Footer(Clone)", "OnPressParty");
 			Assert.True(RunUntil(() => GameObject.Find("Party(Clone)") != null));
 			Tap("Party(Clone)", "OnPressEvolution");

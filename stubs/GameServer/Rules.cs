@@ -244,9 +244,8 @@ namespace GameServer
 		public static PresentItem Grant(UserLoginData user, Account account, string presents)
 		{
 			PresentItem list = Aws.Child<PresentItem>(user, "PresentItem");
-			foreach (string present in presents.Split("(),".ToCharArray(), StringSplitOptions.RemoveEmptyEntries))
+			foreach (string[] p in List(presents))
 			{
-				string[] p = present.Trim().Split(':');
 				bool hasId = p[0] == "Item" || p[0] == "Material" || p[0] == "Unit";
 				int n = int.Parse(p.Length > (hasId ? 2 : 1) ? p[p.Length - 1] : "1");
 				switch (p[0])

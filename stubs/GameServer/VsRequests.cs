@@ -337,9 +337,8 @@ namespace GameServer
 		static int Sum(string presents, string type)
 		{
 			int sum = 0;
-			foreach (string present in presents.Split("(),".ToCharArray(), StringSplitOptions.RemoveEmptyEntries))
+			foreach (string[] p in Rules.List(presents))
 			{
-				string[] p = present.Trim().Split(':');
 				sum += p[0] == type ? int.Parse(p[p.Length - 1]) : 0;
 			}
 			return sum;

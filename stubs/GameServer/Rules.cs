@@ -275,7 +275,7 @@ namespace GameServer
 					AddUnit(user, account, p[1], n);
 					break;
 				default:
-					throw new ServerError(500, "Unknown present " + present);
+					throw new ServerError(500, "Unknown present " + string.Join(":", p));
 				}
 				PresentItemData item = new PresentItemData();
 				Aws.Set(item, "Type", p[0]);

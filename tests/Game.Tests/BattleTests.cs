@@ -46,11 +46,6 @@ namespace Game.Tests
 			return Find<BattleController>();
 		}
 
-		protected static UserLoginData StoredUser()
-		{
-			return Users.Load(Users.Ids()[0]);
-		}
-
 		protected static List<string> StoredEnemies()
 		{
 			List<string> ids = new List<string>();
@@ -178,16 +173,7 @@ namespace Game.Tests
 		[Fact]
 		public void Continue_NotOffered_WithTooFewCrystals()
 		{
-			StartOnMap();
-			Assert.True(RunUntil(() => !Find<Field.FieldManager>().Paused));
-			EngineHost.Run(2f);
-			UserLoginData user = StoredUser();
-			Aws.Set(user.UserData, "CrystalTotal", 5);
-			Users.Save(user);
-			EngineHost.Reset();
-			Boot();
-			Tap("Title", "OnTapTitle");
-			Assert.True(RunUntil(() => GameObject.Find("Menu/Map(Clone)") != null));
+			ReturnWith((user, account) => Aws.Set(user.UserData, "CrystalTotal", 5));
 			BattleController battle = EnterBattle("P0109");
 			Tap("BattleUI(Clone)", "ToggleAutoMode");
 			bool offered = false;

@@ -36,14 +36,6 @@ namespace Game.Tests
 			return saved.UserData.FieldPos;
 		}
 
-		// A finger on the screen for a tenth of a second.
-		static void Touch(float x, float y)
-		{
-			Player.Press(x, y);
-			EngineHost.Run(0.1f);
-			Player.Release();
-		}
-
 		[Fact]
 		public void Walking_TapGoesAroundTheWall_DragWalksStaminaFallsAndComesBack_DoubleTapZooms()
 		{

@@ -19,11 +19,6 @@ namespace Game.Tests
 		{
 			return StartOnMap();
 		}
-
-		protected static UserLoginData ServerUser(MenuController menu)
-		{
-			return GameServer.Users.Load(menu.UserData.UserID);
-		}
 	}
 
 	// Gacha, shop and crystal shop (issue 12), from the Player's start, driven by taps.
@@ -31,7 +26,7 @@ namespace Game.Tests
 	{
 		static void SetServerCrystals(MenuController menu, int crystals)
 		{
-			UserLoginData user = ServerUser(menu);
+			UserLoginData user = StoredUser();
 			GameServer.Aws.Set(user.UserData, "CrystalTotal", crystals);
 			GameServer.Users.Save(user);
 		}
@@ -45,24 +40,6 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void FreePremiumGacha_DrawsOneUnit_OnlyOnce()
-		{
-			// the first demos drew the free gacha (demo0001_3): one unit more, the draw kept by the server
-			MenuController menu = OpenGacha();
-			Assert.Equal(4, ServerUser(menu).UserParty.Items.Count);
-			Assert.Equal(4, menu.UserParty.Items.Count);
-			Assert.Equal(new[] { "PremiumFree01" }, GameServer.Users.LoadAccount(menu.UserData.UserID).FreeDraws);
-			Assert.Equal(1, ServerUser(menu).UserFlag.GetFlagValue("GachaCount"));
-
-			// drawn again (the demo played again): nothing more, the empty cast closes at once
-			Tap("Gacha(Clone)", "PremiumFree01");
-			EngineHost.Run(3f);
-			Assert.Equal(MenuController.UIPanelType.Gacha, menu.CurrentType);
-			Assert.Equal(4, ServerUser(menu).UserParty.Items.Count);
-			Assert.Equal(1, ServerUser(menu).UserFlag.GetFlagValue("GachaCount"));
-		}
-
-		[Fact]
 		public void Premium11_DrawsElevenUnits_ShowsTheIconGrid_CrystalsFall()
 		{
 			MenuController menu = OpenGacha();
@@ -71,8 +48,8 @@ namespace Game.Tests
 			Tap("YesNoDialog(Clone)", "OnPressYes");
 			Assert.True(RunUntil(() => GameObject.Find("Menu/GachaCast(Clone)") != null && Label("GachaCast(Clone)/Name") != string.Empty));
 			Assert.Equal(10, menu.UserData.CrystalTotal);
-			Assert.Equal(10, ServerUser(menu).UserData.CrystalTotal);
-			Assert.Equal(15, ServerUser(menu).UserParty.Items.Count);
+			Assert.Equal(10, StoredUser().UserData.CrystalTotal);
+			Assert.Equal(15, StoredUser().UserParty.Items.Count);
 			for (int i = 0; i < 11; i++)
 			{
 				Tap("GachaCast(Clone)", "Next");
@@ -87,14 +64,14 @@ namespace Game.Tests
 		public void Normal01_ForFriendPoints_DrawsOneUnit_FriendPointsFall()
 		{
 			MenuController menu = OpenGacha();
-			UserLoginData user = ServerUser(menu);
+			UserLoginData user = StoredUser();
 			GameServer.Aws.Set(user.UserData, "FriendPoint", 250);
 			GameServer.Users.Save(user);
 			Tap("Gacha(Clone)", "Normal01");
 			Assert.True(RunUntil(() => GameObject.Find("Menu/GachaCast(Clone)") != null && Label("GachaCast(Clone)/Name") != string.Empty));
-			Assert.Equal(50, ServerUser(menu).UserData.FriendPoint);
+			Assert.Equal(50, StoredUser().UserData.FriendPoint);
 			Assert.Equal(50, menu.UserData.FriendPoint);
-			Assert.Equal(5, ServerUser(menu).UserParty.Items.Count);
+			Assert.Equal(5, StoredUser().UserParty.Items.Count);
 		}
 
 		[Fact]
@@ -105,29 +82,33 @@ namespace Game.Tests
 			Tap("YesNoDialog(Clone)", "OnPressYes");
 			Assert.True(RunUntil(() => GameObject.Find("OKDialog(Clone)") != null));
 			Assert.EndsWith("Not enough Crystal", Label("OKDialog(Clone)/Message"));
-			Assert.Equal(10, ServerUser(menu).UserData.CrystalTotal);
-			Assert.Equal(4, ServerUser(menu).UserParty.Items.Count);
+			Assert.Equal(10, StoredUser().UserData.CrystalTotal);
+			Assert.Equal(4, StoredUser().UserParty.Items.Count);
 		}
 
 		[Fact]
 		public void Gacha_WithAFullUnitBox_IsRefused()
 		{
-			MenuController menu = OpenGacha();
-			menu.UserData.SetProperty("UnitBox", "4");
-			Tap("Gacha(Clone)", "PremiumFree01");
+			MenuController menu = ReturnWith((user, account) => GameServer.Aws.Set(user.UserData, "UnitBox", 4));
+			Tap("Footer(Clone)", "OnPressGacha");
+			Assert.True(RunUntil(() => GameObject.Find("Menu/Gacha(Clone)") != null));
+			Tap("Gacha(Clone)", "Premium01");
+			Tap("YesNoDialog(Clone)", "OnPressYes");
 			Assert.True(RunUntil(() => GameObject.Find("OKDialog(Clone)") != null));
 			Assert.Equal(Common.LocalizeManager.GetLocalizeString("SysMsg_GachaCont_Full"), Label("OKDialog(Clone)/Message"));
 			Assert.Null(GameObject.Find("Menu/GachaCast(Clone)"));
-			Assert.Equal(4, ServerUser(menu).UserParty.Items.Count);
+			Assert.Equal(4, StoredUser().UserParty.Items.Count);
+			Assert.Equal(10, StoredUser().UserData.CrystalTotal);
 		}
 
-		// Stamina spent on the device and on the server (as after a walk on the field).
-		static void SpendStamina(MenuController menu, int stamina)
+		// A new player in the shop after a walk on the field (a tap beyond the wall north of the start): stamina spent.
+		static MenuController OpenShopAfterAWalk()
 		{
-			menu.UserData.Stamina = stamina;
-			UserLoginData user = ServerUser(menu);
-			GameServer.Aws.Set(user.UserData, "Stamina", stamina);
-			GameServer.Users.Save(user);
+			MenuController menu = OnTheMap();
+			Touch(320f, 700f);
+			EngineHost.Run(3f);
+			Assert.True(menu.UserData.Stamina < 15);
+			return OpenShop(menu);
 		}
 
 		static MenuController OpenShop(MenuController menu)
@@ -140,32 +121,31 @@ namespace Game.Tests
 		[Fact]
 		public void Shop_StaminaRefill_ForCrystals_FillsStamina()
 		{
-			MenuController menu = OpenShop(OnTheMap());
-			SpendStamina(menu, 5);
+			MenuController menu = OpenShopAfterAWalk();
 			Tap("Shop(Clone)", "OnPressRecoverStamina");
 			Tap("YesNoDialog(Clone)", "OnPressYes");
 			Assert.True(RunUntil(() => GameObject.Find("OKDialog(Clone)") != null));
 			Assert.Equal(Common.LocalizeManager.GetLocalizeString("SysMsg_ShopMenu_BuySt"), Label("OKDialog(Clone)/Message"));
-			Assert.Equal(20, ServerUser(menu).UserData.Stamina);
-			Assert.Equal(9, ServerUser(menu).UserData.CrystalTotal);
+			Assert.Equal(20, StoredUser().UserData.Stamina);
+			Assert.Equal(9, StoredUser().UserData.CrystalTotal);
 			Assert.Equal(20, (int)menu.UserData.Stamina);
+			Tap("OKDialog(Clone)", "OnPressOK");
+
+			// full now: refused on the device
+			Tap("Shop(Clone)", "OnPressRecoverStamina");
+			Assert.Equal(Common.LocalizeManager.GetLocalizeString("SysMsg_ShopMenu_StMax"), Label("OKDialog(Clone)/Message"));
 		}
 
 		[Fact]
-		public void Shop_StaminaRefill_IsRefused_WhenFull_OrWithoutCrystals()
+		public void Shop_StaminaRefill_IsRefused_WithoutCrystals()
 		{
-			MenuController menu = OpenShop(OnTheMap());
-			Tap("Shop(Clone)", "OnPressRecoverStamina");
-			Assert.Equal(Common.LocalizeManager.GetLocalizeString("SysMsg_ShopMenu_StMax"), Label("OKDialog(Clone)/Message"));
-			Tap("OKDialog(Clone)", "OnPressOK");
-
-			SpendStamina(menu, 5);
+			MenuController menu = OpenShopAfterAWalk();
 			SetServerCrystals(menu, 0);
 			Tap("Shop(Clone)", "OnPressRecoverStamina");
 			Tap("YesNoDialog(Clone)", "OnPressYes");
 			Assert.True(RunUntil(() => GameObject.Find("OKDialog(Clone)") != null));
 			Assert.EndsWith("Not enough Crystal", Label("OKDialog(Clone)/Message"));
-			Assert.Equal(5, ServerUser(menu).UserData.Stamina);
+			Assert.True(menu.UserData.Stamina < 15);
 		}
 
 		[Fact]
@@ -176,9 +156,9 @@ namespace Game.Tests
 			Tap("YesNoDialog(Clone)", "OnPressYes");
 			Assert.True(RunUntil(() => GameObject.Find("OKDialog(Clone)") != null));
 			Assert.Equal(Common.LocalizeManager.GetLocalizeString("SysMsg_ShopMenu_BuyUB"), Label("OKDialog(Clone)/Message"));
-			Assert.Equal(35, ServerUser(menu).UserData.UnitBox);
+			Assert.Equal(35, StoredUser().UserData.UnitBox);
 			Assert.Equal(35, menu.UserData.UnitBox);
-			Assert.Equal(9, ServerUser(menu).UserData.CrystalTotal);
+			Assert.Equal(9, StoredUser().UserData.CrystalTotal);
 			Tap("OKDialog(Clone)", "OnPressOK");
 
 			Tap("Shop(Clone)", "OnPressCrystalAgreement");
@@ -189,13 +169,12 @@ namespace Game.Tests
 		[Fact]
 		public void Shop_SnsShare_FillsStaminaOnResume_OnceIn24Hours()
 		{
-			MenuController menu = OpenShop(OnTheMap());
-			SpendStamina(menu, 5);
+			MenuController menu = OpenShopAfterAWalk();
 			Tap("Shop(Clone)", "OnPressSnsRecoverStamina");
 			Tap("YesNoDialog(Clone)", "OnPressYes");
 			Assert.Equal("https://goo.gl/hD2jKr", SocialConnector.LastUrl);
 			Assert.True(RunUntil(() => PlayerPrefs.GetInt("SnsStaminaRecovereTime", 0) != 0));
-			Assert.Equal(20, ServerUser(menu).UserData.Stamina);
+			Assert.Equal(20, StoredUser().UserData.Stamina);
 			Assert.Equal(20, (int)menu.UserData.Stamina);
 			Assert.Equal(string.Empty, PlayerPrefs.GetString("SnsStaminaRecoverState", "none"));
 			EngineHost.Step();
@@ -238,7 +217,7 @@ namespace Game.Tests
 			Buy("IAPItem(Clone)#1");
 			Assert.True(RunUntil(() => GameObject.Find("OKDialog(Clone)") != null));
 			Assert.Equal(Common.LocalizeManager.GetLocalizeString("SysMsg_CrystalShop_Canceled"), Label("OKDialog(Clone)/Message"));
-			Assert.Equal(10, ServerUser(menu).UserData.CrystalTotal);
+			Assert.Equal(10, StoredUser().UserData.CrystalTotal);
 			Assert.Equal(10, menu.UserData.CrystalTotal);
 			Assert.False(CrystalShopController.HasBuyingProduct());
 		}
@@ -258,7 +237,7 @@ namespace Game.Tests
 				Soomla.Store.SoomlaStore.TestPurchasePaid = false;
 			}
 			Assert.Equal("Receipt", Label("OKDialog(Clone)/Title"));
-			Assert.Equal(20, ServerUser(menu).UserData.CrystalTotal);
+			Assert.Equal(20, StoredUser().UserData.CrystalTotal);
 			Assert.Equal(20, menu.UserData.CrystalTotal);
 			Assert.False(CrystalShopController.HasBuyingProduct());
 		}

@@ -47,11 +47,6 @@ namespace Game.Tests
 			return menu;
 		}
 
-		static UserLoginData Stored(MenuController menu)
-		{
-			return GameServer.Users.Load(menu.UserData.UserID);
-		}
-
 		[Fact]
 		public void FooterBadges_FollowTheDungeonEvents_AndTheProducts()
 		{
@@ -152,7 +147,7 @@ namespace Game.Tests
 		{
 			MenuController menu = StartOnMap();
 			Assert.False(PlayerPrefs.HasKey("AnalyticsPushID"));		// no push id before the first map is cleared
-			UserLoginData user = Stored(menu);
+			UserLoginData user = StoredUser();
 			user.UserFlag.items.Add(new UserFlagData(user.UserData.UserID, "FieldClearMap1", 1));
 			GameServer.Users.Save(user);
 			GameServer.Server.PostNews("Maintenance", "The servers rest on Monday.");
@@ -179,7 +174,7 @@ namespace Game.Tests
 		public void AchievementNotice_OpensOncePerReachedAchievement()
 		{
 			MenuController menu = StartOnMap();
-			UserLoginData user = Stored(menu);
+			UserLoginData user = StoredUser();
 			user.UserFlag.items.Add(new UserFlagData(user.UserData.UserID, "BattleWin", 1));
 			GameServer.Users.Save(user);
 
@@ -231,7 +226,7 @@ namespace Game.Tests
 			Assert.True(RunUntil(() => OnTop(menu, MenuController.UIPanelType.Option)));
 			Assert.Equal("Zed", menu.UserData.UserName);
 			Assert.Equal("Zed", Label("Header(Clone)/label:user-name({0})"));
-			Assert.Equal("Zed", Stored(menu).UserData.UserName);
+			Assert.Equal("Zed", StoredUser().UserData.UserName);
 		}
 
 		[Fact]
@@ -246,7 +241,7 @@ namespace Game.Tests
 			Assert.Equal(Network.UserNameSet.ErrorMsg, Label("OKDialog(Clone)/Message"));
 			Assert.True(OnTop(menu, MenuController.UIPanelType.ChangeName));
 			Assert.Equal("Hero", menu.UserData.UserName);
-			Assert.Equal("Hero", Stored(menu).UserData.UserName);
+			Assert.Equal("Hero", StoredUser().UserData.UserName);
 		}
 
 		[Fact]
@@ -303,12 +298,12 @@ namespace Game.Tests
 			Assert.Equal("Information", Label("OKDialog(Clone)/Title"));
 			Assert.StartsWith(Text("SysMsg_SerialCode_Success"), Label("OKDialog(Clone)/Message"));
 			Assert.Equal("15", Label("Header(Clone)/label:crystal({0})"));
-			Assert.Equal(15, Stored(menu).UserData.CrystalTotal);
+			Assert.Equal(15, StoredUser().UserData.CrystalTotal);
 			Tap("OKDialog(Clone)", "OnPressOK");
 
 			Tap("SerialCode(Clone)", "OnEnterSerialCode");
 			Assert.True(RunUntil(() => Says("OKDialog(Clone)", "Title", "Error")));
-			Assert.Equal(15, Stored(menu).UserData.CrystalTotal);
+			Assert.Equal(15, StoredUser().UserData.CrystalTotal);
 		}
 
 		[Fact]
@@ -332,7 +327,7 @@ namespace Game.Tests
 				Tap("SerialCode(Clone)", "OnEnterInviteCode");
 				Assert.True(RunUntil(() => Shown(menu, MenuController.UIPanelType.OKDialog)));
 				Assert.StartsWith(Text("SysMsg_InviteCode_Success"), Label("OKDialog(Clone)/Message"));
-				Assert.Equal(13, Stored(menu).UserData.CrystalTotal);
+				Assert.Equal(13, StoredUser().UserData.CrystalTotal);
 			}
 			finally
 			{
@@ -377,7 +372,7 @@ namespace Game.Tests
 			Assert.True(RunUntil(() => Shown(menu, MenuController.UIPanelType.OKDialog)));
 			Assert.Equal(Text("SysMsg_MenuController_Thank1"), Label("OKDialog(Clone)/Message"));
 			Assert.Equal(1, menu.LoginData.UserFlag.GetFlag("Rating1-2GoodReaction").Value);
-			Assert.True(RunUntil(() => Stored(menu).UserFlag.GetFlag("Rating1-2GoodReaction") != null));
+			Assert.True(RunUntil(() => StoredUser().UserFlag.GetFlag("Rating1-2GoodReaction") != null));
 		}
 
 		[Fact]

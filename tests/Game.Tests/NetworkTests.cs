@@ -63,11 +63,6 @@ namespace Game.Tests
 			return data;
 		}
 
-		protected static string UserJson(UserLoginData user)
-		{
-			return "{\"UserID\":" + user.UserData.UserID + "}";
-		}
-
 		// LoginController.Login / MoveArea with no asset download, up to its end (tables included).
 		protected static UserLoginData Login(Action request)
 		{
@@ -86,24 +81,6 @@ namespace Game.Tests
 			UserLoginData created = null;
 			Send<NewUserCreate>(() => NewUserCreate.Create(title, data => created = data));
 			return Login(() => LoginController.Login(created));
-		}
-
-		// The operator puts presents in the user's box; the user receives them all (MessageListController.ReceiveAll).
-		protected static UserLoginData Gift(UserLoginData user, string presents)
-		{
-			GameServer.Server.SendMessage(user.UserData.UserID, "Gift", string.Empty, presents);
-			return Read<UserLoginData>(Send<MessageReceiveAll>(() => MessageReceiveAll.Request(user.UserData)));
-		}
-
-		// What the server stand-in stored for the user: what the game parsed must be the same.
-		protected static UserLoginData Stored(UserLoginData user)
-		{
-			return GameServer.Users.Load(user.UserData.UserID);
-		}
-
-		protected static Data.UnitData Unit(UserLoginData data, string instanceId)
-		{
-			return data.UserParty.Items.FirstOrDefault(u => u.InstanceID == instanceId);
 		}
 	}
 

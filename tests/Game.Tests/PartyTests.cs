@@ -9,11 +9,6 @@ namespace Game.Tests
 	// The party (issue 11): Footer -> Party and its panels, checked on the server's stored user and the game's panels.
 	public class PartyTests : PlayerTests
 	{
-		static UserLoginData Stored(MenuController menu)
-		{
-			return GameServer.Users.Load(menu.UserData.UserID);
-		}
-
 		// The unit count label, whose name holds a '/' that paths cannot name.
 		static string Units(string panel)
 		{
@@ -92,7 +87,7 @@ namespace Game.Tests
 			UIButton favourite = GameObject.Find("Detail(Clone)/Favorite").GetComponent<UIButton>();
 			Assert.True(RunUntil(() => favourite.normalSprite == "function-btn-fav#on"));
 			Assert.Equal(1, alan.Favorite);
-			Assert.Equal(1, Stored(menu).UserParty.items.Find(u => u.UnitID == "U0101").Favorite);
+			Assert.Equal(1, StoredUser().UserParty.items.Find(u => u.UnitID == "U0101").Favorite);
 		}
 
 		[Fact]
@@ -112,7 +107,7 @@ namespace Game.Tests
 			Tap("Sell(Clone)", "OnTapMultiSelection");
 			Assert.True(RunUntil(() => menu.UserParty.items.Count == 5));
 			Assert.Equal(gold + 200, menu.UserData.Gold);
-			UserLoginData stored = Stored(menu);
+			UserLoginData stored = StoredUser();
 			Assert.Equal(gold + 200, stored.UserData.Gold);
 			Assert.DoesNotContain(stored.UserParty.items, u => u.UnitID == "U0901");
 			Assert.Equal("5/30", Units("Sell(Clone)"));
@@ -145,12 +140,12 @@ namespace Game.Tests
 			Tap("YesNoDialog(Clone)", "OnPressYes");
 			Assert.True(RunUntil(() => Shown("OKDialog(Clone)")));
 			Tap("OKDialog(Clone)", "OnPressOK");
-			Assert.Equal(1, Stored(menu).UserItem.items.Find(i => i.ItemID == "I0001").Num);
+			Assert.Equal(1, StoredUser().UserItem.items.Find(i => i.ItemID == "I0001").Num);
 
 			// ether for the whole party: SP rises, the stock falls
 			Tap("ListItemIcon(Clone)#4", "OnPressItem");
 			Tap("YesNoDialog(Clone)", "OnPressYes");
-			Assert.True(RunUntil(() => Stored(menu).UserItem.items.Find(i => i.ItemID == "I0004").Num == 1));
+			Assert.True(RunUntil(() => StoredUser().UserItem.items.Find(i => i.ItemID == "I0004").Num == 1));
 			Assert.True(RunUntil(() => Shown("OKDialog(Clone)")));
 			Tap("OKDialog(Clone)", "OnPressOK");
 			menu.userDataController.SetupPartyUnits();
@@ -163,8 +158,8 @@ namespace Game.Tests
 			Assert.True(RunUntil(() => GameObject.Find("ListUnitHpIcon(Clone)") != null));
 			Tap("ListUnitHpIcon(Clone)#1", "OnPressUnit");
 			Tap("YesNoDialog(Clone)", "OnPressYes");
-			Assert.True(RunUntil(() => Stored(menu).UserParty.items[0].HPExt == 10));
-			Assert.DoesNotContain(Stored(menu).UserItem.items, i => i.ItemID == "I0005");
+			Assert.True(RunUntil(() => StoredUser().UserParty.items[0].HPExt == 10));
+			Assert.DoesNotContain(StoredUser().UserItem.items, i => i.ItemID == "I0005");
 		}
 
 		// Party -> PowerUp -> the target from Panel List -> its materials from Panel List (multi-select) -> the preview.
@@ -196,8 +191,8 @@ namespace Game.Tests
 			Assert.Equal("10", Label("PowerUp(Clone)/Info/labelUnitLevelPrev"));
 
 			Tap("PowerUp(Clone)", "Execute");
-			Assert.True(RunUntil(() => Stored(menu).UserParty.items.Count == 4));
-			UserLoginData stored = Stored(menu);
+			Assert.True(RunUntil(() => StoredUser().UserParty.items.Count == 4));
+			UserLoginData stored = StoredUser();
 			Assert.Equal(10, stored.UserParty.items[0].UnitLv);
 			Assert.Equal(2000, stored.UserParty.items[0].UnitExp);
 			Assert.Equal(gold - 30, stored.UserData.Gold);
@@ -214,7 +209,7 @@ namespace Game.Tests
 			Assert.Equal("15", Label("PowerUp(Clone)/Gold"));
 			Tap("PowerUp(Clone)", "Execute");
 			Assert.True(RunUntil(() => Shown("OKDialog(Clone)")));
-			UserLoginData stored = Stored(menu);
+			UserLoginData stored = StoredUser();
 			Assert.Equal(5, stored.UserParty.items.Count);
 			Assert.Equal(1, stored.UserParty.items[0].UnitLv);
 		}
@@ -250,7 +245,7 @@ namespace Game.Tests
 			Tap("YesNoDialog(Clone)", "OnPressYes");
 			Assert.True(RunUntil(() => Shown("EvoResult(Clone)")));
 
-			UserLoginData stored = Stored(menu);
+			UserLoginData stored = StoredUser();
 			Data.UnitData evolved = stored.UserParty.items.Find(u => u.InstanceID == "5");
 			Assert.Equal("U0302", evolved.UnitID);
 			Assert.Equal(1, evolved.UnitLv);
@@ -325,7 +320,7 @@ namespace Game.Tests
 
 			Tap("Formation(Clone)", "PushBackButton");
 			Assert.True(RunUntil(() => Shown("Party(Clone)")));
-			FormationData page = Stored(menu).UserFormation.GetFormation("N00");
+			FormationData page = StoredUser().UserFormation.GetFormation("N00");
 			Assert.Equal("(1,2,0,0,0,5,0,0,0,0,0,0,)", page.UnitInsIDs);
 			Assert.Equal("2", page.LeaderID);
 
@@ -359,8 +354,8 @@ namespace Game.Tests
 			Tap("Formation(Clone)", "PressPrevFormation");
 			Assert.True(RunUntil(() => Label("Formation(Clone)/Cost") == "10"));
 			Tap("Formation(Clone)", "PushBackButton");
-			Assert.True(RunUntil(() => Stored(menu).VsData.TeamPower.ToString() == power));
-			Assert.Equal("P00", Stored(menu).VsData.CurrentFormation);
+			Assert.True(RunUntil(() => StoredUser().VsData.TeamPower.ToString() == power));
+			Assert.Equal("P00", StoredUser().VsData.CurrentFormation);
 			Assert.True(RunUntil(() => Shown("VS(Clone)")));
 			Tap("Footer(Clone)", "OnPressMap");
 			Assert.True(RunUntil(() => Shown("Menu/Map(Clone)")));
@@ -379,7 +374,7 @@ namespace Game.Tests
 			Assert.Equal("[FF0000]40[-]/30", Label("Formation(Clone)/Cost"));
 			Tap("Formation(Clone)", "PushBackButton");
 			Assert.True(Shown("OKDialog(Clone)"));
-			Assert.Equal("(1,2,3,0,0,0,0,0,0,0,0,0)", Stored(menu).UserFormation.GetFormation("N00").UnitInsIDs);
+			Assert.Equal("(1,2,3,0,0,0,0,0,0,0,0,0)", StoredUser().UserFormation.GetFormation("N00").UnitInsIDs);
 		}
 	}
 }

@@ -34,14 +34,14 @@ namespace Game.Tests
 			Tap("YesNoDialog(Clone)", "OnPressYes");
 			Assert.True(RunUntil(() => GameObject.Find("OKDialog(Clone)") != null));
 			Assert.Equal(string.Format(Common.LocalizeManager.GetLocalizeString("SysMsg_MessageList_Receive"), 1), Label("OKDialog(Clone)/Message"));
-			Assert.Equal(15, ServerUser(menu).UserData.CrystalTotal);
+			Assert.Equal(15, StoredUser().UserData.CrystalTotal);
 			Assert.Equal(15, menu.UserData.CrystalTotal);
 			Tap("OKDialog(Clone)", "OnPressOK");
 
 			Tap("Messages(Clone)", "ReceiveAll");
 			Assert.True(RunUntil(() => GameObject.Find("OKDialog(Clone)") != null));
 			Assert.Equal(string.Format(Common.LocalizeManager.GetLocalizeString("SysMsg_MessageList_Receive"), 2), Label("OKDialog(Clone)/Message"));
-			UserLoginData saved = ServerUser(menu);
+			UserLoginData saved = StoredUser();
 			Assert.Equal(18, saved.UserData.CrystalTotal);
 			Assert.Equal(2100, saved.UserData.Gold);
 			Assert.All(saved.UserMessage.Items, m => Assert.Equal(1, m.Received));
@@ -62,8 +62,8 @@ namespace Game.Tests
 			Assert.Equal("1/1", Label("AchievementList(Clone)/Dialog/CurrentNum"));
 			Tap("AchievementList(Clone)", "Receive");
 			Assert.True(RunUntil(() => RowChild("List/Achieve(Clone)#1", "Received").gameObject.activeSelf && GameObject.Find("AchievementList(Clone)/Dialog") == null));
-			Assert.Equal(3000, ServerUser(menu).UserData.Gold);
-			Assert.Equal(1, ServerUser(menu).UserFlag.GetFlagValue("GET-GachaCount-1"));
+			Assert.Equal(3000, StoredUser().UserData.Gold);
+			Assert.Equal(1, StoredUser().UserFlag.GetFlagValue("GET-GachaCount-1"));
 			Assert.Equal("3000", Label("Header(Clone)/label:current-gold({0})"));
 		}
 
@@ -105,8 +105,8 @@ namespace Game.Tests
 		{
 			int heroId;
 			MenuController menu = WithHeroCast(out heroId);
-			Assert.Equal(heroId, ServerUser(menu).UserData.FriendID);
-			Assert.Equal(Rules.FriendBattles, ServerUser(menu).UserData.FriendCount);
+			Assert.Equal(heroId, StoredUser().UserData.FriendID);
+			Assert.Equal(Rules.FriendBattles, StoredUser().UserData.FriendCount);
 			Assert.Equal(menu.UserData.FriendData.LeaderUnit.UnitID, Find<FieldMapUIController>().unitIcon.UnitData.UnitID);
 
 			Tap("Map(Clone)", "SearchAdventurer");
@@ -171,7 +171,7 @@ namespace Game.Tests
 		{
 			int heroId;
 			MenuController menu = WithHeroCast(out heroId);
-			UserLoginData user = ServerUser(menu);
+			UserLoginData user = StoredUser();
 			GameServer.Aws.Set(user.UserData, "FriendMax", 0);
 			GameServer.Users.Save(user);
 
@@ -193,7 +193,7 @@ namespace Game.Tests
 			Tap("CurrentFriend(Clone)", "FindAnother");
 			Tap("YesNoDialog(Clone)", "OnPressYes");
 			Assert.True(RunUntil(() => GameObject.Find("Menu/Adventurer(Clone)") != null));
-			Assert.Equal(0, ServerUser(menu).UserData.FriendID);
+			Assert.Equal(0, StoredUser().UserData.FriendID);
 			Assert.False(menu.UserData.HasFriend());
 		}
 	}

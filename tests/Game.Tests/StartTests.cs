@@ -31,6 +31,14 @@ namespace Game.Tests
 			Player.Send(objectName, method, arg);
 		}
 
+		// A finger on the screen for a tenth of a second.
+		protected static void Touch(float x, float y)
+		{
+			Player.Press(x, y);
+			EngineHost.Run(0.1f);
+			Player.Release();
+		}
+
 		protected static bool RunUntil(Func<bool> done, float seconds = 30f)
 		{
 			for (float t = 0f; t < seconds && !done(); t += EngineHost.FrameTime)
@@ -89,6 +97,12 @@ namespace Game.Tests
 			Tap("AchieveNotifyDialog(Clone)", "OnCloseDialog");
 			Assert.True(RunUntil(() => GameObject.Find("Menu/AchieveNotifyDialog(Clone)") == null && !Find<Field.FieldManager>().Paused));
 			return menu;
+		}
+
+		// What the server stand-in keeps for the player logged in.
+		protected static UserLoginData StoredUser()
+		{
+			return GameServer.Users.Load(Network.LoginController.NewLoginData.UserData.UserID);
 		}
 
 		// The game quits (Unity writes the PlayerPrefs) and starts again: a returning player's login, up to the Menu.

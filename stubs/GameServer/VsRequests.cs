@@ -157,7 +157,6 @@ namespace GameServer
 		// {UserID} -> VsData.
 		static string Get(Call call)
 		{
-			KeepOpponent(call);
 			VsData vs = Refresh(call.User, call.Account);
 			call.Save();
 			return Aws.Json(vs);
@@ -174,29 +173,11 @@ namespace GameServer
 			return form != null && Rules.LeaderUnit(user, form.PageID) != null ? form.PageID : null;
 		}
 
-		/// <summary>Keeps another user to meet: when no other user has a VS formation, one is made as a new user is made (the master
-		/// tables' first rows), named after its leader unit.</summary>
-		static void KeepOpponent(Call call)
-		{
-			List<int> ids = Users.Ids();
-			foreach (int id in ids)
-			{
-				if (id != call.UserID && VsPage(Users.Load(id)) != null)
-				{
-					return;
-				}
-			}
-			UserLoginData other = Rules.NewUser(ids[ids.Count - 1] + 1, call);
-			Aws.Set(other.UserData, "UserName", Tables.Unit(Rules.LeaderUnit(other, VsPage(other)).UnitID).UnitName);
-			Users.Save(other);
-		}
-
 		// /vs/matching, /vs/matching/event {UserID, EventScheduleID} -> MatchingData: the other users with a VS formation, nearest rank points first.
 		static string Matching(Call call)
 		{
 			UserLoginData user = call.User;
 			Refresh(user, call.Account);
-			KeepOpponent(call);
 			List<UserLoginData> others = new List<UserLoginData>();
 			foreach (int id in Users.Ids())
 			{
@@ -300,7 +281,7 @@ namespace GameServer
 		}
 
 		// {UserID} -> {"UserMessage": [the present box], "RPGot": n, "BPGot": n}: for each RewardID of an ended event, the first
-		// VSEventReward row whose Condition fits ("Ranking:a-b", "Point:a-inf") goes to the present box.
+		// VSEventReward row whose Condition fits ("Ranking:a-b", "Point:a-inf"): its RP and BP go to the VS data, the rest to the present box.
 		static string Reward(Call call)
 		{
 			UserLoginData user = call.User;
@@ -320,28 +301,30 @@ namespace GameServer
 						int high = condition.Length > 2 ? (condition[2] == "inf" ? int.MaxValue : int.Parse(condition[2])) : low;
 						if (low <= value && value <= high)
 						{
-							MessageRequests.SendMessage(user, account, eventId, reward.Condition, reward.Reward);
-							rp += Sum(reward.Reward, "RP");
-							bp += Sum(reward.Reward, "BP");
+							List<string> others = new List<string>();
+							foreach (string[] p in Rules.List(reward.Reward))
+							{
+								rp += p[0] == "RP" ? int.Parse(p[1]) : 0;
+								bp += p[0] == "BP" ? int.Parse(p[1]) : 0;
+								if (p[0] != "RP" && p[0] != "BP")
+								{
+									others.Add(string.Join(":", p));
+								}
+							}
+							if (others.Count > 0)
+							{
+								MessageRequests.SendMessage(user, account, eventId, reward.Condition, "(" + string.Join(",", others) + ")");
+							}
 							break;
 						}
 					}
 				}
 				account.EventsRewarded.Add(eventId);
 			}
+			Aws.Set(user.VsData, "RankPoint", user.VsData.RankPoint + rp);
+			Aws.Set(user.VsData, "BattlePoint", user.VsData.BattlePoint + bp);
 			call.Save();
 			return "{\"UserMessage\": " + Aws.Json(Aws.Child<UserMessage>(user, "UserMessage").items) + ", \"RPGot\": " + rp + ", \"BPGot\": " + bp + "}";
-		}
-
-		// The amount of one kind ("RP", "BP") that presents "(Type:Value)..." hold.
-		static int Sum(string presents, string type)
-		{
-			int sum = 0;
-			foreach (string[] p in Rules.List(presents))
-			{
-				sum += p[0] == type ? int.Parse(p[p.Length - 1]) : 0;
-			}
-			return sum;
 		}
 
 		// {UserID, Group, ItemID} -> UserLoginData (VsData.BattlePoint): an item of the BP shop.

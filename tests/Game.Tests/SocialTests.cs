@@ -67,24 +67,6 @@ namespace Game.Tests
 			Assert.Equal("3000", Label("Header(Clone)/label:current-gold({0})"));
 		}
 
-		// Two players on one server: "Hero" (returned), then on the same device after DeleteUserData "Ace", on the map.
-		static MenuController SecondPlayerOnTheMap(out int heroId)
-		{
-			heroId = StartInMenu().UserData.UserID;
-			EngineHost.Reset();
-			Boot();
-			Tap("Title", "DeleteUserData");
-			Tap("Title", "OnTapTitle");
-			Assert.True(RunUntil(() => GameObject.Find("NameInput") != null));
-			Tap("NameInput", "Insert", "Ace");
-			Tap("TextInput(Clone)", "OnPressOK");
-			Tap("YesNoDialog(Clone)", "OnPressYes");
-			Assert.True(RunUntil(() => GameObject.Find("Menu/GachaCast(Clone)") != null && Label("GachaCast(Clone)/Name") != string.Empty));
-			Tap("GachaCast(Clone)", "Next");		// Ace's first demos draw the free gacha too
-			Assert.True(RunUntil(() => GameObject.Find("Menu/Map(Clone)") != null));
-			return ToTheStartsEnd(Find<MenuController>());
-		}
-
 		static MenuController WithHeroCast(out int heroId)
 		{
 			MenuController menu = SecondPlayerOnTheMap(out heroId);

@@ -91,6 +91,24 @@ namespace Game.Tests
 			return menu;
 		}
 
+		// Two players on one server: "Hero" (returned), then on the same device after DeleteUserData "Ace", on the map.
+		protected static MenuController SecondPlayerOnTheMap(out int heroId)
+		{
+			heroId = StartInMenu().UserData.UserID;
+			EngineHost.Reset();
+			Boot();
+			Tap("Title", "DeleteUserData");
+			Tap("Title", "OnTapTitle");
+			Assert.True(RunUntil(() => GameObject.Find("NameInput") != null));
+			Tap("NameInput", "Insert", "Ace");
+			Tap("TextInput(Clone)", "OnPressOK");
+			Tap("YesNoDialog(Clone)", "OnPressYes");
+			Assert.True(RunUntil(() => GameObject.Find("Menu/GachaCast(Clone)") != null && Label("GachaCast(Clone)/Name") != string.Empty));
+			Tap("GachaCast(Clone)", "Next");		// Ace's first demos draw the free gacha too
+			Assert.True(RunUntil(() => GameObject.Find("Menu/Map(Clone)") != null));
+			return ToTheStartsEnd(Find<MenuController>());
+		}
+
 		// The game quits (Unity writes the PlayerPrefs) and starts again: a returning player's login, up to the Menu.
 		protected static MenuController LoginAgain()
 		{

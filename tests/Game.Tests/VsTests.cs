@@ -10,10 +10,9 @@ namespace Game.Tests
 	// VS (issue 14): the lobby, opponents, ID search, BP shop, event rewards and the result, from the Player's start.
 	public class VsTests : PlayerTests
 	{
-		// A new player "Hero" on the map, with the server's stored user changed first (a state earlier play would leave).
-		static MenuController StartOnMap(Action<UserLoginData, Account> seed)
+		// The player on the map, with the server's stored user changed first (a state earlier play would leave).
+		static MenuController Seeded(MenuController menu, Action<UserLoginData, Account> seed)
 		{
-			MenuController menu = StartOnMap();
 			UserLoginData user = Users.Load(menu.UserData.UserID);
 			Account account = Users.LoadAccount(menu.UserData.UserID);
 			seed(user, account);
@@ -46,11 +45,6 @@ namespace Game.Tests
 			return Label("OKDialog(Clone)/Message");
 		}
 
-		static int Opponent(MenuController menu)
-		{
-			return Users.Ids().Find(id => id != menu.UserData.UserID);
-		}
-
 		// Lobby -> Opponents -> a row -> Yes: the VS battle is asked for and the Battle scene loads with its data.
 		static BattleFieldData BattleFirstOpponent()
 		{
@@ -65,7 +59,7 @@ namespace Game.Tests
 		[Fact]
 		public void Lobby_ShowsRankBPStamina_RefillsForCrystals_RefusesWithoutCrystals()
 		{
-			MenuController menu = StartOnMap((user, account) => SetBattleStamina(user, 2));
+			MenuController menu = Seeded(StartOnMap(), (user, account) => SetBattleStamina(user, 2));
 			OpenLobby();
 			Assert.Equal(MenuController.UIPanelType.VS, menu.CurrentType);
 			Assert.Equal("順位：1位", Label("VS(Clone)/Ranking"));
@@ -96,7 +90,7 @@ namespace Game.Tests
 		[Fact]
 		public void Lobby_NoBattleStamina_RefusesBattles_ShareRefillsItFree()
 		{
-			MenuController menu = StartOnMap((user, account) => SetBattleStamina(user, 0));
+			MenuController menu = Seeded(StartOnMap(), (user, account) => SetBattleStamina(user, 0));
 			OpenLobby();
 			Assert.Equal(0, StarsShown());
 			Tap("VS(Clone)", "OnPressMatching");
@@ -107,9 +101,6 @@ namespace Game.Tests
 			// SNS share: the share sheet takes the app to the background and back, then the free refill is asked for.
 			Tap("VS(Clone)", "OnPressSnsRecoverStamina");
 			Tap("YesNoDialog(Clone)", "OnPressYes");
-			GameObject lobby = GameObject.Find("VS(Clone)");
-			lobby.SendMessage("OnApplicationPause", true);
-			lobby.SendMessage("OnApplicationPause", false);
 			Assert.True(RunUntil(() => StarsShown() == 5));
 			Assert.Equal(5, Users.Load(menu.UserData.UserID).VsData.BattleStamina);
 			Assert.Equal(10, Users.Load(menu.UserData.UserID).UserData.CrystalTotal);
@@ -117,20 +108,27 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Lobby_EndedEventRewards_GoToThePresentBox_AndTheRewardDialog()
+		public void Lobby_EndedEventRewards_BPToTheVsData_OthersToThePresentBox_AndTheRewardDialog()
 		{
-			MenuController menu = StartOnMap((user, account) =>
+			// EV000 is over: ranked first (EVR001: 10 crystals) with 150 EP (EVR002: 100 BP)
+			MenuController menu = Seeded(StartOnMap(), (user, account) =>
 			{
 				account.EventPoints["EV000"] = 150;
-				account.EventRewards["EV000"] = "EVR002";
+				account.EventRewards["EV000"] = "EVR001,EVR002";
 			});
 			OpenLobby();
-			Assert.StartsWith("受け取りました：", OKMessage());
+			Assert.Equal("受け取りました：100 BP\nほかの報酬はメッセージを確認してください。", OKMessage());
 			Assert.Equal("Info", Label("OKDialog(Clone)/Title"));
 			UserLoginData saved = Users.Load(menu.UserData.UserID);
-			Assert.Contains(saved.UserMessage.items, m => m.Attachment == "(BP:100)");
-			Assert.Contains(menu.LoginData.UserMessage.items, m => m.Attachment == "(BP:100)");
+			Assert.Equal(100, saved.VsData.BattlePoint);
+			Assert.Equal(new[] { "(Crystal:10)" }, saved.UserMessage.items.ConvertAll(m => m.Attachment));
+			Assert.Equal(new[] { "(Crystal:10)" }, menu.LoginData.UserMessage.items.ConvertAll(m => m.Attachment));
 			Assert.Contains("EV000", Users.LoadAccount(menu.UserData.UserID).EventsRewarded);
+
+			// the lobby shows the VsData read before the rewards for 30 s; the next start's lobby shows the BP
+			LoginAgain();
+			OpenLobby();
+			Assert.Equal("100 BP", Label("VS(Clone)/BP"));
 		}
 
 		[Fact]
@@ -146,13 +144,12 @@ namespace Game.Tests
 		[Fact]
 		public void Opponents_OtherUser_VsBattleRequest_LoadsThePvpBattle()
 		{
-			MenuController menu = StartOnMap();
+			int enemy;
+			MenuController menu = SecondPlayerOnTheMap(out enemy);
 			OpenLobby();
 			Tap("VS(Clone)", "OnPressMatching");
 			Assert.True(RunUntil(() => GameObject.Find("Opponents(Clone)/Table/OpponentIcon(Clone)") != null));
-			int enemy = Opponent(menu);
-			Assert.Equal(Users.Load(enemy).UserData.UserName, Label("OpponentIcon(Clone)/Name"));
-			Assert.Equal("アラン", Label("OpponentIcon(Clone)/Name"));
+			Assert.Equal("Hero", Label("OpponentIcon(Clone)/Name"));
 			Assert.Equal("D", Label("OpponentIcon(Clone)/Rank"));
 
 			BattleFieldData battle = BattleFirstOpponent();
@@ -170,12 +167,14 @@ namespace Game.Tests
 		[Fact]
 		public void EventMatching_PartyMeetsTheRegulation_LoadsThePvpEveBattle()
 		{
-			MenuController menu = StartOnMap();
+			int enemy;
+			MenuController menu = SecondPlayerOnTheMap(out enemy);
 			OpenLobby();
 			Tap("VS(Clone)/EventButton", "OnClick");
 			Assert.Equal(MenuController.UIPanelType.Opponents, menu.CurrentType);
 			BattleFieldData battle = BattleFirstOpponent();
 			Assert.Equal(BattleModeType.PvpEve, battle.battleMode);
+			Assert.Equal(enemy, battle.VsEnemyID);
 			Assert.Equal("EV001", battle.VsEventData.EventScheduleID);
 			Assert.Equal("EV001", Users.LoadAccount(menu.UserData.UserID).VsEvent);
 			Assert.Equal(4, Users.Load(menu.UserData.UserID).VsData.BattleStamina);
@@ -184,16 +183,16 @@ namespace Game.Tests
 		[Fact]
 		public void IDSearch_FindsTheUser_AndBattlesThem()
 		{
-			MenuController menu = StartOnMap();
+			int enemy;
+			MenuController menu = SecondPlayerOnTheMap(out enemy);
 			OpenLobby();
 			Tap("VS(Clone)", "OnPressIDSearch");
 			Assert.True(RunUntil(() => GameObject.Find("Menu/VsIDSearch(Clone)") != null));
 			Assert.Equal(menu.UserData.SearchID, Label("VsIDSearch(Clone)/Code/Label"));
-			int enemy = Opponent(menu);
 			Tap("VsIDSearch(Clone)/SearchField", "Insert", Users.Load(enemy).UserData.SearchID.ToLowerInvariant());
 			Tap("VsIDSearch(Clone)", "Search");
 			Assert.True(RunUntil(() => GameObject.Find("YesNoDialog(Clone)") != null));
-			Assert.Equal("アランと対戦しますか？", Label("YesNoDialog(Clone)/Message"));
+			Assert.Equal("Heroと対戦しますか？", Label("YesNoDialog(Clone)/Message"));
 			Tap("YesNoDialog(Clone)", "OnPressYes");
 			Assert.True(RunUntil(() => Find<Battle.BattleController>() != null));
 			BattleFieldData battle = (BattleFieldData)LoadingController.GetTransferData();
@@ -218,7 +217,7 @@ namespace Game.Tests
 		[Fact]
 		public void BPShop_Buy_TheItemReachesTheUser_AndBPFalls()
 		{
-			MenuController menu = StartOnMap((user, account) => Aws.Set(user.VsData, "BattlePoint", 35));
+			MenuController menu = Seeded(StartOnMap(), (user, account) => Aws.Set(user.VsData, "BattlePoint", 35));
 			OpenLobby();
 			Tap("VS(Clone)", "OnPressBPShop");
 			Assert.True(RunUntil(() => GameObject.Find("VsShopList(Clone)/Table/BPShopItem(Clone)") != null));
@@ -238,7 +237,7 @@ namespace Game.Tests
 		[Fact]
 		public void BPShop_TooFewBP_IsRefused()
 		{
-			MenuController menu = StartOnMap((user, account) => Aws.Set(user.VsData, "BattlePoint", 20));
+			MenuController menu = Seeded(StartOnMap(), (user, account) => Aws.Set(user.VsData, "BattlePoint", 20));
 			OpenLobby();
 			Tap("VS(Clone)", "OnPressBPShop");
 			Assert.True(RunUntil(() => Player.Find("VsShopList(Clone)/Table/BPShopItem(Clone)#3") != null));
@@ -251,7 +250,7 @@ namespace Game.Tests
 		[Fact]
 		public void EventRewards_ListTheRewards_ConditionsAndReachedMarks()
 		{
-			StartOnMap((user, account) =>
+			Seeded(StartOnMap(), (user, account) =>
 			{
 				account.EventPoints["EV001"] = 150;
 				account.EventRewards["EV001"] = "EVR001,EVR002";
@@ -279,7 +278,8 @@ namespace Game.Tests
 		public void Result_AfterAWin_ShowsRPBPAndRankUp_OKGoesBackToTheVsLobby()
 		{
 			// a party grown stronger than the rival's (a new player's) wins
-			MenuController menu = StartOnMap((user, account) =>
+			int enemy;
+			MenuController menu = Seeded(SecondPlayerOnTheMap(out enemy), (user, account) =>
 			{
 				Aws.Set(user.VsData, "RankPoint", 95);
 				foreach (UnitData unit in user.UserParty.Items)

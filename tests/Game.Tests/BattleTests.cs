@@ -234,15 +234,14 @@ namespace Game.Tests
 			BattleInternalData saved = null;
 			Assert.True(RunUntil(() => (saved = SavedBattle()) != null && saved.savedPhase == BattleController.Phase.NextTurn));
 
-			// the app is killed in the middle of the battle and started again; the login goes on with "ContinueBattle"
-			// (the flag that the title's login set when a battle was saved: that line is not in this source)
+			// the app is killed in the middle of the battle and started again: the title's login goes back to the battle
 			EngineHost.Reset();
 			Boot();
 			Tap("Title", "OnTapTitle");
-			Assert.True(RunUntil(() => "FirstLogin".Equals(LoadingController.GetTransferData())));
-			LoadingController.SetTransferData("ContinueBattle");
 			Assert.True(RunUntil(() => Find<BattleController>() != null && Find<BattleController>().GetUnits(AreaType.Player).Count > 0));
 			battle = Find<BattleController>();
+			// the enemies left keep the HP of the saved turn
+			Assert.Equal(saved.enemyData.PartyData.items.FindAll(u => u.CurrentHP > 0).ConvertAll(u => u.CurrentHP), new List<Chara.UnitController>(battle.GetUnits(AreaType.Enemy)).ConvertAll(u => u.LocalData.CurrentHP));
 			Assert.Equal(saved.playerFormation, battle.FormationController.GetUnitFormationStr(AreaType.Player));
 			Assert.Equal(saved.enemyFormation, battle.FormationController.GetUnitFormationStr(AreaType.Enemy));
 			Assert.True(RunUntil(() => Find<BattleResultUIController>() != null, 300f));

@@ -212,7 +212,7 @@ namespace Menu
         if (this.loginData.UserData.DeviceKey == string.Empty)
           this.loginData.UserData.DeviceKey = PlayerPrefs.GetString("TransferredUserDeviceKey", string.Empty);
         LoginController.Login(this.loginData, true, false);
-        LoadingController.SetTransferData("FirstLogin");
+        LoadingController.SetTransferData(File.Exists(Define.BattleDataPathCrypto) ? "ContinueBattle" : "FirstLogin");
         AnalyticsTracker.StartPerfCounter("TitleLogin");
       }
       LoadingController.LoadLevel("Menu", LoadingController.LoadingOption.LoginWithAssetCheck);

@@ -58,13 +58,13 @@ namespace GameServer
 			return Aws.Json(Rules.NewUser(id, call));
 		}
 
-		// UserData -> login: the device's stamina, the area reset it asks, the day's login bonus.
+		// UserData -> login (the user's DeviceKey in the answer): the device's stamina, the area reset it asks, the day's login bonus.
 		static string Update(Call call)
 		{
 			UserLoginData user = call.User;
 			Account account = call.Account;
 			UserData data = user.UserData;
-			if (call.Str("DeviceKey") != data.DeviceKey)
+			if (call.Str("DeviceKey") != string.Empty && call.Str("DeviceKey") != data.DeviceKey)		// empty: the title's cache clear kept only the UserID
 			{
 				throw new ServerError(403, "This account was moved to another device");
 			}

@@ -190,6 +190,14 @@ namespace Game.Tests
 				Tap("Title", "OnTapTitle");
 				Assert.True(RunUntil(() => Find<MenuController>() != null && GameObject.Find("Menu/Map(Clone)") != null));
 				Assert.Equal(userId, Find<MenuController>().UserData.UserID);
+
+				// the old device still sends its own key: refused
+				EngineHost.Reset();
+				EngineHost.DataFolder = Path.GetDirectoryName(EngineHost.DataFolder);
+				Boot();
+				Tap("Title", "OnTapTitle");
+				Assert.True(RunUntil(() => GameObject.Find("LoadingDialog") != null));
+				Assert.StartsWith("403 Forbidden", Label("LoadingDialog/Message"));
 			}
 			finally
 			{
@@ -209,7 +217,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void CacheClear_KeepsTheUser_DeleteUserData_ForgetsIt()
+		public void CacheClear_KeepsTheUser_WhoLogsInAgain_DeleteUserData_ForgetsIt()
 		{
 			int userId = StartNewPlayer().UserData.UserID;
 			EngineHost.Reset();
@@ -218,6 +226,12 @@ namespace Game.Tests
 			Tap("YesNoDialog", "OnPressYes");
 			Assert.False(Directory.Exists(Path.Combine(Application.persistentDataPath, "Production")));
 			Assert.Equal("UserID:" + userId + " ", Label("UI Root/UserID"));
+			// the login sends no device key: the server answers the user's own
+			Tap("Title", "OnTapTitle");
+			Assert.True(RunUntil(() => Find<MenuController>() != null && GameObject.Find("Menu/Map(Clone)") != null));
+			Assert.Equal(GameServer.Users.Load(userId).UserData.DeviceKey, Find<MenuController>().UserData.DeviceKey);
+			EngineHost.Reset();
+			Boot();
 			Tap("Title", "DeleteUserData");
 			Assert.Equal("UserID:-1 ", Label("UI Root/UserID"));
 			Assert.Equal(-1, PlayerPrefs.GetInt("SavedUserID", 0));

@@ -106,6 +106,13 @@ namespace GameServer
 			return string.Empty;
 		}
 
+		/// <summary>The time the request is reckoned at: its DebugFixDate where it sends one (the debug page's "yyyy/MM/dd HH:mm-1"), else the clock.</summary>
+		public DateTime Now()
+		{
+			string fixDate = Str("DebugFixDate");
+			return fixDate == string.Empty ? DateTime.Now : DateTime.Parse(fixDate.Split('-')[0], CultureInfo.InvariantCulture);
+		}
+
 		public double Double(string name)
 		{
 			double d;

@@ -86,8 +86,8 @@ namespace GameServer
 				Rules.FieldEnemies(user, account);
 			}
 
-			// Login bonus (LoginBonusTable "W01", a row per day of the week's run) once a day; it and the news are of this answer only.
-			string today = DateTime.Now.ToString("yyyy-MM-dd");
+			// Login bonus (LoginBonusTable "W01", a row per day of the week's run) once a day (the request's day); it and the news are of this answer only.
+			string today = call.Now().ToString("yyyy-MM-dd");
 			LoginBonus bonus = null;
 			if (account.LoginDate != today)
 			{
@@ -105,7 +105,7 @@ namespace GameServer
 					bonus.items.Add(day);
 				}
 			}
-			account.LastLoginAt = Aws.Now();
+			account.LastLoginAt = Util.Time.GetUnixTimeMilliseconds(call.Now());
 			ShopRequests.SetOffers(user, account);
 			call.Save();
 			Aws.SetRaw(user, "LoginBonus", bonus);

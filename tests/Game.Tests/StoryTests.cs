@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Data;
 using Demo;
 using Menu;
@@ -257,6 +259,23 @@ namespace Game.Tests
 			Assert.True(RunUntil(() => GameObject.Find("LoadingDialog") != null));
 			Assert.Contains("The area 1-2 is not open yet", Label("LoadingDialog/Message"));
 			Assert.Equal("1-1", GameServer.Users.Load(userId).UserData.MapAreaID);
+		}
+
+		[Fact]
+		public void DebugOverlay_FixedDate_TheNextDay_BringsItsLoginBonus()
+		{
+			MenuController menu = OnTheMap();
+			Tap("DebugUI", "OnPressDebugSwitch");
+			Tap("DebugUI/Menu", "Next");
+			Tap("DebugUI/Menu", "Next");
+			string now = Label("DebugUI/Menu/Date/FixDate/Label");		// the device's time, "yyyy/MM/dd HH:mm-1"
+			DateTime next = DateTime.ParseExact(now.Substring(0, 10), "yyyy/MM/dd", CultureInfo.InvariantCulture).AddDays(1);
+			Tap("DebugUI/Menu/Date/FixDate", "Insert", new string('\b', now.Length) + next.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture) + " 09:00-1");
+			Tap("DebugUI", "SetFixDate");
+			Assert.True(RunUntil(() => GameObject.Find("Menu/LoginBonus(Clone)") != null));
+			Assert.True(RunUntil(() => Reloaded(menu) && Find<MenuController>().CurrentType == MenuController.UIPanelType.Map));
+			Assert.Equal("100", Label("Header(Clone)/label:fp({0})"));		// the second day's 100 FP
+			Assert.Equal(next.ToString("yyyy-MM-dd"), GameServer.Users.LoadAccount(menu.UserData.UserID).LoginDate);
 		}
 
 		[Fact]

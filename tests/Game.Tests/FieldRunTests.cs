@@ -125,6 +125,7 @@ namespace Game.Tests
 			int userId = menu.UserData.UserID;
 			UserLoginData stored = GameServer.Users.Load(userId);		// area 1 cleared: on to 1-2 and its old well
 			stored.UserFlag.items.Add(new UserFlagData(userId, "FieldClearMap1", 1));
+			stored.UserFlag.items.Add(new UserFlagData(userId, "DemoFlag_rating0102", 1));		// 1-2's rating story seen before
 			GameServer.Users.Save(stored);
 			menu = GoToTown(menu);
 			OpenMoveMap();

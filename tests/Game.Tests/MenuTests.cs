@@ -368,10 +368,19 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void RatingPrompt_Yes_ThanksAndSetsTheFlag()
+		public void RatingPrompt_TheStoryOfArea1_2_Yes_ThanksAndSetsTheFlag()
 		{
-			MenuController menu = StartOnMap();
-			Tap("Menu", "OnDemoCall", "openRatingDialog");
+			MenuController menu = ReturnWith((user, account) => user.UserFlag.items.Add(new UserFlagData(user.UserData.UserID, "FieldClearMap1", 1)));		// area 1's boss beaten
+			Tap("Footer(Clone)", "OnPressMove");
+			Assert.True(RunUntil(() => GameObject.Find("Menu/Move(Clone)") != null));
+			Tap("Move(Clone)", "OnPressMoveMap");
+			Assert.True(RunUntil(() => Player.Find("MoveMap(Clone)/Grid/ListButtonItem(Clone)#2") != null));
+			Tap("MoveMap(Clone)/Grid/ListButtonItem(Clone)#2", "OnClick");
+			// the Menu reloads in area 1-2, whose story (once) asks for a rating
+			Assert.True(RunUntil(() => menu == null && GameObject.Find("YesNoDialog(Clone)") != null));
+			menu = Find<MenuController>();
+			Assert.Equal("1-2", menu.UserData.MapAreaID);
+			Assert.True(RunUntil(() => Stored(menu).UserFlag.GetFlagValue("DemoFlag_rating0102") == 1));
 			Assert.Equal(Text("SysMsg_MenuController_Rating2"), Label("YesNoDialog(Clone)/Message"));
 			Tap("YesNoDialog(Clone)", "OnPressYes");
 			Assert.True(RunUntil(() => Shown(menu, MenuController.UIPanelType.OKDialog)));

@@ -342,7 +342,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void TownStorage_Lists_TakeNeedsRoom_SellAllForGold()
+		public void TownStorage_Lists_TakeNeedsRoom_SellsOneAfterAnother()
 		{
 			MenuController menu = StartOnField();
 			int userId = menu.UserData.UserID;
@@ -365,14 +365,23 @@ namespace Game.Tests
 			Assert.Equal("ユニットボックスがいっぱいです。", Label("OKDialog(Clone)/Message"));
 			Tap("OKDialog(Clone)", "OnPressOK");
 
-			long gold = menu.UserData.Gold;
-			Tap("TownStorage(Clone)", "OnTapSell");
-			Tap("YesNoDialog(Clone)", "OnPressYes");
-			Assert.True(RunUntil(() => menu.UserData.Gold > gold));
-			stored = GameServer.Users.Load(userId);
-			Assert.Empty(stored.TownUnitStorage.items);
-			Assert.Equal(stored.UserData.Gold, menu.UserData.Gold);
-			Assert.Equal(string.Format("{0}Gで売却しました。", menu.UserData.Gold - gold), Label("OKDialog(Clone)/Message"));
+			// one row, then the other in the same visit: the second sell sends only the unit left
+			Tap("TownStorage(Clone)", "OnTapSelect");		// all were selected: none now
+			EngineHost.Run(1f);
+			for (int left = 1; left >= 0; left--)
+			{
+				long gold = menu.UserData.Gold;
+				Tap("TownStorage(Clone)/Scroll/Grid/ListUnitIcon0000/iconButton", "OnClick");
+				Tap("TownStorage(Clone)", "OnTapSell");
+				Tap("YesNoDialog(Clone)", "OnPressYes");
+				Assert.True(RunUntil(() => menu.UserData.Gold > gold));
+				Assert.Equal(string.Format("{0}Gで売却しました。", menu.UserData.Gold - gold), Label("OKDialog(Clone)/Message"));
+				Tap("OKDialog(Clone)", "OnPressOK");
+				EngineHost.Run(1f);		// the list again
+				stored = GameServer.Users.Load(userId);
+				Assert.Equal(left, stored.TownUnitStorage.items.Count);
+				Assert.Equal(stored.UserData.Gold, menu.UserData.Gold);
+			}
 		}
 
 		[Fact]

@@ -153,6 +153,7 @@ namespace Menu
 							userLoginData.UserData = townSellData.UserData;
 							userLoginData.TownUnitStorage = townSellData.TownUnitStorage;
 							this.menuController.UpdateLoginData(userLoginData);
+							this.listParam.multiSelectedUnits.Clear();
 							this.menuController.ShowOKDialog(string.Empty, string.Format(Common.LocalizeManager.GetLocalizeString("SysMsg_TownStrage_SoldGold"), new object[] {townSellData.SoldPrice}), "OK").OnPressAction = delegate(OKDialogController dialog)
 							{
 								this.Invoke("GetStorageList", 0);
@@ -195,6 +196,7 @@ namespace Menu
 					Data.UserLoginData userLoginData = new Data.UserLoginData(null, null);
 					Data.AwsJsonSerializer.Serialize(result, userLoginData);
 					this.menuController.UpdateLoginData(userLoginData);
+					this.listParam.multiSelectedUnits.Clear();
 
 					this.menuController.ShowOKDialog(string.Empty, string.Format(Common.LocalizeManager.GetLocalizeString("SysMsg_TownStrage_Join"), ids.Length), "OK").OnPressAction = delegate(OKDialogController dialog)
 					{

@@ -58,13 +58,13 @@ namespace GameServer
 			return Aws.Json(Rules.NewUser(id, call));
 		}
 
-		// UserData -> login: the device's stamina, the area reset it asks, the day's login bonus.
+		// UserData -> login (the user's DeviceKey in the answer): the device's stamina, the area reset it asks, the day's login bonus.
 		static string Update(Call call)
 		{
 			UserLoginData user = call.User;
 			Account account = call.Account;
 			UserData data = user.UserData;
-			if (call.Str("DeviceKey") != data.DeviceKey)
+			if (call.Str("DeviceKey") != string.Empty && call.Str("DeviceKey") != data.DeviceKey)		// empty: the title's cache clear kept only the UserID
 			{
 				throw new ServerError(403, "This account was moved to another device");
 			}
@@ -86,8 +86,8 @@ namespace GameServer
 				Rules.FieldEnemies(user, account);
 			}
 
-			// Login bonus (LoginBonusTable "W01", a row per day of the week's run) once a day; it and the news are of this answer only.
-			string today = DateTime.Now.ToString("yyyy-MM-dd");
+			// Login bonus (LoginBonusTable "W01", a row per day of the week's run) once a day (the request's day); it and the news are of this answer only.
+			string today = call.Now().ToString("yyyy-MM-dd");
 			LoginBonus bonus = null;
 			if (account.LoginDate != today)
 			{
@@ -105,7 +105,7 @@ namespace GameServer
 					bonus.items.Add(day);
 				}
 			}
-			account.LastLoginAt = Aws.Now();
+			account.LastLoginAt = Util.Time.GetUnixTimeMilliseconds(call.Now());
 			ShopRequests.SetOffers(user, account);
 			call.Save();
 			Aws.SetRaw(user, "LoginBonus", bonus);

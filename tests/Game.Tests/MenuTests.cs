@@ -375,7 +375,7 @@ namespace Game.Tests
 			Assert.True(RunUntil(() => menu == null && GameObject.Find("YesNoDialog(Clone)") != null));
 			menu = Find<MenuController>();
 			Assert.Equal("1-2", menu.UserData.MapAreaID);
-			Assert.True(RunUntil(() => Stored(menu).UserFlag.GetFlagValue("DemoFlag_rating0102") == 1));
+			Assert.True(RunUntil(() => StoredUser().UserFlag.GetFlagValue("DemoFlag_rating0102") == 1));
 			Assert.Equal(Text("SysMsg_MenuController_Rating2"), Label("YesNoDialog(Clone)/Message"));
 			Tap("YesNoDialog(Clone)", "OnPressYes");
 			Assert.True(RunUntil(() => Shown(menu, MenuController.UIPanelType.OKDialog)));

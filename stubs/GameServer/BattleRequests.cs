@@ -117,7 +117,7 @@ namespace GameServer
 			{
 				throw new ServerError(409, "No such battle");
 			}
-			// The enemy as it was (a resumed battle outlives the field's enemies of a new login): its FieldData row.
+			// The enemy as it was (a resumed battle may outlive the field's enemies: a move makes them anew): its FieldData row.
 			string area = account.BattleArea;
 			FieldEnemyData enemy = new FieldEnemyData();
 			Aws.Fill(enemy, Tables.Row(TableManager.TableType.FieldData, area, account.BattlePattern));
@@ -203,9 +203,10 @@ namespace GameServer
 					FriendRequests.Bye(data);
 				}
 			}
+			Aws.Child<FieldEnemy>(user, "FieldEnemy").items.RemoveAll(e => e.InstanceID == account.BattleEnemy);
 			account.BattleEnemy = string.Empty;
 			account.BattleUnits.Clear();
-			Rules.FieldEnemies(user, account);
+			Rules.KeepFieldEnemies(user, account);
 			call.Save();
 			Aws.SetRaw(result, "UserData", data);
 			return Aws.Json(result);

@@ -344,19 +344,27 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// The area's enemies from its FieldData rows: a row appears while it was defeated fewer than SpawnLimit times (0: always);
+		/// The area's enemies anew from its FieldData rows: a row appears while it was defeated fewer than SpawnLimit times (0: always);
 		/// a boss row (ExpStop not -1) only once the area's boss exp reaches its ExpStop.
 		/// </summary>
 		public static void FieldEnemies(UserLoginData user, Account account)
 		{
+			Aws.SetRaw(user, "FieldEnemy", null);
+			KeepFieldEnemies(user, account);
+		}
+
+		/// <summary>The field's enemies as they stand, with a boss whose ExpStop the boss exp reached; none left: the area's enemies anew.</summary>
+		public static void KeepFieldEnemies(UserLoginData user, Account account)
+		{
 			string area = user.UserData.MapAreaID;
 			int bossExp = Aws.Child<UserField>(user, "UserField").BossExp;
-			Aws.SetRaw(user, "FieldEnemy", null);
 			FieldEnemy enemies = Aws.Child<FieldEnemy>(user, "FieldEnemy");
+			bool kept = enemies.items.Count > 0;
 			foreach (CsvObject row in Tables.Rows(TableManager.TableType.FieldData, area))
 			{
 				FieldData field = Tables.Wrap<FieldData>(row);
-				if (field.SpawnLimit > 0 && KillCount(account, area, field.PatternID) >= field.SpawnLimit || field.ExpStop >= 0 && bossExp < field.ExpStop)
+				if (field.SpawnLimit > 0 && KillCount(account, area, field.PatternID) >= field.SpawnLimit || field.ExpStop >= 0 && bossExp < field.ExpStop
+					|| kept && (field.ExpStop < 0 || enemies.items.Exists(e => e.PatternID == field.PatternID)))
 				{
 					continue;
 				}

@@ -58,7 +58,7 @@ namespace GameServer
 			return Aws.Json(Rules.NewUser(id, call));
 		}
 
-		// UserData -> login: the device's stamina, the area reset it asks, the day's login bonus.
+		// UserData -> login: the device's stamina, the area reset it asks (else the field's enemies are kept), the day's login bonus.
 		static string Update(Call call)
 		{
 			UserLoginData user = call.User;
@@ -81,9 +81,13 @@ namespace GameServer
 			{
 				FieldRequests.SetBossExp(user, account, 0, new Dictionary<string, int>());
 			}
-			else
+			else if (reset == "1" || reset == "Enemy")
 			{
 				Rules.FieldEnemies(user, account);
+			}
+			else
+			{
+				Rules.KeepFieldEnemies(user, account);
 			}
 
 			// Login bonus (LoginBonusTable "W01", a row per day of the week's run) once a day; it and the news are of this answer only.

@@ -23,10 +23,11 @@ namespace Game.Tests
 		}
 
 		// On the Menu map: taps a field enemy, the hero walks into it. With a `pattern`, the server's field enemies are that band of FieldData
-		// (P0109: the Goblin King's, too strong for a new party).
+		// (P0109: the Goblin King's, too strong for a new party), which the player meets after logging in again.
 		protected BattleController EnterBattle(string pattern)
 		{
-			Assert.True(RunUntil(() => LoadingController.IsDone && !Find<Field.FieldManager>().Paused && Find<Field.EnemyController>() != null));
+			Func<bool> onTheField = () => LoadingController.IsDone && !Find<Field.FieldManager>().Paused && Find<Field.EnemyController>() != null;
+			Assert.True(RunUntil(onTheField));
 			if (pattern != null)
 			{
 				UserLoginData user = StoredUser();
@@ -35,6 +36,8 @@ namespace Game.Tests
 					Aws.Set(stored, "PatternID", pattern);
 				}
 				Users.Save(user);
+				LoginAgain();
+				Assert.True(RunUntil(onTheField));
 			}
 			Field.EnemyController enemy = Find<Field.EnemyController>();
 			metEnemy = enemy.EnemyData.InstanceID;
@@ -106,7 +109,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Win_SendsTheResult_ShowsGoldAndRankUp_ThenTheMenuWithoutTheEnemy()
+		public void Win_SendsTheResult_ShowsGoldAndRankUp_ThenTheMenuWithoutTheEnemy_AlsoAfterARestart()
 		{
 			MeetEnemy();
 			Tap("BattleUI(Clone)", "ToggleAutoMode");
@@ -126,6 +129,13 @@ namespace Game.Tests
 			Assert.True(RunUntil(() => GameObject.Find("Menu/Map(Clone)") != null));
 			Assert.Null(Find<BattleController>());
 			Assert.DoesNotContain(metEnemy, new List<Field.EnemyController>(Object.FindObjectsOfType<Field.EnemyController>()).ConvertAll(e => e.EnemyData.InstanceID));
+
+			// the next start keeps the others where they stood: the hero, on the encounter's spot, meets none at once
+			List<string> others = StoredEnemies();
+			LoginAgain();
+			EngineHost.Run(5f);
+			Assert.Null(Find<BattleController>());
+			Assert.Equal(others, StoredEnemies());
 		}
 	
 		// The boss's band beats the party; the continue is offered (10 crystals): No.
@@ -184,10 +194,6 @@ namespace Game.Tests
 			UserLoginData user = StoredUser();
 			Aws.Set(user.UserData, "CrystalTotal", 5);
 			Users.Save(user);
-			EngineHost.Reset();
-			Boot();
-			Tap("Title", "OnTapTitle");
-			Assert.True(RunUntil(() => GameObject.Find("Menu/Map(Clone)") != null));
 			BattleController battle = EnterBattle("P0109");
 			Tap("BattleUI(Clone)", "ToggleAutoMode");
 			bool offered = false;

@@ -1,7 +1,8 @@
 // Stand-in for Unity's trigger physics: SphereCollider/BoxCollider on objects; each frame the overlaps of active
 // colliders (at least one a trigger; world position and scale, boxes axis-aligned) send OnTriggerEnter/OnTriggerExit
 // to the MonoBehaviours of both objects. No rigid bodies: a pair needs none (colliders of one object, or of an
-// object and its parents/children, never meet).
+// object and its parents/children, never meet). The project's layer collision matrix: the NGUI layer's colliders
+// (the UI's touch boxes) meet no other layer's (the field's).
 using System;
 using System.Collections.Generic;
 
@@ -42,13 +43,15 @@ namespace UnityEngine
 		internal static void Simulate()
 		{
 			List<Collider> cols = Runtime.s_colliders.FindAll(Active);
+			int ui = LayerMask.NameToLayer("NGUI");
 			Dictionary<long, KeyValuePair<Collider, Collider>> now = new Dictionary<long, KeyValuePair<Collider, Collider>>();
 			for (int i = 0; i < cols.Count; i++)
 			{
 				for (int j = i + 1; j < cols.Count; j++)
 				{
 					Collider a = cols[i], b = cols[j];
-					if ((!a.isTrigger && !b.isTrigger) || a.transform.IsChildOf(b.transform) || b.transform.IsChildOf(a.transform))
+					if ((!a.isTrigger && !b.isTrigger) || a.transform.IsChildOf(b.transform) || b.transform.IsChildOf(a.transform)
+						|| (a.m_gameObject.layer == ui) != (b.m_gameObject.layer == ui))
 					{
 						continue;
 					}

@@ -20,7 +20,7 @@
 // or the component of the field's type on a prefab.
 // Serialized fields the file does not mention are filled when it loads: strings with "", arrays/lists empty,
 // reference fields with blank placeholders (a child GameObject named after the field carrying the component, an
-// empty child GameObject, or a blank asset), 3 levels deep. A loaded prefab is an asset: not live until Instantiated.
+// empty child GameObject, both on the object's layer, or a blank asset), 3 levels deep. A loaded prefab is an asset: not live until Instantiated.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -976,6 +976,7 @@ namespace UnityEngine
 				if (owner != null)
 				{
 					go.m_transform.SetParent(owner.m_transform, false);
+					go.layer = owner.layer;
 				}
 				if (type == typeof(GameObject))
 				{

@@ -87,6 +87,22 @@ namespace Game.Tests
 			Assert.Equal(1, PlayerPrefs.GetInt("Field_CameraMode_Zoom"));
 			Assert.Equal(1f, field.cameraZoomRate);
 		}
+		[Fact]
+		public void Walking_TheStaminaTutorialsTapBox_IsNotMetOnTheField()
+		{
+			StartOnField();
+			int thrown = 0;
+			Application.LogCallback onLog = (condition, stack, type) => { thrown += type == LogType.Exception ? 1 : 0; };
+			Application.logMessageReceived += onLog;
+			for (int i = 0; i < 4; i++)
+			{
+				Drag(0f, i % 2 == 0 ? -100f : 100f, 2f);		// the pad: down and up over the start, where the story player's box lies
+			}
+			Application.logMessageReceived -= onLog;
+			Assert.NotNull(GameObject.Find("StoryPlayer(Clone)/colider"));
+			Assert.Equal(0, thrown);
+		}
+
 		// Where a point of the field shows on the screen (the field camera).
 		static Vector3 OnScreen(Vector3 world)
 		{

@@ -4,7 +4,8 @@
 //                                  (`path#n`: the n-th active object at that path, where a list's rows share it)
 //   press <x> <y>                  touch the screen at pixel (x, y) (from the bottom left), or move the held touch there
 //   release                        lift the touch
-//   wait <seconds>                 run frames
+//   wait <seconds>                 run frames, each lasting at least its 1/30 s of real time (as a device's frame does:
+//                                  the game's saving thread and the device clock move on with them)
 //   show                           print the active objects with their labels' text
 //   quit
 using System;
@@ -60,7 +61,7 @@ public static class Player
 			}
 			if (words[0] == "wait" && words.Length > 1)
 			{
-				EngineHost.Run(float.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture));
+				Wait(float.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture));
 			}
 			else if (words[0] == "send" && words.Length > 2)
 			{
@@ -84,6 +85,22 @@ public static class Player
 			}
 		}
 		PlayerPrefs.Save();		// as Unity does when the application quits
+	}
+
+	// The frames of `seconds`, each one sleeping the rest of its 1/30 s of real time (tests step without it).
+	static void Wait(float seconds)
+	{
+		System.Diagnostics.Stopwatch frame = new System.Diagnostics.Stopwatch();
+		for (int i = (int)Math.Ceiling(seconds / EngineHost.FrameTime - 0.0001); i > 0; i--)
+		{
+			frame.Restart();
+			EngineHost.Step();
+			int rest = (int)Math.Ceiling(EngineHost.FrameTime * 1000 - frame.Elapsed.TotalMilliseconds);
+			if (rest > 0)
+			{
+				System.Threading.Thread.Sleep(rest);
+			}
+		}
 	}
 
 	public static void Send(string objectName, string method, string arg)

@@ -6,7 +6,7 @@
 //   release                        lift the touch
 //   wait <seconds>                 run frames, each lasting at least its 1/30 s of real time (as a device's frame does:
 //                                  the game's saving thread and the device clock move on with them)
-//   show                           print the active objects with their labels' text
+//   show                           print the active objects with their labels' text and their playing sounds
 //   quit
 using System;
 using System.IO;
@@ -182,6 +182,25 @@ public static class Player
 		return text.ToString();
 	}
 
+	// What is heard of a source: its volume through its mixer group, whose volume (dB) the game's mixer exposes as
+	// "<group>Volume" (BGMVolume, SoundVolume ...), under "MasterVolume".
+	static float Heard(AudioSource source)
+	{
+		float volume = source.volume;
+		float db;
+		if (source.outputAudioMixerGroup != null)
+		{
+			foreach (string parameter in new[] { source.outputAudioMixerGroup.name + "Volume", "MasterVolume" })
+			{
+				if (source.outputAudioMixerGroup.audioMixer.GetFloat(parameter, out db))
+				{
+					volume *= (float)Math.Pow(10, db / 20);
+				}
+			}
+		}
+		return volume;
+	}
+
 	static void Show(Transform t, int depth, StringBuilder text)
 	{
 		if (!t.gameObject.activeInHierarchy)
@@ -195,6 +214,13 @@ public static class Player
 			text.Append(": ").Append(label.text);
 		}
 		text.AppendLine();
+		foreach (AudioSource source in t.GetComponents<AudioSource>())
+		{
+			if (source.isPlaying)
+			{
+				text.Append(' ', depth * 2 + 2).Append("AudioSource: ").Append(source.clip.name).Append(" (volume ").Append(Heard(source).ToString("0.##", System.Globalization.CultureInfo.InvariantCulture)).AppendLine(")");
+			}
+		}
 		for (int i = 0; i < t.childCount; i++)
 		{
 			Show(t.GetChild(i), depth + 1, text);

@@ -1,4 +1,4 @@
-// Stands in for UnityEngine.AudioClip, AudioSource, AudioSettings and UnityEngine.Audio.AudioMixer(Group): playback state on the simulated clock, no sound.
+// Stands in for UnityEngine.AudioClip, AudioSource, AudioSettings and UnityEngine.Audio.AudioMixer(Group): playback state on the simulated clock, no sound (a group knows its mixer, whose parameters the game sets).
 using System.Collections.Generic;
 using UnityEngine.Audio;
 
@@ -89,6 +89,7 @@ namespace UnityEngine.Audio
 {
 	public class AudioMixerGroup : Object
 	{
+		public AudioMixer audioMixer { get; internal set; }
 	}
 
 	public class AudioMixer : Object
@@ -114,6 +115,7 @@ namespace UnityEngine.Audio
 			{
 				group = new AudioMixerGroup();
 				group.name = subPath.Substring(subPath.LastIndexOf('/') + 1);
+				group.audioMixer = this;
 				groups[subPath] = group;
 			}
 			return new AudioMixerGroup[] { group };

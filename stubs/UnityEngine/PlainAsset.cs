@@ -17,7 +17,7 @@
 // field's type); `ref <path>` an object of the same prefab by its path from the root (`ref .` is the root): the
 // GameObject, its Transform, or the component of the field's type on it (`ref <path> Type`: the component of that
 // type); `asset <path>` another asset file by its path under src/ (e.g. `asset Assets/resources/Table/UnitData.csv`),
-// or the component of the field's type on a prefab.
+// or the component of the field's type on a prefab (missing art, e.g. an audio clip: a blank one named after its file).
 // Serialized fields the file does not mention are filled when it loads: strings with "", arrays/lists empty,
 // reference fields with blank placeholders (a child GameObject named after the field carrying the component, an
 // empty child GameObject, both on the object's layer, or a blank asset), 3 levels deep. A loaded prefab is an asset: not live until Instantiated.
@@ -479,7 +479,7 @@ namespace UnityEngine
 			}
 			if (word == "asset")
 			{
-				Object asset = Load(Path.Combine(EngineHost.SrcFolder, path), ctx.cache);
+				Object asset = Load(Path.Combine(EngineHost.SrcFolder, path), ctx.cache) ?? BlankArt(path, type);
 				if (asset == null)
 				{
 					throw new FormatException("no asset file " + path);

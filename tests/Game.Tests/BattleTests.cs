@@ -269,6 +269,7 @@ namespace Game.Tests
 			// wait|TurnEnd: the battle plays a turn; then the story goes on, and exit leaves for the Menu
 			Tap("StoryPlayer(Clone)", "OnTap");
 			Assert.True(RunUntil(() => battle.CurrentPhase == BattleController.Phase.EndTurn && Demo.StoryPlayer.GetState() == Demo.StoryPlayer.State.Waiting, 120f));
+			Assert.Equal("[3F2410FF]よく戦いました。道が開けました。[FFFFFF00][-]", Label("StoryPlayer(Clone)/Default(Clone)/Window/Frame/Text/Label"));	// the second text alone
 			Tap("StoryPlayer(Clone)", "OnTap");
 			Assert.True(RunUntil(() => GameObject.Find("Menu/Map(Clone)") != null, 60f));
 			Assert.True(RunUntil(() => StoredUser().UserFlag.GetFlagValue("DemoFlag_demo0001_1") == 1));

@@ -103,6 +103,7 @@ namespace Game.Tests
 		{
 			MenuController menu = StartInMenu();
 			Assert.True(RunUntil(() => OnTop(menu, MenuController.UIPanelType.LoginBonus)));
+			Assert.True(RunUntil(() => Demo.StoryPlayer.GetActiveStoryStage() != null && Demo.StoryPlayer.GetActiveStoryStage().Name == "LoginParme"));	// its story's stage
 			ListLoginBonusController[] days = Find<LoginBonusController>().IconRoot.GetComponentsInChildren<ListLoginBonusController>();
 			Assert.Equal(new[] { "1000G", "100FP", "2000G", "x1", "200FP", "5000G", "x5" }, days.Select(d => d.Desc.text));
 			Assert.False(days[0].Stamp.activeSelf);

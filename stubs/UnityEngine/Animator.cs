@@ -6,8 +6,8 @@
 //         name: Open          the state (Play/CrossFade by this name)
 //         trigger: ToOpen     SetTrigger(trigger) enters it (optional)
 //         length: 0.5         seconds; normalizedTime runs from 0 to 1 over it (0: at its end at once)
-//         events:             the clip's animation events: at `time` seconds, `function` (with `stringParameter`
-//           -                 when it is set) is sent to the object's MonoBehaviours, as Unity does
+//         events:             the clip's animation events: at `time` seconds, `function` is sent to the object's
+//           -                 MonoBehaviours, as Unity does
 //             time: 0.5
 //             function: EndAnimation
 // The first state is the default state, entered when the Animator is enabled. A state not listed has no length.
@@ -45,7 +45,6 @@ namespace UnityEngine
 		{
 			public float time;
 			public string function;
-			public string stringParameter;
 		}
 
 		// Parameter values kept outside the fields: a clone starts with none, as a new Animator does.
@@ -159,7 +158,7 @@ namespace UnityEngine
 					}
 					if (e.time >= from && (e.time < a.time || a.time >= s.length && e.time <= a.time))
 					{
-						a.gameObject.SendMessage(e.function, string.IsNullOrEmpty(e.stringParameter) ? null : e.stringParameter, SendMessageOptions.DontRequireReceiver);
+						a.gameObject.SendMessage(e.function, null, SendMessageOptions.DontRequireReceiver);
 					}
 				}
 				if (a.state == s && a.time >= s.length)

@@ -15,27 +15,34 @@ namespace Game.Tests
 	{
 		protected string metEnemy;
 
-		// A new player "Hero" on the Menu map walks into a field enemy: the encounter loads the Battle scene.
-		protected BattleController MeetEnemy(bool boss = false)
+		// A new player "Hero" on the Menu map walks into a field enemy: the encounter loads the Battle scene. With a `pattern`,
+		// the server's field enemies are that band of FieldData (P0109: the Goblin King's, too strong for a new party), which
+		// "Hero" meets after logging in again.
+		protected BattleController MeetEnemy(string pattern = null)
 		{
-			StartOnMap();
-			return EnterBattle(boss ? "P0109" : null);
+			if (pattern == null)
+			{
+				StartOnMap();
+			}
+			else
+			{
+				ReturnWith((user, account) => Band(user, pattern));
+			}
+			return EnterBattle();
 		}
 
-		// On the Menu map: taps a field enemy, the hero walks into it. With a `pattern`, the server's field enemies are that band of FieldData
-		// (P0109: the Goblin King's, too strong for a new party).
-		protected BattleController EnterBattle(string pattern)
+		protected static void Band(UserLoginData user, string pattern)
+		{
+			foreach (FieldEnemyData stored in user.FieldEnemy.Items)
+			{
+				Aws.Set(stored, "PatternID", pattern);
+			}
+		}
+
+		// On the Menu map: taps a field enemy, the hero walks into it.
+		protected BattleController EnterBattle()
 		{
 			Assert.True(RunUntil(() => LoadingController.IsDone && !Find<Field.FieldManager>().Paused && Find<Field.EnemyController>() != null));
-			if (pattern != null)
-			{
-				UserLoginData user = StoredUser();
-				foreach (FieldEnemyData stored in user.FieldEnemy.Items)
-				{
-					Aws.Set(stored, "PatternID", pattern);
-				}
-				Users.Save(user);
-			}
 			Field.EnemyController enemy = Find<Field.EnemyController>();
 			metEnemy = enemy.EnemyData.InstanceID;
 			Vector3 point = Camera.main.WorldToScreenPoint(enemy.transform.position);		// a tap on it: the hero walks into it
@@ -101,7 +108,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Win_SendsTheResult_ShowsGoldAndRankUp_ThenTheMenuWithoutTheEnemy()
+		public void Win_SendsTheResult_ShowsGoldAndRankUp_ThenTheMenuWithoutTheEnemy_AlsoAfterARestart()
 		{
 			MeetEnemy();
 			Tap("BattleUI(Clone)", "ToggleAutoMode");
@@ -121,12 +128,19 @@ namespace Game.Tests
 			Assert.True(RunUntil(() => GameObject.Find("Menu/Map(Clone)") != null));
 			Assert.Null(Find<BattleController>());
 			Assert.DoesNotContain(metEnemy, new List<Field.EnemyController>(Object.FindObjectsOfType<Field.EnemyController>()).ConvertAll(e => e.EnemyData.InstanceID));
+
+			// the next start keeps the others where they stood: the hero, on the encounter's spot, meets none at once
+			List<string> others = StoredEnemies();
+			LoginAgain();
+			EngineHost.Run(5f);
+			Assert.Null(Find<BattleController>());
+			Assert.Equal(others, StoredEnemies());
 		}
 	
 		// The boss's band beats the party; the continue is offered (10 crystals): No.
 		protected BattleController LoseToTheBoss()
 		{
-			BattleController battle = MeetEnemy(true);
+			BattleController battle = MeetEnemy("P0109");
 			Tap("BattleUI(Clone)", "ToggleAutoMode");
 			Assert.True(RunUntil(() => battle.CurrentPhase == BattleController.Phase.Continue, 300f), battle.CurrentPhase.ToString());
 			Assert.Equal("Continue?", Label("BattleUI(Clone)/YesNoDialog/Title"));
@@ -173,8 +187,12 @@ namespace Game.Tests
 		[Fact]
 		public void Continue_NotOffered_WithTooFewCrystals()
 		{
-			ReturnWith((user, account) => Aws.Set(user.UserData, "CrystalTotal", 5));
-			BattleController battle = EnterBattle("P0109");
+			ReturnWith((user, account) =>
+			{
+				Aws.Set(user.UserData, "CrystalTotal", 5);
+				Band(user, "P0109");
+			});
+			BattleController battle = EnterBattle();
 			Tap("BattleUI(Clone)", "ToggleAutoMode");
 			bool offered = false;
 			Assert.True(RunUntil(() => (offered |= battle.CurrentPhase == BattleController.Phase.Continue) || battle.CurrentPhase == BattleController.Phase.Exiting, 300f));
@@ -248,6 +266,7 @@ namespace Game.Tests
 			// wait|TurnEnd: the battle plays a turn; then the story goes on, and exit leaves for the Menu
 			Tap("StoryPlayer(Clone)", "OnTap");
 			Assert.True(RunUntil(() => battle.CurrentPhase == BattleController.Phase.EndTurn && Demo.StoryPlayer.GetState() == Demo.StoryPlayer.State.Waiting, 120f));
+			Assert.Equal("[3F2410FF]よく戦いました。道が開けました。[FFFFFF00][-]", Label("StoryPlayer(Clone)/Default(Clone)/Window/Frame/Text/Label"));	// the second text alone
 			Tap("StoryPlayer(Clone)", "OnTap");
 			Assert.True(RunUntil(() => GameObject.Find("Menu/Map(Clone)") != null, 60f));
 			Assert.True(RunUntil(() => StoredUser().UserFlag.GetFlagValue("DemoFlag_demo0001_1") == 1));
@@ -403,8 +422,7 @@ namespace Game.Tests
 		[Fact]
 		public void Rule_RotationMovesTheRowsForward()
 		{
-			StartOnMap();
-			BattleController battle = EnterBattle("P0102");		// slimes in the front and the middle row
+			BattleController battle = MeetEnemy("P0102");		// slimes in the front and the middle row
 			battle.IsEnemyInvincible = true;
 			FormationController formation = battle.FormationController;
 			Assert.True(RunUntil(() => battle.CurrentPhase == BattleController.Phase.EndTurn, 120f));

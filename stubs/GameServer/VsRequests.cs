@@ -286,7 +286,7 @@ namespace GameServer
 		{
 			UserLoginData user = call.User;
 			Account account = call.Account;
-			int rp = 0, bp = 0;
+			int rp = user.VsData.RankPoint, bp = user.VsData.BattlePoint;
 			foreach (string eventId in EndedEvents(account))
 			{
 				int point = account.EventPoints[eventId];
@@ -301,16 +301,12 @@ namespace GameServer
 						int high = condition.Length > 2 ? (condition[2] == "inf" ? int.MaxValue : int.Parse(condition[2])) : low;
 						if (low <= value && value <= high)
 						{
-							List<string> others = new List<string>();
+							List<string> points = new List<string>(), others = new List<string>();
 							foreach (string[] p in Rules.List(reward.Reward))
 							{
-								rp += p[0] == "RP" ? int.Parse(p[1]) : 0;
-								bp += p[0] == "BP" ? int.Parse(p[1]) : 0;
-								if (p[0] != "RP" && p[0] != "BP")
-								{
-									others.Add(string.Join(":", p));
-								}
+								(p[0] == "RP" || p[0] == "BP" ? points : others).Add(string.Join(":", p));
 							}
+							Rules.Grant(user, account, "(" + string.Join(",", points) + ")");
 							if (others.Count > 0)
 							{
 								MessageRequests.SendMessage(user, account, eventId, reward.Condition, "(" + string.Join(",", others) + ")");
@@ -321,8 +317,9 @@ namespace GameServer
 				}
 				account.EventsRewarded.Add(eventId);
 			}
-			Aws.Set(user.VsData, "RankPoint", user.VsData.RankPoint + rp);
-			Aws.Set(user.VsData, "BattlePoint", user.VsData.BattlePoint + bp);
+			Aws.SetRaw(user, "PresentItem", null);		// Grant's list of what it gave: the answer's sums say it
+			rp = user.VsData.RankPoint - rp;
+			bp = user.VsData.BattlePoint - bp;
 			call.Save();
 			return "{\"UserMessage\": " + Aws.Json(Aws.Child<UserMessage>(user, "UserMessage").items) + ", \"RPGot\": " + rp + ", \"BPGot\": " + bp + "}";
 		}

@@ -79,6 +79,7 @@ namespace Game.Tests
 			Assert.Equal(1, PlayerPrefs.GetInt("Field_CameraMode_Zoom"));
 			Assert.Equal(1f, field.cameraZoomRate);
 		}
+
 		[Fact]
 		public void Walking_TheStaminaTutorialsTapBox_IsNotMetOnTheField()
 		{

@@ -31,9 +31,8 @@ namespace Game.Tests
 			GameServer.Users.Save(user);
 		}
 
-		static MenuController OpenGacha()
+		static MenuController OpenGacha(MenuController menu)
 		{
-			MenuController menu = OnTheMap();
 			Tap("Footer(Clone)", "OnPressGacha");
 			Assert.True(RunUntil(() => GameObject.Find("Menu/Gacha(Clone)") != null));
 			return menu;
@@ -42,7 +41,7 @@ namespace Game.Tests
 		[Fact]
 		public void Premium11_DrawsElevenUnits_ShowsTheIconGrid_CrystalsFall()
 		{
-			MenuController menu = OpenGacha();
+			MenuController menu = OpenGacha(OnTheMap());
 			SetServerCrystals(menu, 60);
 			Tap("Gacha(Clone)", "Premium11");
 			Tap("YesNoDialog(Clone)", "OnPressYes");
@@ -63,7 +62,7 @@ namespace Game.Tests
 		[Fact]
 		public void Normal01_ForFriendPoints_DrawsOneUnit_FriendPointsFall()
 		{
-			MenuController menu = OpenGacha();
+			MenuController menu = OpenGacha(OnTheMap());
 			UserLoginData user = StoredUser();
 			GameServer.Aws.Set(user.UserData, "FriendPoint", 250);
 			GameServer.Users.Save(user);
@@ -77,7 +76,7 @@ namespace Game.Tests
 		[Fact]
 		public void Premium11_WithTooFewCrystals_IsRefused()
 		{
-			MenuController menu = OpenGacha();
+			MenuController menu = OpenGacha(OnTheMap());
 			Tap("Gacha(Clone)", "Premium11");
 			Tap("YesNoDialog(Clone)", "OnPressYes");
 			Assert.True(RunUntil(() => GameObject.Find("OKDialog(Clone)") != null));
@@ -89,9 +88,7 @@ namespace Game.Tests
 		[Fact]
 		public void Gacha_WithAFullUnitBox_IsRefused()
 		{
-			MenuController menu = ReturnWith((user, account) => GameServer.Aws.Set(user.UserData, "UnitBox", 4));
-			Tap("Footer(Clone)", "OnPressGacha");
-			Assert.True(RunUntil(() => GameObject.Find("Menu/Gacha(Clone)") != null));
+			OpenGacha(ReturnWith((user, account) => GameServer.Aws.Set(user.UserData, "UnitBox", 4)));
 			Tap("Gacha(Clone)", "Premium01");
 			Tap("YesNoDialog(Clone)", "OnPressYes");
 			Assert.True(RunUntil(() => GameObject.Find("OKDialog(Clone)") != null));

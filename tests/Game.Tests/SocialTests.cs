@@ -67,16 +67,32 @@ namespace Game.Tests
 			Assert.Equal("3000", Label("Header(Clone)/label:current-gold({0})"));
 		}
 
+		// The first row's button (hire, unfollow, follow back), confirmed.
+		static void PressFirstUser()
+		{
+			EngineHost.Run(0.5f);
+			Tap("User(Clone)/Button#1", "OnClick");
+			Tap("YesNoDialog(Clone)", "OnPressYes");
+			Assert.True(RunUntil(() => GameObject.Find("OKDialog(Clone)") != null));
+		}
+
+		// Option -> friends -> a list ("ShowFollowingList", "ShowFollowerList").
+		static void OpenFriendList(string list)
+		{
+			Tap("Footer(Clone)", "OnPressOther");
+			Assert.True(RunUntil(() => GameObject.Find("Menu/Option(Clone)") != null));
+			Tap("Option(Clone)", "OnPressGoFriendMenu");
+			Assert.True(RunUntil(() => GameObject.Find("Menu/FriendMenu(Clone)") != null));
+			Tap("FriendMenu(Clone)", list);
+		}
+
 		static MenuController WithHeroCast(out int heroId)
 		{
 			MenuController menu = SecondPlayerOnTheMap(out heroId);
 			Tap("Map(Clone)", "SearchAdventurer");
 			Assert.True(RunUntil(() => Player.Find("User(Clone)/Name#1") != null));
 			Assert.Equal("Hero", Label("User(Clone)/Name#1"));
-			EngineHost.Run(0.5f);
-			Tap("User(Clone)/Button#1", "OnClick");
-			Tap("YesNoDialog(Clone)", "OnPressYes");
-			Assert.True(RunUntil(() => GameObject.Find("OKDialog(Clone)") != null));
+			PressFirstUser();
 			Tap("OKDialog(Clone)", "OnPressOK");
 			Assert.True(RunUntil(() => GameObject.Find("Menu/Map(Clone)") != null));
 			return menu;
@@ -108,18 +124,11 @@ namespace Game.Tests
 			Assert.Null(GameObject.Find("CurrentFriend(Clone)/FollowButton"));
 			Assert.NotNull(GameObject.Find("CurrentFriend(Clone)/UnfollowButton"));
 
-			Tap("Footer(Clone)", "OnPressOther");
-			Assert.True(RunUntil(() => GameObject.Find("Menu/Option(Clone)") != null));
-			Tap("Option(Clone)", "OnPressGoFriendMenu");
-			Assert.True(RunUntil(() => GameObject.Find("Menu/FriendMenu(Clone)") != null));
-			Tap("FriendMenu(Clone)", "ShowFollowingList");
+			OpenFriendList("ShowFollowingList");
 			Assert.True(RunUntil(() => Player.Find("Followings(Clone)/ScrollView/List/User(Clone)/Name#1") != null));
 			Assert.Equal("Hero", Label("Followings(Clone)/ScrollView/List/User(Clone)/Name#1"));
 			Assert.Equal("1", Label("Followings(Clone)/FriendNum"));
-			EngineHost.Run(0.5f);
-			Tap("User(Clone)/Button#1", "OnClick");
-			Tap("YesNoDialog(Clone)", "OnPressYes");
-			Assert.True(RunUntil(() => GameObject.Find("OKDialog(Clone)") != null));
+			PressFirstUser();
 			Assert.Empty(GameServer.Users.LoadAccount(menu.UserData.UserID).Following);
 			Assert.Equal(0, menu.UserData.FriendNum);
 		}
@@ -133,17 +142,10 @@ namespace Game.Tests
 			hero.Following.Add(menu.UserData.UserID);		// Hero followed Ace meanwhile
 			GameServer.Users.SaveAccount(hero);
 
-			Tap("Footer(Clone)", "OnPressOther");
-			Assert.True(RunUntil(() => GameObject.Find("Menu/Option(Clone)") != null));
-			Tap("Option(Clone)", "OnPressGoFriendMenu");
-			Assert.True(RunUntil(() => GameObject.Find("Menu/FriendMenu(Clone)") != null));
-			Tap("FriendMenu(Clone)", "ShowFollowerList");
+			OpenFriendList("ShowFollowerList");
 			Assert.True(RunUntil(() => Player.Find("User(Clone)/Name#1") != null));
 			Assert.Equal("Hero", Label("User(Clone)/Name#1"));
-			EngineHost.Run(0.5f);
-			Tap("User(Clone)/Button#1", "OnClick");
-			Tap("YesNoDialog(Clone)", "OnPressYes");
-			Assert.True(RunUntil(() => GameObject.Find("OKDialog(Clone)") != null));
+			PressFirstUser();
 			Assert.Contains(heroId, GameServer.Users.LoadAccount(menu.UserData.UserID).Following);
 			Assert.Equal(1, menu.UserData.FriendNum);
 		}

@@ -691,7 +691,7 @@ public class ActionMediator
 	{
 		float duration = 2.0f;
 		float dtemp = 2.0f;
-		if(float.TryParse(option[1], out dtemp ) ){
+		if(float.TryParse(option[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out dtemp ) ){
 			duration = dtemp;
 		}else{
 			Common.Debug.LogErrorFormat("Scheduler: Invalid duration for Name command: {0}", option[1]);
@@ -733,9 +733,9 @@ public class ActionMediator
 		UnityEngine.Vector3 vec = new UnityEngine.Vector3(0,0,0);
 		string[] parameters = str.Split("(),".ToCharArray(), System.StringSplitOptions.RemoveEmptyEntries);
 
-		vec.x = float.Parse(parameters[0]);
-		vec.y = float.Parse(parameters[1]);
-		vec.z = float.Parse(parameters[2]);
+		vec.x = float.Parse(parameters[0], System.Globalization.CultureInfo.InvariantCulture);
+		vec.y = float.Parse(parameters[1], System.Globalization.CultureInfo.InvariantCulture);
+		vec.z = float.Parse(parameters[2], System.Globalization.CultureInfo.InvariantCulture);
 
 		return vec;
 	}

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Globalization;
 using Common;
 
 namespace Chara {
@@ -77,6 +78,7 @@ namespace Chara {
             Reset();
             commandQueue = new System.Collections.Generic.Queue<SchedulerData.Command>(data.Commands);
             if (commandQueue.Count == 0) {
+                isActive = true;
                 End();
                 return;
             }
@@ -309,16 +311,16 @@ namespace Chara {
             UnityEngine.Color color = new UnityEngine.Color(1.0f, 1.0f, 1.0f, 1.0f);
             string[] values = str.Split(",".ToCharArray(), System.StringSplitOptions.RemoveEmptyEntries);
             if (values.Length > 0) {
-                color.r = float.Parse(values[0]);
+                color.r = float.Parse(values[0], CultureInfo.InvariantCulture);
             }
             if (values.Length > 1) {
-                color.g = float.Parse(values[1]);
+                color.g = float.Parse(values[1], CultureInfo.InvariantCulture);
             }
             if (values.Length > 2) {
-                color.b = float.Parse(values[2]);
+                color.b = float.Parse(values[2], CultureInfo.InvariantCulture);
             }
             if (values.Length > 3) {
-                color.a = float.Parse(values[3]);
+                color.a = float.Parse(values[3], CultureInfo.InvariantCulture);
             }
             return color;
         }

@@ -92,7 +92,7 @@ namespace Chara {
 
             public float GetOptionValueF(string key) {
                 float result;
-                if (!float.TryParse(options_[key], out result)) {
+                if (!float.TryParse(options_[key], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out result)) {
                     Common.Debug.LogError("Option value cannot convert to Float");
                 }
                 return result;

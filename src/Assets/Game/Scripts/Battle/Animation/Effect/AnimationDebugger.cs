@@ -101,7 +101,7 @@ namespace Battle
 		{
 			if (GUI.Button(new Rect(0, 0, 80, 20), "Capture"))
 			{
-				CaptureScreen(_fileName);
+				StartCoroutine(CaptureAtEndOfFrame(_fileName));
 			}
 
 			if (GUI.Button(new Rect(85, 0, 60, 20), "Rebuild"))
@@ -118,6 +118,12 @@ namespace Battle
 			{
 				PlayUnitsActionOnArea(AreaType.Enemy);
 			}
+		}
+
+		private IEnumerator CaptureAtEndOfFrame(string filePath)
+		{
+			yield return new WaitForEndOfFrame();
+			CaptureScreen(filePath);
 		}
 
 		private IEnumerator CaptureAllCharacter()

@@ -35,6 +35,16 @@ public class NoahController : MonoBehaviour {
     protected int userId = -1;
 
     /// <summary>
+    /// ユーザーID登録のリトライ回数
+    /// </summary>
+    protected int guidRetryCount = 0;
+
+    /// <summary>
+    /// 特典表示のリトライ回数
+    /// </summary>
+    protected int rewardRetryCount = 0;
+
+    /// <summary>
     /// Noahからのコールバック取得
     /// </summary>
     public void Init () {
@@ -208,6 +218,7 @@ public class NoahController : MonoBehaviour {
             return;
         }
         instance.userId = userId_;
+        instance.guidRetryCount = 0;
         instance.StartCoroutine(instance.SetUserIDDelay(userId_, 0.1f));
     }
     
@@ -231,7 +242,10 @@ public class NoahController : MonoBehaviour {
         case Noah.ResultState.UNCONNECT:
             // 未接続状態ならリトライ
             Debug.Log("OnSetGUID:Unconnected");
-            SetUserID(userId);
+            if(guidRetryCount<3){
+                StartCoroutine(SetUserIDDelay(userId, 0.1f));
+                guidRetryCount++;
+            }
             break;
         case Noah.ResultState.FAILURE:
             // 接続失敗
@@ -380,6 +394,7 @@ public class NoahController : MonoBehaviour {
     /// ----------------------------------------------------------------------
 
     protected void CheckReward(float delay = 0f){
+        instance.rewardRetryCount = 0;
         instance.StartCoroutine(instance.ShowRewardViewDelay(delay));
     }
 
@@ -399,7 +414,10 @@ public class NoahController : MonoBehaviour {
         switch(retState)
         {
         case Noah.ResultState.UNCONNECT:
-            StartCoroutine(ShowRewardViewDelay(0.1f));
+            if(rewardRetryCount<3){
+                StartCoroutine(ShowRewardViewDelay(0.1f));
+                rewardRetryCount++;
+            }
             break;
         case Noah.ResultState.FAILURE:
             break;

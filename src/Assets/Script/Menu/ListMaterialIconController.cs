@@ -156,6 +156,9 @@ public class ListMaterialIconController : MonoBehaviour {
 			if(Display == DisplayStyle.Disabled) {
 				iconImage.color = new Color(0.5f, 0.5f, 0.5f);
 			}
+			else {
+				iconImage.color = Color.white;
+			}
 		}
 
 		ReloadLabel();

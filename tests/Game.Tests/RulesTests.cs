@@ -104,5 +104,21 @@ namespace Game.Tests
 			Assert.Equal(LocalStatus.StatusTypes.Poison, poison.StatusType);
 			Assert.Equal(new object[] { 60f, 3, LocalStatus.PhaseType.TurnEnd, 2 }, new object[] { poison.Value, poison.Turn, poison.Phase, poison.Priority });
 		}
+
+		[Fact]
+		public void MasterDecimals_ReadAlikeOnADecimalCommaDevice()
+		{
+			// 1-3 Dark Highlands: Stamina 1.5 a step, also on a device whose locale writes 1,5
+			System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+			System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+			try
+			{
+				Assert.Equal(1.5f, TableManager.GetAreaData("1-3").Stamina);
+			}
+			finally
+			{
+				System.Globalization.CultureInfo.CurrentCulture = culture;
+			}
+		}
 	}
 }

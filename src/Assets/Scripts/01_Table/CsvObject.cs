@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 
 using UnityEngine;
 using Common;
@@ -75,7 +76,7 @@ namespace Table
 		{
 			if (this.values.ContainsKey(key)){
 				float tmp = 0f;
-				if ( float.TryParse( this.values[key], out tmp ) ) {
+				if ( float.TryParse( this.values[key], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out tmp ) ) {
 					return tmp;
 				}
 			}

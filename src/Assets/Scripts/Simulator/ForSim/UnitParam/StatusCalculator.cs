@@ -31,7 +31,7 @@ public class StatusCalculator : MonoBehaviour
 		// とりあえずインデックスだけ確認
 		if (param != null && param.Length > index && param [index] != null) {
 			float ret = def;
-			float.TryParse (param [index], out ret);
+			float.TryParse (param [index], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out ret);
 			return ret;
 		}
 		return def;
@@ -206,7 +206,7 @@ public class StatusCalculator : MonoBehaviour
 		if (action != null) {
 			if (action.EffectType == ActionData.EffectIDType.Heal) {
 				float coef = 1.0f;
-				float.TryParse (action.EffectParam [0], out coef);
+				float.TryParse (action.EffectParam [0], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out coef);
 				ret = GetRandomValue ((int)(healSpd * coef), 0.05f);
 			} else {
 				Common.Debug.LogError ("Invalid action data for heal. Unit:" + unit.Data.UnitName_jp);

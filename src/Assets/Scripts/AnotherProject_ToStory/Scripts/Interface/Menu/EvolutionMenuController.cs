@@ -695,13 +695,13 @@ namespace Menu
 				string.Empty
 			};
 
-			if (this.unitListParam.RequiredUnits != null)
+			if (this.requiredUnits != null)
 			{
-				sacrificeIds = new string[this.unitListParam.RequiredUnits.Length];
+				sacrificeIds = new string[this.requiredUnits.Length];
 
-				for (int i = 0; i < this.unitListParam.RequiredUnits.Length; i++)
+				for (int i = 0; i < this.requiredUnits.Length; i++)
 				{
-					sacrificeIds[i] = this.unitListParam.RequiredUnits[i].InstanceID;
+					sacrificeIds[i] = this.requiredUnits[i].InstanceID;
 				}
 			}
 			menuController.ShowUIGuard(true);

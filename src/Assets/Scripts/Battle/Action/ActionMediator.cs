@@ -323,7 +323,7 @@ public class ActionMediator
 		}
 
 		// スキル実行中
-		if (nextActionSet.unit.IsSchedulerRunning() )
+		if (nextActionSet.unit != null && nextActionSet.unit.IsSchedulerRunning() )
 		{
 			return;
 		}
@@ -337,6 +337,7 @@ public class ActionMediator
 			ActionEmptyFlag = false;
 			ActionSpeedCountFlag = false;
 			ActionSpeedCount = 0.0f;    //ゲージ表示用の変数をリセット
+			battleController.uiController.timeBarCon.gameObject.SetActive(false);
 			beginNextAction();
 		}
 	}

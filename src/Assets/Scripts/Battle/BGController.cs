@@ -61,7 +61,7 @@ namespace Battle{
 			Vector3 cameraVec;
 			cameraVec = mainCamera_.transform.TransformDirection(Vector3.forward);
 			// 陣が向いている方向
-			cameraVec = this.transform.TransformDirection(cameraVec);
+			cameraVec = this.transform.InverseTransformDirection(cameraVec);
 
 			// 向いているわけではないがわかりやすく分岐
 			if(cameraVec.x >= 0.0f){

@@ -1596,9 +1596,11 @@ namespace Battle
 							if(isMatched01 == true)
 							{
 								StatusData status	= StatusFactory.Create(parseColon);
-								status.Turn			= -1;								
 								if(status != null)
-									unit.AddStatus(status);	
+								{
+									status.Turn			= -1;
+									unit.AddStatus(status);
+								}
 								
 							}
 						}

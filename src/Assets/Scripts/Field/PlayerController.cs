@@ -708,7 +708,7 @@ public class PlayerController : MonoBehaviour
 					Common.Debug.Log ("FM:Paused by PlayerController on warp");
 				}
 			}
-		} else if (trigger.type == TriggerData.TriggerType.Town || locationType == LocationType.Field) {
+		} else if (trigger.type == TriggerData.TriggerType.Town && locationType == LocationType.Field) {
 			// 移動中（デバッグ中）止まらず進む
 			if (!DebugConfig.Instance.AutoBattleMode) {
 				// Loading中だったら町は無効に

@@ -146,6 +146,30 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void DecimalsReadAndSaveAlikeOnADecimalCommaDevice()
+		{
+			System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+			System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+			try
+			{
+				// the server writes 7.5; the device's own save of 123.5 loads back
+				Assert.Equal(7.5, Parse(LoginJson.Replace(@"""Stamina"": 7", @"""Stamina"": { ""N"": ""7.5"" }")).UserData.Stamina);
+				Data.Local.LocalData local = new Data.Local.LocalData();
+				Data.Local.UnitData unit = new Data.Local.UnitData();
+				unit.CurrentHP = 123.5f;
+				local.PartyData.items.Add(unit);
+				local.SaveWithEncrypt(Common.Define.LocalDataPathCrypto, "42");
+				Data.Local.LocalData loaded = new Data.Local.LocalData();
+				loaded.LoadWithDecrypt(Common.Define.LocalDataPathCrypto, "42");
+				Assert.Equal(123.5f, loaded.PartyData.Items[0].CurrentHP);
+			}
+			finally
+			{
+				System.Globalization.CultureInfo.CurrentCulture = culture;
+			}
+		}
+
+		[Fact]
 		public void UserFlagsAreSentAndStrictOnesRestoredUntilTheServerHasThem()
 		{
 			UserLoginData login = Parse(LoginJson);

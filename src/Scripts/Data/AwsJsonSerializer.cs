@@ -153,7 +153,7 @@ namespace Data
 
                 }else if (reader.Token == JsonToken.Double) {
                     // 実数値の場合
-                    parentObj.SetProperty(objName, reader.Value.ToString());
+                    parentObj.SetProperty(objName, System.Convert.ToString(reader.Value, System.Globalization.CultureInfo.InvariantCulture));
 
                 }else if (reader.Token == JsonToken.Int) {
                     // 整数値の場合
@@ -282,7 +282,7 @@ namespace Data
                         val = val.Replace("\t", "\\t");
                         jsonData += "\"" + val + "\" }";
                     }else {
-                        jsonData += "\"" + data.ToString() + "\" }";
+                        jsonData += "\"" + System.Convert.ToString(data, System.Globalization.CultureInfo.InvariantCulture) + "\" }";
                     }
 
                 }else if (info.PropertyType == typeof(string[])) {

@@ -88,11 +88,11 @@ namespace Data
             }
             else if (info.PropertyType == typeof(double))
             {
-                info.SetValue(parent, double.Parse(value), null);
+                info.SetValue(parent, double.Parse(value, System.Globalization.CultureInfo.InvariantCulture), null);
             }
             else if (info.PropertyType == typeof(float))
             {
-                info.SetValue(parent, float.Parse(value), null);
+                info.SetValue(parent, float.Parse(value, System.Globalization.CultureInfo.InvariantCulture), null);
             }
             else if (info.PropertyType == typeof(bool))
             {

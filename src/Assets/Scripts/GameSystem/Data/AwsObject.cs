@@ -188,7 +188,7 @@ namespace Data
             else if (info.PropertyType == typeof(double))
             {
                 double doubleValue = 0.0;
-                if (double.TryParse(value, out doubleValue))
+                if (double.TryParse(value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out doubleValue))
                     info.SetValue(this, doubleValue, null);
                 else
                     Common.Debug.LogErrorFormat("Invalid param for Double: P:{0} C:{1} V:{2}", info.Name, GetType().ToString(), value);
@@ -196,7 +196,7 @@ namespace Data
             else if (info.PropertyType == typeof(float))
             {
                 float floatValue = 0.0f;
-                if (float.TryParse(value, out floatValue))
+                if (float.TryParse(value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out floatValue))
                     info.SetValue(this, floatValue, null);
                 else
                     Common.Debug.LogErrorFormat("Invalid param for Float: P:{0} C:{1} V:{2}", info.Name, GetType().ToString(), value);

@@ -260,6 +260,7 @@ public class LoadingController : AutoloadSingleton<LoadingController>
     AutoloadSingleton<LoadingController>.Instance.fadeColor.g = option.FadeColorOnEnter.g;
     AutoloadSingleton<LoadingController>.Instance.fadeColor.b = option.FadeColorOnEnter.b;
 
+    AutoloadSingleton<LoadingController>.Instance.asyncOperation = null;
     if (option.AutoLoadLevel) {
       AutoloadSingleton<LoadingController>.Instance.asyncOperation = Application.LoadLevelAsync(AutoloadSingleton<LoadingController>.Instance.targetLevelName);
       AutoloadSingleton<LoadingController>.Instance.asyncOperation.allowSceneActivation = false;

@@ -556,7 +556,7 @@ namespace Menu
                         if (pu.localUnit.CurrentSp2[i] >= int.Parse(sps[i]))
                         {
                             pu.localUnit.CurrentSp2[i] = int.Parse(sps[i]);
-                            RemoveUnit(pu);
+                            if (pu.localUnit.CurrentHP >= pu.hpMax) RemoveUnit(pu);
                         }
                     }
                 }
@@ -585,7 +585,7 @@ namespace Menu
                         if (item.localUnit.CurrentSp2[j] >= int.Parse(targetSps[j]))
                         {
                             item.localUnit.CurrentSp2[j] = int.Parse(targetSps[j]);
-                            RemoveUnit(item);
+                            if (item.localUnit.CurrentHP >= item.hpMax) RemoveUnit(item);
                         }
 
                     }

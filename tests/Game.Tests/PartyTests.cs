@@ -335,6 +335,20 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void Formation_Rotated_ThenSwapped_SavesEachUnitInItsCell()
+		{
+			InMenu();
+			OpenParty("OnPressFormation", "Formation(Clone)");
+			Tap("Formation(Clone)", "OnPressRotate");		// the front row goes to the back: cells 8, 9, 10
+			Touch(8);
+			Touch(9);
+			Lift();
+			Tap("Formation(Clone)", "PushBackButton");
+			Assert.True(RunUntil(() => Shown("Party(Clone)")));
+			Assert.Equal("(0,0,0,0,0,0,0,0,2,1,3,0,)", StoredUser().UserFormation.GetFormation("N00").UnitInsIDs);
+		}
+
+		[Fact]
 		public void Formation_PvpPages_SaveTheTeamPower_AndOverTheCostIsRefused()
 		{
 			MenuController menu = ReturnWith("(Unit:U0601:1,Unit:U0601:1)");

@@ -322,6 +322,7 @@ namespace Menu {
 					newIds[newIdx] = ids[idx];
 
 					if (formedUnits[idx] != null) {
+						formedUnits[idx].gridIndex = newIdx;
 						if (formedUnits[idx].instance != null) {
 							iTween.MoveTo(formedUnits[idx].instance, GetUnitPosition(newIdx), 0.1f);
 						}
@@ -457,7 +458,7 @@ namespace Menu {
 			}
 
 			if (this.friendUnit == null) {
-				if (this.menuController.UserData.HasFriend()) {
+				if (this.menuController.UserData.HasFriend() && this.menuController.UserData.FriendData.LeaderUnit != null) {
 					Data.UnitData data = this.menuController.UserData.FriendData.LeaderUnit;
 					this.friendUnit = new UnitSet();
 					this.friendUnit.unitData = data;
@@ -862,7 +863,12 @@ namespace Menu {
 		protected void RemoveFromFormation(string insID) {
 			Data.FormationData form = GetFormationData(this.currentFomationID);
 			if (form != null) {
-				form.SetUnitInstanceIds( form.UnitInsIDs.Replace(insID, "0") );
+				string[] ids = form.UnitInsIDs.Split(",()".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+				string unitIds = "(";
+				foreach (string s in ids) {
+					unitIds += (s == insID ? "0" : s) + ",";
+				}
+				form.SetUnitInstanceIds(unitIds + ")");
 			}
 		}
 
@@ -1027,7 +1033,7 @@ namespace Menu {
 		}
 
 		public void ToggleLeaderMode() {
-			if (this.editMode == EditModeType.Formation) {
+			if (this.editMode == EditModeType.Formation && this.leaderUnit != null) {
 				this.SetAllUnitsColor(Color.gray);
 				this.leaderUnit.unitController.SetColor(Color.white);
 				this.editMode = EditModeType.LeaderUnit;

@@ -406,7 +406,7 @@ namespace Menu
             {
                 var unitData = menuController.LoginData.UserData.FriendData.LeaderUnit;
 
-                if (unitData.IsValidUnit())
+                if (unitData != null && unitData.IsValidUnit())
                 {
                     this.unitIcon.UnitData = unitData;
 

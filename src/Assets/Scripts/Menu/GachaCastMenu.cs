@@ -118,19 +118,18 @@ namespace Menu
 
             for (int i = 0; i < param.unitData.Length; i++)
             {
-                prefab = Instantiate<GameObject>(prefab);
+                var iconObject = NGUITools.AddChild(iconPlacement, prefab);
                 var unit = Table.TableManager.GetUnitData(param.unitData[i].UnitID);
 
                 var iconPath = Chara.Util.GetIconPath(unit.GraphicPath);
                 
-                var icon = prefab.GetComponent<PresentIconUnit>();
+                var icon = iconObject.GetComponent<PresentIconUnit>();
                 icon.iconTex_.mainTexture = Chara.UnitIconCache.GetIcon(iconPath, true);
                 icon.frameSp_.spriteName = string.Format("icon-character-{0}-{1}", GetLegendaryTag(unit.Tags), GetFrameName(unit.Rarity));
                 icon.rareSp_.spriteName = "None";
                 icon.elementSp_.spriteName = string.Format("icon-element-{0}-{1}", GetElementName(unit.Element), GetFrameName(unit.Rarity));
 
 
-                var iconObject = NGUITools.AddChild(iconPlacement, prefab);
                 var pos = Vector3.zero;
                 if (i < 8)
                 {

@@ -427,7 +427,10 @@ public class MenuController : MonoBehaviour
 				return;
 			}
 
-			ShowOKDialogShowQueue(delegate(OKDialogController sender) { NextStartState(); } );
+			if (okDialogInfo.Count > 0)
+				ShowOKDialogShowQueue(delegate(OKDialogController sender) { NextStartState(); } );
+			else
+				NextStartState();
 		}
 		else
 		{

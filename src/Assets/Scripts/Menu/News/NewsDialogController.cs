@@ -38,8 +38,8 @@ namespace Menu
 			_param = parameter as NewsDialogParameter;
 			NewsData newsData = _param.newsData;
 			
-			_param.Title = string.Format(newsData.Title);
-			_param.Content = string.Format(newsData.Content);
+			_param.Title = newsData.Title;
+			_param.Content = newsData.Content;
 			
 			_animatedParam = parameter as DialogAnimatedParameter;
 			

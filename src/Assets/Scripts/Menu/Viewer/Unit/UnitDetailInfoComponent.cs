@@ -80,7 +80,7 @@ namespace Menu
 					barValue = 1.0f;
 				} else {
 					int total = nextExp - currentExp;
-					barValue = (float)(nextExp - unitData.UnitExp) / (float)total;
+					barValue = (float)(unitData.UnitExp - currentExp) / (float)total;
 				}
 	
 				this.unitExpBar.transform.localScale = new Vector3(barValue, 1f, 1f);

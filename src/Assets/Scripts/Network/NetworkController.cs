@@ -359,6 +359,11 @@ namespace Network
                         CheckTask(www.url,1f);
                     }
                 }
+                else if (!www.responseHeaders.ContainsKey("X-STATUS-CODE"))
+                {
+                    IsRetriable = true;
+                    OnError("Server error", responseBody);
+                }
                 else
                 {
                     StatusCode = int.Parse(www.responseHeaders["X-STATUS-CODE"]);

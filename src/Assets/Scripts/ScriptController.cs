@@ -183,7 +183,7 @@ public class ScriptController
 			GetValueListFromString(h["vec"].ToString(),ref to);
 			spriteController.MoveBy(
 				GameObject.Find(h["target"].ToString()),
-				int.Parse(h["duration"].ToString()),
+				float.Parse(h["duration"].ToString()),
 				new Vector3(to[0],to[1],to[2])
 				);
 		}else if(method == "@moveby_s"){

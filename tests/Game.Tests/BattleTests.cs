@@ -327,12 +327,12 @@ namespace Game.Tests
 			marina.BeginAction(marina.GetActionData(0, ActionData.ActionPhaseType.Active));	// Slash x1.0
 			lucia.BeginAction(lucia.GetActionData(0, ActionData.ActionPhaseType.Active));	// Stone Throw: 30 fixed
 
-			// Fire beats Wood x1.5, Wood beats Water x0.75; the attack varies by 5%; every hit passes the damage cut (at most 0.9)
+			// Fire beats Wood x1.5, Wood beats Water x0.75; the attack varies by 5%; without a damage cut a hit is not cut
 			Assert.True(StatusCalculator.IsStrongElement(alan, goblin));
-			Assert.InRange(StatusCalculator.CalcDamage(alan, goblin), (int)(alan.Attack * 0.95f * 1.5f * 0.9f) - 1, (int)(alan.Attack * 1.05f * 1.5f * 0.9f));
+			Assert.InRange(StatusCalculator.CalcDamage(alan, goblin), (int)(alan.Attack * 0.95f * 1.5f) - 1, (int)(alan.Attack * 1.05f * 1.5f));
 			Assert.True(StatusCalculator.IsWeakElement(marina, goblin));
-			Assert.InRange(StatusCalculator.CalcDamage(marina, goblin), (int)(marina.Attack * 0.95f * 0.75f * 0.9f) - 1, (int)(marina.Attack * 1.05f * 0.75f * 0.9f));
-			Assert.Equal(27, StatusCalculator.CalcDamage(lucia, goblin));
+			Assert.InRange(StatusCalculator.CalcDamage(marina, goblin), (int)(marina.Attack * 0.95f * 0.75f) - 1, (int)(marina.Attack * 1.05f * 0.75f));
+			Assert.Equal(30, StatusCalculator.CalcDamage(lucia, goblin));
 		}
 
 		[Fact]

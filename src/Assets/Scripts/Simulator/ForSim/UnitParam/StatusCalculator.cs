@@ -139,8 +139,8 @@ public class StatusCalculator : MonoBehaviour
 				range *= Mathf.Clamp01(1f - (s.Value / 100f));
 			}
 		}
-		if(range > 0.9f){
-			range = 0.9f;
+		if(range < 0.1f){
+			range = 0.1f;
 		}
 		return range * 100f;
 	}

@@ -56,7 +56,7 @@ public class SpriteController : MonoBehaviour {
 
 		GameObject camera = GameObject.Find("Camera");
 		Camera cam = camera.GetComponent<Camera>();
-		Vector3 worldPos = cam.ScreenToWorldPoint(vec) - cam.ScreenToWorldPoint(target.transform.position);
+		Vector3 worldPos = cam.ScreenToWorldPoint(vec) - target.transform.position;
 		MoveBy(target,duration,worldPos);
 	}
 	//by widget pos
@@ -148,7 +148,7 @@ public class SpriteController : MonoBehaviour {
 	}
 	public void fadeTo(UISprite sp,float duration,float alpha){
 		alpha -= sp.alpha;
-		int splitCount = ((int)(duration*60));
+		int splitCount = Mathf.Max(1, (int)(duration*60));
 		float splineAlpha = alpha/splitCount;
 		List<string> task = new List<string>();
 		task.Add("fadeTo");//メソッド判別用

@@ -57,7 +57,8 @@ public class SpriteCreator{
 		
 		}else if(size.y<0){
 		
-			width = width * height/UIRootFinder.GetScreenSize().y;
+			width = width * UIRootFinder.GetScreenSize().y/height;
+			height = UIRootFinder.GetScreenSize().y;
 		
 		}else if(size.x==1000)
 		{

@@ -83,6 +83,10 @@ public class UnitListIconButton : MonoBehaviour
     /// </summary>
     private void OnClick()
     {
+        if (this.isCanceled)
+        {
+            return;
+        }
         if (OnTapEvent != null)
         {
             SoundManager.PlaySE("GS_Tick_High02");
@@ -104,9 +108,9 @@ public class UnitListIconButton : MonoBehaviour
     private void OnPress(bool pressed)
     {
         this.isPressed = pressed;
-        this.isCanceled = false;
         if (pressed)
         {
+            this.isCanceled = false;
             this.beginTime = Time.realtimeSinceStartup;
         }
     }
@@ -131,6 +135,7 @@ public class UnitListIconButton : MonoBehaviour
             {
                 this.OnLongTapEvent(this);
                 SoundManager.PlaySE("GS_Select_Positive");
+                this.isCanceled = true;
             }
             else
             {

@@ -73,7 +73,10 @@ namespace Util
                             str += "\t";
                         }
                         str += "-" + Environment.NewLine;
-                        str += GetDumpStr(t[j], drillDown, scope+1);
+                        if(t[j] != null)
+                        {
+                            str += GetDumpStr(t[j], drillDown, scope+1);
+                        }
                     }
                 }
 

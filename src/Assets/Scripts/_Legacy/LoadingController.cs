@@ -59,7 +59,11 @@ public class oldLoadingController : MonoBehaviour
 
   protected void Awake()
   {
-    CheckInstance();
+    if (!CheckInstance())
+    {
+      Destroy(gameObject);
+      return;
+    }
     this.CreateFadeTexture();
     loadingSound.Stop();
     loadingSound.volume = 0f;

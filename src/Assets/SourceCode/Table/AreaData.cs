@@ -7,7 +7,7 @@ namespace Table
 	{
 		public AreaData(CsvObject csv) : base(csv) { }
 		public string MapAreaID { get { return csvObject.GetValue("MapAreaID"); } }
-		public float ExpRate { get { return csvObject.GetValueInt("ExpRate"); } }
+		public float ExpRate { get { return csvObject.GetValueFloat("ExpRate"); } }
 		public string MovePos { get { return csvObject.GetValue("MovePos"); } }
 		public string Name { get { return csvObject.GetValue("Name", true); } }
 		public string Name_ja { get { return csvObject.GetValue("Name_ja"); } }

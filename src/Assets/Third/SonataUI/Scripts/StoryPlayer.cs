@@ -614,7 +614,7 @@ namespace Demo
 			
 			if( name != string.Empty )
 			{
-				AddAtlasInfo( name );
+				GetAtlas( name );
 			}
 			
 			Next();
@@ -702,7 +702,7 @@ namespace Demo
 		protected void EventAuto( ScriptCommand cmd ) {
 			bool stop = cmd.Attr.HasKey( "stop" );
 			autoPlay = !stop;
-			SetColiderEnabled( colider != null && colider.gameObject.activeSelf );
+			SetColiderEnabled( true );
 			Next();
 		}
 

@@ -14,13 +14,14 @@ namespace Demo
 		protected float		elapsedTime;
 		
 		public void FadeTo( float a, float duration = 1, Action onComplete = null ) {
+			gameObject.SetActive( true );
+			if( targetWidget == null ) targetWidget = GetComponent< UIWidget >();
 			fadeTo = a;
 			this.duration = duration;
 			this.onComplete = onComplete;
 			startValue = targetWidget.alpha;
 			elapsedTime = 0;
 			active = true;
-			gameObject.SetActive( true );
 		}
 
 		protected void Awake() {
@@ -36,7 +37,7 @@ namespace Demo
 			if( elapsedTime > duration ) {
 				elapsedTime = duration;
 			}
-			targetWidget.alpha = ( elapsedTime / duration ) * ( fadeTo - startValue ) + startValue;
+			targetWidget.alpha = duration > 0 ? ( elapsedTime / duration ) * ( fadeTo - startValue ) + startValue : fadeTo;
 			
 			if( elapsedTime >= duration ) {
 				OnEnd();

@@ -16,7 +16,7 @@ public class DemoController : MonoBehaviour
 		Common.Debug.Log(screenSize.x + " " + screenSize.y);
 
 		//UIパネルをロードして移動させる
-		GameObject panelObj = Resources.Load<GameObject>("Demo/UIPanelPrefab.prefab");
+		GameObject panelObj = Resources.Load<GameObject>("Demo/UIPanelPrefab");
 		GameObject panel = Instantiate(panelObj, new Vector3(0, 0, 0), Quaternion.identity)as GameObject;
 		panel.transform.parent = GameObject.Find("UI Root").transform;
 		panel.name = "DemoPanel";

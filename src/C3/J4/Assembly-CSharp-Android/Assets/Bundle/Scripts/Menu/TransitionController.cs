@@ -50,7 +50,7 @@ public class TransitionController : MonoBehaviour
 
   public void StartTransition(float time, TransitionController.TransitionType type = TransitionController.TransitionType.BlackCircle, bool startMiddle = false)
   {
-    if (this.transitionObject.Length < 3)
+    if (this.transitionObject.Length < 3 || this.transitionObject.Length <= (int) type)
     {
       Common.Debug.LogWarning((object) "TransitionObjects are shootage.");
     }
@@ -78,6 +78,11 @@ public class TransitionController : MonoBehaviour
       return;
     this.elapsed += Time.deltaTime;
     this.progress = this.elapsed / this.totalTime;
+    if (this.elapsed < this.totalTime * 2f)
+      return;
+    this.working = false;
+    if (this.onTransitionEnd != null)
+      this.onTransitionEnd(this);
   }
 
   public delegate void OnTransitionMiddleDelegate(TransitionController sender);

@@ -168,6 +168,12 @@ public class AssetLoader : AutoloadSingleton<AssetLoader>
 		uint		crc		= GetCrc(bundleName);
 		string		url		= GetUrl(bundleName);
 
+		if (AutoloadSingleton<AssetLoader>.Instance.bundleList.Exists(x => x.url == url && x.crc == crc && x.state == BundleState.Downloading))
+		{
+			Common.Debug.LogErrorFormat("{0} is not ready to load. Bundle:{1} CRC:{2} URL:{3}", assetPath, bundleName, crc, url);
+			return	null;
+		}
+
 		Result<T>	result	= new Result<T>();
 		var	coroutine	= AutoloadSingleton<AssetLoader>.Instance.LoadCo<T>(assetPath, url, crc, null, delegate (Result<T> obj )
 				{
@@ -359,7 +365,10 @@ public class AssetLoader : AutoloadSingleton<AssetLoader>
 	{
 		foreach (BundleData data in AutoloadSingleton<AssetLoader>.Instance.bundleList)
 		{
-			data.bundle.Unload(true);
+			if (data.bundle != null)
+			{
+				data.bundle.Unload(true);
+			}
 		}
 		AutoloadSingleton<AssetLoader>.Instance.bundleList.Clear();
 	}
@@ -518,6 +527,13 @@ public class AssetLoader : AutoloadSingleton<AssetLoader>
 		if (data != null  &&  data.bundle != null)
 		{
 			data.bundle.Unload(unloadAllLoadedObject);
+			data.bundle	= null;
+			data.state	= BundleState.Unloaded;
+			bundleList.Remove(data);
+		}
+		else if (data != null)
+		{
+			--data.refCount;
 		}
 	}
 

@@ -109,7 +109,7 @@ namespace Demo
 	            }
 	            
 	            //コメント
-	            if (line.StartsWith ("//") || line.StartsWith ("#")) {
+	            if (line.StartsWith ("//") || (line.StartsWith ("#") && !line.StartsWith ("##"))) {
 	                continue;
 	            }
 	

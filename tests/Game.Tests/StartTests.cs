@@ -196,6 +196,16 @@ namespace Game.Tests
 			Tap("Title", "OnTapTitle");
 			Assert.True(RunUntil(() => Find<MenuController>() != null && GameObject.Find("Menu/Map(Clone)") != null));
 			Assert.Equal(userId, Find<MenuController>().UserData.UserID);
+
+			// its bundles are cached, so nothing downloads: the loadings of the next 25 s (to the town) show no download error
+			for (float end = Time.time + 25f; Time.time < end; )
+			{
+				MenuController menu = Find<MenuController>();
+				Tap("Footer(Clone)", "OnPressMove");
+				Assert.True(RunUntil(() => GameObject.Find("Menu/Move(Clone)") != null));
+				Tap("Move(Clone)", "OnPressMoveTown");
+				Assert.True(RunUntil(() => { Assert.Null(GameObject.Find("LoadingDialog")); return menu == null && LoadingController.IsDone; }));
+			}
 		}
 
 		[Fact]

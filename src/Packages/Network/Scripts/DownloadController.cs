@@ -20,6 +20,7 @@ namespace Network
 			timeSinceLastResponse += Time.deltaTime;
 
 			if (timeSinceLastResponse > timeout
+				&& string.IsNullOrEmpty(currentDownloadAsset) == false
 				&& isTimeout == false
 				&& lastProgress < 1f)
 			{
@@ -125,6 +126,7 @@ namespace Network
 
 		protected void OnCompleteAssetLoad()
 		{
+			currentDownloadAsset = string.Empty;
 			if (onCompleteCallback != null)
 			{
 				onCompleteCallback();

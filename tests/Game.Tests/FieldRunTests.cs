@@ -435,6 +435,7 @@ namespace Game.Tests
 
 			Tap("Map(Clone)", "SetBattleSpeed2");
 			Assert.Equal(2, PlayerPrefs.GetInt("BattleSpeedMode"));
+			Assert.False(Player.Find("Map(Clone)/BattleAutoButton").GetComponent<UIToggleSpriteOverride>().Value);		// a new install battles by hand
 			Tap("Map(Clone)", "ToggleAutoMode");
 			Assert.Equal(1, PlayerPrefs.GetInt("AutoBattleMode"));
 			Tap("Map(Clone)", "ToggleAutoMode");

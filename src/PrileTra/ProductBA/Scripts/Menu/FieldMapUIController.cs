@@ -88,7 +88,7 @@ namespace Menu
         protected void Start()
         {
             Battle.SpeedController.SpeedMode = PlayerPrefs.GetInt("BattleSpeedMode", 1);
-            var autoMode = PlayerPrefs.GetInt("AutoBattleMode", 1);
+            var autoMode = PlayerPrefs.GetInt("AutoBattleMode", 0);
             var flag = (autoMode == 1 ? true : false);
             this.battleAutoButton.GetComponent<UIToggleSpriteOverride>().Value = flag;
             this.SetSpeedButton();

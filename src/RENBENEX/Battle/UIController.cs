@@ -731,7 +731,10 @@ namespace Battle
                 if (unit.LocalData.CurrentSp2[0] >= unit.Data.SkillPoint2[0])
                 {
                     bool flag = battleController.ToggleSkill(unit, 0);
-                    this.playerStatusDic[unit].ShowReserveSkill(flag);
+                    if (this.playerStatusDic.ContainsKey(unit))
+                    {
+                        this.playerStatusDic[unit].ShowReserveSkill(flag);
+                    }
                     Common.Debug.Log("SkillReserved:" + flag + " UnitID:" + unit.Data.UnitID);
                 }
             }

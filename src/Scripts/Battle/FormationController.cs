@@ -183,10 +183,10 @@ namespace Battle
 
         public void ClearAllUnits(AreaType area)
         {
+            var units = GetUnits(area);
             for (int i = 0; i < UnitCount; ++i)
             {
-                playerUnits[i] = null;
-                enemyUnits[i] = null;
+                units[i] = null;
             }
         }
 

@@ -108,7 +108,7 @@ namespace Common
         /// </summary>
         /// <returns></returns>
         public static string GetSpriteSuffix() {
-            if (Language == "English") {
+            if (LocalizationLang == "English") {
                 return "_en";
             }
             return string.Empty;

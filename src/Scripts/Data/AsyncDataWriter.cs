@@ -34,6 +34,7 @@ namespace Data
         }
 
         public IEnumerator SaveCoroutine() {
+            try {
             while (saveQueue.Count > 0) {
                 SaveInfo info = saveQueue.Dequeue();
 
@@ -57,8 +58,9 @@ namespace Data
                     info.callback();
                 }
             }
-
-            currentSaveCoroutine = null;
+            } finally {
+                currentSaveCoroutine = null;
+            }
         }
     }
 }

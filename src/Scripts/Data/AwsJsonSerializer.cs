@@ -256,10 +256,11 @@ namespace Data
                     continue;
                 }
 
+                string prevJson = jsonData;
                 if(!f){
                     jsonData += ",";
                 }
-                f = false;
+                int markLen = jsonData.Length;
 
                 if (info.PropertyType == typeof(string) || info.PropertyType.BaseType == typeof(System.Enum) ||
                     info.PropertyType == typeof(int) || info.PropertyType == typeof(long) || info.PropertyType == typeof(float) || info.PropertyType == typeof(double) || info.PropertyType == typeof(bool)) {
@@ -333,6 +334,12 @@ namespace Data
                             jsonData += parentObj.GetArrayItemEndToken();
                         }
                     }
+                }
+
+                if (jsonData.Length == markLen) {
+                    jsonData = prevJson;
+                }else {
+                    f = false;
                 }
             }
 

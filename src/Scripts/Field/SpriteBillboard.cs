@@ -17,7 +17,7 @@ public class SpriteBillboard : MonoBehaviour
 			Vector3 camera_forvec = ((cameraObj.transform.rotation) * forvec);
 
 			//指定した上方向と前方向に向かせる.
-			this.transform.LookAt (camera_forvec, camera_upvec);
+			this.transform.LookAt (this.transform.position + camera_forvec, camera_upvec);
 		}
 	}
 }

@@ -202,8 +202,8 @@ namespace Menu
                     }
                     else
                     {
-                        ratio = (float) (unitDataPrev.UnitExp + unitRetExp - curExpFromLv) /
-                                (float) (nextExpFromLvPrev - curExpFromLv);
+                        ratio = (float) (unitDataPrev.UnitExp + unitRetExp - curExpFromLvPrev) /
+                                (float) (nextExpFromLvPrev - curExpFromLvPrev);
                     }
                 }              
                 unitExpBarSp.fillAmount = ratio;
@@ -294,7 +294,7 @@ namespace Menu
                 else
                 {
                     int denominator = nextExpFromLv - curExpFromLv;
-                    ratio = (float)(nextExpFromLv- unitDataPrev.UnitExp) / (float)denominator;
+                    ratio = (float)(unitDataPrev.UnitExp - curExpFromLv) / (float)denominator;
                 }
                 
                 // なんでか知らないけどここが溢れるので・・・

@@ -174,6 +174,14 @@ namespace Game.Tests
 			MenuController menu = WithHeroCast(out heroId);
 			Tap("Map(Clone)", "SearchAdventurer");
 			Assert.True(RunUntil(() => GameObject.Find("Menu/CurrentFriend(Clone)") != null));
+			System.Func<WWWRequest, WWWResponse> server = WWW.Handler;
+			WWW.Handler = null;		// no answer: the error is told and the menu is free again
+			Tap("CurrentFriend(Clone)", "FindAnother");
+			Tap("YesNoDialog(Clone)", "OnPressYes");
+			Assert.True(RunUntil(() => GameObject.Find("OKDialog(Clone)") != null));
+			Assert.Null(GameObject.Find("Protector(Clone)"));
+			WWW.Handler = server;
+			Tap("OKDialog(Clone)", "OnPressOK");
 			Tap("CurrentFriend(Clone)", "FindAnother");
 			Tap("YesNoDialog(Clone)", "OnPressYes");
 			Assert.True(RunUntil(() => GameObject.Find("Menu/Adventurer(Clone)") != null));

@@ -182,6 +182,7 @@ namespace Menu
 																			Localization.GetLocalizeString("SysMsg_CurrentFriend_Other"), "YES", "NO");
 			YesNoDialogController.OnPressYesDelegate onAccept = null;
 			Network.NetworkController<Network.ByeFriend>.OnResultDelegate onRequestSuccess = null;
+			Network.NetworkController<Network.ByeFriend>.OnErrorDelegate onError = null;
 			onAccept = delegate (YesNoDialogController sender) {
 				dialog.OnPressYesEvent -= onAccept;
 				onRequestSuccess = delegate (Network.NetworkController<Network.ByeFriend> requestSender) {
@@ -189,6 +190,7 @@ namespace Menu
 					
 					string result = Network.NetworkController<Network.ByeFriend>.Result;
 					AutoloadSingleton<Network.ByeFriend>.Instance.OnResultEvent -= onRequestSuccess;
+					AutoloadSingleton<Network.ByeFriend>.Instance.OnErrorEvent -= onError;
 					
 					UserLoginData _loginData = new UserLoginData();
 					AwsJsonSerializer.Serialize(result, _loginData);
@@ -200,7 +202,14 @@ namespace Menu
 					//ユニットのパーティー編成状況を更新する（Unitの見た目を変更するため）
 					menuController.userDataController.SetupPartyUnits();
 				};
+				onError = delegate (Network.NetworkController<Network.ByeFriend> requestSender) {
+					menuController.ShowUIGuard(false);
+					AutoloadSingleton<Network.ByeFriend>.Instance.OnResultEvent -= onRequestSuccess;
+					AutoloadSingleton<Network.ByeFriend>.Instance.OnErrorEvent -= onError;
+					menuController.ShowOKDialog(string.Empty, Network.NetworkController<Network.ByeFriend>.ErrorMsg, "OK");
+				};
 				AutoloadSingleton<Network.ByeFriend>.Instance.OnResultEvent += onRequestSuccess;
+				AutoloadSingleton<Network.ByeFriend>.Instance.OnErrorEvent += onError;
 				Network.ByeFriend.Request(menuController.LoginData.UserData);
 				menuController.ShowUIGuard(true);
 			};

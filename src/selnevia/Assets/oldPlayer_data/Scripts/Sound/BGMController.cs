@@ -77,6 +77,7 @@ namespace Sound {
 			{
 				// Sound InitializeがPlayOnAwakeに依存しているので、強制停止しないとなにげに二重に演奏されてしまう。
 				StopSound();
+				isFaderWorking = false;
 				
 				///////////////////////
 				// 音楽ロード時のエラー回避。

@@ -153,7 +153,7 @@ namespace Data
 
                 }else if (reader.Token == JsonToken.Double) {
                     // 実数値の場合
-                    parentObj.SetProperty(objName, reader.Value.ToString());
+                    parentObj.SetProperty(objName, System.Convert.ToString(reader.Value, System.Globalization.CultureInfo.InvariantCulture));
 
                 }else if (reader.Token == JsonToken.Int) {
                     // 整数値の場合
@@ -256,10 +256,11 @@ namespace Data
                     continue;
                 }
 
+                string prevJson = jsonData;
                 if(!f){
                     jsonData += ",";
                 }
-                f = false;
+                int markLen = jsonData.Length;
 
                 if (info.PropertyType == typeof(string) || info.PropertyType.BaseType == typeof(System.Enum) ||
                     info.PropertyType == typeof(int) || info.PropertyType == typeof(long) || info.PropertyType == typeof(float) || info.PropertyType == typeof(double) || info.PropertyType == typeof(bool)) {
@@ -282,7 +283,7 @@ namespace Data
                         val = val.Replace("\t", "\\t");
                         jsonData += "\"" + val + "\" }";
                     }else {
-                        jsonData += "\"" + data.ToString() + "\" }";
+                        jsonData += "\"" + System.Convert.ToString(data, System.Globalization.CultureInfo.InvariantCulture) + "\" }";
                     }
 
                 }else if (info.PropertyType == typeof(string[])) {
@@ -333,6 +334,12 @@ namespace Data
                             jsonData += parentObj.GetArrayItemEndToken();
                         }
                     }
+                }
+
+                if (jsonData.Length == markLen) {
+                    jsonData = prevJson;
+                }else {
+                    f = false;
                 }
             }
 

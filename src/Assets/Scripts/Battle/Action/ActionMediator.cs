@@ -323,7 +323,7 @@ public class ActionMediator
 		}
 
 		// スキル実行中
-		if (nextActionSet.unit.IsSchedulerRunning() )
+		if (nextActionSet.unit != null && nextActionSet.unit.IsSchedulerRunning() )
 		{
 			return;
 		}
@@ -337,6 +337,7 @@ public class ActionMediator
 			ActionEmptyFlag = false;
 			ActionSpeedCountFlag = false;
 			ActionSpeedCount = 0.0f;    //ゲージ表示用の変数をリセット
+			battleController.uiController.timeBarCon.gameObject.SetActive(false);
 			beginNextAction();
 		}
 	}
@@ -691,7 +692,7 @@ public class ActionMediator
 	{
 		float duration = 2.0f;
 		float dtemp = 2.0f;
-		if(float.TryParse(option[1], out dtemp ) ){
+		if(float.TryParse(option[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out dtemp ) ){
 			duration = dtemp;
 		}else{
 			Common.Debug.LogErrorFormat("Scheduler: Invalid duration for Name command: {0}", option[1]);
@@ -733,9 +734,9 @@ public class ActionMediator
 		UnityEngine.Vector3 vec = new UnityEngine.Vector3(0,0,0);
 		string[] parameters = str.Split("(),".ToCharArray(), System.StringSplitOptions.RemoveEmptyEntries);
 
-		vec.x = float.Parse(parameters[0]);
-		vec.y = float.Parse(parameters[1]);
-		vec.z = float.Parse(parameters[2]);
+		vec.x = float.Parse(parameters[0], System.Globalization.CultureInfo.InvariantCulture);
+		vec.y = float.Parse(parameters[1], System.Globalization.CultureInfo.InvariantCulture);
+		vec.z = float.Parse(parameters[2], System.Globalization.CultureInfo.InvariantCulture);
 
 		return vec;
 	}

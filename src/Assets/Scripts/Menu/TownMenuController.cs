@@ -225,9 +225,9 @@ public class TownMenuController : SubMenuController
 		int totalDamage = menuController.userDataController.GetPartyDamage ();
 		
 		// ダメージ量 * 値段で、
-		float mtyder = 1.0f;
+		float pricePerDamage = 1.0f;
 		
-		int cost = (int)(mtyder * (float)totalDamage);
+		int cost = (int)(pricePerDamage * (float)totalDamage);
 		
 		long gold = menuController.LoginData.UserData.Gold;
 		

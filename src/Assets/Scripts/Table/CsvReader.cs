@@ -49,7 +49,7 @@ namespace Table
 				if (lineNo >= dataLine) {
 											
 					string[] values = ReadValues(line);
-					bool katta = false;
+					bool hasValue = false;
 					
 					CsvObject csvObj = new CsvObject();
 					
@@ -75,18 +75,18 @@ namespace Table
 								}
 								if (schemas.Length > i && !islocalize) {
 									csvObj.AddValue(attributes[i], values[i]);
-									katta = true;
+									hasValue = true;
 								}
 							}
 						}
 					}
 					
 					if (rangeKeyPos == -1) {
-						if (katta && values.Length > keyPos){
+						if (hasValue && values.Length > keyPos){
 							objArray.AddObject(values[keyPos], csvObj);
 						}
 					} else {
-						if (katta && values.Length > keyPos && values.Length > rangeKeyPos){
+						if (hasValue && values.Length > keyPos && values.Length > rangeKeyPos){
 							objArray.AddObject(values[keyPos], values[rangeKeyPos], csvObj);
 						}
 					}

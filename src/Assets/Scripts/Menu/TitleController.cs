@@ -71,9 +71,9 @@ namespace Menu
       GameObject gameObject1 = GameObject.Find("Noah");
       if ((UnityEngine.Object) gameObject1 == (UnityEngine.Object) null)
       {
-        GameObject gameObject2 = UnityEngine.Object.Instantiate<GameObject>(this.noahPrefab);
-        gameObject2.name = "Noah";
-        gameObject2.GetComponent<NoahController>().Init();
+        GameObject noah = UnityEngine.Object.Instantiate<GameObject>(this.noahPrefab);
+        noah.name = "Noah";
+        noah.GetComponent<NoahController>().Init();
       }
       NoahController.ShowBanner(0.1f);
       UnityEngine.Debug.Log((object) ("NoahDebug:" + (object) NoahController.GetDebugMode()));
@@ -84,12 +84,12 @@ namespace Menu
       CacheManager<Item.ItemIconCache, Texture>.RemoveAll();
       AssetLoader.UnloadAsserBundles();
       AnalyticsTracker.TrackAppview("Title");
-      int num = PlayerPrefs.GetInt("ScreenResolutionHeight", 1280);
-      float a = (float) num / (float) Screen.height;
-      if ((double) a * (double) Screen.height > 1280.0)
-        a = 1280f / (float) Screen.height;
-      if ((double) a < 1.0)
-        Screen.SetResolution((int) ((double) Screen.width * (double) a), (int) ((double) Screen.height * (double) a), true);
+      int resolutionHeight = PlayerPrefs.GetInt("ScreenResolutionHeight", 1280);
+      float scale = (float) resolutionHeight / (float) Screen.height;
+      if ((double) scale * (double) Screen.height > 1280.0)
+        scale = 1280f / (float) Screen.height;
+      if ((double) scale < 1.0)
+        Screen.SetResolution((int) ((double) Screen.width * (double) scale), (int) ((double) Screen.height * (double) scale), true);
       Input.multiTouchEnabled = false;
       if (Define.Environment == Define.EnvironmentType.Deveropment)
       {
@@ -132,12 +132,12 @@ namespace Menu
           Common.Debug.LogError((object) ex.Message);
         }
       }
-      string str = Define.UserDataPathCrypto + "_back";
-      if (File.Exists(str))
+      string backupPath = Define.UserDataPathCrypto + "_back";
+      if (File.Exists(backupPath))
       {
         try
         {
-          this.loginData.LoadWithDecrypt(str, Define.UserDataCryptKey);
+          this.loginData.LoadWithDecrypt(backupPath, Define.UserDataCryptKey);
           return;
         }
         catch (Exception ex)
@@ -145,9 +145,9 @@ namespace Menu
           Common.Debug.LogError((object) ex.Message);
         }
       }
-      int int32 = PlayerPrefs.GetInt("SavedUserID", -1);
-      if (int32 != -1)
-        this.loginData.UserData.UserID = int32;
+      int savedUserID = PlayerPrefs.GetInt("SavedUserID", -1);
+      if (savedUserID != -1)
+        this.loginData.UserData.UserID = savedUserID;
       else if (File.Exists(Define.UserDataPath))
         this.loginData.Load(Define.UserDataPath);
       else
@@ -156,19 +156,19 @@ namespace Menu
 
     protected void UpdateUI()
     {
-      string str = string.Empty;
+      string environmentName = string.Empty;
       if (Define.Environment != Define.EnvironmentType.Production)
       {
         if (Define.Environment == Define.EnvironmentType.Deveropment)
-          str = "Dev";
+          environmentName = "Dev";
         else if (Define.Environment == Define.EnvironmentType.Testing)
-          str = "Test";
+          environmentName = "Test";
         else if (Define.Environment == Define.EnvironmentType.Staging)
-          str = "Stg";
+          environmentName = "Stg";
       }
-      this.userIDLabel.text = "UserID:" + this.loginData.UserData.UserID.ToString() + " " + str;
-      string[] strArray = GlobalConfig.BuildVersionStr.Split(".".ToCharArray());
-      this.versionLabel.text = string.Format("Ver. {0}.{1}.{2} ({3})", (object) strArray[0], (object) strArray[1], (object) strArray[2], (object) Define.BuildNumber);
+      this.userIDLabel.text = "UserID:" + this.loginData.UserData.UserID.ToString() + " " + environmentName;
+      string[] versionParts = GlobalConfig.BuildVersionStr.Split(".".ToCharArray());
+      this.versionLabel.text = string.Format("Ver. {0}.{1}.{2} ({3})", (object) versionParts[0], (object) versionParts[1], (object) versionParts[2], (object) Define.BuildNumber);
       if ((UnityEngine.Object) this.serverUrlLabel == (UnityEngine.Object) null)
         return;
       this.serverUrlLabel.text = "URL:" + Define.ServerURL;

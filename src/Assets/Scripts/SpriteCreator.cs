@@ -13,7 +13,7 @@ public class SpriteCreator{
 	public GameObject Create(string name,string atlasName,string image,Vector2 pos,Vector2 size,bool isFlippedX,int depth,GameObject parent){
 		
 		GameObject cam = GameObject.Find("Camera");
-		Camera Camerasc=cam.GetComponent<Camera>();
+		Camera camera=cam.GetComponent<Camera>();
 		
 	    //Spriteオブジェクトの作成
 		GameObject newItem = new GameObject();
@@ -46,10 +46,10 @@ public class SpriteCreator{
 		/*----------------------------------------
 		  サイズごとに指定
 		----------------------------------------*/
-		float Nskey;
+		float screenScale;
 		
 		//640ベースにするため
-		Nskey = UIRootFinder.GetScreenSize().x/640;
+		screenScale = UIRootFinder.GetScreenSize().x/640;
 		if(size.x<0)
 		{
 			height = height * UIRootFinder.GetScreenSize().x/width;
@@ -62,8 +62,8 @@ public class SpriteCreator{
 		
 		}else if(size.x==1000)
 		{
-			size.x = Nskey;
-			size.y = Nskey;
+			size.x = screenScale;
+			size.y = screenScale;
 			
 			width *= size.x;
 			height *= size.y;

@@ -115,15 +115,15 @@ public class ScriptController
 				float height = target.transform.localScale.y/UIRootFinder.GetScreenSize().y;
 				
 				GameObject board = GameObject.Find("board");
-				float tth = board.GetComponent<UISprite>().height/UIRootFinder.GetScreenSize().y;
-				float tla = UIRootFinder.GetScreenSize().x/UIRootFinder.GetScreenSize().y;
+				float boardHeight = board.GetComponent<UISprite>().height/UIRootFinder.GetScreenSize().y;
+				float aspect = UIRootFinder.GetScreenSize().x/UIRootFinder.GetScreenSize().y;
 				
 				spriteController.PlaceTo(target,
-				                         new Vector3((-1-width)*tla+basePos.x,
-				            				height+tth*1.9f+basePos.y,0)
+				                         new Vector3((-1-width)*aspect+basePos.x,
+				            				height+boardHeight*1.9f+basePos.y,0)
 				                         );
 				spriteController.MoveBy(target,1.0f,
-				                             new Vector3(0.3f/tla,0,0)
+				                             new Vector3(0.3f/aspect,0,0)
 				                             );
 			}else if(h["pos"].ToString() == "right"){
 				GameObject target = GameObject.Find(h["name"].ToString());
@@ -131,15 +131,15 @@ public class ScriptController
 				float height = target.transform.localScale.y/UIRootFinder.GetScreenSize().y;
 				
 				GameObject board = GameObject.Find("board");
-				float tth = board.GetComponent<UISprite>().height/UIRootFinder.GetScreenSize().y;
-				float tla = UIRootFinder.GetScreenSize().x/UIRootFinder.GetScreenSize().y;
+				float boardHeight = board.GetComponent<UISprite>().height/UIRootFinder.GetScreenSize().y;
+				float aspect = UIRootFinder.GetScreenSize().x/UIRootFinder.GetScreenSize().y;
 				
 				spriteController.PlaceTo(target,
-				                         new Vector3((1+width)*tla+basePos.x,
-				            				height+tth*1.9f+basePos.y,0)
+				                         new Vector3((1+width)*aspect+basePos.x,
+				            				height+boardHeight*1.9f+basePos.y,0)
 				                         );
 				spriteController.MoveBy(target,1.0f,
-				                             new Vector3(-0.3f/tla,0,0)
+				                             new Vector3(-0.3f/aspect,0,0)
 				                             );
 			}
 			else if(h["pos"].ToString() == "bottom"){

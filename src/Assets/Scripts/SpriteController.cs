@@ -164,9 +164,9 @@ public class SpriteController : MonoBehaviour {
 	}
 	public void talkTarget(string _target){
 		if(_target == "none"){
-			GameObject tagu = GameObject.Find("tongari");
-			Vector3 tPos = tagu.transform.position;
-			tagu.transform.position = new Vector3(10000,tPos.y,tPos.z);
+			GameObject togWin = GameObject.Find("tongari");
+			Vector3 tPos = togWin.transform.position;
+			togWin.transform.position = new Vector3(10000,tPos.y,tPos.z);
 		}else{
 			GameObject target = GameObject.Find(_target);
 			GameObject togWin = GameObject.Find("tongari");

@@ -210,9 +210,9 @@ public class ShopMenuController : SubMenuController
 		body.UserID = menuController.UserData.UserID;
 		body.Stamina = menuController.UserData.StaminaMax;
 		body.StaminaUpdateTime = Util.Time.GetUnixTimeMilliseconds (DateTime.Now);
-		string botjson = LitJson.JsonMapper.ToJson (body);
+		string bodyJson = LitJson.JsonMapper.ToJson (body);
 		menuController.ShowUIGuard (true);
-		NetworkRequest.Request (menuController.UserData.UserID, Define.UserStaminaSetURL, botjson);
+		NetworkRequest.Request (menuController.UserData.UserID, Define.UserStaminaSetURL, bodyJson);
 		NetworkRequest.Instance.AttachResultEvent (delegate(NetworkController<NetworkRequest> obj)
 		{
 			menuController.ShowUIGuard (false);

@@ -4,7 +4,6 @@ using Network;
 using Sound;
 using System;
 using System.IO;
-using System.Reflection;
 using UnityEngine;
 
 namespace Menu
@@ -60,7 +59,7 @@ namespace Menu
     private void Start()
     {
       Application.targetFrameRate = 60;
-      if ((UnityEngine.Object) this.prolouge != (UnityEngine.Object) null)
+      if (this.prolouge != null)
         this.prolouge.gameObject.SetActive(false);
       if (PlayerPrefs.GetInt("Asset_1.3_Removed", 0) == 0)
       {
@@ -69,14 +68,14 @@ namespace Menu
         PlayerPrefs.SetInt("Asset_1.3_Removed", 1);
       }
       GameObject gameObject1 = GameObject.Find("Noah");
-      if ((UnityEngine.Object) gameObject1 == (UnityEngine.Object) null)
+      if (gameObject1 == null)
       {
         GameObject noah = UnityEngine.Object.Instantiate<GameObject>(this.noahPrefab);
         noah.name = "Noah";
         noah.GetComponent<NoahController>().Init();
       }
       NoahController.ShowBanner(0.1f);
-      UnityEngine.Debug.Log((object) ("NoahDebug:" + (object) NoahController.GetDebugMode()));
+      UnityEngine.Debug.Log("NoahDebug:" + (object) NoahController.GetDebugMode());
       ExceptionHandler.Activate();
       AutoloadSingleton<LoadingController>.DestoryInstance();
       CacheManager<Chara.UnitCache, GameObject>.RemoveAll();
@@ -85,11 +84,11 @@ namespace Menu
       AssetLoader.UnloadAsserBundles();
       AnalyticsTracker.TrackAppview("Title");
       int resolutionHeight = PlayerPrefs.GetInt("ScreenResolutionHeight", 1280);
-      float scale = (float) resolutionHeight / (float) Screen.height;
-      if ((double) scale * (double) Screen.height > 1280.0)
-        scale = 1280f / (float) Screen.height;
+      float scale = (float) resolutionHeight / Screen.height;
+      if ((double) scale * Screen.height > 1280.0)
+        scale = 1280f / Screen.height;
       if ((double) scale < 1.0)
-        Screen.SetResolution((int) ((double) Screen.width * (double) scale), (int) ((double) Screen.height * (double) scale), true);
+        Screen.SetResolution((int) ((double) Screen.width * scale), (int) ((double) Screen.height * scale), true);
       Input.multiTouchEnabled = false;
       if (Define.Environment == Define.EnvironmentType.Deveropment)
       {
@@ -118,8 +117,8 @@ namespace Menu
 
     protected void LoadLoginData()
     {
-      this.loginData = new UserLoginData((AwsObjectBase) null, null);
-      this.loginData.UserData = new UserData((AwsObjectBase) null, (PropertyInfo) null);
+      this.loginData = new UserLoginData(null, null);
+      this.loginData.UserData = new UserData(null, null);
       if (File.Exists(Define.UserDataPathCrypto))
       {
         try
@@ -129,7 +128,7 @@ namespace Menu
         }
         catch (Exception ex)
         {
-          Common.Debug.LogError((object) ex.Message);
+          Common.Debug.LogError(ex.Message);
         }
       }
       string backupPath = Define.UserDataPathCrypto + "_back";
@@ -142,7 +141,7 @@ namespace Menu
         }
         catch (Exception ex)
         {
-          Common.Debug.LogError((object) ex.Message);
+          Common.Debug.LogError(ex.Message);
         }
       }
       int savedUserID = PlayerPrefs.GetInt("SavedUserID", -1);
@@ -168,8 +167,8 @@ namespace Menu
       }
       this.userIDLabel.text = "UserID:" + this.loginData.UserData.UserID.ToString() + " " + environmentName;
       string[] versionParts = GlobalConfig.BuildVersionStr.Split(".".ToCharArray());
-      this.versionLabel.text = string.Format("Ver. {0}.{1}.{2} ({3})", (object) versionParts[0], (object) versionParts[1], (object) versionParts[2], (object) Define.BuildNumber);
-      if ((UnityEngine.Object) this.serverUrlLabel == (UnityEngine.Object) null)
+      this.versionLabel.text = string.Format("Ver. {0}.{1}.{2} ({3})", versionParts[0], versionParts[1], versionParts[2], Define.BuildNumber);
+      if (this.serverUrlLabel == null)
         return;
       this.serverUrlLabel.text = "URL:" + Define.ServerURL;
     }
@@ -178,7 +177,7 @@ namespace Menu
     {
       if (Define.Environment == Define.EnvironmentType.Testing && this.loginData.UserData.UserID == -1)
       {
-        this.ShowOKDialog("Error", string.Format("UserKeyを入力して下さい{0}Please enter UserKey to get your UserID", (object) Environment.NewLine));
+        this.ShowOKDialog("Error", string.Format("UserKeyを入力して下さい{0}Please enter UserKey to get your UserID", Environment.NewLine));
       }
       else
       {
@@ -196,14 +195,14 @@ namespace Menu
       NoahController.HideBanner();
       if (this.loginData.UserData.UserID == -1)
       {
-        if ((UnityEngine.Object) this.prolouge != (UnityEngine.Object) null)
+        if (this.prolouge != null)
           this.prolouge.gameObject.SetActive(true);
-        NewUserCreate.Create(this.loginData, (Action<UserLoginData>) (data =>
+        NewUserCreate.Create(this.loginData, data =>
         {
           data.SaveWithEncrypt(Define.UserDataPathCrypto, Define.UserDataCryptKey);
-          LoginController.Login(data, true, (UnityEngine.Object) this.prolouge != (UnityEngine.Object) null);
+          LoginController.Login(data, true, this.prolouge != null);
           AutoloadSingleton<NewUserCreate>.DestoryInstance();
-        }));
+        });
         LoadingController.SetTransferData("NewUserLogin");
         AnalyticsTracker.StartPerfCounter("NewUserLogin");
       }
@@ -233,11 +232,11 @@ namespace Menu
 
     private void StopBgm(float fadeTime = 0.0f)
     {
-      if ((UnityEngine.Object) this.themeBgmIns == (UnityEngine.Object) null)
+      if (this.themeBgmIns == null)
         return;
       this.themeBgmIns.GetComponent<BGMController>().StopSound(0.0f, fadeTime);
-      UnityEngine.Object.Destroy((UnityEngine.Object) this.themeBgmIns, fadeTime + 0.1f);
-      this.themeBgmIns = (GameObject) null;
+      UnityEngine.Object.Destroy(this.themeBgmIns, fadeTime + 0.1f);
+      this.themeBgmIns = null;
     }
 
     private void PlaySe(int index)
@@ -250,8 +249,8 @@ namespace Menu
       if (Directory.Exists(Define.LocalDetaFolder))
         Directory.Delete(Define.LocalDetaFolder, true);
       DebugInfo.SendLog("Deleted User data.", 3f);
-      this.loginData = new UserLoginData((AwsObjectBase) null, null);
-      this.loginData.UserData = new UserData((AwsObjectBase) null, (PropertyInfo) null);
+      this.loginData = new UserLoginData(null, null);
+      this.loginData.UserData = new UserData(null, null);
       this.loginData.UserData.UserID = -1;
       PlayerPrefs.SetInt("SavedUserID", -1);
       this.loginData.UserData.VersionName = GlobalConfig.BuildVersionStr;
@@ -309,15 +308,15 @@ namespace Menu
           return;
         this.ShowUIGuard(true);
         UserTransfer.Request(this.userKeyValLabel.text);
-        NetworkController<UserTransfer>.OnResultDelegate onResult = (NetworkController<UserTransfer>.OnResultDelegate) null;
-        onResult = (NetworkController<UserTransfer>.OnResultDelegate) (sender =>
+        NetworkController<UserTransfer>.OnResultDelegate onResult = null;
+        onResult = sender =>
         {
           AutoloadSingleton<UserTransfer>.Instance.OnResultEvent -= onResult;
-          UserData ud = new UserData((AwsObjectBase) null, (PropertyInfo) null);
-          AwsJsonSerializer.Serialize(NetworkController<UserTransfer>.Result, (AwsObjectBase) ud);
+          UserData ud = new UserData(null, null);
+          AwsJsonSerializer.Serialize(NetworkController<UserTransfer>.Result, ud);
           this.ShowUIGuard(false);
           this.HideUserKeyDialog();
-          this.ShowYesNoDialog("Confirm", string.Format(LocalizeManager.GetLocalizeString("SysMsg_Title_Migration"), (object) ud.UserID, (object) ud.UserName, (object) ud.UserLevel), LocalizeManager.GetLocalizeString("UILabel_common_yes"), LocalizeManager.GetLocalizeString("UILabel_common_no"), (Action<YesNoDialogController>) (obj =>
+          this.ShowYesNoDialog("Confirm", string.Format(LocalizeManager.GetLocalizeString("SysMsg_Title_Migration"), ud.UserID, ud.UserName, ud.UserLevel), LocalizeManager.GetLocalizeString("UILabel_common_yes"), LocalizeManager.GetLocalizeString("UILabel_common_no"), obj =>
           {
             if (obj.Result != YesNoDialogController.ResultType.Yes)
               return;
@@ -330,16 +329,16 @@ namespace Menu
             AnalyticsTracker.SetUserID(ud.UserID);
             NoahController.SetUserID(ud.UserID);
             this.UpdateUI();
-          }));
-        });
+          });
+        };
         AutoloadSingleton<UserTransfer>.Instance.OnResultEvent += onResult;
-        NetworkController<UserTransfer>.OnErrorDelegate onError = (NetworkController<UserTransfer>.OnErrorDelegate) null;
-        onError = (NetworkController<UserTransfer>.OnErrorDelegate) (sender =>
+        NetworkController<UserTransfer>.OnErrorDelegate onError = null;
+        onError = sender =>
         {
           AutoloadSingleton<UserTransfer>.Instance.OnErrorEvent -= onError;
           this.ShowOKDialog("Error", LocalizeManager.GetLocalizeString("SysMsg_Title_MigrationFaild") + Environment.NewLine + NetworkController<UserTransfer>.ErrorMsg);
           this.ShowUIGuard(false);
-        });
+        };
         AutoloadSingleton<UserTransfer>.Instance.OnErrorEvent += onError;
       }
     }
@@ -361,7 +360,7 @@ namespace Menu
     {
       if (this.loginData == null)
         return;
-      this.ShowYesNoDialog("Information", "一時ファイルを削除しますか？\r\n一時ファイルを削除することによって、データの不整合等による問題を解決出来る場合があります。", "はい", "いいえ", (Action<YesNoDialogController>) (obj =>
+      this.ShowYesNoDialog("Information", "一時ファイルを削除しますか？\r\n一時ファイルを削除することによって、データの不整合等による問題を解決出来る場合があります。", "はい", "いいえ", obj =>
       {
         if (obj.Result != YesNoDialogController.ResultType.Yes)
           return;
@@ -370,7 +369,7 @@ namespace Menu
         Caching.CleanCache();
         this.loginData.UserData.UserID = userId;
         this.UpdateUI();
-      }));
+      });
     }
 
     public void ShowYesNoDialog(string title, string message, string buttonR = "YES", string buttonL = "NO", Action<YesNoDialogController> callback = null)

@@ -17,12 +17,12 @@ public class TransitionController : MonoBehaviour
     [MethodImpl(MethodImplOptions.Synchronized)]
     add
     {
-      this.onTransitionMiddle = System.Delegate.Combine((System.Delegate) this.onTransitionMiddle, (System.Delegate) value) as TransitionController.OnTransitionMiddleDelegate;
+      this.onTransitionMiddle = System.Delegate.Combine(this.onTransitionMiddle, value) as TransitionController.OnTransitionMiddleDelegate;
     }
     [MethodImpl(MethodImplOptions.Synchronized)]
     remove
     {
-      this.onTransitionMiddle = System.Delegate.Remove((System.Delegate) this.onTransitionMiddle, (System.Delegate) value) as TransitionController.OnTransitionMiddleDelegate;
+      this.onTransitionMiddle = System.Delegate.Remove(this.onTransitionMiddle, value) as TransitionController.OnTransitionMiddleDelegate;
     }
   }
 
@@ -31,12 +31,12 @@ public class TransitionController : MonoBehaviour
     [MethodImpl(MethodImplOptions.Synchronized)]
     add
     {
-      this.onTransitionEnd = System.Delegate.Combine((System.Delegate) this.onTransitionEnd, (System.Delegate) value) as TransitionController.OnTransitionEndDelegate;
+      this.onTransitionEnd = System.Delegate.Combine(this.onTransitionEnd, value) as TransitionController.OnTransitionEndDelegate;
     }
     [MethodImpl(MethodImplOptions.Synchronized)]
     remove
     {
-      this.onTransitionEnd = System.Delegate.Remove((System.Delegate) this.onTransitionEnd, (System.Delegate) value) as TransitionController.OnTransitionEndDelegate;
+      this.onTransitionEnd = System.Delegate.Remove(this.onTransitionEnd, value) as TransitionController.OnTransitionEndDelegate;
     }
   }
 
@@ -52,7 +52,7 @@ public class TransitionController : MonoBehaviour
   {
     if (this.transitionObject.Length < 3 || this.transitionObject.Length <= (int) type)
     {
-      Common.Debug.LogWarning((object) "TransitionObjects are shootage.");
+      Common.Debug.LogWarning("TransitionObjects are shootage.");
     }
     else
     {

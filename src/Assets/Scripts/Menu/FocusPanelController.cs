@@ -9,7 +9,7 @@ namespace Menu
     public void OnPressFocus()
     {
       this.menuController.ResumeDemo();
-      Object.Destroy((Object) this.gameObject);
+      Object.Destroy(this.gameObject);
     }
   }
 }

@@ -114,7 +114,7 @@ public class ListUnitIconController : MonoBehaviour
 	#region MonoBehaviour interface
 	public void Start()
 	{
-		_animator = (Animator)GetComponent<Animator>();
+		_animator = GetComponent<Animator>();
 
 		iconButton.OnTapEvent += (sender) =>
 		{

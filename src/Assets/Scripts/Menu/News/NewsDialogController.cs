@@ -95,7 +95,7 @@ namespace Menu
 		
 		protected void SetTexture(Texture2D texture)
 		{
-			imageTexture.mainTexture = (Texture)texture;
+			imageTexture.mainTexture = texture;
 			imageTexture.width = baseWidth;  // UITextureのwidthはInspectorで設定する 
 			imageTexture.height = (int)((float)baseWidth / texture.width * texture.height);
 			SetContentPosition(texture.height + (int)(-1.0f * this.imageTexture.transform.localPosition.y));

@@ -133,7 +133,7 @@ namespace Menu
 			this.menuController.ShowYesNoDialog(string.Empty, Common.LocalizeManager.GetLocalizeString("SysMsg_TownStrage_Sell"), "OK", "Cancel",
 			                                    delegate (YesNoDialogController u)
 			                                    {
-				if ((int)u.Result == (int)YesNoDialogController.ResultType.No) {
+				if (u.Result == YesNoDialogController.ResultType.No) {
 					return;
 				}
 
@@ -179,7 +179,7 @@ namespace Menu
 			this.menuController.ShowYesNoDialog(string.Empty, Common.LocalizeManager.GetLocalizeString("SysMsg_TownStrage_Take"), "OK", "Cancel",
 			                                    delegate (YesNoDialogController u)
 			                                    {
-				if ((int)u.Result == (int)YesNoDialogController.ResultType.No) {
+				if (u.Result == YesNoDialogController.ResultType.No) {
 					return;
 				}
 

@@ -478,7 +478,7 @@ namespace Battle
 
                     // デリゲートの登録
                     UIButton statusButton = statusObj.GetComponent<UIButton>();
-                    EventDelegate eventDetl = new EventDelegate((MonoBehaviour)this, "OnTapUnit");
+                    EventDelegate eventDetl = new EventDelegate(this, "OnTapUnit");
 
                     eventDetl.parameters[0].obj = unit;
 
@@ -543,7 +543,7 @@ namespace Battle
 
                     // デリゲートの登録
                     UIButton statusButton = statusObj.GetComponent<UIButton>();
-                    EventDelegate eventDetl = new EventDelegate((MonoBehaviour)this, "OnTapUnit");
+                    EventDelegate eventDetl = new EventDelegate(this, "OnTapUnit");
 
                     eventDetl.parameters[0].obj = unit;
 

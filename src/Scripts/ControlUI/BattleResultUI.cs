@@ -168,7 +168,7 @@ public class BattleResultUIController : MonoBehaviour
 			}
 			Sound.SoundManager.PlaySE("GS_GaugeUp04s");
 			counter.StartVal = this.beforeUserData.UserExp;
-			counter.EndVal = (float)this.resultData.UserExp;
+			counter.EndVal = this.resultData.UserExp;
 			counter.TransitionTime = 0.4f;
 			counter.OnChange = 
 				delegate(float val) {
@@ -287,7 +287,7 @@ public class BattleResultUIController : MonoBehaviour
 						GameObject newUnit = NGUITools.AddChild(this.unitsGrid.gameObject, this.unitCell);
 						ListUnitIconController p = newUnit.gameObject.GetComponent<ListUnitIconController>();
 						if(p != null) {
-							p.UnitData = (UnitData)unit.ToUnitData();
+							p.UnitData = unit.ToUnitData();
 							p.DelayedCount = idx;
 						}
 					

@@ -129,7 +129,7 @@ namespace Game.Tests
 			Assert.True(RunUntil(() => OnTop(menu, MenuController.UIPanelType.LoginBonus)));
 			Assert.True(RunUntil(() => Shown(menu, MenuController.UIPanelType.AchieveNotifyDialog)));
 			Assert.True(OnTop(menu, MenuController.UIPanelType.Map));		// the bonus panel has closed
-			Table.AchieveTable gacha = ((Table.AchieveTable[])Table.TableManager.GetAchieveTable()).First(a => a.GetFlagName() == "GET-GachaCount-1");
+			Table.AchieveTable gacha = Table.TableManager.GetAchieveTable().First(a => a.GetFlagName() == "GET-GachaCount-1");
 			Assert.Equal(string.Format(Text("SysMsg_AchieveNotify_Get"), gacha.Title), Label("AchieveNotifyDialog(Clone)/Title"));
 			EngineHost.Run(5f);
 			Assert.True(Shown(menu, MenuController.UIPanelType.AchieveNotifyDialog));		// it waits for the tap
@@ -182,7 +182,7 @@ namespace Game.Tests
 			menu = LoginAgain();
 			Assert.True(RunUntil(() => Shown(menu, MenuController.UIPanelType.AchieveNotifyDialog)));
 			Assert.Equal("medal-large-bronze", Player.Find("AchieveNotifyDialog(Clone)/Medal").GetComponent<UISprite>().spriteName);
-			Table.AchieveTable first = ((Table.AchieveTable[])Table.TableManager.GetAchieveTable()).First(a => a.Type == "BattleWin" && a.Value == 1);
+			Table.AchieveTable first = Table.TableManager.GetAchieveTable().First(a => a.Type == "BattleWin" && a.Value == 1);
 			Assert.Equal(string.Format(Text("SysMsg_AchieveNotify_Get"), first.Title), Label("AchieveNotifyDialog(Clone)/Title"));
 			Assert.Equal(Text("SysMsg_AchieveNotify_New") + Text("SysMsg_AchieveNotify_Present"), Label("AchieveNotifyDialog(Clone)/Content"));
 			Assert.Equal(1, PlayerPrefs.GetInt("AchiveDialogOpened_GET-BattleWin-1", 0));

@@ -700,7 +700,7 @@ public class MenuController : MonoBehaviour
 		List<Table.AchieveTable> achievementList  = new List<Table.AchieveTable>();
 
 		Data.UserFlag userFlag = LoginData.UserFlag;
-		Table.AchieveTable[] achieveTable = (Table.AchieveTable[])Table.TableManager.GetAchieveTable();
+		Table.AchieveTable[] achieveTable = Table.TableManager.GetAchieveTable();
 		Array.Sort(achieveTable, new Table.AchieveTableComparer());
 		foreach(Table.AchieveTable table in achieveTable)
 		{

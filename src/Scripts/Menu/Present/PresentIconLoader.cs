@@ -22,9 +22,9 @@ public class PresentIconLoader
 	protected static void initFactories()
 	{
 		factories_ = new Dictionary<string, IPresentIconFoctory>();
-		factories_["Unit"] = AutoloadSingleton<PresentIconUnitFactory>.Instance as IPresentIconFoctory;
-		factories_["Material"] = AutoloadSingleton<PresentIconMaterialFactory>.Instance as IPresentIconFoctory;
-		factories_["Item"] = AutoloadSingleton<PresentIconItemFactory>.Instance as IPresentIconFoctory;
+		factories_["Unit"] = AutoloadSingleton<PresentIconUnitFactory>.Instance;
+		factories_["Material"] = AutoloadSingleton<PresentIconMaterialFactory>.Instance;
+		factories_["Item"] = AutoloadSingleton<PresentIconItemFactory>.Instance;
 	}
 };
 

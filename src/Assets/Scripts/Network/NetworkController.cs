@@ -155,7 +155,7 @@ namespace Network
 		{
             try
             {
-                Destroy(( gameObject as GameObject ));
+                Destroy(gameObject);
             }
             catch (System.Exception)
             {

@@ -964,7 +964,7 @@ namespace UnityEngine
 			Type elem = ElementType(type);
 			if (elem != null)
 			{
-				return type.IsArray ? (object)Array.CreateInstance(elem, 0) : Activator.CreateInstance(type);
+				return type.IsArray ? Array.CreateInstance(elem, 0) : Activator.CreateInstance(type);
 			}
 			if (depth <= 0 || type.IsAbstract || type.IsInterface || IsBase(type) || type == typeof(AssetBundle))
 			{

@@ -5,8 +5,7 @@ public class UIRootFinder {
 
 	
 	public static UIRoot GetUIRoot(){
-		UIRoot UIRootsc = GameObject.Find ("UI Root").GetComponent<UIRoot> ();
-		return UIRootsc;
+		return GameObject.Find ("UI Root").GetComponent<UIRoot> ();
 	}
 	
 	//ルート設定画像サイズ取得
@@ -16,7 +15,6 @@ public class UIRootFinder {
 	}
 	//画面サイズ取得
 	public static Vector2 GetScreenSize(){
-		Vector2 size = new Vector2(640f,1136f);
-		return size;
+		return new Vector2(640f,1136f);
 	}
 }

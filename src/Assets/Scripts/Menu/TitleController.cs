@@ -67,8 +67,7 @@ namespace Menu
         AssetLoader.ClearFileList();
         PlayerPrefs.SetInt("Asset_1.3_Removed", 1);
       }
-      GameObject gameObject1 = GameObject.Find("Noah");
-      if (gameObject1 == null)
+      if (GameObject.Find("Noah") == null)
       {
         GameObject noah = UnityEngine.Object.Instantiate<GameObject>(this.noahPrefab);
         noah.name = "Noah";

@@ -56,8 +56,7 @@ public class TransitionController : MonoBehaviour
     }
     else
     {
-      NGUIMaterialBinder component = this.transitionObject[(int) type].GetComponent<NGUIMaterialBinder>();
-      this.target = component.Value1;
+      this.target = this.transitionObject[(int) type].GetComponent<NGUIMaterialBinder>().Value1;
       this.elapsed = 0.0f;
       this.totalTime = time / 2f;
       this.working = true;

@@ -7,7 +7,7 @@ public class CameraLocator : MonoBehaviour
 {
     protected const float AspectMin = 1.5f;
     protected const float AspectMax = 1.7778f;
-    protected const float invScale = 1.0f / (1.7778f - 1.5f);
+    protected const float invScale = 1.0f / (AspectMax - AspectMin);
 
     /// <summary>
     /// カメラ操作用の仮親

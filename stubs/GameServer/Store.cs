@@ -236,7 +236,7 @@ namespace GameServer
 			{
 				Account account = new Account();
 				account.UserID = userId;
-				account.UnitSeq = Math.Max(userId - 100001, 0) * 1000;	// unit instance ids unique across users: 1.., 1001.., 2001..
+				account.UnitSeq = Math.Max(userId - Rules.FirstUserID, 0) * 1000;	// unit instance ids unique across users: 1.., 1001.., 2001..
 				return account;
 			}
 			return JsonSerializer.Deserialize<Account>(File.ReadAllText(file), options);

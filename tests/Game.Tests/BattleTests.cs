@@ -10,7 +10,7 @@ using Object = UnityEngine.Object;
 
 namespace Game.Tests
 {
-	// The battle (issue 13): from an encounter on the field to its result, driven as the Player drives it.
+	// The battle: from an encounter on the field to its result, driven as the Player drives it.
 	public class BattleTests : PlayerTests
 	{
 		protected string metEnemy;

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// The field (issue 10): walking, stamina, encounters, area change and the town, driven by touches and taps.
+	// The field: walking, stamina, encounters, area change and the town, driven by touches and taps.
 	public class FieldRunTests : PlayerTests
 	{
 		// A new player on the field, once the start sequence (login bonus, achievement notice ...) has given it back.

@@ -21,7 +21,7 @@ namespace Game.Tests
 		}
 	}
 
-	// Gacha, shop and crystal shop (issue 12), from the Player's start, driven by taps.
+	// Gacha, shop and crystal shop, from the Player's start, driven by taps.
 	public class GachaShopTests : MenuJobTests
 	{
 		static void SetServerCrystals(MenuController menu, int crystals)

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// Issue 9: the Menu's panels, its start sequence, dialogs, options and account panels, driven by taps.
+	// The Menu's panels, its start sequence, dialogs, options and account panels, driven by taps.
 	public class MenuTests : PlayerTests
 	{
 		static bool Says(string dialog, string label, string text)

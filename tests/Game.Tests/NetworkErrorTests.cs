@@ -8,7 +8,7 @@ using Server = GameServer.Server;
 
 namespace Game.Tests
 {
-	// Issue 4: NetworkController's error paths, retries, encrypted answers and task polling.
+	// NetworkController's error paths, retries, encrypted answers and task polling.
 	public class NetworkErrorTests : NetworkTestBase
 	{
 		[Fact]

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// Issue 4: the game's request classes, used as their callers use them, answered by the server stand-in.
+	// The game's request classes, used as their callers use them, answered by the server stand-in.
 	public abstract class NetworkTestBase : FreshEngine
 	{
 		// The paths the game asked for, in order (recorded once Record() was called).

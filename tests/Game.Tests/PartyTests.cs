@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// The party (issue 11): Footer -> Party and its panels, checked on the server's stored user and the game's panels.
+	// The party: Footer -> Party and its panels, checked on the server's stored user and the game's panels.
 	public class PartyTests : PlayerTests
 	{
 		// The unit count label, whose name holds a '/' that paths cannot name.

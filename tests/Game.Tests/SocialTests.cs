@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// Messages, achievements and friends (issue 12), from the Player's start, driven by taps.
+	// Messages, achievements and friends, from the Player's start, driven by taps.
 	public class SocialTests : MenuJobTests
 	{
 		// A child of the n-th row ("List/Message(Clone)#2").

@@ -150,7 +150,7 @@ namespace Game.Tests
 		}
 	}
 
-	// The start (issue 5), checked on what the game's own classes produced.
+	// The start, checked on what the game's own classes produced.
 	public class StartTests : PlayerTests
 	{
 		[Fact]

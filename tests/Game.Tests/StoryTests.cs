@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// The story player, the menu demos and tutorials, the debug overlay and the sound test (issue 15).
+	// The story player, the menu demos and tutorials, the debug overlay and the sound test.
 	public class StoryTests : PlayerTests
 	{
 		// MenuController's own condition check, asked without starting a menu.

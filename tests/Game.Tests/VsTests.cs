@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// VS (issue 14): the lobby, opponents, ID search, BP shop, event rewards and the result, from the Player's start.
+	// VS: the lobby, opponents, ID search, BP shop, event rewards and the result, from the Player's start.
 	public class VsTests : PlayerTests
 	{
 		// The player on the map, with the server's stored user changed first (a state earlier play would leave).

@@ -88,6 +88,18 @@ namespace Game.Tests
 			Assert.True(RunUntil(() => favourite.normalSprite == "function-btn-fav#on"));
 			Assert.Equal(1, alan.Favorite);
 			Assert.Equal(1, StoredUser().UserParty.items.Find(u => u.UnitID == "U0101").Favorite);
+
+			// A unit whose master row holds no leader skill still shows its skills.
+			string table = Common.Define.GetLocalTablePath(Table.TableManager.TableType.UnitData);
+			string key = menu.UserData.UserID.ToString();
+			Util.Crypter.SaveWithEncrypt(table, key, Util.Crypter.LoadWithDecrypt(table, key).Replace("炎の導き,(L0001)", "炎の導き,"));
+			LoginAgain();
+			OpenParty("OnPressList", "List(Clone)");
+			Tap("ListUnitIcon0003", "OnClick");
+			Assert.True(RunUntil(() => Shown("Detail(Clone)")));
+			Tap("Detail(Clone)", "OnPressTabSkill");
+			Assert.Equal("", Label("Detail(Clone)/Skill/LeaderSkillDesc"));
+			Assert.Equal("ブレイズスラッシュ", Label("Detail(Clone)/Skill/SkillName"));
 		}
 
 		[Fact]

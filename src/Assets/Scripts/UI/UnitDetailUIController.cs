@@ -166,7 +166,8 @@ namespace Menu
 				// Set Leader Skill
 				LeaderSkillNameLabel.text = baseData.LeaderSkillName;
 				string sFlagLeader = ParseParenthesis (baseData.LeaderSkill, "()".ToCharArray());
-				sFlagLeader = sFlagLeader.Split (",".ToCharArray(), StringSplitOptions.RemoveEmptyEntries)[0];
+				string[] leaderSkillIds = sFlagLeader.Split (",".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+				sFlagLeader = leaderSkillIds.Length > 0 ? leaderSkillIds[0] : string.Empty;
 
 				Table.LeaderSkill leaderSkill = Table.TableManager.GetLeaderSkill (sFlagLeader);
 				if (leaderSkill != null) {

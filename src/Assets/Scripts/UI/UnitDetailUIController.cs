@@ -491,8 +491,10 @@ namespace Menu
 				menuController.ShowUIGuard (true);
 				Network.UnitFavorite.Request (menuController.UserData, detailParam.unitData.InstanceID, setFavorite);
 				NetworkController<UnitFavorite>.OnResultDelegate resultHandler = null;
+				NetworkController<UnitFavorite>.OnErrorDelegate errorHandler = null;
 				resultHandler = delegate(NetworkController<Network.UnitFavorite> sender) {
 					AutoloadSingleton<Network.UnitFavorite>.Instance.OnResultEvent -= resultHandler;
+					AutoloadSingleton<Network.UnitFavorite>.Instance.OnErrorEvent -= errorHandler;
 					detailParam.unitData.Favorite = setFavorite;
 					menuController.ShowUIGuard (false);
 					CheckFavorite ();
@@ -500,9 +502,9 @@ namespace Menu
 
 				AutoloadSingleton<Network.UnitFavorite>.Instance.OnResultEvent += resultHandler;
 
-				NetworkController<UnitFavorite>.OnErrorDelegate errorHandler = null;
 				errorHandler = delegate(NetworkController<Network.UnitFavorite> sender) 
 				{
+					AutoloadSingleton<Network.UnitFavorite>.Instance.OnResultEvent -= resultHandler;
 					AutoloadSingleton<Network.UnitFavorite>.Instance.OnErrorEvent -= errorHandler;
 					menuController.ShowOKDialog("Error", Common.LocalizeManager.GetLocalizeString ("SysMsg_UnitDetail_FailedCon"), "OK");
 					menuController.ShowUIGuard (false);

@@ -188,6 +188,7 @@ public class AssetLoader : AutoloadSingleton<AssetLoader>
 			if (5000 < elapsed)	// 5s no response.
 			{
 				Common.Debug.LogErrorFormat("{0} is not ready to load. Bundle:{1} CRC:{2} URL:{3}", assetPath, bundleName, crc, url);
+				AutoloadSingleton<AssetLoader>.Instance.StartCoroutine(coroutine);	// let it end and release its bundle and request.
 				return	null;
 			}
 			if (coroutine.MoveNext() == false)

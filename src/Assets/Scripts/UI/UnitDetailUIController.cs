@@ -166,7 +166,7 @@ namespace Menu
 				// Set Leader Skill
 				LeaderSkillNameLabel.text = baseData.LeaderSkillName;
 				string sFlagLeader = ParseParenthesis (baseData.LeaderSkill, "()".ToCharArray());
-				string[] leaderSkillIds = sFlagLeader.Split (",".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+				string[] leaderSkillIds = ParseComma (sFlagLeader);
 				sFlagLeader = leaderSkillIds.Length > 0 ? leaderSkillIds[0] : string.Empty;
 
 				Table.LeaderSkill leaderSkill = Table.TableManager.GetLeaderSkill (sFlagLeader);
